@@ -1,7 +1,5 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.Migrations;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc.Filters;
@@ -43,11 +41,11 @@ namespace NORNEZA.WebApi.Models
             {
                 foreach (KeyValuePair<string, object> argument in context.ActionArguments)
                 {
-                    // Only an argument named "filter" supplies ORG_ID and SYNC_PARAM; it is cast
-                    // to KeywordFilter, so a value of another type under that name throws.
+                    // Only an argument named "filter" supplies ORG_ID and SYNC_PARAM; it is a
+                    // KeywordFilter or a BaseFilter.
                     if (argument.Key == "filter")
                     {
-                        KeywordFilter val = (KeywordFilter)argument.Value;
+                        BaseFilter val = (BaseFilter)argument.Value;
                         // Without an OrgId, ORG_ID stays unset and the log is saved to the
                         // "default" database.
                         if (val.OrgId != null)

@@ -1,4 +1,3 @@
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 

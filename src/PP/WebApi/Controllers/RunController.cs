@@ -1,11 +1,6 @@
-using NORNEZA.BaseData.Domain.ApiModel.Platform;
-using NORNEZA.BaseData.Domain.DbModel;
-using NORNEZA.BaseData.Domain.Dto;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Entities.MT;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.Model;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;

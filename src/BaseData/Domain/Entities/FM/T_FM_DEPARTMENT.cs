@@ -1,0 +1,14 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.BaseData.Domain.Entities.FM
+{
+    /// <summary>
+    /// 组织: a department; departments form a tree.
+    /// </summary>
+    public class T_FM_DEPARTMENT : TreeEntityBase<T_FM_DEPARTMENT>
+    {
+        public string NAME { get; set; }
+
+        public int DEPARTMENT_TYPE { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace NORNEZA.Infrastructure.Core
+{
+    public enum DbOrder
+    {
+        Asc,
+        Desc
+    }
+}

@@ -1,0 +1,236 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using NORNEZA.Migrations;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace NORNEZA.Infrastructure.Core
+{
+    /// <summary>
+    /// Base of the job controllers: runs a job and reads and writes rows on the request's
+    /// MigrationContext. What the NoCommit members stage is saved by the next commit; inside
+    /// UnifiedCommit every write, committing members included, is saved in one transaction.
+    /// </summary>
+    public abstract class NORNEZAApiController<T> : ControllerBase where T : EntityBase
+    {
+        private bool unifiedCommit;
+
+        protected MigrationContext Context => HttpContext.RequestServices.GetRequiredService<MigrationContext>();
+
+        /// <summary>
+        /// Runs the job: success with its value, or failure with the exception's message.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action)
+        {
+            try
+            {
+                return new JsonActionResult<TResult> { IsSuccessful = true, Data = action() };
+            }
+            catch (Exception ex)
+            {
+                return new JsonActionResult<TResult> { IsSuccessful = false, ErrorMessage = ex.Message };
+            }
+        }
+
+        protected void ThrowError(string errorCode)
+        {
+            throw new Exception(errorCode);
+        }
+
+        #region 查询
+        protected IEnumerable<TEntity> GetEntities<TEntity>(Expression<Func<TEntity, bool>> expression = null, BaseFilter filter = null, params string[] include) where TEntity : EntityBase
+        {
+            return Query(expression, filter, include).ToList();
+        }
+
+        protected TEntity GetEntity<TEntity>(Expression<Func<TEntity, bool>> expression) where TEntity : EntityBase
+        {
+            return Query(expression, null, null).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The row with this ID, or null where the text is no ID or no row has it.
+        /// </summary>
+        protected TEntity GetEntity<TEntity>(string id) where TEntity : EntityBase
+        {
+            if (!Guid.TryParse(id, out Guid key))
+                return null;
+            return GetEntity<TEntity>(e => e.ID == key);
+        }
+
+        /// <summary>
+        /// The row whose ID is the key. No cache server is part of this program, so it is read
+        /// from the database.
+        /// </summary>
+        protected TEntity GetEntityByRedis<TEntity>(string key, Guid? orgId) where TEntity : EntityBase
+        {
+            return GetEntity<TEntity>(key);
+        }
+
+        /// <summary>
+        /// One page of the matching rows, ordered by the filter's Sort field and Order.
+        /// </summary>
+        protected PagedActionResult<TEntity> GetOrderPageEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BasePageFilter filter, params string[] include) where TEntity : EntityBase
+        {
+            var query = Query(expression, filter, include);
+            if (!string.IsNullOrEmpty(filter.Sort))
+            {
+                var parameter = Expression.Parameter(typeof(TEntity));
+                var property = Expression.Property(parameter, filter.Sort);
+                var orderBy = filter.Order == DbOrder.Desc ? nameof(Queryable.OrderByDescending) : nameof(Queryable.OrderBy);
+                query = query.Provider.CreateQuery<TEntity>(Expression.Call(typeof(Queryable), orderBy,
+                    new[] { typeof(TEntity), property.Type }, query.Expression, Expression.Lambda(property, parameter)));
+            }
+            if (filter.Limit > 0)
+                query = query.Skip((Math.Max(filter.PageIndex, 1) - 1) * filter.Limit).Take(filter.Limit);
+            return new PagedActionResult<TEntity> { Data = query.ToList() };
+        }
+
+        private IQueryable<TEntity> Query<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter, string[] include) where TEntity : EntityBase
+        {
+            IQueryable<TEntity> query = Context.Set<TEntity>().AsNoTracking();
+            var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
+            foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())
+                query = query.Include(path);
+            if (filter?.OrgId != null)
+                query = query.Where(e => e.ORG_ID == filter.OrgId);
+            if (expression != null)
+                query = query.Where(expression);
+            return query;
+        }
+        #endregion
+
+        #region 保存
+        /// <summary>
+        /// Everything the action writes is saved in one transaction at its end.
+        /// </summary>
+        protected void UnifiedCommit(Action action)
+        {
+            if (unifiedCommit)
+            {
+                action();
+                return;
+            }
+            using IDbContextTransaction transaction = Context.Database.BeginTransaction();
+            unifiedCommit = true;
+            try
+            {
+                action();
+                Context.SaveChanges();
+                transaction.Commit();
+            }
+            finally
+            {
+                unifiedCommit = false;
+                Context.ChangeTracker.Clear();
+            }
+        }
+
+        protected void AddEntityNoCommit<TEntity>(TEntity entity) where TEntity : EntityBase
+        {
+            Stage(entity, EntityState.Added);
+        }
+
+        protected void BantchAddEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+        {
+            foreach (var entity in entities)
+                Stage(entity, EntityState.Added);
+        }
+
+        protected void UpdateEntity<TEntity>(TEntity entity, params string[] fields) where TEntity : EntityBase
+        {
+            UpdateEntityNoCommit(entity, fields);
+            Commit();
+        }
+
+        protected void UpdateEntityNoCommit<TEntity>(TEntity entity, params string[] fields) where TEntity : EntityBase
+        {
+            BantchUpdateEntityNoCommit(new[] { entity }, fields);
+        }
+
+        protected void BantchUpdateEntity<TEntity>(IEnumerable<TEntity> entities, params string[] fields) where TEntity : EntityBase
+        {
+            BantchUpdateEntityNoCommit(entities, fields);
+            Commit();
+        }
+
+        /// <summary>
+        /// Updates the named columns, or all of them where none is named. A row whose ID is not
+        /// stored yet is inserted.
+        /// </summary>
+        protected void BantchUpdateEntityNoCommit<TEntity>(IEnumerable<TEntity> entities, params string[] fields) where TEntity : EntityBase
+        {
+            var list = entities.ToList();
+            var ids = list.Select(e => e.ID).ToList();
+            var stored = Context.Set<TEntity>().Where(e => ids.Contains(e.ID)).Select(e => e.ID).ToHashSet();
+            foreach (var entity in list)
+            {
+                if (!stored.Contains(entity.ID))
+                {
+                    Stage(entity, EntityState.Added);
+                }
+                else if (fields == null || fields.Length == 0)
+                {
+                    Stage(entity, EntityState.Modified);
+                }
+                else
+                {
+                    var entry = Stage(entity, EntityState.Unchanged);
+                    foreach (var field in fields)
+                        entry.Property(field).IsModified = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Inserts the new rows and updates the stored ones.
+        /// </summary>
+        protected void BantchSaveEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+        {
+            BantchUpdateEntityNoCommit(entities);
+        }
+
+        protected void DeleteEntity<TEntity>(Expression<Func<TEntity, bool>> expression) where TEntity : EntityBase
+        {
+            DeleteEntityNoCommit(expression);
+        }
+
+        /// <summary>
+        /// Deletes every row that matches, of all organisations. Inside UnifiedCommit it is part of
+        /// its transaction.
+        /// </summary>
+        protected void DeleteEntityNoCommit<TEntity>(Expression<Func<TEntity, bool>> expression) where TEntity : EntityBase
+        {
+            Context.Set<TEntity>().Where(expression).ExecuteDelete();
+        }
+
+        protected void BantchDeleteEntityNoCommit<TEntity>(List<Guid> ids) where TEntity : EntityBase
+        {
+            DeleteEntityNoCommit<TEntity>(e => ids.Contains(e.ID));
+        }
+
+        private Microsoft.EntityFrameworkCore.ChangeTracking.EntityEntry<TEntity> Stage<TEntity>(TEntity entity, EntityState state) where TEntity : EntityBase
+        {
+            // States are set row by row: the rows' loaded navigations are not written with them.
+            Context.ChangeTracker.AutoDetectChangesEnabled = false;
+            var tracked = Context.Set<TEntity>().Local.FirstOrDefault(e => e.ID == entity.ID && !ReferenceEquals(e, entity));
+            if (tracked != null)
+                Context.Entry(tracked).State = EntityState.Detached;
+            var entry = Context.Entry(entity);
+            entry.State = state;
+            return entry;
+        }
+
+        private void Commit()
+        {
+            if (unifiedCommit)
+                return;
+            Context.SaveChanges();
+            Context.ChangeTracker.Clear();
+        }
+        #endregion
+    }
+}

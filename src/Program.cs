@@ -1,0 +1,20 @@
+using NORNEZA.Migrations;
+using NORNEZA.Utility;
+
+var builder = WebApplication.CreateBuilder(args);
+ConfigurationManager.Configuration = builder.Configuration;
+
+builder.Services.AddControllers();
+builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
+
+var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+{
+    scope.ServiceProvider.GetRequiredService<MigrationContext>().Database.EnsureCreated();
+}
+
+app.MapControllers();
+app.Run();
+
+public partial class Program { }
