@@ -1,3 +1,5 @@
+using NORNEZA.BaseData.Domain.IServices.FM;
+using NORNEZA.BaseData.Services.FM;
 using NORNEZA.Migrations;
 using NORNEZA.Utility;
 
@@ -6,6 +8,7 @@ ConfigurationManager.Configuration = builder.Configuration;
 
 builder.Services.AddControllers();
 builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
+builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
 
 var app = builder.Build();
 

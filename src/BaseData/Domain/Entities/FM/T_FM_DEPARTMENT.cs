@@ -10,5 +10,8 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public string NAME { get; set; }
 
         public int DEPARTMENT_TYPE { get; set; }
+
+        /// <summary>The production unit of a mine (FMProductionUnit).</summary>
+        public int? MineType { get; set; }
     }
 }

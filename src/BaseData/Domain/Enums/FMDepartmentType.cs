@@ -1,0 +1,11 @@
+namespace NORNEZA.BaseData.Domain.Enums
+{
+    /// <summary>
+    /// 部门类型: the level of a department (T_FM_DEPARTMENT.DEPARTMENT_TYPE).
+    /// </summary>
+    public enum FMDepartmentType
+    {
+        矿山 = 0,
+        岗位 = 3,
+    }
+}

@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>
+    /// 隐患上报内容: a reported hazard, of a department; RiskContentState tells whether it is rectified.
+    /// </summary>
+    public class T_BS_RISK_SUBMIT_CONTENT : EntityBase
+    {
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        public string CHECKCONTENT { get; set; }
+
+        public int? RiskContentState { get; set; }
+    }
+}

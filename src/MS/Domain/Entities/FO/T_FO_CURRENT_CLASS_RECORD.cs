@@ -1,0 +1,19 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 当班工作记录: a team's record of its shift.
+    /// </summary>
+    public class T_FO_CURRENT_CLASS_RECORD : EntityBase
+    {
+        public Guid? CLASS_TEAM_ID { get; set; }
+
+        public DateTime RECORD_DATE { get; set; }
+
+        public int SHIFT_STATUS { get; set; }
+
+        public FOISOVERTIME OVERTIME { get; set; }
+    }
+}

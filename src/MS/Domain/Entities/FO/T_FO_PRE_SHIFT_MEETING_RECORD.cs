@@ -1,0 +1,19 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 班前会议记录: a team's pre-shift meeting.
+    /// </summary>
+    public class T_FO_PRE_SHIFT_MEETING_RECORD : EntityBase
+    {
+        public Guid? TEAM_ID { get; set; }
+
+        public DateTime MEETING_TIME { get; set; }
+
+        public FOPreMeetingStatusEnum PRE_MEETING_STATUS { get; set; }
+
+        public FOISOVERTIME OVERTIME { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 班组安全活动: a team's safety activity.
+    /// </summary>
+    public class T_FO_TEAM_ACTIVITY : EntityBase
+    {
+        public Guid? TEAM_ID { get; set; }
+
+        public DateTime ACTIVITY_TIME { get; set; }
+
+        public int TA_STATUS { get; set; }
+
+        public FOISOVERTIME OVERTIME { get; set; }
+    }
+}

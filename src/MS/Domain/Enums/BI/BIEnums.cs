@@ -1,0 +1,18 @@
+namespace NORNEZA.MS.Domain.Enums.BI
+{
+    public class BIEnums
+    {
+        /// <summary>
+        /// The time window of a statistics row, back from its run.
+        /// </summary>
+        public enum FilterTimeType
+        {
+            WEEK = 0,
+            MONTH = 1,
+            THREEMONTH = 2,
+            SIXMONTH = 3,
+            YEAR = 4,
+            ALLTIME = 5,
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace NORNEZA.MS.Domain.Enums
+{
+    /// <summary>
+    /// Whether a finished record was finished late: NO until the safe-task statistics classify it as YES or NOTYET.
+    /// </summary>
+    public enum FOISOVERTIME
+    {
+        NO = 0,
+        YES = 1,
+        NOTYET = 2,
+    }
+}

@@ -1,0 +1,10 @@
+namespace NORNEZA.MS.Domain.Enums
+{
+    /// <summary>
+    /// 班前会议状态: every status below FINISH is unfinished.
+    /// </summary>
+    public enum FOPreMeetingStatusEnum
+    {
+        FINISH = 5,
+    }
+}

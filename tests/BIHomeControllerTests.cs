@@ -1,0 +1,61 @@
+using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.MS.Domain.Entities.BI;
+using NORNEZA.MS.Domain.Entities.BS;
+using Xunit;
+
+namespace NORNEZA.WebApi.Tests;
+
+[Collection("api")]
+public class BIHomeControllerTests(ApiFixture api)
+{
+    [Fact]
+    public async Task InsertBIHomeSafeWritesTheHazardStatisticsOfEachMine()
+    {
+        var org = Guid.NewGuid();
+        var mine = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "矿山" };
+        var workshop = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "车间", PARENT_ID = mine.ID, DEPARTMENT_TYPE = 1 };
+        var group = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "班组", PARENT_ID = workshop.ID, DEPARTMENT_TYPE = 2 };
+        var task = new T_FM_SYNC_TASK { ORG_ID = org, CODE = "BI_HOME", SYNC_PARAM = "old" };
+        var lastMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-1).AddDays(2);
+        var year = new DateTime(2031, 3, 1);
+        T_BS_RISK_SUBMIT_CONTENT Hazard(T_FM_DEPARTMENT department, DateTime created, int? state, string content) =>
+            new() { ORG_ID = org, DEPARTMENT_ID = department.ID, CREATE_TIME = created, RiskContentState = state, CHECKCONTENT = content };
+        ApiFixture.Insert(mine, workshop, group, task,
+            Hazard(group, lastMonth, 60, null), Hazard(workshop, lastMonth, 10, null), Hazard(mine, lastMonth, 80, null), Hazard(mine, lastMonth, null, null),
+            Hazard(mine, year, 60, "消防"), Hazard(mine, year, null, "消防"), Hazard(workshop, year, null, "用电"),
+            new T_BI_HRISK_TOP { ORG_ID = org, YEAR = 2031, CHECKCONTENT = "旧" });
+
+        var result = await api.Post("/api/PP/BIHome/InsertBIHomeSafe", new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = "caculateMonth=2|2031-03-01" });
+
+        Assert.True(result.GetProperty("data").GetBoolean());
+        var months = ApiFixture.Read<T_BI_HRISKCHANGE_PEC>().Where(r => r.DEPARTMENT_ID == mine.ID).OrderBy(r => r.YEAR * 100 + r.MONTH).ToList();
+        Assert.Equal(2, months.Count);
+        Assert.Equal((0, "100.00%"), (months[0].CHANGE_PERCENT, months[0].CHANGE_PERCENT_SHOW));
+        Assert.Equal((4, 2, 50m, "50%"), (months[1].COUNT, months[1].COUNT_DEL, months[1].CHANGE_PERCENT, months[1].CHANGE_PERCENT_SHOW));
+        var count = Assert.Single(ApiFixture.Read<T_BI_HRISK_COUNT>(), r => r.DEPARTMENT_ID == mine.ID && r.YEAR == 2031);
+        Assert.Equal((1, 1), (count.COUNT_CHANGE, count.COUNT_UNCHANGE));
+        var top = ApiFixture.Read<T_BI_HRISK_TOP>().Where(r => r.YEAR == 2031).OrderByDescending(r => r.COUNT).Select(r => (r.CHECKCONTENT, r.COUNT));
+        Assert.Equal(new[] { ("消防", 2), ("用电", 1) }, top);
+        Assert.Equal("", ApiFixture.Read<T_FM_SYNC_TASK>().Single(t => t.ID == task.ID).SYNC_PARAM);
+        // Every department of type 0 counts as a mine, whatever its organisation, so the rows
+        // written are counted from the tables: the months, the year counts, the top rows and the
+        // one old top row deleted.
+        var written = ApiFixture.Read<T_BI_HRISKCHANGE_PEC>().Count(r => months.Any(m => m.YEAR == r.YEAR && m.MONTH == r.MONTH))
+            + ApiFixture.Read<T_BI_HRISK_COUNT>().Count(r => r.YEAR == 2031) + top.Count() + 1;
+        var log = Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG>(), l => l.ORG_ID == org);
+        Assert.Equal(written, Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG_DETAIL>(), d => d.SYNC_LOG_ID == log.ID).DATA_COUNT);
+        Assert.Equal(written, log.DATA_COUNT);
+    }
+
+    [Fact]
+    public async Task InsertBIHomeSafeRefusesMoreThanTwelveMonths()
+    {
+        var org = Guid.NewGuid();
+        ApiFixture.Insert(new T_FM_DEPARTMENT { ORG_ID = org, NAME = "矿山" });
+
+        var result = await api.Post("/api/PP/BIHome/InsertBIHomeSafe", new { OrgId = org, Parameter1 = "caculateMonth=13|2031-03-01" });
+
+        Assert.False(result.GetProperty("data").GetBoolean());
+        Assert.DoesNotContain(ApiFixture.Read<T_BI_HRISK_COUNT>(), r => r.ORG_ID == org);
+    }
+}
