@@ -51,6 +51,13 @@ public class ApiFixture : IDisposable
         db.SaveChanges();
     }
 
+    public static void Update(object row)
+    {
+        using var db = new MigrationContext(Database);
+        db.Update(row);
+        db.SaveChanges();
+    }
+
     /// <summary>The stored rows of a table, of the test database or of another.</summary>
     public static List<T> Read<T>(string connection = Database) where T : class
     {

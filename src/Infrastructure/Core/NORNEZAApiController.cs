@@ -84,8 +84,7 @@ namespace NORNEZA.Infrastructure.Core
                 query = query.Provider.CreateQuery<TEntity>(Expression.Call(typeof(Queryable), orderBy,
                     new[] { typeof(TEntity), property.Type }, query.Expression, Expression.Lambda(property, parameter)));
             }
-            if (filter.Limit > 0)
-                query = query.Skip((Math.Max(filter.PageIndex, 1) - 1) * filter.Limit).Take(filter.Limit);
+            query = query.Skip((filter.PageIndex - 1) * filter.Limit).Take(filter.Limit);
             return new PagedActionResult<TEntity> { Data = query.ToList() };
         }
 
