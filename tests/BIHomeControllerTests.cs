@@ -25,7 +25,10 @@ public class BIHomeControllerTests(ApiFixture api)
             Hazard(mine, year, 60, "消防"), Hazard(mine, year, null, "消防"), Hazard(workshop, year, null, "用电"),
             new T_BI_HRISK_TOP { ORG_ID = org, YEAR = 2031, CHECKCONTENT = "旧" });
 
-        var result = await api.Post("/api/PP/BIHome/InsertBIHomeSafe", new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = "caculateMonth=2|2031-03-01" });
+        var body = new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = "caculateMonth=2|2031-03-01" };
+        await api.Post("/api/PP/BIHome/InsertBIHomeSafe", body);
+        // A rerun reuses the rows of the same month and year and replaces the year's top rows.
+        var result = await api.Post("/api/PP/BIHome/InsertBIHomeSafe", body);
 
         Assert.True(result.GetProperty("data").GetBoolean());
         var months = ApiFixture.Read<T_BI_HRISKCHANGE_PEC>().Where(r => r.DEPARTMENT_ID == mine.ID).OrderBy(r => r.YEAR * 100 + r.MONTH).ToList();
@@ -38,11 +41,11 @@ public class BIHomeControllerTests(ApiFixture api)
         Assert.Equal(new[] { ("消防", 2), ("用电", 1) }, top);
         Assert.Equal("", ApiFixture.Read<T_FM_SYNC_TASK>().Single(t => t.ID == task.ID).SYNC_PARAM);
         // Every department of type 0 counts as a mine, whatever its organisation, so the rows
-        // written are counted from the tables: the months, the year counts, the top rows and the
-        // one old top row deleted.
+        // the rerun wrote are counted from the tables: the months, the year counts, the top rows
+        // and as many top rows of the first run deleted.
         var written = ApiFixture.Read<T_BI_HRISKCHANGE_PEC>().Count(r => months.Any(m => m.YEAR == r.YEAR && m.MONTH == r.MONTH))
-            + ApiFixture.Read<T_BI_HRISK_COUNT>().Count(r => r.YEAR == 2031) + top.Count() + 1;
-        var log = Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG>(), l => l.ORG_ID == org);
+            + ApiFixture.Read<T_BI_HRISK_COUNT>().Count(r => r.YEAR == 2031) + 2 * top.Count();
+        var log = ApiFixture.Read<T_FM_SYNC_LOG>().Where(l => l.ORG_ID == org).MaxBy(l => l.START_TIME);
         Assert.Equal(written, Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG_DETAIL>(), d => d.SYNC_LOG_ID == log.ID).DATA_COUNT);
         Assert.Equal(written, log.DATA_COUNT);
     }
