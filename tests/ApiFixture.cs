@@ -16,6 +16,8 @@ public class ApiFixture : IDisposable
 {
     public const string Server = "Host=127.0.0.1;Username=postgres;Password=postgres";
     public const string Database = Server + ";Database=mh_ops_test";
+    /// <summary>The test database with "mh_ops" replaced as the filter does for FilePathHead ID 1.</summary>
+    public const string RoutedDatabase = Server + ";Database=mh_db_test";
     /// <summary>The organisation whose FilePathHead entry routes its request log to mh_db.</summary>
     public static readonly Guid RoutedOrg = Guid.Parse("aaaaaaaa-0000-0000-0000-00000000000a");
 
@@ -31,7 +33,7 @@ public class ApiFixture : IDisposable
         Environment.SetEnvironmentVariable("FilePathHead__0__ID", "1");
         factory = new WebApplicationFactory<Program>();
         Client = factory.CreateClient();
-        using var routed = new MigrationContext(Database.Replace("mh_ops", "mh_db"));
+        using var routed = new MigrationContext(RoutedDatabase);
         routed.Database.EnsureCreated();
     }
 

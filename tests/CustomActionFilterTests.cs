@@ -25,8 +25,7 @@ public class CustomActionFilterTests(ApiFixture api)
     {
         await api.Post("/api/PP/DepartmentCalendar/Running", new { OrgId = ApiFixture.RoutedOrg });
 
-        var routed = ApiFixture.Database.Replace("mh_ops", "mh_db");
-        Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG>(routed), l => l.ORG_ID == ApiFixture.RoutedOrg);
+        Assert.Single(ApiFixture.Read<T_FM_SYNC_LOG>(ApiFixture.RoutedDatabase), l => l.ORG_ID == ApiFixture.RoutedOrg);
         Assert.DoesNotContain(ApiFixture.Read<T_FM_SYNC_LOG>(), l => l.ORG_ID == ApiFixture.RoutedOrg);
     }
 }
