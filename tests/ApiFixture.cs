@@ -15,9 +15,11 @@ namespace NORNEZA.WebApi.Tests;
 public class ApiFixture : IDisposable
 {
     public const string Server = "Host=127.0.0.1;Username=postgres;Password=postgres";
-    public const string Database = Server + ";Database=mh_ops_test";
+    /// <summary>Set TEST_DB_SUFFIX to give parallel runs databases of their own.</summary>
+    private static readonly string Suffix = Environment.GetEnvironmentVariable("TEST_DB_SUFFIX");
+    public static readonly string Database = Server + ";Database=mh_ops_test" + Suffix;
     /// <summary>The test database with "mh_ops" replaced as the filter does for FilePathHead ID 1.</summary>
-    public const string RoutedDatabase = Server + ";Database=mh_db_test";
+    public static readonly string RoutedDatabase = Server + ";Database=mh_db_test" + Suffix;
     /// <summary>The organisation whose FilePathHead entry routes its request log to mh_db.</summary>
     public static readonly Guid RoutedOrg = Guid.Parse("aaaaaaaa-0000-0000-0000-00000000000a");
 
@@ -26,7 +28,7 @@ public class ApiFixture : IDisposable
 
     public ApiFixture()
     {
-        foreach (var name in new[] { "mh_ops_test", "mh_db_test" })
+        foreach (var name in new[] { "mh_ops_test" + Suffix, "mh_db_test" + Suffix })
             Execute(Server + ";Database=postgres", $"DROP DATABASE IF EXISTS {name} WITH (FORCE)");
         Environment.SetEnvironmentVariable("ConnectionStrings__default", Database);
         Environment.SetEnvironmentVariable("FilePathHead__0__NAME", RoutedOrg.ToString().ToUpperInvariant());
@@ -61,9 +63,9 @@ public class ApiFixture : IDisposable
     }
 
     /// <summary>The stored rows of a table, of the test database or of another.</summary>
-    public static List<T> Read<T>(string connection = Database) where T : class
+    public static List<T> Read<T>(string connection = null) where T : class
     {
-        using var db = new MigrationContext(connection);
+        using var db = new MigrationContext(connection ?? Database);
         return db.Set<T>().AsNoTracking().ToList();
     }
 
