@@ -38,5 +38,8 @@ namespace NORNEZA.Infrastructure.Core
         {
             return OrgId;
         }
+
+        /// <summary>Reads past the caller's data rules; no data rules are part of this program.</summary>
+        public bool IgnoreDataRule { get; set; }
     }
 }

@@ -92,6 +92,8 @@ namespace NORNEZA.Infrastructure.Core
         {
             IQueryable<TEntity> query = Context.Set<TEntity>().AsNoTracking();
             var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
+            // A SelectField entry that names a navigation ("Nav_X" or "Nav_X.FIELD") loads it.
+            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => string.Join(".", f.Split('.').TakeWhile(p => p.StartsWith("Nav_")))));
             foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())
                 query = query.Include(path);
             if (filter?.OrgId != null)
@@ -231,5 +233,23 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>The request's database context, for queries run outside EF on its connection.</summary>
+        protected MigrationContext DBContext => Context;
+
+        protected AjaxResult Success(object data)
+        {
+            return new AjaxResult { IsSuccessful = true, Data = data };
+        }
+
+        protected AjaxResult Error(string message)
+        {
+            return new AjaxResult { IsSuccessful = false, ErrorMessage = message };
+        }
+
+        protected void BatchDeleteEntityByDataListNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+        {
+            BantchDeleteEntityNoCommit<TEntity>(entities.Select(e => e.ID).ToList());
+        }
     }
 }

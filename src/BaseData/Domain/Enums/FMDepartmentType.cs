@@ -7,5 +7,13 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
+        Department = 0,
+        workshop = 1,
+        Team = 2,
+        subFactory = 4,
+        dept = 5,
+        relevance = 6,
+        Company = 7,
+        Building = 8,
     }
 }

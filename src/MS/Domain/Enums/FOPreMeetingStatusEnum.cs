@@ -6,5 +6,6 @@ namespace NORNEZA.MS.Domain.Enums
     public enum FOPreMeetingStatusEnum
     {
         FINISH = 5,
+        PASS = 5,
     }
 }

@@ -1,4 +1,6 @@
 using NORNEZA.Infrastructure.Core;
+using NORNEZA.BaseData.Domain.Entities.FM;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.BS
 {
@@ -12,5 +14,14 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public string CHECKCONTENT { get; set; }
 
         public int? RiskContentState { get; set; }
+
+        public bool? ISBACK { get; set; }
+
+        public DateTime? CHECKDATE { get; set; }
+
+        public DateTime? LastDateUser { get; set; }
+
+        [ForeignKey(nameof(DEPARTMENT_ID))]
+        public T_FM_DEPARTMENT Nav_Department { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
+using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Enums;
 
 namespace NORNEZA.MS.Domain.Entities.FO
@@ -15,5 +17,14 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SHIFT_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public DateTime? CLASS_START_TIME { get; set; }
+
+        public DateTime? CLASS_END_TIME { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        [ForeignKey(nameof(CLASS_TEAM_ID))]
+        public T_FM_TEAM Nav_Team { get; set; }
     }
 }

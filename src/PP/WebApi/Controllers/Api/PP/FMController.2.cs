@@ -8,9 +8,7 @@ using NORNEZA.Infrastructure.Core;
 using System.Linq.Expressions;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.MS.Domain.Entities.BS;
-using NORNEZA.MS.Domain.Enum;
 using NORNEZA.MS.Domain.Entities.FO;
-using NORNEZA.MS.Domain.IServices;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {

@@ -1,20 +1,11 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Services;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.IServices;
-using NORNEZA.MS.Domain.IServices.BI;
-using NORNEZA.PM.Domain.Entities.CP;
 using NORNEZA.Utility;
-using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.FileProviders;
-using NPOI.HSSF.Util;
-using NPOI.HSSF.UserModel;
-using NPOI.XSSF.UserModel;
-using NPOI.XWPF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +15,6 @@ using System.Net.Http;
 using NORNEZA.WebApi.Models;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Api.Controllers;
-using NORNEZA.BaseData.Domain.Services.FM;
 using NORNEZA.PP.Domain.Entities.TK;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
@@ -123,7 +113,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     numd = 0;
 
                     //关联的部门
-                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == NORNEZA.BaseData.Domain.Enums.FMDepartmentType.relevance).OrderBy(e => e.NUM))
+                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == (int)NORNEZA.BaseData.Domain.Enums.FMDepartmentType.relevance).OrderBy(e => e.NUM))
                     {
                         // numd is the 1-based position of the department in NUM order within its
                         // own type. It restarts at 0 for every type.
@@ -159,7 +149,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     numd = 0;
 
                     //车间
-                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == NORNEZA.BaseData.Domain.Enums.FMDepartmentType.workshop).OrderBy(e => e.NUM))
+                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == (int)NORNEZA.BaseData.Domain.Enums.FMDepartmentType.workshop).OrderBy(e => e.NUM))
                     {
                         numd++;
                         // Only direct children are collected here. Grandchildren reach this total
@@ -206,7 +196,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     numd = 0;
 
                     //分厂
-                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == NORNEZA.BaseData.Domain.Enums.FMDepartmentType.subFactory).OrderBy(e => e.NUM))
+                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == (int)NORNEZA.BaseData.Domain.Enums.FMDepartmentType.subFactory).OrderBy(e => e.NUM))
                     {
                         numd++;
                         listSubDepID = departments.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
@@ -250,7 +240,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
 
                     //科室
-                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == NORNEZA.BaseData.Domain.Enums.FMDepartmentType.dept && (!e.PARENT_ID.HasValue)))
+                    foreach (T_FM_DEPARTMENT itemD in departments.Where(e => e.DEPARTMENT_TYPE == (int)NORNEZA.BaseData.Domain.Enums.FMDepartmentType.dept && (!e.PARENT_ID.HasValue)))
                     {
                         numd++;
                         for (int i = 0; i < ReasonCount; i++)
@@ -318,7 +308,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     bf.SelectField = new List<string>() { "ID", "NAME", "DEPARTMENT_TYPE", "PARENT_ID", "NUM" };
                     // Departments with a type outside the five keys below are dropped by the
                     // dictionary test, so they never appear in the output.
-                    List<T_FM_DEPARTMENT> lstAllDepts = GetEntities<T_FM_DEPARTMENT>(e => e.ENABLE_STATUS == EnableStatusEnum.Enable && !e.IS_DELETED, bf).ToList();
+                    List<T_FM_DEPARTMENT> lstAllDepts = GetEntities<T_FM_DEPARTMENT>(e => e.ENABLE_STATUS == (int)FMEnableStatusEnum.Enable && !e.IS_DELETED, bf).ToList();
                     Dictionary<FMDepartmentType, List<T_FM_DEPARTMENT>> depdic = new Dictionary<FMDepartmentType, List<T_FM_DEPARTMENT>> {
                         { FMDepartmentType.workshop,new List<T_FM_DEPARTMENT>()},
                         { FMDepartmentType.subFactory,new List<T_FM_DEPARTMENT>()},
@@ -328,8 +318,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     };
                     lstAllDepts.ForEach(a =>
                     {
-                        if (depdic.ContainsKey(a.DEPARTMENT_TYPE))
-                            depdic[a.DEPARTMENT_TYPE].Add(a);
+                        if (depdic.ContainsKey((FMDepartmentType)a.DEPARTMENT_TYPE))
+                            depdic[(FMDepartmentType)a.DEPARTMENT_TYPE].Add(a);
                     });
                     #endregion
 
@@ -711,6 +701,42 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             record.SOURCEVAL = SOURCEVAL;
             record.NUMS = NUMS;
             return record;
+        }
+
+        /// <summary>
+        /// The statistics shown on the screen of this target type.
+        /// </summary>
+        private List<IndicatorTarget> GetTargetList(string targetType)
+        {
+            return GetEntities<IndicatorTarget>(e => !e.IS_DELETED && e.TARGET_TYPE == targetType).ToList();
+        }
+
+        /// <summary>
+        /// The organisation's training-plan indicators of these departments, with their accounts,
+        /// by account type. The indicator tables hold the figures of one query type only.
+        /// </summary>
+        private Dictionary<QxptAccountType, List<T_PP_TRAINING_PLAN_INDICATOR>> GetTargetList(string queryType, Dictionary<FMDepartmentType, List<T_FM_DEPARTMENT>> departments, Guid? orgId)
+        {
+            List<Guid?> departmentIds = departments.Values.SelectMany(e => e).Select(e => (Guid?)e.ID).ToList();
+            return GetEntities<T_PP_TRAINING_PLAN_INDICATOR>(e => !e.IS_DELETED && e.Nav_Account != null && departmentIds.Contains(e.DEPARTMENT_ID), new BaseFilter(orgId), "Nav_Account")
+                .GroupBy(e => e.Nav_Account.QXPT_TYPE).ToDictionary(e => e.Key, e => e.ToList());
+        }
+
+        /// <summary>
+        /// The organisation's indicator accounts of these departments, by account type, indicator
+        /// kind and department.
+        /// </summary>
+        private Dictionary<QxptAccountType, Dictionary<IndicatorTargetType, Dictionary<Guid, List<T_PP_TRAINING_PLAN_INDICATOR_ACCOUNT>>>> GetTargetAccountList(string queryType, Dictionary<FMDepartmentType, List<T_FM_DEPARTMENT>> departments, Guid? orgId)
+        {
+            List<Guid> departmentIds = departments.Values.SelectMany(e => e).Select(e => e.ID).ToList();
+            return GetEntities<T_PP_TRAINING_PLAN_INDICATOR_ACCOUNT>(e => !e.IS_DELETED && departmentIds.Contains(e.DEPARTMENT_ID), new BaseFilter(orgId))
+                .GroupBy(e => e.QXPT_TYPE).ToDictionary(e => e.Key, e => e.GroupBy(a => a.TARGET_TYPE)
+                .ToDictionary(a => a.Key, a => a.GroupBy(d => d.DEPARTMENT_ID).ToDictionary(d => d.Key, d => d.ToList())));
+        }
+
+        private static T? ToNullable<T>(T value) where T : struct
+        {
+            return value;
         }
     }
 }

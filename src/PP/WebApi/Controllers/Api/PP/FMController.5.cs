@@ -5,7 +5,6 @@ using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
-using NORNEZA.Utility.Utils;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -13,8 +12,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using UtilityObject = NORNEZA.BaseData.Domain.Objects;
-using AdoObject = NORNEZA.Utility.ADO;
 
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
@@ -22,8 +19,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 自动化统计FM信息
     /// </summary>
-    [Route("api/PP/FMController")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class FMController : AuthorizeApiController<T_FM_BASE_CONFIG>
     {
         /// <summary>

@@ -3,26 +3,17 @@ using System.Linq;
 using NORNEZA.Infrastructure.Api;
 using Microsoft.AspNetCore.Mvc;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.Utility;
 using System.Linq.Expressions;
-using NORNEZA.MS.Services.FM;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.MS.Domain.Entities.FM;
-using NORNEZA.MS.Services.FO;
 using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.BaseData.Domain.IServices;
-using NORNEZA.MS.Domain.Entities.BD;
-using NORNEZA.MS.Services.SE;
-using NORNEZA.MS.Domain.IServices.BS;
-using NORNEZA.MS.Services.EQ;
-using NORNEZA.MS.Services.BI;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {

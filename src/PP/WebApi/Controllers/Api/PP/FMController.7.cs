@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Services.Facade;
 using System.Linq.Expressions;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.Repository.FM;
 using NORNEZA.PP.Services.Facade;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Authorization;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.PP.DtoModels.IndexParamModel;
-using NORNEZA.PP.Domain.Entities.YW;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
@@ -37,7 +32,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // A shift counts only if it starts and ends inside the range. A shift that crosses
                 // StartDate or EndDate is left out. The filter runs in the database, and the
                 // grouping then runs in memory.
-                var currentClassRecord = FMFacade.CurrentClassRecordFacade.JoinQueryable().Where(i => i.DEL_FLAG == 0 && i.CLASS_START_TIME >= prm.StartDate && i.CLASS_END_TIME <= prm.EndDate)
+                var currentClassRecord = FMFacade.CurrentClassRecordFacade.JoinQueryable().Where(i => !i.IS_DELETED && i.CLASS_START_TIME >= prm.StartDate && i.CLASS_END_TIME <= prm.EndDate)
                     .ToList();
                 // Shift records are counted per team. All records that are not passed are counted
                 // as failed, so all = success + fail. Example: a team has 5 records, 3 passed, of
@@ -57,7 +52,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
 
                 // Handovers are picked by creation time, and both ends of the range are included.
-                var changeShiftRecord = FMFacade.ChangeShiftRecordFacade.JoinQueryable().Where(i => i.DEL_FLAG == 0 && i.CREATE_DATE >= prm.StartDate && i.CREATE_DATE <= prm.EndDate)
+                var changeShiftRecord = FMFacade.ChangeShiftRecordFacade.JoinQueryable().Where(i => !i.IS_DELETED && i.CREATE_TIME >= prm.StartDate && i.CREATE_TIME <= prm.EndDate)
                     .ToList();
                 var changeShiftRecordStatistics = changeShiftRecord.GroupBy(m => new { m.TEAM_ID, m.Nav_Team.NAME, m.DEPARTMENT_ID }).Select(it =>
                          new
@@ -72,7 +67,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                 // Only creation time is filtered here, with both ends included. There is no
                 // DEL_FLAG condition.
-                var teamActivity = FMFacade.TeamActivityFacade.JoinQueryable().Where(i => i.CREATE_DATE >= prm.StartDate && i.CREATE_DATE <= prm.EndDate)
+                var teamActivity = FMFacade.TeamActivityFacade.JoinQueryable().Where(i => i.CREATE_TIME >= prm.StartDate && i.CREATE_TIME <= prm.EndDate)
                     .ToList();
                 // Here the department comes from the team's navigation record, not from the
                 // activity itself. This means it follows the team's current department.
@@ -94,7 +89,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
 
                 // Meetings are picked by start time only, and both ends of the range are included.
-                var preShiftMeetingRecord = FMFacade.PreShiftMeetingRecordFacade.JoinQueryable().Where(i => i.DEL_FLAG == 0 && i.MEETING_START_TIME >= prm.StartDate && i.MEETING_START_TIME <= prm.EndDate)
+                var preShiftMeetingRecord = FMFacade.PreShiftMeetingRecordFacade.JoinQueryable().Where(i => !i.IS_DELETED && i.MEETING_START_TIME >= prm.StartDate && i.MEETING_START_TIME <= prm.EndDate)
                     .ToList();
                 // Pre-shift meeting status is compared as an enum value, not cast to int like the
                 // other sources.
@@ -491,8 +486,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // every risk row is read. ToList runs before the projection, so Nav_Type is read
                 // in memory after loading.
                 var data = FMFacade.BaseConfigFacade.DbContext.Db.Queryable<T_HM_EVALUATE_RISK>()
-                    .WhereIF(start != null, i => i.CREATE_DATE >= start)
-                    .WhereIF(end != null, i => i.CREATE_DATE <= end)
+                    .WhereIF(start != null, i => i.CREATE_TIME >= start)
+                    .WhereIF(end != null, i => i.CREATE_TIME <= end)
                     .ToList()
                     .Select(i => new { i.EVALUATE_LEVEL, i.Nav_Type.NAME })
                     .OrderBy(i => i.EVALUATE_LEVEL)

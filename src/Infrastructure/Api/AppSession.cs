@@ -1,0 +1,12 @@
+namespace NORNEZA.Infrastructure.Api
+{
+    /// <summary>
+    /// The organisation and user of a caller.
+    /// </summary>
+    public class AppSession
+    {
+        public Guid? OrgId { get; set; }
+
+        public Guid? UserID { get; set; }
+    }
+}

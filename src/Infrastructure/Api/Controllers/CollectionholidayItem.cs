@@ -1,0 +1,10 @@
+namespace NORNEZA.Infrastructure.Api.Controllers
+{
+    /// <summary>
+    /// A holiday: the day it falls on.
+    /// </summary>
+    public class CollectionholidayItem
+    {
+        public DateTime? POSITION { get; set; }
+    }
+}

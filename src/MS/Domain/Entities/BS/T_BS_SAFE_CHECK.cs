@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>
+    /// 安全检查: a safe check of a department (DEPARTMENTID), of a check type; ENABLE_STATUS 0 is enabled.
+    /// </summary>
+    public class T_BS_SAFE_CHECK : EntityBase
+    {
+        public Guid? DEPARTMENTID { get; set; }
+
+        public int ENABLE_STATUS { get; set; }
+
+        public Guid? CHECK_TYPE_ID { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 关键作业票: a crucial-licence job; IS_PUBLISH 5 is published.
+    /// </summary>
+    public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
+    {
+        public int IS_PUBLISH { get; set; }
+
+        public Guid? OPERATION_STEP_ID { get; set; }
+
+        public string JOB_LOCATION { get; set; }
+
+        public Guid? APPLY_USER_ID { get; set; }
+
+        public Guid? MONITOR_USER_ID { get; set; }
+
+        public Guid? CREATER_ID { get; set; }
+
+        [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_PERSON.CRUCIAL_LICENSE_JOB_ID))]
+        public List<T_FO_CRUCIAL_LICENSE_PERSON> Nav_CrucialLicensePerson { get; set; }
+    }
+}
