@@ -9,6 +9,11 @@ ConfigurationManager.Configuration = builder.Configuration;
 builder.Services.AddControllers();
 builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
+builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
+builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
+builder.Services.AddScoped<IFMUserService, FMUserService>();
+builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
+builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
 
 var app = builder.Build();
 

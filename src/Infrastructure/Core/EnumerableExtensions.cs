@@ -22,5 +22,15 @@ namespace NORNEZA.Infrastructure.Core
         {
             return Expression.Lambda<Func<T, bool>>(Expression.AndAlso(left.Body, Expression.Invoke(right, left.Parameters)), left.Parameters);
         }
+    
+
+        /// <summary>
+        /// Runs the action on each item.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+                action(item);
+        }
     }
 }

@@ -23,5 +23,9 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         /// <summary>When the SMS reminder was sent; MinValue until then.</summary>
         public DateTime SENDTIME { get; set; }
+
+        public string USER_NAME { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
     }
 }

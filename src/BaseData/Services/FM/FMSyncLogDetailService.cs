@@ -1,4 +1,5 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Migrations;
 using System;
@@ -21,6 +22,11 @@ namespace NORNEZA.BaseData.Services.FM
         /// </summary>
         public void InsertSyncLogDetail(IDictionary<object, object> items, string traceIdentifier, Guid? orgId, int dataCount, string syncParam)
         {
+            InsertSyncLogDetail(items, traceIdentifier, orgId, dataCount, syncParam, null);
+        }
+
+        public void InsertSyncLogDetail(IDictionary<object, object> items, string traceIdentifier, Guid? orgId, int dataCount, string syncParam, SyncLogType? type, Guid? taskId = null)
+        {
             items["Count"] = dataCount;
             context.AddEntity(new T_FM_SYNC_LOG_DETAIL
             {
@@ -29,6 +35,8 @@ namespace NORNEZA.BaseData.Services.FM
                 ORG_ID = orgId,
                 DATA_COUNT = dataCount,
                 SYNC_PARAM = syncParam,
+                SYNC_TYPE = (int?)type,
+                TASK_ID = taskId,
                 CREATE_TIME = DateTime.Now
             });
             context.SaveChanges();

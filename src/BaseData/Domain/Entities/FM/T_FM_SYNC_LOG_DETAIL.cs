@@ -14,5 +14,9 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public int DATA_COUNT { get; set; }
 
         public string SYNC_PARAM { get; set; }
+
+        public int? SYNC_TYPE { get; set; }
+
+        public Guid? TASK_ID { get; set; }
     }
 }

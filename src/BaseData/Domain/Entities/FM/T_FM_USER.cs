@@ -1,3 +1,4 @@
+using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.Infrastructure.Core;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -16,5 +17,17 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [ForeignKey(nameof(DEPARTMENT_ID))]
         public T_FM_DEPARTMENT Nav_Department { get; set; }
+
+        public string NAME { get; set; }
+
+        public Guid? APPROVE_ROLE_ID { get; set; }
+
+        [ForeignKey(nameof(APPROVE_ROLE_ID))]
+        public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }
+
+        public Guid? PERSON_ID { get; set; }
+
+        [ForeignKey(nameof(PERSON_ID))]
+        public T_FM_PERSON Nav_Person { get; set; }
     }
 }
