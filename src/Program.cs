@@ -14,8 +14,11 @@ builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();
 builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
 builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
+builder.Services.AddScoped<IFMNoticeService, FMNoticeService>();
+builder.Services.AddHttpContextAccessor();
 
 var app = builder.Build();
+NORNEZA.Infrastructure.Api.AppContext.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccessor>();
 
 using (var scope = app.Services.CreateScope())
 {

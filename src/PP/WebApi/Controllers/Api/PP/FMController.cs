@@ -1,7 +1,5 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Domain.IServices.PF;
 using NORNEZA.DataProvider;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
