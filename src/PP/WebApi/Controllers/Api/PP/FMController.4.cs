@@ -346,9 +346,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                     // Each statistic in targetList produces its own set of rows. Rows are keyed by
                     // STATISTICS_ID together with DEPARTMENT_ID.
-                    List<IndicatorTarget> targetList = GetTargetList(FMTargetType.GP.GetEnumDescription());
-                    Dictionary<QxptAccountType, List<T_PP_TRAINING_PLAN_INDICATOR>> tpindic = GetTargetList(QxptTargetQueryType.Plan_Peopel.GetEnumDescription(), depdic, filter.OrgId);
-                    Dictionary<QxptAccountType, Dictionary<IndicatorTargetType, Dictionary<Guid, List<T_PP_TRAINING_PLAN_INDICATOR_ACCOUNT>>>> tpiadic = GetTargetAccountList(QxptTargetQueryType.Plan_Peopel.GetEnumDescription(), depdic, filter.OrgId);
+                    List<IndicatorTarget> targetList = GetTargetList(FMTargetType.GP.GetDescription());
+                    Dictionary<QxptAccountType, List<T_PP_TRAINING_PLAN_INDICATOR>> tpindic = GetTargetList(QxptTargetQueryType.Plan_Peopel.GetDescription(), depdic, filter.OrgId);
+                    Dictionary<QxptAccountType, Dictionary<IndicatorTargetType, Dictionary<Guid, List<T_PP_TRAINING_PLAN_INDICATOR_ACCOUNT>>>> tpiadic = GetTargetAccountList(QxptTargetQueryType.Plan_Peopel.GetDescription(), depdic, filter.OrgId);
 
 
                     List<T_FM_DEPARTMENT> depsDept = depdic[FMDepartmentType.dept];
