@@ -119,7 +119,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         totalCount = group.Count(),
                         finishCount = group.Count(i => i.NoticeStatus == 1),
                         overFinishCount = group.Count(i => i.NoticeStatus == 2),
-                        waitingCount = group.Count(i => i.NoticeStatus != 0)
+                        waitingCount = group.Count(i => i.NoticeStatus == 0)
                     }).OrderByDescending(t => t.finishCount + t.overFinishCount).Take(10).ToList();
 
                     int num = 1;
@@ -198,7 +198,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         totalCount = group.Count(),
                         finishCount = group.Count(i => i.NoticeStatus == 1),
                         overFinishCount = group.Count(i => i.NoticeStatus == 2),
-                        waitingCount = group.Count(i => i.NoticeStatus != 0)
+                        waitingCount = group.Count(i => i.NoticeStatus == 0)
                     }).OrderByDescending(t => t.finishCount + t.overFinishCount).Take(10).ToList();
 
                     int num = 1;
@@ -246,7 +246,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
                     getRiskType(filter);
 
-                    getTrainPlan(filter);
+                    PlanFinishPrecent(filter);
                 }
                 catch (Exception ex)
                 {

@@ -615,7 +615,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                                            RESULT11 = null,
                                                            RESULT12 = null,
                                                            PERSONNUM = null,
-                                                           TEXT = hdSum
+                                                           TEXT = 0
                                                        };
 
                                                 //加上本部门下级科室解析隐患数据
