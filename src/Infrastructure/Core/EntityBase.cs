@@ -22,5 +22,7 @@ namespace NORNEZA.Infrastructure.Core
         public DateTime? CREATE_TIME { get; set; }
 
         public DateTime? MODIFY_TIME { get; set; }
+
+        public Guid? CREATER_ID { get; set; }
     }
 }

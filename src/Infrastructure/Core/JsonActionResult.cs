@@ -10,5 +10,7 @@ namespace NORNEZA.Infrastructure.Core
         public T Data { get; set; }
 
         public string ErrorMessage { get; set; }
+
+        public int ErrCode { get; set; }
     }
 }

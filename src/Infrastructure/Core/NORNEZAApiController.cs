@@ -231,5 +231,50 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>
+        /// Runs the job as SafeExecute does; a failed result carries the given code.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)
+        {
+            var result = SafeExecute(action);
+            if (!result.IsSuccessful)
+                result.ErrCode = errCode;
+            return result;
+        }
+
+        /// <summary>
+        /// The matching rows, ordered by their creation time.
+        /// </summary>
+        protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null, params string[] include) where TEntity : EntityBase
+        {
+            return Query(expression, filter, include).OrderBy(e => e.CREATE_TIME).ToList();
+        }
+
+        /// <summary>
+        /// The row with this ID, with the include paths loaded, or null.
+        /// </summary>
+        protected TEntity GetEntity<TEntity>(Guid id, params string[] include) where TEntity : EntityBase
+        {
+            return Query<TEntity>(e => e.ID == id, null, include).FirstOrDefault();
+        }
+
+        protected MigrationContext GetDbContext()
+        {
+            return Context;
+        }
+
+        /// <summary>The name business log entries of this controller go under.</summary>
+        protected string BusinessName => ControllerContext.ActionDescriptor.ControllerName;
+
+        /// <summary>The name of each action a business log entry records.</summary>
+        protected Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string> LogActionDic()
+        {
+            return new Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string>
+            {
+                [NORNEZA.Infrastructure.Enums.OperateType.FinishMeeting] = "结束会议",
+                [NORNEZA.Infrastructure.Enums.OperateType.WaitingMeetingM] = "转待召开会议",
+            };
+        }
     }
 }

@@ -13,5 +13,12 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         /// <summary>The production unit of a mine (FMProductionUnit).</summary>
         public int? MineType { get; set; }
+
+        /// <summary>The head of the department.</summary>
+        public Guid? USER_ID { get; set; }
+
+        public int DEPARTMENT_STATUS { get; set; }
+
+        public int ENABLE_STATUS { get; set; }
     }
 }

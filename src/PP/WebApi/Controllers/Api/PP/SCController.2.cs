@@ -19,12 +19,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 会议计划控制器
     /// </summary>
-    [Route("api/PP/SC")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
-    public class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
+    public partial class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
     {
-        private IFMNotificationTaskService NotificationTaskService { get; set; }
-        private IFMSyncLogDetailService SyncLogDetailService { get; set; }
 
         #region 会议
 
@@ -62,7 +58,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // than it. A meeting whose start passed on an earlier day is never picked up by a
                 // later run. The include path loads the agenda items and their check items needed
                 // for the minutes.
-                var listMeeting = GetEntities<T_SC_MT_MEETING>(e => e.ISBEGIN == false && (e.STATUS == OperatingOptions.Approval || e.STATUS==OperatingOptions.MensAlreadyInformed) && e.BEGIN_TIME.HasValue && e.BEGIN_TIME.Value.Date == dtNow.Date && e.BEGIN_TIME <= dtNow && e.IS_DELETED == false && e.ISCANCEL==false, null, new[] {
+                var listMeeting = GetEntities<T_SC_MT_MEETING>(e => e.ISBEGIN == false && ((int)e.STATUS == (int)OperatingOptions.Approval || (int)e.STATUS==(int)OperatingOptions.MensAlreadyInformed) && e.BEGIN_TIME.HasValue && e.BEGIN_TIME.Value.Date == dtNow.Date && e.BEGIN_TIME <= dtNow && e.IS_DELETED == false && e.ISCANCEL==false, null, new[] {
                     "Nav_ListMeetingContent.Nav_ContentName.Nav_ListContent.Nav_ListContentDeal",
                 });
                 // Nothing is due, so the run returns without writing the sync log or touching the

@@ -8,13 +8,11 @@ using System.Linq.Expressions;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Common;
 
 using NORNEZA.WebApi.Models;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.Infrastructure.Enums;
-using NORNEZA.Infrastructure.EntityFramework;
 using NORNEZA.Utility;
 using NORNEZA.BaseData.Services.FM;
 using NORNEZA.MS.Services.SC;
@@ -24,8 +22,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 启停会
     /// </summary>
-    [Route("api/PP/SC")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
     {
         #region 结束会议

@@ -5,9 +5,7 @@ using NORNEZA.BaseData.Domain.Enums.PF;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.IocModule;
 using NORNEZA.MS.Domain.Entities.PF;
-using NORNEZA.MS.Domain.Entities.PP;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
@@ -25,8 +23,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 安环部--上下周会/月会/年会计划设置
     /// </summary>
-    [Route("api/PP/SC")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
     {
         /// <summary>
@@ -350,7 +346,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     //保存
                                     UnifiedCommit(() =>
                                     {
-                                   
+                                        BantchSaveEntityNoCommit(listSafeCheckAdd);
+                                        BantchSaveEntityNoCommit(listcont);
+                                        BantchSaveEntityNoCommit(listTask);
+                                        if (task != null)
+                                            UpdateEntityNoCommit(task);
                                     });
                                     //获取记录的
                                     sum = (listSafeCheckAdd == null || !listSafeCheckAdd.Any() ? 0 : listSafeCheckAdd.Count)

@@ -6,20 +6,15 @@ using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.PF;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Statics;
-using NORNEZA.Services.Common;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
-  [Route("api/PP/SC")]
-  [TypeFilter(typeof (CustomActionFilterAttribute))]
   public partial class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
   {
     /// <summary>

@@ -3,12 +3,8 @@ using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.IServices;
-using NORNEZA.MS.Domain.Models.SC;
-using NORNEZA.MS.Utility;
 using NORNEZA.Utility;
-using Autofac;
 using Microsoft.AspNetCore.Mvc;
-using Serilog;
 using static NORNEZA.BaseData.Domain.Enums.Common;
 using static NORNEZA.WebApi.Models.CustomClass;
 
@@ -16,12 +12,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
     [Route("api/PP/SC")]
     [TypeFilter(typeof(NORNEZA.WebApi.Models.CustomActionFilterAttribute))]
-    public class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
+    public partial class SCController : AuthorizeApiController<T_SC_MT_PLAN_SET>
     {
         private IFMNotificationTaskService NotificationTaskService { get; set; }
         private IFMUserService UserService { get; set; }
         private IPFSysLogService SysLogService { get; set; }
-        private ISCMTMeetingService SCMTMeetingService { get; set; }
+        private ISCMTMeetingService _serivce { get; set; }
         private IFMSyncLogDetailService SyncLogDetailService { get; set; }
         public SCController(IFMNotificationTaskService notificationTaskService,
             IPFSysLogService sysLogService,
@@ -32,7 +28,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             NotificationTaskService = notificationTaskService;
             UserService = userService;
             SysLogService = sysLogService;
-            SCMTMeetingService = scMTMeetingService;
+            _serivce = scMTMeetingService;
             SyncLogDetailService = syncLogDetailService;
         }
 
