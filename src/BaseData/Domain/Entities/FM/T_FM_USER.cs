@@ -1,3 +1,4 @@
+using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.Infrastructure.Core;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -22,5 +23,14 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public string CODE { get; set; }
 
         public Guid? APPROVE_ROLE_ID { get; set; }
+        public Guid? APPROVE_ROLE_ID { get; set; }
+
+        [ForeignKey(nameof(APPROVE_ROLE_ID))]
+        public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }
+
+        public Guid? PERSON_ID { get; set; }
+
+        [ForeignKey(nameof(PERSON_ID))]
+        public T_FM_PERSON Nav_Person { get; set; }
     }
 }
