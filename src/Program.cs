@@ -14,6 +14,7 @@ builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();
 builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
 builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
+builder.Services.AddScoped<NORNEZA.MS.Domain.IServices.ISCMTMeetingService, NORNEZA.MS.Services.SC.SCMTMeetingService>();
 
 var app = builder.Build();
 

@@ -13,6 +13,32 @@ namespace NORNEZA.WebApi.Tests;
 public class SCControllerTests(ApiFixture api)
 {
     [Fact]
+    public async Task CreateMeetingPlanSetStoresATimedPlanAndRunsAHandRunPlanAtOnce()
+    {
+        var org = Guid.NewGuid();
+        var head = new T_FM_USER { ORG_ID = org, NAME = "部长" };
+        var department = new T_FM_DEPARTMENT { ORG_ID = org, USER_ID = head.ID };
+        ApiFixture.Insert(head, department);
+        Guid timed = Guid.NewGuid(), byHand = Guid.NewGuid();
+        object Body(Guid plan, string runType) => new
+        {
+            OrgId = org, LoginUserID = head.ID, List1 = new[] { new { ORG_ID_DEPARTMENT = department.ID } },
+            T_SC_MT_PLAN_SET = new { ID = plan, ORG_ID = org, MEETINGTYPE = SCMEETINGTYPE.综合会议, CRMPLAN_RUN_TYPE = runType }
+        };
+
+        Assert.True((await api.Post("/api/PP/SC/CreateMeetingPlanSet", Body(timed, "TimeRun"))).GetProperty("data").GetBoolean());
+        Assert.True((await api.Post("/api/PP/SC/CreateMeetingPlanSet", Body(byHand, "HanldRun"))).GetProperty("data").GetBoolean());
+
+        var plans = ApiFixture.Read<T_SC_MT_PLAN_SET>().Where(p => p.ORG_ID == org).ToList();
+        Assert.Equal(new[] { head.ID, head.ID }, plans.Select(p => p.CREATER_ID.Value));
+        Assert.Equal(2, ApiFixture.Read<T_SC_MT_PLAN_SET_DEPARTMENT>().Count(d => d.ORG_ID_DEPARTMENT == department.ID));
+        var meeting = ApiFixture.Read<T_SC_MT_MEETING>().Single(m => m.ORG_ID == org);
+        Assert.Equal((byHand, head.ID, department.ID), (meeting.PLANSET_ID.Value, meeting.CREATER_ID.Value, meeting.DEPARTMENT_ID.Value));
+        var task = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Single(t => t.SOURCE_DATA_ID == meeting.ID);
+        Assert.Equal((head.ID, "SC032"), (task.USER_ID, task.SOURCE_FORMCODE));
+    }
+
+    [Fact]
     public async Task MeetingBeginDraftsTheMinutesOfADueMeetingForItsRecorder()
     {
         var org = Guid.NewGuid();

@@ -10,5 +10,6 @@ namespace NORNEZA.BaseData.Domain.Enums
         ScheduleTask = 2,
         Meeting = 3,
         AddTask = 4,
+        计划会议处理 = 5,
     }
 }

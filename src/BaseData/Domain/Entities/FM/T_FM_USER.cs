@@ -23,7 +23,6 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public string CODE { get; set; }
 
         public Guid? APPROVE_ROLE_ID { get; set; }
-        public Guid? APPROVE_ROLE_ID { get; set; }
 
         [ForeignKey(nameof(APPROVE_ROLE_ID))]
         public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }

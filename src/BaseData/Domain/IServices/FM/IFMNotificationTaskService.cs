@@ -1,3 +1,5 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Enums;
 using System;
@@ -27,5 +29,17 @@ namespace NORNEZA.BaseData.Domain.IServices.FM
         void SendNotificationTask(List<string> titles, List<Guid> sourceDataIds, Guid? orgId, List<Guid> userIds, List<string> userNames, DateTime startTime, DateTime endTime, int noticeType, string formCode, Action action);
 
         DateTime GetTaskEndTime(FMTASKTYPE type, Guid orgId, DateTime? startTime, int? frequency, DateTime? date, List<T_FM_NOTIFICATION_TASK_TIME_SET> timeSets);
+
+        /// <summary>
+        /// Stores the meeting plan with its departments; and, where run is set, makes its meetings
+        /// and their tasks at once. A failure answers ErrCodes.SystemError.
+        /// </summary>
+        JsonActionResult<bool> CreateTimeRunPreShiftTask(T_SC_MT_PLAN_SET planSet, List<T_SC_MT_PLAN_SET_DEPARTMENT> departments, List<T_FM_NOTIFICATION_TASK_TIME_SET> timeSets, Guid? loginUserId, bool run);
+
+        /// <summary>
+        /// Stores the meeting plan with its departments, for the plan runner to make its meetings on
+        /// schedule. A failure answers ErrCodes.SystemError.
+        /// </summary>
+        JsonActionResult<bool> CreateTimeRunPreShiftTaskSet(T_SC_MT_PLAN_SET planSet, List<T_SC_MT_PLAN_SET_DEPARTMENT> departments, List<T_FM_NOTIFICATION_TASK_TIME_SET> timeSets, Guid? loginUserId);
     }
 }

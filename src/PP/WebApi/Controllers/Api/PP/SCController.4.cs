@@ -5,7 +5,6 @@ using NORNEZA.BaseData.Domain.Enums.PF;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.Entities.PF;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;

@@ -3,7 +3,6 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.Entities.PF;
 using NORNEZA.MS.Domain.Entities.SC;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;

@@ -3,7 +3,6 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.Enums.PF;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Services;
 using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.DataTransferObject.SC;

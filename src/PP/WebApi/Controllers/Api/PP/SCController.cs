@@ -1,4 +1,3 @@
-using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.SC;
