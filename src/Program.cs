@@ -16,6 +16,7 @@ builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
 builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
 builder.Services.AddScoped<IFMNoticeService, FMNoticeService>();
 builder.Services.AddHttpContextAccessor();
+builder.Services.AddScoped<NORNEZA.MS.Domain.IServices.ISCMTMeetingService, NORNEZA.MS.Services.SC.SCMTMeetingService>();
 
 var app = builder.Build();
 NORNEZA.Infrastructure.Api.AppContext.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccessor>();

@@ -20,6 +20,8 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string NAME { get; set; }
 
+        public string CODE { get; set; }
+
         public Guid? APPROVE_ROLE_ID { get; set; }
 
         [ForeignKey(nameof(APPROVE_ROLE_ID))]
