@@ -250,6 +250,8 @@ namespace NORNEZA.Infrastructure.Core
         protected void BatchDeleteEntityByDataListNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
         {
             BantchDeleteEntityNoCommit<TEntity>(entities.Select(e => e.ID).ToList());
+        }
+
         /// <summary>
         /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>

@@ -17,11 +17,10 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public int ENABLE_STATUS { get; set; }
 
         public int NUM { get; set; }
+
         /// <summary>The head of the department.</summary>
         public Guid? USER_ID { get; set; }
 
         public int DEPARTMENT_STATUS { get; set; }
-
-        public int ENABLE_STATUS { get; set; }
     }
 }
