@@ -66,7 +66,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                          }).ToList();
 
                 // Only creation time is filtered here, with both ends included. There is no
-                // DEL_FLAG condition.
+                // IS_DELETED condition.
                 var teamActivity = FMFacade.TeamActivityFacade.JoinQueryable().Where(i => i.CREATE_TIME >= prm.StartDate && i.CREATE_TIME <= prm.EndDate)
                     .ToList();
                 // Here the department comes from the team's navigation record, not from the
