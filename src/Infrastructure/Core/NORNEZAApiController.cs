@@ -231,5 +231,13 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>
+        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
+        {
+            return SafeExecute(action);
+        }
     }
 }

@@ -6,5 +6,7 @@ namespace NORNEZA.MS.Domain.Enums
     public enum FOPreMeetingStatusEnum
     {
         FINISH = 5,
+        Disposed = 5,
+        五步均已完成 = 5,
     }
 }

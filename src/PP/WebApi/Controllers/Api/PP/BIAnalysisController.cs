@@ -18,7 +18,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// </summary>
     [Route("api/PP/BIAnalysis")]
     [TypeFilter(typeof(CustomActionFilterAttribute))]
-    public class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         /// <summary>
         /// 风险管理

@@ -1,0 +1,15 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.HM
+{
+    /// <summary>
+    /// 作业任务识别分析
+    /// </summary>
+    public class T_HM_OPERATION_TASK_DISTINGUISH_ANALYZE : EntityBase
+    {
+        public FOPreMeetingStatusEnum IS_PUBLISH { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+    }
+}

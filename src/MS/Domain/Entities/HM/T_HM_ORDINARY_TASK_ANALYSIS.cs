@@ -1,0 +1,15 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.HM
+{
+    /// <summary>
+    /// 一般任务分析
+    /// </summary>
+    public class T_HM_ORDINARY_TASK_ANALYSIS : EntityBase
+    {
+        public FOPreMeetingStatusEnum IS_PUBLISH { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+    }
+}
