@@ -6,5 +6,16 @@ namespace NORNEZA.Infrastructure.Core
     /// </summary>
     public abstract class AuthorizeApiController<T> : NORNEZAApiController<T> where T : EntityBase
     {
+        protected AuthorizeApiController()
+        {
+        }
+
+        /// <summary>
+        /// For a controller that hands on its own service: the base reads and writes on the
+        /// request's MigrationContext, so it keeps nothing of it.
+        /// </summary>
+        protected AuthorizeApiController(object service)
+        {
+        }
     }
 }

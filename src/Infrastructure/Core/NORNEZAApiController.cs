@@ -239,5 +239,13 @@ namespace NORNEZA.Infrastructure.Core
         {
             return SafeExecute(action);
         }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
+        }
     }
 }

@@ -15,5 +15,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SHIFT_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid CURRENT_CLASS_RECORD_ID { get; set; }
     }
 }

@@ -15,5 +15,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public FOPreMeetingStatusEnum PRE_MEETING_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid PRE_SHIFT_MEETING_RECORD_ID { get; set; }
     }
 }

@@ -15,5 +15,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int TA_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TEAM_ACTIVITY_ID { get; set; }
     }
 }

@@ -11,5 +11,7 @@ namespace NORNEZA.MS.Domain.Entities.HM
         public FOPreMeetingStatusEnum RELEASE_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public Guid EVALUATION_PLAN_ID { get; set; }
     }
 }

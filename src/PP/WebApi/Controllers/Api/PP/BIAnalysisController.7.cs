@@ -3,37 +3,28 @@ using System.Linq;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using DevExtreme.AspNet.Data;
 
 using NORNEZA.Utility;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
-using NORNEZA.Infrastructure.Excel;
 
 using NORNEZA.WebApi.Models;
 using NORNEZA.MS.Services.Application.IBIAnalysisService;
 using NORNEZA.MS.Domain.Entities.SC.BI;
 using NORNEZA.MS.Domain.Entities;
-using NORNEZA.BaseData.Services.Application.IEvaluateLicensePlanService;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Services.Contracts.Dtos;
 using Microsoft.AspNetCore.Authorization;
-using NORNEZA.BaseData.Services.Application.IPermissionLevelService;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.BaseData.Services.Contracts.Dtos;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Services.Application.IFormCollectService;
-using NORNEZA.BaseData.Services.Application.IUserInfoService;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
     /// <summary>
     /// BI分析控制器
     /// </summary>
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
 
-    public class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         private readonly IBIAnalysisService _serviceBIAnalysisService;
         private readonly IT_HM_RangePlanServices _serviceT_HM_RangePlanServices;
@@ -310,7 +301,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // the service is not asked. The inline note marks this as the back-filled case.
                 if (rangePlans == null || rangePlans.Count == 0) // 补录
                 {
-                    return ResponseMessage(0);
+                    return ResponseMessage(0m);
                 }
 
                 // Sorting by CompleteTimes descending and then taking Last picks the range plan
@@ -327,7 +318,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             if (queryData != null)
                 return ResponseMessage(queryData.Value);
             else
-                return ResponseMessage(0);
+                return ResponseMessage(0m);
         }
 
         /// <summary>

@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>
+    /// 隐患上报
+    /// </summary>
+    public class T_BS_RISK_SUBMIT : EntityBase
+    {
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid RISK_SUBMIT_ID { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>
+    /// 隐患整改
+    /// </summary>
+    public class T_BS_RISK_SUBMIT_CONTENT_DEAL : EntityBase
+    {
+        public Guid FORM_INSTANCE_ID { get; set; }
+    }
+}

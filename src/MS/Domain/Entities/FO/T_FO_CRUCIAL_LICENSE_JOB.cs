@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 关键许可作业
+    /// </summary>
+    public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
+    {
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid LICENSE_JOB_ID { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业事件记录
+    /// </summary>
+    public class T_FO_JOB_EVENT_RECORD : EntityBase
+    {
+        public int PERSON_INVOLVED_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid EVENT_RECORD_ID { get; set; }
+    }
+}

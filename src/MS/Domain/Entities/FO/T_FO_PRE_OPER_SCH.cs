@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业前安全确认
+    /// </summary>
+    public class T_FO_PRE_OPER_SCH : EntityBase
+    {
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid PRE_OPER_SCH_ID { get; set; }
+    }
+}

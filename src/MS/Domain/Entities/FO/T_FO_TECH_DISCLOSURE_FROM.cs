@@ -1,0 +1,16 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 技术交底表
+    /// </summary>
+    public class T_FO_TECH_DISCLOSURE_FROM : EntityBase
+    {
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TECH_DISCLOSURE_FORM_ID { get; set; }
+    }
+}

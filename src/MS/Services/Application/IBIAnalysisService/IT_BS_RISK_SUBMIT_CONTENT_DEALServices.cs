@@ -1,0 +1,12 @@
+using NORNEZA.MS.Domain.Entities.BS;
+
+namespace NORNEZA.MS.Services.Application.IBIAnalysisService
+{
+    public interface IT_BS_RISK_SUBMIT_CONTENT_DEALServices
+    {
+        /// <summary>
+        /// The rows of T_BS_RISK_SUBMIT_CONTENT_DEAL, to be filtered further by the caller.
+        /// </summary>
+        IQueryable<T_BS_RISK_SUBMIT_CONTENT_DEAL> GetQueryable();
+    }
+}

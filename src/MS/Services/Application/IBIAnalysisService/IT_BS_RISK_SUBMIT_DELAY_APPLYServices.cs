@@ -1,0 +1,12 @@
+using NORNEZA.MS.Domain.Entities.BS;
+
+namespace NORNEZA.MS.Services.Application.IBIAnalysisService
+{
+    public interface IT_BS_RISK_SUBMIT_DELAY_APPLYServices
+    {
+        /// <summary>
+        /// The rows of T_BS_RISK_SUBMIT_DELAY_APPLY, to be filtered further by the caller.
+        /// </summary>
+        IQueryable<T_BS_RISK_SUBMIT_DELAY_APPLY> GetQueryable();
+    }
+}
