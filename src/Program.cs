@@ -38,6 +38,11 @@ builder.Services.AddScoped<IT_BI_NOTIFICATION_TASK_NEWServices, T_BI_NOTIFICATIO
 builder.Services.AddScoped<IT_FM_DEPARTMENTServices, T_FM_DEPARTMENTServices>();
 builder.Services.AddScoped<IT_HM_RangePlanServices, T_HM_RangePlanServices>();
 builder.Services.AddScoped<IBIAnalysisService, BIAnalysisService>();
+builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
+builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
+builder.Services.AddScoped<IFMUserService, FMUserService>();
+builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
+builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
 
 var app = builder.Build();
 
