@@ -8,5 +8,7 @@ namespace NORNEZA.MS.Domain.Enums
         NO = 0,
         YES = 1,
         NOTYET = 2,
+        否 = 0,
+        是 = 1,
     }
 }

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.BaseData.Domain.Entities;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.SC.BI;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
-using Newtonsoft.Json.Linq;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {

@@ -6,16 +6,13 @@ using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
-using NPOI.OpenXmlFormats.Dml.Chart;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
 #pragma warning disable CA1050 // 在命名空间中声明类型
-    [Route("api/PP/BIAnalysis")]
     public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
 #pragma warning restore CA1050 // 在命名空间中声明类型
     {
@@ -158,8 +155,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // The total comes from the handover records. The two counts below use the
                         // status value 已交接班.
                         var totalQty = sourceDatas2.Count();//总计数量
-                        var overTimeQty = sourceDatas1.Count(t => t.OVERTIME == FOISOVERTIME.是 && t.SHIFT_STATUS == (int)FOShiftStatusEnum.已交接班);//超时并超时确认数量
-                        var overFinishQty = sourceDatas1.Count(t => t.OVERTIME == FOISOVERTIME.否 && t.SHIFT_STATUS == (int)FOShiftStatusEnum.已交接班);//超时后确认数量
+                        var overTimeQty = sourceDatas2.Count(t => t.OVERTIME == FOISOVERTIME.是 && t.SHIFT_STATUS == (int)FOShiftStatusEnum.已交接班);//超时并超时确认数量
+                        var overFinishQty = sourceDatas2.Count(t => t.OVERTIME == FOISOVERTIME.否 && t.SHIFT_STATUS == (int)FOShiftStatusEnum.已交接班);//超时后确认数量
                         var unFinishQty = totalQty - overTimeQty - overFinishQty;//任务未完成数量
                         var finishRateValue = totalQty == 0 ? 0 : ((overTimeQty + overFinishQty) / (double)totalQty) * 100;//全部确认完成率
                         var finishRate = $"{finishRateValue.ToString("0")}%";//全部确认完成率

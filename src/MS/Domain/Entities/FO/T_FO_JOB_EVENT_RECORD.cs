@@ -1,0 +1,14 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业活动记录（一般作业）: a record of a general job.
+    /// </summary>
+    public class T_FO_JOB_EVENT_RECORD : EntityBase
+    {
+        public int FORM_STATUS { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+    }
+}

@@ -1,0 +1,88 @@
+using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Enums;
+using NORNEZA.MS.Domain.Entities.BS;
+using NORNEZA.MS.Domain.Entities.FO;
+using NORNEZA.MS.Domain.Entities.HM;
+using NORNEZA.MS.Domain.Entities.SC.BI;
+using NORNEZA.MS.Domain.Enums;
+using Xunit;
+
+namespace NORNEZA.WebApi.Tests;
+
+[Collection("api")]
+public class BIAnalysisControllerTests(ApiFixture api)
+{
+    private async Task Run(string job, object body)
+    {
+        var result = await api.Post("/api/PP/BIAnalysis/" + job, body);
+        Assert.True(result.GetProperty("isSuccessful").GetBoolean(), result.ToString());
+    }
+
+    private static T_FM_NOTIFICATION_TASK LateNotice(Guid org, Guid source) =>
+        new() { ORG_ID = org, NOTICE_STATUS = 2, SOURCE_DATA_ID = source };
+
+    private static T_BI_FORM_RUN_ANALYSIS Row(Guid org, string form) =>
+        ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Single(r => r.ORG_ID == org && r.FORM_NAME == form);
+
+    private static (int, int, int, int, string, string) Counts(T_BI_FORM_RUN_ANALYSIS r) =>
+        (r.TOTAL_QTY, r.FINISH_QTY, r.OVER_FINISH_QTY, r.UNFINISH_QTY, r.FINISH_RATE, r.NORMAL_FINISH_RATE);
+
+    [Fact]
+    public async Task AddRiskMoudleInfoCountsEachFormAndUpdatesTheStoredRow()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed };
+        var stored = new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, MOUDLE_NAME = "风险管理", FORM_NAME = "年度风险评价计划审核表", NUM = 99, TOTAL_QTY = 7 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID), stored,
+            new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed },
+            new T_HM_EVALUATION_PLAN { ORG_ID = org },
+            new T_HM_JOBTASK_IDENTIFY { ORG_ID = org, IS_PUBLISH = FOPreMeetingStatusEnum.Disposed });
+
+        await Run("AddRiskMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(13, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "风险管理"));
+        var plan = Row(org, "年度风险评价计划审核表");
+        Assert.Equal((stored.ID, 99), (plan.ID, plan.NUM));
+        Assert.Equal((3, 1, 1, 1, "67%", "33%"), Counts(plan));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "作业任务识别")));
+        var empty = Row(org, "作业任务分析文件发布");
+        Assert.Equal((13, 0, "0%"), (empty.NUM, empty.TOTAL_QTY, empty.FINISH_RATE));
+    }
+
+    [Fact]
+    public async Task AddSafeCheckMoudleInfoCountsPlannedChecksAsTheRecordPopulation()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_BS_SAFE_CHECK { ORG_ID = org, STATUSPLAN = 20, STATUCHECK = 20 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID),
+            new T_BS_SAFE_CHECK { ORG_ID = org, STATUSPLAN = 20 },
+            new T_BS_SAFE_CHECK { ORG_ID = org },
+            new T_BS_RISK_SUBMIT { ORG_ID = org, SUBMIT_STATUS = 40 });
+
+        await Run("AddSafeCheckMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(5, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "安全检查"));
+        Assert.Equal((3, 1, 1, 1, "67%", "33%"), Counts(Row(org, "检查任务制定")));
+        Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "检查记录")));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "隐患上报")));
+    }
+
+    [Fact]
+    public async Task AddOperationMoudleInfoCountsHandoversFromTheHandoverRecords()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID),
+            new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.确认完成, OVERTIME = FOISOVERTIME.是 },
+            new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.已交接班, OVERTIME = FOISOVERTIME.否 },
+            new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org },
+            new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 });
+
+        await Run("AddOperationMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(9, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "作业现场管理"));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "岗位当班工作记录")));
+        Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "岗位交接班记录")));
+        Assert.Equal((2, 1, 1, 0, "100%", "50%"), Counts(Row(org, "作业活动记录（一般作业）")));
+    }
+}
