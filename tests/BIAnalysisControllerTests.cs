@@ -1,10 +1,12 @@
 using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Entities.SC.BI;
 using NORNEZA.MS.Domain.Enums;
+using NORNEZA.MS.Domain.Enums.BI;
 using Xunit;
 
 namespace NORNEZA.WebApi.Tests;
@@ -84,5 +86,38 @@ public class BIAnalysisControllerTests(ApiFixture api)
         Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "岗位当班工作记录")));
         Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "岗位交接班记录")));
         Assert.Equal((2, 1, 1, 0, "100%", "50%"), Counts(Row(org, "作业活动记录（一般作业）")));
+    }
+
+    [Fact]
+    public async Task AddTaskInfoReplacesTheSummariesOfEachLevelWindowAndModule()
+    {
+        var org = Guid.NewGuid();
+        var now = DateTime.Now;
+        var mine = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "矿山部" };
+        var shop = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "车间", PARENT_ID = mine.ID };
+        T_BI_NOTIFICATION_TASK_NEW Task(int daysAgo, string module, int status) => new()
+            { ORG_ID = org, CREATE_DATE = now.AddDays(-daysAgo), DEPT_DEPARTMENT_ID = mine.ID, MOUDLE_NAME = module, NOTICE_STATUS = status };
+        var recent = Task(2, "风险管理", 1);
+        recent.SHOP_DEPARTMENT_ID = shop.ID;
+        ApiFixture.Insert(mine, shop, new T_FM_DEPARTMENT { ORG_ID = org, NAME = "选矿部" }, recent,
+            Task(20, "风险管理", 2), Task(100, "安全检查", 0), Task(400, "安全检查", 1),
+            new T_BI_SYSTEM_RUN_SUMMARY { ORG_ID = org, DEPARTMENT_NAME = "旧" });
+
+        await Run("AddTaskInfo", new { OrgId = org });
+
+        var rows = ApiFixture.Read<T_BI_SYSTEM_RUN_SUMMARY>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(10, rows.Count);
+        var all = rows.Single(r => r.DEPARTMENT_ID == mine.ID && r.TYPE == BIEnums.FilterTimeType.ALL);
+        Assert.Equal((3, 1, 1, 1, "67", "33"), (all.TOTAL_QTY, all.FINISH_QTY, all.OVER_FINISH_QTY, all.UNFINISH_QTY, all.FINISH_RATE, all.NORMAL_FINISH_RATE));
+        Assert.Equal(FMDepartmentType.DEPT, all.DEPARTMENT_TYPE);
+        Assert.Equal(new[] { 1, 2, 2, 3 }, new[] { BIEnums.FilterTimeType.PASTWEEK, BIEnums.FilterTimeType.PASTMONTH, BIEnums.FilterTimeType.PASTTHREEMONTH, BIEnums.FilterTimeType.PASTYEAR }
+            .Select(w => rows.Single(r => r.DEPARTMENT_ID == mine.ID && r.TYPE == w).TOTAL_QTY));
+        var workshop = rows.Single(r => r.DEPARTMENT_ID == shop.ID && r.TYPE == BIEnums.FilterTimeType.PASTWEEK);
+        Assert.Equal((FMDepartmentType.FACTORY, mine.ID, "车间"), (workshop.DEPARTMENT_TYPE, workshop.PARENT_DEPARTMENT_ID.Value, workshop.DEPARTMENT_NAME));
+        var modules = ApiFixture.Read<T_BI_MOULD_RUN_SUMMARY>().Where(r => r.ORG_ID == org && r.TYPE == BIEnums.FilterTimeType.ALL).ToList();
+        Assert.Equal((2, "100"), modules.Where(m => m.MOUDLE_NAME == "风险管理").Select(m => (m.TOTAL_QTY, m.FINISH_RATE)).Single());
+        var months = ApiFixture.Read<T_BI_DEPARTMENT_MONTH_RUN>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(24, months.Count);
+        Assert.Equal(12, months.Where(m => m.DEPARTMENT_ID == mine.ID).Select(m => m.MONTHStr).Distinct().Count());
     }
 }

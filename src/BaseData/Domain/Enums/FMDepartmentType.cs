@@ -7,5 +7,8 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
+        DEPT = 0,
+        FACTORY = 1,
+        GROUP_CLASS = 2,
     }
 }

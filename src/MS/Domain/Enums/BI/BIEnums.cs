@@ -13,6 +13,11 @@ namespace NORNEZA.MS.Domain.Enums.BI
             SIXMONTH = 3,
             YEAR = 4,
             ALLTIME = 5,
+            PASTWEEK = 0,
+            PASTMONTH = 1,
+            PASTTHREEMONTH = 2,
+            PASTYEAR = 4,
+            ALL = 5,
         }
     }
 }

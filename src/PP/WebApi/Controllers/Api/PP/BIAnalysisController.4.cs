@@ -15,9 +15,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 数据分析-计划数据
     /// </summary>
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
-    public class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         /// <summary>
         /// Recomputes and replaces all BI figures for the given org. Rows are grouped by
@@ -56,10 +54,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var sixMonth = dt.AddMonths(-6).Date;
                     var year = dt.AddYears(-1).Date;
                     // Moves the upper bound to 23:59:59 of today so that tasks created at any time
-                    // today pass the "<=" test. It works by text replacement on the current
-                    // culture's default date format, so it only has an effect when midnight
-                    // renders as "0:00:00".
-                    dt = Convert.ToDateTime(dt.ToString().Replace("0:00:00", "23:59:59"));
+                    // today pass the "<=" test.
+                    dt = dt.AddDays(1).AddSeconds(-1);
                     // Used only for the department query; the task query gets its own filter.
                     var departFilter = new BaseFilter(pageFilter.OrgId);
                     // Loads every task created from one year before today's midnight up to the end
