@@ -12,5 +12,12 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid RISK_SUBMIT_ID { get; set; }
+    /// 隐患上报: a hazard report; SUBMIT_STATUS 40 is done.
+    /// </summary>
+    public class T_BS_RISK_SUBMIT : EntityBase
+    {
+        public int SUBMIT_STATUS { get; set; }
+
+        public int IS_OVERTIME { get; set; }
     }
 }

@@ -8,5 +8,12 @@ namespace NORNEZA.MS.Domain.Entities.BS
     public class T_BS_RISK_SUBMIT_CONTENT_DEAL : EntityBase
     {
         public Guid FORM_INSTANCE_ID { get; set; }
+    /// 隐患整改记录: the rectification of a reported hazard; DEALSITUATION 40 is done.
+    /// </summary>
+    public class T_BS_RISK_SUBMIT_CONTENT_DEAL : EntityBase
+    {
+        public int DEALSITUATION { get; set; }
+
+        public int IS_OVERTIME { get; set; }
     }
 }

@@ -12,5 +12,14 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid SAFE_CHECK_ID { get; set; }
+    /// 安全检查: a safety check, planned (STATUSPLAN) then carried out (STATUCHECK); 20 is done.
+    /// </summary>
+    public class T_BS_SAFE_CHECK : EntityBase
+    {
+        public int STATUSPLAN { get; set; }
+
+        public int STATUCHECK { get; set; }
+
+        public int IS_OVERTIME { get; set; }
     }
 }
