@@ -3,15 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.BS
 {
     /// <summary>
-    /// 安全检查
-    /// </summary>
-    public class T_BS_SAFE_CHECK : EntityBase
-    {
-        public string SUBMIT_STATE { get; set; }
-
-        public Guid FORM_INSTANCE_ID { get; set; }
-
-        public Guid SAFE_CHECK_ID { get; set; }
     /// 安全检查: a safety check, planned (STATUSPLAN) then carried out (STATUCHECK); 20 is done.
     /// </summary>
     public class T_BS_SAFE_CHECK : EntityBase
@@ -21,5 +12,11 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public int STATUCHECK { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public string SUBMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid SAFE_CHECK_ID { get; set; }
     }
 }

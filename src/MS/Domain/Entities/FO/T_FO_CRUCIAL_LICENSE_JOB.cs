@@ -3,15 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 关键许可作业
-    /// </summary>
-    public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
-    {
-        public int SAVE_STATE { get; set; }
-
-        public Guid FORM_INSTANCE_ID { get; set; }
-
-        public Guid LICENSE_JOB_ID { get; set; }
     /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
@@ -21,5 +12,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? OPERATION_STEP_ID { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid LICENSE_JOB_ID { get; set; }
     }
 }

@@ -3,15 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 作业事件记录
-    /// </summary>
-    public class T_FO_JOB_EVENT_RECORD : EntityBase
-    {
-        public int PERSON_INVOLVED_STATE { get; set; }
-
-        public Guid FORM_INSTANCE_ID { get; set; }
-
-        public Guid EVENT_RECORD_ID { get; set; }
     /// 作业活动记录（一般作业）: a record of a general job.
     /// </summary>
     public class T_FO_JOB_EVENT_RECORD : EntityBase
@@ -19,5 +10,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public int PERSON_INVOLVED_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid EVENT_RECORD_ID { get; set; }
     }
 }

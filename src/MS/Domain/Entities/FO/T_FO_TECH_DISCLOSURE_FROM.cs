@@ -3,15 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 技术交底表
-    /// </summary>
-    public class T_FO_TECH_DISCLOSURE_FROM : EntityBase
-    {
-        public string COMMIT_STATE { get; set; }
-
-        public Guid FORM_INSTANCE_ID { get; set; }
-
-        public Guid TECH_DISCLOSURE_FORM_ID { get; set; }
     /// 技术交底表: the technical briefing of a job.
     /// </summary>
     public class T_FO_TECH_DISCLOSURE_FROM : EntityBase
@@ -19,5 +10,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TECH_DISCLOSURE_FORM_ID { get; set; }
     }
 }

@@ -3,13 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.SC.BI
 {
     /// <summary>
-    /// 通知任务副本
-    /// </summary>
-    public class T_BI_NOTIFICATION_TASK_NEW : EntityBase
-    {
-        public string NOTICE_TYPE { get; set; }
-
-        public DateTime? INIT_DATE { get; set; }
     /// BI copy of a notification task, with the department, workshop and team of its user and its module; NOTICE_STATUS 0 open, 1 on time, 2 late.
     /// </summary>
     public class T_BI_NOTIFICATION_TASK_NEW : EntityBase
@@ -31,5 +24,9 @@ namespace NORNEZA.MS.Domain.Entities.SC.BI
         public string TABLE_NAME { get; set; }
 
         public string SOURCE_FORMCODE { get; set; }
+
+        public string NOTICE_TYPE { get; set; }
+
+        public DateTime? INIT_DATE { get; set; }
     }
 }
