@@ -25,8 +25,6 @@ namespace NORNEZA.MS.Domain.Entities.SC.BI
 
         public string SOURCE_FORMCODE { get; set; }
 
-        public string NOTICE_TYPE { get; set; }
-
-        public DateTime? INIT_DATE { get; set; }
+        public int NOTICE_TYPE { get; set; }
     }
 }

@@ -347,7 +347,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             var queryData = _serviceBIAnalysisService.GetHMNoticeTable(year).AsQueryable();
 
-            var planIDs = queryData.Select(t => t.PlanID).Distinct();
+            var planIDs = queryData.Select(t => t.PlanID).Distinct().ToList();
 
 
             // Notice releases whose EVALUATION_PLAN_ID is among the plan IDs returned by the
@@ -1033,16 +1033,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             // Only the six reminder notice types declared above are selected. Each notification
             // row becomes one DTO carrying its organisation, init date and notice type.
             var query = (from a in this._serviceIT_BI_NOTIFICATION_TASK_NEWServices.GetQueryable().DefaultIfEmpty()
-                         where a.NOTICE_TYPE == evaluationStartDateReminder ||
-                         a.NOTICE_TYPE == deadForautoEvaluationCheck||
-                         a.NOTICE_TYPE == deadForOrgEvaluationCheck1 ||
-                         a.NOTICE_TYPE == deadForOrgEvaluationCheck2 ||
-                         a.NOTICE_TYPE == deadForCompanyEvaluationCheck1 ||
-                         a.NOTICE_TYPE == deadForCompanyEvaluationCheck2
+                         where a.NOTICE_TYPE.ToString() == evaluationStartDateReminder ||
+                         a.NOTICE_TYPE.ToString() == deadForautoEvaluationCheck||
+                         a.NOTICE_TYPE.ToString() == deadForOrgEvaluationCheck1 ||
+                         a.NOTICE_TYPE.ToString() == deadForOrgEvaluationCheck2 ||
+                         a.NOTICE_TYPE.ToString() == deadForCompanyEvaluationCheck1 ||
+                         a.NOTICE_TYPE.ToString() == deadForCompanyEvaluationCheck2
                          select new BIAnalysisDto {
                              SendOrgID = a.ORG_ID,
-                             AnalyzeDate = a.INIT_DATE,
-                             NoticeType = a.NOTICE_TYPE
+                             AnalyzeDate = a.CREATE_DATE,
+                             NoticeType = a.NOTICE_TYPE.ToString()
                          }).ToList();
 
             // When no reminder of any of the six types exists, one placeholder row per type is
