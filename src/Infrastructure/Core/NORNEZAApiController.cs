@@ -233,19 +233,6 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
-        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
-        /// </summary>
-        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
-        {
-            return SafeExecute(action);
-        }
-
-        /// <summary>
-        /// Answers the value itself as the response body.
-        /// </summary>
-        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
-        {
-            return new HttpResponseMessageWrapper<TValue>(value);
         /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>
         protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)
@@ -288,6 +275,14 @@ namespace NORNEZA.Infrastructure.Core
                 [NORNEZA.Infrastructure.Enums.OperateType.FinishMeeting] = "结束会议",
                 [NORNEZA.Infrastructure.Enums.OperateType.WaitingMeetingM] = "转待召开会议",
             };
+        }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
         }
     }
 }
