@@ -120,4 +120,23 @@ public class BIAnalysisControllerTests(ApiFixture api)
         Assert.Equal(24, months.Count);
         Assert.Equal(12, months.Where(m => m.DEPARTMENT_ID == mine.ID).Select(m => m.MONTHStr).Distinct().Count());
     }
+
+    [Fact]
+    public async Task UpdateTaskTableNewCopiesTheTableAndNamesTheModuleOfTheBICopies()
+    {
+        var org = Guid.NewGuid();
+        var hour = DateTime.Now.AddHours(-1);
+        T_FM_NOTIFICATION_TASK Notice(string code, string table) => new() { ORG_ID = org, CREATE_TIME = hour, SOURCE_FORMCODE = code, TABLE_NAME = table };
+        var tasks = new[] { Notice("FO001", "T_FO_A"), Notice("SC010", "T_SC_MT_MEETING"), Notice("PF135", "T_PF_A") };
+        var copies = tasks.Select(t => new T_BI_NOTIFICATION_TASK_NEW { ORG_ID = org, TASK_ID = t.ID, CREATE_DATE = hour }).ToArray();
+        ApiFixture.Insert(tasks);
+        ApiFixture.Insert(copies);
+
+        await Run("UpdateTaskTableNew", new { OrgId = org });
+
+        var stored = ApiFixture.Read<T_BI_NOTIFICATION_TASK_NEW>().Where(r => r.ORG_ID == org).ToDictionary(r => r.TASK_ID.Value);
+        Assert.Equal(("T_FO_A", "FO001", "作业现场管理"), (stored[tasks[0].ID].TABLE_NAME, stored[tasks[0].ID].SOURCE_FORMCODE, stored[tasks[0].ID].MOUDLE_NAME));
+        Assert.Equal("会议管理", stored[tasks[1].ID].MOUDLE_NAME);
+        Assert.Null(stored[tasks[2].ID].TABLE_NAME);
+    }
 }

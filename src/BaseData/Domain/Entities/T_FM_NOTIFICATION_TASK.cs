@@ -23,5 +23,43 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         /// <summary>When the SMS reminder was sent; MinValue until then.</summary>
         public DateTime SENDTIME { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
+
+        public string TABLE_NAME { get; set; }
+
+        public string NOTICE_CONTENT { get; set; }
+
+        public DateTime? NOTICE_TIME { get; set; }
+
+        public bool IS_COMMON { get; set; }
+
+        public bool IS_EDITABLE { get; set; }
+
+        public string LINK_URL { get; set; }
+
+        public string NOTICE_PERSON { get; set; }
+
+        public Guid? NOTICE_PERSON_ID { get; set; }
+
+        public string SOURCE_IDS { get; set; }
+
+        public int StatusCount { get; set; }
+
+        public string Message { get; set; }
+
+        public string NUMBER { get; set; }
+
+        public int TASK_STATUS { get; set; }
+
+        public Guid? NOTICE_ORGID { get; set; }
+
+        public string HANDLE_RESULT { get; set; }
+
+        public string HANDLER { get; set; }
+
+        public Guid? HANDLER_ID { get; set; }
+
+        public DateTime? HANDLE_TIME { get; set; }
     }
 }
