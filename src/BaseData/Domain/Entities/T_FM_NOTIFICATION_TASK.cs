@@ -61,5 +61,8 @@ namespace NORNEZA.BaseData.Domain.Entities
         public Guid? HANDLER_ID { get; set; }
 
         public DateTime? HANDLE_TIME { get; set; }
+        public string USER_NAME { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
     }
 }
