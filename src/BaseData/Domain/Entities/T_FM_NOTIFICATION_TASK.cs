@@ -24,7 +24,6 @@ namespace NORNEZA.BaseData.Domain.Entities
         /// <summary>When the SMS reminder was sent; MinValue until then.</summary>
         public DateTime SENDTIME { get; set; }
 
-        public int NOTICE_TYPE { get; set; }
 
         public string TABLE_NAME { get; set; }
 
