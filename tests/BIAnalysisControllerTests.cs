@@ -139,4 +139,121 @@ public class BIAnalysisControllerTests(ApiFixture api)
         Assert.Equal("会议管理", stored[tasks[1].ID].MOUDLE_NAME);
         Assert.Null(stored[tasks[2].ID].TABLE_NAME);
     }
+
+    [Fact]
+    public async Task UpdateTaskTableFillsTheTableNameFromTheFormCode()
+    {
+        var org = Guid.NewGuid();
+        var hour = DateTime.Now.AddHours(-1);
+        T_FM_NOTIFICATION_TASK Notice(string code) => new() { ORG_ID = org, CREATE_TIME = hour, SOURCE_FORMCODE = code };
+        var tasks = new[] { Notice("FO001"), Notice("FO001_SHOWPRINT"), Notice("PF135") };
+        ApiFixture.Insert(tasks);
+        ApiFixture.Insert(new T_PF_FORM { ORG_ID = org, CODE = "FO001", TABLE_NAME = "T_FO_A" }, new T_PF_FORM { ORG_ID = org, CODE = "PF135", TABLE_NAME = "T_PF_A" });
+
+        await Run("UpdateTaskTable", new { OrgId = org });
+
+        var tables = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToDictionary(t => t.ID, t => t.TABLE_NAME);
+        Assert.Equal(new[] { "T_FO_A", "T_FO_A", null }, tasks.Select(t => tables[t.ID]));
+    }
+
+    [Fact]
+    public async Task UpdateNoticeTypeMarksReviewTasksOfTheLastWeek()
+    {
+        var org = Guid.NewGuid();
+        T_FM_NOTIFICATION_TASK Notice(string code, string title, int daysAgo = 1) =>
+            new() { ORG_ID = org, CREATE_TIME = DateTime.Now.AddDays(-daysAgo), SOURCE_FORMCODE = code, NOTICE_TITLE = title };
+        var tasks = new[] { Notice("PF135", "通知"), Notice("PF119", "通知"), Notice("FO001", "安全审核"), Notice("PF135", "计划审核"), Notice("PF135", "通知", 10) };
+        ApiFixture.Insert(tasks);
+
+        await Run("UpdateNoticeType", new { OrgId = org });
+
+        var types = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToDictionary(t => t.ID, t => t.NOTICE_TYPE);
+        Assert.Equal(new[] { 7, 8, 8, 8, 0 }, tasks.Select(t => types[t.ID]));
+    }
+
+    /// <summary>The window of these jobs is [now - 1 hour, today 00:00): it holds notices only when run before 01:00.</summary>
+    [Theory]
+    [InlineData("AddNoticeTask")]
+    [InlineData("AddNoticeTaskNew")]
+    public async Task AddNoticeTaskSummarisesEachTitleOfTheLastHourAndClosesTheNotices(string job)
+    {
+        var org = Guid.NewGuid();
+        T_FM_NOTIFICATION_TASK Notice(int minutesBeforeMidnight) =>
+            new() { ORG_ID = org, NOTICE_TITLE = "巡检", NOTICE_TIME = DateTime.Today.AddMinutes(-minutesBeforeMidnight), TABLE_NAME = "T_A" };
+        ApiFixture.Insert(Notice(1), Notice(2));
+        var inWindow = DateTime.Now < DateTime.Today.AddMinutes(59);
+
+        await Run(job, new { OrgId = org });
+
+        var summaries = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.NOTICE_ORGID == org).ToList();
+        var notices = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToList();
+        if (!inWindow)
+        {
+            Assert.Empty(summaries);
+            Assert.All(notices, n => Assert.Equal((0, null), (n.NOTICE_STATUS, n.HANDLER)));
+            return;
+        }
+        var summary = Assert.Single(summaries);
+        Assert.Equal((2, "有2条[巡检]通知需要处理", -1, "T_A"), (summary.StatusCount, summary.Message, summary.NOTICE_TYPE, summary.TABLE_NAME));
+        Assert.All(notices, n => Assert.Equal(((int)FMNoticeStatusType.STATUS_COMPLETED, 1, "后台通知系统"), (n.NOTICE_STATUS, n.TASK_STATUS, n.HANDLER)));
+    }
+
+    private static async Task<string> ErrorLog(Func<Task> action)
+    {
+        var log = new StringWriter();
+        var error = Console.Error;
+        Console.SetError(log);
+        try { await action(); }
+        finally { Console.SetError(error); }
+        return log.ToString();
+    }
+
+    [Fact]
+    public async Task DeleteJobEventPersonDeletesAnalysisRowsOlderThanThirteenDaysAndLogsTheCounts()
+    {
+        var org = Guid.NewGuid();
+        var old = new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, ANALYSIS_DATE = DateTime.Now.AddDays(-14) };
+        var recent = new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, ANALYSIS_DATE = DateTime.Now.AddDays(-12) };
+        ApiFixture.Insert(old, recent);
+
+        var log = await ErrorLog(() => Run("DeleteJobEventPerson", new { OrgId = org }));
+
+        Assert.Equal(new[] { recent.ID }, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Where(r => r.ORG_ID == org).Select(r => r.ID));
+        Assert.Contains("待删除的考勤数量:1", log);
+        Assert.Contains("剩余数量：X1", log);
+    }
+
+    [Fact]
+    public async Task DeleteJobeventDeletesJobEventsBilledBeforeThirteenDays()
+    {
+        var org = Guid.NewGuid();
+        var recent = new T_BI_JOB_EVENT { ORG_ID = org, BILLING_TIME = DateTime.Now.AddDays(-12) };
+        ApiFixture.Insert(recent, new T_BI_JOB_EVENT { ORG_ID = org, BILLING_TIME = DateTime.Now.AddDays(-14) });
+
+        var log = await ErrorLog(() => Run("DeleteJobevent", new { OrgId = org }));
+
+        Assert.Equal(new[] { recent.ID }, ApiFixture.Read<T_BI_JOB_EVENT>().Where(r => r.ORG_ID == org).Select(r => r.ID));
+        Assert.Contains("待删除的量：1", log);
+        Assert.Contains("剩余数量：1", log);
+    }
+
+    [Fact]
+    public async Task JobProfileCountsTheCrucialLicenceJobsOfSpecialStepsPerUnitAndStepType()
+    {
+        var org = Guid.NewGuid();
+        var crucial = new T_HM_OPERATION_STEP { ORG_ID = org, IS_SPECIAL = true, STEP_TYPE = StepTypeEnum.关键作业 };
+        var licensed = new T_HM_OPERATION_STEP { ORG_ID = org, IS_SPECIAL = true, STEP_TYPE = StepTypeEnum.许可作业 };
+        var plain = new T_HM_OPERATION_STEP { ORG_ID = org, STEP_TYPE = StepTypeEnum.关键作业 };
+        T_FO_CRUCIAL_LICENSE_JOB Job(T_HM_OPERATION_STEP step) => new() { ORG_ID = org, OPERATION_STEP_ID = step.ID };
+        ApiFixture.Insert(crucial, licensed, plain, Job(crucial), Job(crucial), Job(licensed), Job(plain),
+            new T_HM_OPERATION_LINK { ORG_ID = org, OPERATION_STEP_ID = crucial.ID, MineType = (int)FMProductionUnit.矿山 },
+            new T_BI_JOB_PROFILE { ORG_ID = org, JobName = "旧" });
+
+        await Run("JobProfile", new { OrgId = org });
+
+        var rows = ApiFixture.Read<T_BI_JOB_PROFILE>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(Enum.GetValues<FMProductionUnit>().Length * 2, rows.Count);
+        Assert.All(rows, r => Assert.Equal(r.JobName == "关键作业" ? 2 : 1, r.RiskCount));
+        Assert.Equal(2, rows.Count(r => r.MineType == FMProductionUnit.矿山));
+    }
 }

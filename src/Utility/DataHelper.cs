@@ -12,5 +12,13 @@ namespace NORNEZA.Utility
         {
             return ConfigurationManager.Configuration.GetSection(name).Get<List<EnumsResult>>() ?? new List<EnumsResult>();
         }
+
+        /// <summary>
+        /// The number of a numeric text or of an enum value.
+        /// </summary>
+        public static int GetInt(object value)
+        {
+            return Convert.ToInt32(value);
+        }
     }
 }

@@ -5,5 +5,7 @@ namespace NORNEZA.BaseData.Domain.Enums
     /// </summary>
     public enum FMProductionUnit
     {
+        矿山 = 20,
+        选矿 = 30,
     }
 }

@@ -188,7 +188,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         foreach (var item in noticeLst)
                         {
                             item.TASK_STATUS = NORNEZA.Utility.DataHelper.GetInt(defaultStatus[0]);
-                            item.NOTICE_STATUS = norneza.dictionary.FMNoticeStatusType.STATUS_COMPLETED.GetHashCode();
+                            item.NOTICE_STATUS = FMNoticeStatusType.STATUS_COMPLETED.GetHashCode();
                             item.HANDLE_RESULT = DateTime.Now.DateTimeConvertDateString() + "已成功处理";
                             item.HANDLER = "后台通知系统";
                             item.HANDLER_ID = Guid.Empty;
@@ -410,7 +410,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         foreach (var item in noticeLst)
                         {
                             item.TASK_STATUS = NORNEZA.Utility.DataHelper.GetInt(defaultStatus[0]);
-                            item.NOTICE_STATUS = norneza.dictionary.FMNoticeStatusType.STATUS_COMPLETED.GetHashCode();
+                            item.NOTICE_STATUS = FMNoticeStatusType.STATUS_COMPLETED.GetHashCode();
                             item.HANDLE_RESULT = DateTime.Now.DateTimeConvertDateString() + "已成功处理";
                             item.HANDLER = "后台通知系统";
                             item.HANDLER_ID = Guid.Empty;
