@@ -231,5 +231,54 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>
+        /// The controller's own reads and writes, for the code that calls them as a service's.
+        /// </summary>
+        protected EntityService _entityService => new EntityService(this);
+
+        protected EntityService _userService => _entityService;
+
+        public class EntityService
+        {
+            private readonly NORNEZAApiController<T> controller;
+
+            public EntityService(NORNEZAApiController<T> controller)
+            {
+                this.controller = controller;
+            }
+
+            public void BantchAddEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// Saves at once, or at the end of the UnifiedCommit it is called in.
+            /// </summary>
+            public void BantchAddEntity<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+                controller.Commit();
+            }
+
+            public void BantchUpdateEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchUpdateEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// The rows of the organisation with these IDs.
+            /// </summary>
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+        }
     }
 }

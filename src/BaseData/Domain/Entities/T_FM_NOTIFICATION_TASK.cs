@@ -23,5 +23,27 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         /// <summary>When the SMS reminder was sent; MinValue until then.</summary>
         public DateTime SENDTIME { get; set; }
+
+        public Guid? CREATER_ID { get; set; }
+
+        public string CODE { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
+
+        public DateTime? TASK_DT { get; set; }
+
+        public string USER_NAME { get; set; }
+
+        public int? FORM_TYPE { get; set; }
+
+        public string TABLE_NAME { get; set; }
+
+        public bool ISCANCEL { get; set; }
+
+        public string NOTICE_TEMPLATE_NO { get; set; }
+
+        public int? IS_CHANGE { get; set; }
+
+        public string FORMCODE { get; set; }
     }
 }

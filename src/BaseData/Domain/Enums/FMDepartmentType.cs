@@ -7,5 +7,8 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
+        部门 = 0,
+        车间 = 1,
+        班组 = 2,
     }
 }

@@ -6,5 +6,6 @@ namespace NORNEZA.BaseData.Domain.Enums
     public enum FMEnableStatusEnum
     {
         是 = 0,
+        启用 = 0,
     }
 }

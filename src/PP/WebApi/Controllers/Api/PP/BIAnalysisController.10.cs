@@ -15,8 +15,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// BI设置
     /// </summary>
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         /// <summary>

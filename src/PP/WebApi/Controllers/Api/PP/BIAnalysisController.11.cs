@@ -1,7 +1,5 @@
-using NORNEZA.BaseData.Domain.Enum;
-using NORNEZA.Infrastructure.Api;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System.Diagnostics;
@@ -9,8 +7,6 @@ using System.Web;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Entities.SC.BI;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
@@ -19,9 +15,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// BI解析表check
     /// </summary>
 
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(NORNEZA.WebApi.Models.CustomActionFilterAttribute))]
-    public class BIAnalysisController : NORNEZA.Utility.AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
 
 
@@ -32,7 +26,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <returns></returns>
         [HttpPost]
         [Route("TaskDataCreate")]
-        public bool TaskDataCreate(KeywordPageFilter pageFilter)
+        public bool TaskDataCreate([FromBody] KeywordPageFilter pageFilter)
         {
             try
             {
@@ -103,10 +97,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                 fileter.SelectField = new List<string> { "ID", "DEPARTMENT_ID" };
                 var userIds = notificationTasks.Select(t => t.USER_ID).Distinct().ToList();
-                var userInfos = GetEntities<T_FM_USER>(t => userIds.Contains(t.ID) && t.ENABLE_STATUS == (int)通用状态.启用, fileter).ToList();
+                var userInfos = GetEntities<T_FM_USER>(t => userIds.Contains(t.ID) && t.ENABLE_STATUS == (int)FMEnableStatusEnum.启用, fileter).ToList();
 
                 fileter.SelectField = new List<string> { "ID", "PARENT_ID", "DEPARTMENT_TYPE", "Nav_Parent" };
-                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == (int)通用状态.启用, fileter).ToList();
+                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == (int)FMEnableStatusEnum.启用, fileter, "Nav_Parent").ToList();
 
                 // With no notifications the loop is skipped and the commit below adds nothing, so
                 // the call still returns true.
@@ -137,18 +131,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // user's own department: a team's parent is taken as its workshop
                                 // and the grandparent as its department, which relies on
                                 // Nav_Parent being loaded in the selected fields.
-                                if (depart.DEPARTMENT_TYPE == (int)部门类型.班组)
+                                if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                                 {
                                     add.CLASS_DEPARTMENT_ID = depart.ID;
                                     add.SHOP_DEPARTMENT_ID = depart.PARENT_ID;
                                     add.DEPT_DEPARTMENT_ID = depart.Nav_Parent?.PARENT_ID;
                                 }
-                                else if (depart.DEPARTMENT_TYPE == (int)部门类型.车间)
+                                else if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                                 {
                                     add.SHOP_DEPARTMENT_ID = depart.ID;
                                     add.DEPT_DEPARTMENT_ID = depart.PARENT_ID;
                                 }
-                                else if (depart.DEPARTMENT_TYPE == (int)部门类型.部门)
+                                else if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                                 {
                                     add.DEPT_DEPARTMENT_ID = depart.ID;
                                 }

@@ -1,18 +1,12 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Services;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.DataBaseContext;
 using NORNEZA.MS.Domain.Entities.FO;
-using NORNEZA.MS.Domain.Entities.GM;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Entities.SC.BI;
-using NORNEZA.MS.Domain.Entities.SC.CM;
-using NORNEZA.MS.Services;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
-using log4net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -25,8 +19,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// <summary>
     /// 首页BI
     /// </summary>
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         /// <summary>
@@ -37,7 +29,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             var year = DateTime.Parse("2022-01-01");
             var yearEnd = DateTime.Parse("2022-12-31");
-            var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(m => m.IS_DELETED != null && m.IS_DELETED == 1 && m.NOTICE_TEMPLATE_NO.Contains("TASK") && m.CREATE_TIME >= year && m.CREATE_TIME <= yearEnd, pageFilter);
+            var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(m => m.IS_DELETED == true && m.NOTICE_TEMPLATE_NO.Contains("TASK") && m.CREATE_TIME >= year && m.CREATE_TIME <= yearEnd, pageFilter);
             var dataIds = taskInfos.Where(m => m.IS_CHANGE == 1).Select(m => m.SOURCE_DATA_ID).ToList();
             var sendTaskInfos = taskInfos.Where(t => !dataIds.Contains(t.SOURCE_DATA_ID) && !t.NOTICE_TITLE.Contains("审核") && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119").ToList();
             if (sendTaskInfos != null && sendTaskInfos.Any())

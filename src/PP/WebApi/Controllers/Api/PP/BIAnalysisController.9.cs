@@ -20,7 +20,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// 将待办消息封装到BI消息表
         /// </summary>
         [HttpPost("EncapsulateData")]
-        public bool EncapsulateData(KeywordPageFilter pageFilter)
+        public bool EncapsulateData([FromBody] KeywordPageFilter pageFilter)
         {
             try
             {
@@ -140,7 +140,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 filter.SelectField = new List<string> { "ID", "PARENT_ID", "DEPARTMENT_TYPE", "Nav_Parent" };
                 // Only departments with ENABLE_STATUS 0 are loaded. A recipient in any other
                 // department gets no class, workshop or department id.
-                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == 0, filter).ToList();
+                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == 0, filter, "Nav_Parent").ToList();
                 if (newTaskInfos.Any())
                 {
                     newTaskInfos.ForEach(t =>

@@ -1,0 +1,12 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业活动记录措施: belongs to the job event record JOB_EVENT_RECORD_ID.
+    /// </summary>
+    public class T_FO_JOB_EVENT_MEASURE : EntityBase
+    {
+        public Guid JOB_EVENT_RECORD_ID { get; set; }
+    }
+}
