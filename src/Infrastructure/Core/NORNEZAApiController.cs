@@ -279,6 +279,11 @@ namespace NORNEZA.Infrastructure.Core
             {
                 return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
             }
+        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
+        {
+            return SafeExecute(action);
         }
     }
 }
