@@ -233,6 +233,14 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
+        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
+        {
+            return SafeExecute(action);
+        }
+
+        /// <summary>
         /// The controller's own reads and writes, for the code that calls them as a service's.
         /// </summary>
         protected EntityService _entityService => new EntityService(this);
@@ -279,11 +287,6 @@ namespace NORNEZA.Infrastructure.Core
             {
                 return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
             }
-        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
-        /// </summary>
-        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
-        {
-            return SafeExecute(action);
         }
     }
 }

@@ -3,10 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.SC.BI
 {
     /// <summary>
-    /// BI分析: the entity of the BI analysis controller.
-    /// </summary>
-    public class T_BI_FORM_RUN_ANALYSIS : EntityBase
-    {
     /// 表单运行分析: the total, on-time, late and unfinished counts of one form of a module.
     /// </summary>
     public class T_BI_FORM_RUN_ANALYSIS : EntityBase
