@@ -64,7 +64,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= yearStart && t.CREATE_DATE < yearEnd, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
-                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID" };
+                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= yearStart && t.CREATE_TIME < yearEnd && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
                     // The title check and form-code exclusions run in memory after the query, so
                     // they apply only to rows already loaded; a null NOTICE_TITLE here would throw
@@ -77,7 +77,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= week, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
-                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID" };
+                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= week && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
                     notificationTasks = notificationTasks.Where(t => !dataIds.Contains(t.SOURCE_DATA_ID) && !t.NOTICE_TITLE.Contains("审核") && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119").ToList();
                 }
@@ -91,6 +91,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     CREATER_ID = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().CREATER_ID,
                     CREATE_TIME = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().CREATE_TIME,
                     SOURCE_FORMCODE = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g=>g.CREATE_TIME).FirstOrDefault().SOURCE_FORMCODE,
+                    TABLE_NAME = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().TABLE_NAME,
                     NOTICE_STATUS = p.Where(q => q.SOURCE_DATA_ID == p.Key && q.NOTICE_STATUS == 0).FirstOrDefault() != null ? 0 
                                     : p.Where(q => q.SOURCE_DATA_ID == p.Key && q.NOTICE_STATUS == 2).FirstOrDefault() != null ? 2 : 1
                 }).ToList();
@@ -207,9 +208,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         }
                         if (t.SOURCE_FORMCODE.StartsWith("SC") || t.SOURCE_FORMCODE.StartsWith("sc"))
                         {
-                            // TABLE_NAME is not among the selected fields above and is not set on
-                            // the merged rows, so as shown every SC code is labelled as
-                            // standardization.
                             if (t.TABLE_NAME != null && t.TABLE_NAME.StartsWith("T_SC_MT"))
                                 add.MOUDLE_NAME = "会议管理";
                             else
