@@ -1,9 +1,9 @@
 namespace NORNEZA.Infrastructure.Core
 {
     /// <summary>
-    /// The JSON body of a job that reads a window of rows (Parameter1 "start|end").
+    /// The JSON body of a job that reads OrgId and Parameter1; it is handed on as a BaseFilter.
     /// </summary>
-    public class KeywordPageFilter : KeywordFilter
+    public class KeywordPageFilter : BaseFilter
     {
     }
 }

@@ -10,5 +10,8 @@ namespace NORNEZA.BaseData.Domain.Enums
         部门 = 0,
         车间 = 1,
         班组 = 2,
+        DEPT = 0,
+        FACTORY = 1,
+        GROUP_CLASS = 2,
     }
 }
