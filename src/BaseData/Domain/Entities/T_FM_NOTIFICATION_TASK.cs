@@ -24,7 +24,6 @@ namespace NORNEZA.BaseData.Domain.Entities
         /// <summary>When the SMS reminder was sent; MinValue until then.</summary>
         public DateTime SENDTIME { get; set; }
 
-        public int NOTICE_TYPE { get; set; }
 
         public string TABLE_NAME { get; set; }
 
@@ -62,6 +61,8 @@ namespace NORNEZA.BaseData.Domain.Entities
 
         public DateTime? HANDLE_TIME { get; set; }
         public string USER_NAME { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
 
         public Guid? CREATER_ID { get; set; }
 
