@@ -233,11 +233,97 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
-        /// The same as SafeExecute(action); the code some jobs pass along changes nothing.
+        /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>
-        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int code)
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)
         {
-            return SafeExecute(action);
+            var result = SafeExecute(action);
+            if (!result.IsSuccessful)
+                result.ErrCode = errCode;
+            return result;
+        }
+
+        /// <summary>
+        /// The matching rows, ordered by their creation time.
+        /// </summary>
+        protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null, params string[] include) where TEntity : EntityBase
+        {
+            return Query(expression, filter, include).OrderBy(e => e.CREATE_TIME).ToList();
+        }
+
+        /// <summary>
+        /// The row with this ID, with the include paths loaded, or null.
+        /// </summary>
+        protected TEntity GetEntity<TEntity>(Guid id, params string[] include) where TEntity : EntityBase
+        {
+            return Query<TEntity>(e => e.ID == id, null, include).FirstOrDefault();
+        }
+
+        protected MigrationContext GetDbContext()
+        {
+            return Context;
+        }
+
+        /// <summary>The name business log entries of this controller go under.</summary>
+        protected string BusinessName => ControllerContext.ActionDescriptor.ControllerName;
+
+        /// <summary>The name of each action a business log entry records.</summary>
+        protected Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string> LogActionDic()
+        {
+            return new Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string>
+            {
+                [NORNEZA.Infrastructure.Enums.OperateType.FinishMeeting] = "结束会议",
+                [NORNEZA.Infrastructure.Enums.OperateType.WaitingMeetingM] = "转待召开会议",
+            };
+        }
+
+        /// <summary>
+        /// The controller's own reads and writes, for the code that calls them as a service's.
+        /// </summary>
+        protected EntityService _entityService => new EntityService(this);
+
+        protected EntityService _userService => _entityService;
+
+        public class EntityService
+        {
+            private readonly NORNEZAApiController<T> controller;
+
+            public EntityService(NORNEZAApiController<T> controller)
+            {
+                this.controller = controller;
+            }
+
+            public void BantchAddEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// Saves at once, or at the end of the UnifiedCommit it is called in.
+            /// </summary>
+            public void BantchAddEntity<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+                controller.Commit();
+            }
+
+            public void BantchUpdateEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchUpdateEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// The rows of the organisation with these IDs.
+            /// </summary>
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
         }
     }
 }

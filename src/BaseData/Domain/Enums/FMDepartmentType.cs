@@ -7,6 +7,9 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
+        部门 = 0,
+        车间 = 1,
+        班组 = 2,
         DEPT = 0,
         FACTORY = 1,
         GROUP_CLASS = 2,

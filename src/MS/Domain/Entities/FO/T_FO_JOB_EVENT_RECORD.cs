@@ -10,5 +10,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public Guid? OPERATION_STEP_ID { get; set; }
     }
 }

@@ -24,5 +24,31 @@ namespace NORNEZA.MS.Domain.Entities.SC.BI
         public string TABLE_NAME { get; set; }
 
         public string SOURCE_FORMCODE { get; set; }
+
+        public Guid? SOURCE_DATA_ID { get; set; }
+
+        public Guid? CREATER_ID { get; set; }
+
+        public string NOTICE_TITLE { get; set; }
+
+        public Guid USER_ID { get; set; }
+
+        public string CODE { get; set; }
+
+        public int NOTICE_TYPE { get; set; }
+
+        public DateTime? TASK_DT { get; set; }
+
+        public string USER_NAME { get; set; }
+
+        public DateTime TASK_STARTDT { get; set; }
+
+        public DateTime TASK_ENDDT { get; set; }
+
+        public int? FORM_TYPE { get; set; }
+
+        public bool ISCANCEL { get; set; }
+
+        public DateTime SENDTIME { get; set; }
     }
 }
