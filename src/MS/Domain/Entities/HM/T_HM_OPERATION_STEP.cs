@@ -8,13 +8,10 @@ namespace NORNEZA.MS.Domain.Entities.HM
     /// </summary>
     public class T_HM_OPERATION_STEP : EntityBase
     {
+        public string NAME { get; set; }
+
         public bool IS_SPECIAL { get; set; }
 
         public StepTypeEnum? STEP_TYPE { get; set; }
-    /// 作业步骤: a step of an operation.
-    /// </summary>
-    public class T_HM_OPERATION_STEP : EntityBase
-    {
-        public string NAME { get; set; }
     }
 }
