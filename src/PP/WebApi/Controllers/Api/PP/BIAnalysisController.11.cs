@@ -1,7 +1,5 @@
-using NORNEZA.BaseData.Domain.Enum;
-using NORNEZA.Infrastructure.Api;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System.Diagnostics;
@@ -9,8 +7,6 @@ using System.Web;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Entities.SC.BI;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
@@ -19,9 +15,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     /// BI解析表check
     /// </summary>
 
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(NORNEZA.WebApi.Models.CustomActionFilterAttribute))]
-    public class BIAnalysisController : NORNEZA.Utility.AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
 
 
@@ -32,7 +26,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <returns></returns>
         [HttpPost]
         [Route("TaskDataCreate")]
-        public bool TaskDataCreate(KeywordPageFilter pageFilter)
+        public bool TaskDataCreate([FromBody] KeywordPageFilter pageFilter)
         {
             try
             {
@@ -70,7 +64,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= yearStart && t.CREATE_DATE < yearEnd, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
-                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID" };
+                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= yearStart && t.CREATE_TIME < yearEnd && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
                     // The title check and form-code exclusions run in memory after the query, so
                     // they apply only to rows already loaded; a null NOTICE_TITLE here would throw
@@ -83,7 +77,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= week, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
-                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID" };
+                    fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= week && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
                     notificationTasks = notificationTasks.Where(t => !dataIds.Contains(t.SOURCE_DATA_ID) && !t.NOTICE_TITLE.Contains("审核") && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119").ToList();
                 }
@@ -97,16 +91,17 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     CREATER_ID = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().CREATER_ID,
                     CREATE_TIME = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().CREATE_TIME,
                     SOURCE_FORMCODE = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g=>g.CREATE_TIME).FirstOrDefault().SOURCE_FORMCODE,
+                    TABLE_NAME = p.Where(q => q.SOURCE_DATA_ID == p.Key).OrderBy(g => g.CREATE_TIME).FirstOrDefault().TABLE_NAME,
                     NOTICE_STATUS = p.Where(q => q.SOURCE_DATA_ID == p.Key && q.NOTICE_STATUS == 0).FirstOrDefault() != null ? 0 
                                     : p.Where(q => q.SOURCE_DATA_ID == p.Key && q.NOTICE_STATUS == 2).FirstOrDefault() != null ? 2 : 1
                 }).ToList();
 
                 fileter.SelectField = new List<string> { "ID", "DEPARTMENT_ID" };
                 var userIds = notificationTasks.Select(t => t.USER_ID).Distinct().ToList();
-                var userInfos = GetEntities<T_FM_USER>(t => userIds.Contains(t.ID) && t.ENABLE_STATUS == (int)通用状态.启用, fileter).ToList();
+                var userInfos = GetEntities<T_FM_USER>(t => userIds.Contains(t.ID) && t.ENABLE_STATUS == (int)FMEnableStatusEnum.启用, fileter).ToList();
 
                 fileter.SelectField = new List<string> { "ID", "PARENT_ID", "DEPARTMENT_TYPE", "Nav_Parent" };
-                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == (int)通用状态.启用, fileter).ToList();
+                var departmentInfos = GetEntities<T_FM_DEPARTMENT>(t => t.ENABLE_STATUS == (int)FMEnableStatusEnum.启用, fileter, "Nav_Parent").ToList();
 
                 // With no notifications the loop is skipped and the commit below adds nothing, so
                 // the call still returns true.
@@ -137,18 +132,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // user's own department: a team's parent is taken as its workshop
                                 // and the grandparent as its department, which relies on
                                 // Nav_Parent being loaded in the selected fields.
-                                if (depart.DEPARTMENT_TYPE == (int)部门类型.班组)
+                                if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                                 {
                                     add.CLASS_DEPARTMENT_ID = depart.ID;
                                     add.SHOP_DEPARTMENT_ID = depart.PARENT_ID;
                                     add.DEPT_DEPARTMENT_ID = depart.Nav_Parent?.PARENT_ID;
                                 }
-                                else if (depart.DEPARTMENT_TYPE == (int)部门类型.车间)
+                                else if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                                 {
                                     add.SHOP_DEPARTMENT_ID = depart.ID;
                                     add.DEPT_DEPARTMENT_ID = depart.PARENT_ID;
                                 }
-                                else if (depart.DEPARTMENT_TYPE == (int)部门类型.部门)
+                                else if (depart.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                                 {
                                     add.DEPT_DEPARTMENT_ID = depart.ID;
                                 }
@@ -213,9 +208,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         }
                         if (t.SOURCE_FORMCODE.StartsWith("SC") || t.SOURCE_FORMCODE.StartsWith("sc"))
                         {
-                            // TABLE_NAME is not among the selected fields above and is not set on
-                            // the merged rows, so as shown every SC code is labelled as
-                            // standardization.
                             if (t.TABLE_NAME != null && t.TABLE_NAME.StartsWith("T_SC_MT"))
                                 add.MOUDLE_NAME = "会议管理";
                             else
