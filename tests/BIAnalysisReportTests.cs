@@ -9,11 +9,14 @@ using Xunit;
 
 namespace NORNEZA.WebApi.Tests;
 
-/// <summary>The BI report tables of BIAnalysisController.7: read-only, answered as JSON.</summary>
+/// <summary>
+/// The BI report tables of BIAnalysisController.7: read-only, answered as JSON. Their rows lie in
+/// 2030, so that jobs counting past rows of every organisation do not see them.
+/// </summary>
 [Collection("api")]
 public class BIAnalysisReportTests(ApiFixture api)
 {
-    private static readonly DateTime Day = new(2023, 5, 10);
+    private static readonly DateTime Day = new(2030, 5, 10);
 
     private async Task<JsonElement> Call(string job, string query, bool get = false)
     {
@@ -40,12 +43,12 @@ public class BIAnalysisReportTests(ApiFixture api)
             new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, NUM = 21, FORM_NAME = "检查记录", TOTAL_QTY = 9, ANALYSIS_DATE = Day },
             new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, NUM = 20, FORM_NAME = "检查任务制定", TOTAL_QTY = 1, ANALYSIS_DATE = Day.AddYears(-1) });
 
-        Assert.Equal(["5"], await Rows("GetSendOrgDataByTableID", "tableID=20&year=2023&month=5", org, "value"));
-        Assert.Equal(["5", "7"], await Rows("GetSendOrgDataForAnalysisTableYear", "tableID=20&year=2023", org, "value"));
-        Assert.Equal(["5", "7"], await Rows("GetRegionFormListData", $"tableID=20&orgID={org}&isCompany=false&year=2023", org, "value"));
-        Assert.Empty(await Rows("GetRegionFormListData", $"tableID=20&orgID={Guid.NewGuid()}&isCompany=false&year=2023", org, "value"));
-        Assert.Equal(["检查任务制定", "检查任务制定", "检查记录"], await Rows("GetRunAnalysis", $"formInstancesId={may.ID}&year=2023", org, "analyzeContent"));
-        Assert.Equal(["5", "7", "9"], await Rows("GetYearAnalysisTable", "year=2023", org, "totalQty"));
+        Assert.Equal(["5"], await Rows("GetSendOrgDataByTableID", "tableID=20&year=2030&month=5", org, "value"));
+        Assert.Equal(["5", "7"], await Rows("GetSendOrgDataForAnalysisTableYear", "tableID=20&year=2030", org, "value"));
+        Assert.Equal(["5", "7"], await Rows("GetRegionFormListData", $"tableID=20&orgID={org}&isCompany=false&year=2030", org, "value"));
+        Assert.Empty(await Rows("GetRegionFormListData", $"tableID=20&orgID={Guid.NewGuid()}&isCompany=false&year=2030", org, "value"));
+        Assert.Equal(["检查任务制定", "检查任务制定", "检查记录"], await Rows("GetRunAnalysis", $"formInstancesId={may.ID}&year=2030", org, "analyzeContent"));
+        Assert.Equal(["5", "7", "9"], await Rows("GetYearAnalysisTable", "year=2030", org, "totalQty"));
         var parm = await Call("GetAnalysisParmByNodeInstanceID", $"formRunGuid={range.RangePlanID}", get: true);
         Assert.Equal((range.PlanID, range.PlanRangePlaceID), (parm.GetProperty("planID").GetGuid(), parm.GetProperty("planRangePlaceID").GetGuid()));
     }
@@ -61,9 +64,9 @@ public class BIAnalysisReportTests(ApiFixture api)
         T_HM_RangePlan Range(int times) => new() { ORG_ID = org, PlanID = plan, PlanRangePlaceID = unit.ID, RangePlanID = Guid.NewGuid(), CompleteTimes = times, CREATE_TIME = Day };
         ApiFixture.Insert(unit, bare, area, Range(12), Range(4), Range(8));
 
-        Assert.Equal(3, (await Rows("GetPlanRangeAnalysis", "year=2023&isRetrospect=false", org, "planRangePlaceID")).Count);
-        Assert.Equal([unit.ID.ToString()], await Rows("GetHMPlanRangePlaceForZhuang", "year=2023&isRetrospect=false", org, "planRangePlaceID"));
-        Assert.Equal([area.ID.ToString()], await Rows("GetHMPlanRangePlaceForChang", "year=2023&isRetrospect=false", org, "planRangePlaceID"));
+        Assert.Equal(3, (await Rows("GetPlanRangeAnalysis", "year=2030&isRetrospect=false", org, "planRangePlaceID")).Count);
+        Assert.Equal([unit.ID.ToString()], await Rows("GetHMPlanRangePlaceForZhuang", "year=2030&isRetrospect=false", org, "planRangePlaceID"));
+        Assert.Equal([area.ID.ToString()], await Rows("GetHMPlanRangePlaceForChang", "year=2030&isRetrospect=false", org, "planRangePlaceID"));
         Assert.Equal(24m, (await Call("GetTargetNum", $"planId={plan}", get: true)).GetDecimal());
         Assert.Equal(4m, (await Call("GetTargetNum", $"planId={plan}&rangePlaceId={unit.ID}", get: true)).GetDecimal());
         Assert.Equal(0m, (await Call("GetTargetNum", $"planId={plan}&rangePlaceId={bare.ID}", get: true)).GetDecimal());
@@ -80,10 +83,10 @@ public class BIAnalysisReportTests(ApiFixture api)
             new T_HM_RISK_RECORD { ORG_ID = org, CREATE_TIME = Day.AddYears(1) },
             new T_HM_FILE_PUBLISH { ORG_ID = org, CREATE_TIME = Day });
 
-        Assert.Equal([released.ID.ToString()], await Rows("GetHMNoticeTable", "year=2023", org, "planID"));
-        Assert.Equal([record.ID.ToString()], await Rows("GetHMRiskRecordTable", "year=2023", org, "formInstanceID"));
-        Assert.Single(await Rows("GetHMFilePublishTable", "year=2023", org, "formInstanceID"));
-        Assert.Empty(await Rows("GetHMLicenseTable", "year=2023", org, "formInstanceID"));
+        Assert.Equal([released.ID.ToString()], await Rows("GetHMNoticeTable", "year=2030", org, "planID"));
+        Assert.Equal([record.ID.ToString()], await Rows("GetHMRiskRecordTable", "year=2030", org, "formInstanceID"));
+        Assert.Single(await Rows("GetHMFilePublishTable", "year=2030", org, "formInstanceID"));
+        Assert.Empty(await Rows("GetHMLicenseTable", "year=2030", org, "formInstanceID"));
     }
 
     [Fact]
@@ -97,10 +100,10 @@ public class BIAnalysisReportTests(ApiFixture api)
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, CREATE_TIME = Day, COMMIT_STATE = 1, FORM_INSTANCE_ID = meeting, PRE_SHIFT_MEETING_RECORD_ID = meeting },
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, CREATE_TIME = Day, FORM_INSTANCE_ID = draft, PRE_SHIFT_MEETING_RECORD_ID = draft });
 
-        Assert.Equal([submitted.ToString()], await Rows("GetBSSafeCheckTable", "year=2023&isRetrospect=false", org, "formInstanceID"));
-        Assert.Equal(2, (await Rows("GetBSSafeCheckTable", "year=2023&isRetrospect=true", org, "formInstanceID")).Count);
-        Assert.Equal([meeting.ToString()], await Rows("GetWZIPreShiftMeetingRecordTable", "year=2023&isRetrospect=false", org, "formInstanceID"));
-        Assert.Empty(await Rows("GetWZITeamActivityTable", "year=2023&isRetrospect=false", org, "formInstanceID"));
+        Assert.Equal([submitted.ToString()], await Rows("GetBSSafeCheckTable", "year=2030&isRetrospect=false", org, "formInstanceID"));
+        Assert.Equal(2, (await Rows("GetBSSafeCheckTable", "year=2030&isRetrospect=true", org, "formInstanceID")).Count);
+        Assert.Equal([meeting.ToString()], await Rows("GetWZIPreShiftMeetingRecordTable", "year=2030&isRetrospect=false", org, "formInstanceID"));
+        Assert.Empty(await Rows("GetWZITeamActivityTable", "year=2030&isRetrospect=false", org, "formInstanceID"));
     }
 
     [Fact]
@@ -110,10 +113,10 @@ public class BIAnalysisReportTests(ApiFixture api)
         ApiFixture.Insert(new T_ZCO_DEP_STOP { ORG_ID = org, CREATE_TIME = Day }, new T_ZCO_DEP_STOP { ORG_ID = org, CREATE_TIME = Day.AddYears(-1) },
             new T_ZCO_CHECK_LIST_DEAL { ORG_ID = org, CREATE_TIME = Day.AddYears(-5) }, new T_FO_JOB_EVENT_RECORD { ORG_ID = org, CREATE_TIME = Day });
 
-        Assert.Single(await Rows("GetZCODepStopCountTable", "year=2023", org, "formInstanceID", get: true));
+        Assert.Single(await Rows("GetZCODepStopCountTable", "year=2030", org, "formInstanceID", get: true));
         Assert.Single(await Rows("GetZCOCheckListDealStatusTable", "", org, "formInstanceID", get: true));
-        Assert.Single(await Rows("GetZCOShiJianCountTable", "year=2023", org, "formInstanceID", get: true));
-        Assert.Empty(await Rows("GetZCOPlanCountTable", "year=2023", org, "formInstanceID", get: true));
+        Assert.Single(await Rows("GetZCOShiJianCountTable", "year=2030", org, "formInstanceID", get: true));
+        Assert.Empty(await Rows("GetZCOPlanCountTable", "year=2030", org, "formInstanceID", get: true));
     }
 
     [Fact]
@@ -126,8 +129,8 @@ public class BIAnalysisReportTests(ApiFixture api)
 
         var sum = (await Call("GetSumStatisticsTable", "")).EnumerateArray().Single(r => r.GetProperty("analyzeContent").GetString() == module);
         Assert.Equal((8, 3), (sum.GetProperty("totalQty").GetInt32(), sum.GetProperty("finishQty").GetInt32()));
-        Assert.Equal(["5"], await Rows("GetSumDepStatisticsTable", "year=2023", org, "totalQty"));
-        var notices = (await Call("GetNTAEvaluationListForClose", "year=2023")).EnumerateArray().ToList();
+        Assert.Equal(["5"], await Rows("GetSumDepStatisticsTable", "year=2030", org, "totalQty"));
+        var notices = (await Call("GetNTAEvaluationListForClose", "year=2030")).EnumerateArray().ToList();
         Assert.Equal(6, notices.Count);
         Assert.All(notices, n => Assert.Equal("无", n.GetProperty("analyzeContent").GetString()));
     }

@@ -278,11 +278,6 @@ namespace NORNEZA.Infrastructure.Core
         }
 
         /// <summary>
-        /// Answers the value itself as the response body.
-        /// </summary>
-        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
-        {
-            return new HttpResponseMessageWrapper<TValue>(value);
         /// The controller's own reads and writes, for the code that calls them as a service's.
         /// </summary>
         protected EntityService _entityService => new EntityService(this);
@@ -329,6 +324,14 @@ namespace NORNEZA.Infrastructure.Core
             {
                 return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
             }
+        }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
         }
     }
 }

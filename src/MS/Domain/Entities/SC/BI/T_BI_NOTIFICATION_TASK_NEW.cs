@@ -25,7 +25,6 @@ namespace NORNEZA.MS.Domain.Entities.SC.BI
 
         public string SOURCE_FORMCODE { get; set; }
 
-        public int NOTICE_TYPE { get; set; }
         public Guid? SOURCE_DATA_ID { get; set; }
 
         public Guid? CREATER_ID { get; set; }
