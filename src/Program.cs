@@ -9,6 +9,7 @@ ConfigurationManager.Configuration = builder.Configuration;
 builder.Services.AddControllers();
 builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
+builder.Services.AddScoped<NORNEZA.BaseData.Domain.IServices.IBIBSSafeCheckService, NORNEZA.BaseData.Services.BIBSSafeCheckService>();
 
 var app = builder.Build();
 

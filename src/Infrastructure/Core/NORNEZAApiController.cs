@@ -231,5 +231,21 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>
+        /// How many rows match, scoped to filter.OrgId where one is given.
+        /// </summary>
+        protected int GetCount<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null) where TEntity : EntityBase
+        {
+            return Query(expression, filter, null).Count();
+        }
+
+        /// <summary>
+        /// Deletes the rows with these IDs. Inside UnifiedCommit it is part of its transaction.
+        /// </summary>
+        protected void BantchDeleteEntity<TEntity>(List<Guid> ids) where TEntity : EntityBase
+        {
+            BantchDeleteEntityNoCommit<TEntity>(ids);
+        }
     }
 }

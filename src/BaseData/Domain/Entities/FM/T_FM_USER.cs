@@ -16,5 +16,9 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [ForeignKey(nameof(DEPARTMENT_ID))]
         public T_FM_DEPARTMENT Nav_Department { get; set; }
+
+        public string NAME { get; set; }
+
+        public Guid? APPROVE_ROLE_ID { get; set; }
     }
 }

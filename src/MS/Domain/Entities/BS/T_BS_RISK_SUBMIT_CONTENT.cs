@@ -1,4 +1,5 @@
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.BS
 {
@@ -12,5 +13,16 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public string CHECKCONTENT { get; set; }
 
         public int? RiskContentState { get; set; }
+
+        public bool? ISFINISHINTTIME { get; set; }
+
+        public DateTime? OKDATE { get; set; }
+
+        public DateTime? LastDateUser { get; set; }
+
+        public Guid? SAFE_CHECK_ID { get; set; }
+
+        [ForeignKey(nameof(SAFE_CHECK_ID))]
+        public T_BS_SAFE_CHECK Nav_SafeCheck { get; set; }
     }
 }

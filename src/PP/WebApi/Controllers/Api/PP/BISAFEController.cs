@@ -294,8 +294,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 DateTime dtNow01 = Convert.ToDateTime(dtNow.ToString("yyyy-MM-01 00:00:00"));
                 // On the 1st of a month, the previous month is recomputed as well, so records
                 // created late on its last day are included. When that month falls in the previous
-                // year, the previous year's rows are loaded instead of this year's. They are
-                // filled only when the years match, and are saved back with the rest.
+                // year, the previous year's rows are loaded and filled instead of this year's,
+                // and are saved back with the rest.
                 if (dtNow.Date.Day == 1)
                 {
                     DateTime dtNow_01 = dtNow01.AddMonths(-1);
@@ -317,15 +317,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         SetVal(listCheckMonth, listDepartmentLevel, listCheckTypeLevel, dtNow_01.Month, ref listYearInfo);
                     }
-                    else if (dtNow_01.Year == dtNow01.Year)
+                    else if (dtNow_01.Year != dtNow01.Year)
                         SetVal(listCheckMonth, listDepartmentLevel, listCheckTypeLevel, dtNow_01.Month, ref listLastYearInfo);
                 }
 
                 // The window covers the first of the reference month up to, but not including, the
-                // first of the next month. If no checks fall in it, listCheckMonth keeps any
-                // previous-month list loaded above, and the current month is written from that
-                // list.
+                // first of the next month.
                 DateTime dtNow31 = dtNow01.AddMonths(1);
+                listCheckMonth = null;
                 var listCheckMonthTemT = GetEntities<T_BS_SAFE_CHECK>(e => e.CREATE_TIME.HasValue && e.CREATE_TIME.Value >= dtNow01 && e.CREATE_TIME.Value < dtNow31);
                 if (listCheckMonthTemT != null && listCheckMonthTemT.Any())
                 {
@@ -401,13 +400,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
 
                 // Months older than the recomputed window are added from stored rows. In May with
-                // a window of 3, that is MONTH < 2, so January only.
+                // a window of 3, that is MONTH <= 2, so January and February.
                 if (dtNow.Month >= caculateMonth)
                 {
 
-                    // This query does not filter on MineType, so it sums stored rows for every
-                    // inspection object.
-                    var dataRowTest = GetEntities<T_BI_BSCHECKTYPE_YEAR>(e => e.YEAR == dtNow.Year && e.MONTH < dtNow.Month - caculateMonth);
+                    var dataRowTest = GetEntities<T_BI_BSCHECKTYPE_YEAR>(e => e.MineType == BSMineTypeEnum.Develop && e.YEAR == dtNow.Year && e.MONTH <= dtNow.Month - caculateMonth);
                     if (dataRowTest != null && dataRowTest.Any())
                     {
                         foreach (var e in dataRowTest)
@@ -462,10 +459,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         BantchSaveEntityNoCommit<T_BI_BSSAFECHECK_YEAR>(listYearInfo);
                     if (listLastYearInfo != null && listLastYearInfo.Count() > 0)
                         BantchSaveEntityNoCommit<T_BI_BSSAFECHECK_YEAR>(listLastYearInfo);
-                    if (listModel != null && listModel.Any())
-                    {
-                        BantchSaveEntityNoCommit<T_BI_BSCHECKTYPE_YEAR>(listModel);
-                    }
                     if (listModelDel != null && listModelDel.Any())
                     {
                         BantchSaveEntityNoCommit<T_BI_BSCHECKTYPE_YEAR>(listModelDel);
@@ -473,6 +466,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (listModelDelLast != null && listModelDelLast.Any())
                     {
                         BantchSaveEntityNoCommit<T_BI_BSCHECKTYPE_YEAR>(listModelDelLast);
+                    }
+                    // Saved after the stored rows above, which hold the same IDs, so the
+                    // recomputed months keep their new counts.
+                    if (listModel != null && listModel.Any())
+                    {
+                        BantchSaveEntityNoCommit<T_BI_BSCHECKTYPE_YEAR>(listModel);
                     }
                     if (listSummery != null && listSummery.Any())
                     {
@@ -755,6 +754,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 foreach (var item in listCheckObject)
                 {
                     listSummery = new List<T_BI_SUMMARY>();
+                    modlSummer = null;
                     // Reloaded per object. PART 1 and PART 3 are matched by MineType, so each
                     // object keeps its own pair of summary rows.
                     listSummary = GetEntities<T_BI_SUMMARY>(e => (int)e.MineType == item && e.CODE == "BI052_BSSafeCheckYear");
@@ -948,9 +948,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         //by 增加月
                         if (dtNow.Month >= caculateMonth)
                         {
-                            // Unlike the current-month rows, this sum is not restricted to the
-                            // current object.
-                            var dataRowTest = GetEntities<T_BI_BSCHECKTYPE_YEAR>(e => e.YEAR == dtNow.Year && e.MONTH < dtNow.Month - caculateMonth);
+                            var dataRowTest = GetEntities<T_BI_BSCHECKTYPE_YEAR>(e => e.MineType == (BSMineTypeEnum)item && e.YEAR == dtNow.Year && e.MONTH <= dtNow.Month - caculateMonth);
                             if (dataRowTest != null && dataRowTest.Any())
                             {
                                 foreach (var e in dataRowTest)

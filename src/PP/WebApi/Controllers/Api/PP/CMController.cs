@@ -136,10 +136,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // time. A configured end of 03-15 18:00 in a run during 2025 gives 2025-03-15
                 // 18:00.
                 DateTime demandSureyEndTime = Convert.ToDateTime(dtNow.Year.ToString() + "-" + configDate.DEMAND_SURVEY_END_TIME.Value.ToString("MM-dd HH:mm:ss"));
-                // This is true on every run from the start of the year up to and including that
-                // end moment, not only on the end day. The evaluation below is kept to one per
-                // year by the check for an existing master row.
-                if (demandSureyEndTime >= dtNow)
+                // This is true on every run from that end moment to the end of the year. The
+                // evaluation below is kept to one per year by the check for an existing master row.
+                if (demandSureyEndTime <= dtNow)
                     bolEndDemandSurvey = true;
                 #endregion
 
@@ -191,7 +190,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // same day.
                         if (user == null)
                         {
-                            this.SysLogService.AddLog(filter.OrgId.Value, NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID.Value, "系统缺少【安环部负责人】", msgUser + "  体检计划接口【PP/CM/DailyRun】");
+                            this.SysLogService.AddLog(filter.OrgId.Value, NORNEZA.Infrastructure.Api.AppContext.CurrentSession.UserID ?? Guid.Empty, "系统缺少【安环部负责人】", msgUser + "  体检计划接口【PP/CM/DailyRun】");
                         }
                         else
                         {
@@ -564,6 +563,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 CODE = "YJ" + dtNow.ToString("yyyyMMddHHmm") + iCount.ToString(),
                                 STATUS = PFStandardStatus.UnderReview,
                                 CREACTTYPE = CREACTTYPEEnum.DrillPlan,
+                                CREATE_TIME = dtNow,
                             };
                             listDrillRecord.Add(drillRecord);
 

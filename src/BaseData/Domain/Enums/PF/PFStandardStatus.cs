@@ -1,0 +1,12 @@
+namespace NORNEZA.BaseData.Domain.Enums.PF
+{
+    /// <summary>
+    /// 单据状态: the state of a form.
+    /// </summary>
+    public enum PFStandardStatus
+    {
+        UnderReview = 10,
+        APPROVED = 20,
+        Archived = 30,
+    }
+}

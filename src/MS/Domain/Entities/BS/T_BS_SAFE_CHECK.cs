@@ -1,0 +1,23 @@
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.MS.Domain.Enums;
+
+namespace NORNEZA.MS.Domain.Entities.BS
+{
+    /// <summary>
+    /// 安全检查: a safety check, of a check type, level and inspection object (CHECKOBJECT).
+    /// </summary>
+    public class T_BS_SAFE_CHECK : EntityBase
+    {
+        public int ENABLE_STATUS { get; set; }
+
+        public Guid? CHECK_TYPE_ID { get; set; }
+
+        public Guid? CHECK_TYPE_LEVEL_ID { get; set; }
+
+        public int? CHECKOBJECT { get; set; }
+
+        public SafeCheckState STATECHECK { get; set; }
+
+        public bool ISFINISHINTTIME { get; set; }
+    }
+}
