@@ -10,7 +10,6 @@ using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 using NORNEZA.MS.Domain.Entities.CM;
-using NORNEZA.MS.Domain.Entities.PF;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
