@@ -3,7 +3,7 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
     /// <summary>
-    /// 枚举: one value of a named list kept in the database (CODE names the list).
+    /// 枚举: an entry of a named list of values kept in the database.
     /// </summary>
     public class T_FM_ENUMS : EntityBase
     {

@@ -4,7 +4,8 @@ using NORNEZA.MS.Domain.Enums;
 namespace NORNEZA.MS.Domain.Entities.BS
 {
     /// <summary>
-    /// 安全检查: a safety check, of a check type, level and inspection object (CHECKOBJECT).
+    /// 安全检查: a safety check, of a check type, level and inspection object (CHECKOBJECT), planned
+    /// (STATUSPLAN) then carried out (STATUCHECK; 20 is done).
     /// </summary>
     public class T_BS_SAFE_CHECK : EntityBase
     {
@@ -19,5 +20,11 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public SafeCheckState STATECHECK { get; set; }
 
         public bool ISFINISHINTTIME { get; set; }
+
+        public int STATUSPLAN { get; set; }
+
+        public int STATUCHECK { get; set; }
+
+        public int IS_OVERTIME { get; set; }
     }
 }
