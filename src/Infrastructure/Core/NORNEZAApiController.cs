@@ -233,6 +233,22 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
+        /// How many rows match, scoped to filter.OrgId where one is given.
+        /// </summary>
+        protected int GetCount<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null) where TEntity : EntityBase
+        {
+            return Query(expression, filter, null).Count();
+        }
+
+        /// <summary>
+        /// Deletes the rows with these IDs. Inside UnifiedCommit it is part of its transaction.
+        /// </summary>
+        protected void BantchDeleteEntity<TEntity>(List<Guid> ids) where TEntity : EntityBase
+        {
+            BantchDeleteEntityNoCommit<TEntity>(ids);
+        }
+
+        /// <summary>
         /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>
         protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)

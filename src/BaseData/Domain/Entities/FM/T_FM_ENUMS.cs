@@ -9,6 +9,10 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
     {
         public string CODE { get; set; }
 
+        public string NAME { get; set; }
+
         public int VALUE { get; set; }
+
+        public int NUM { get; set; }
     }
 }
