@@ -38,6 +38,7 @@ builder.Services.AddScoped<IT_BI_NOTIFICATION_TASK_NEWServices, BITableServices>
 builder.Services.AddScoped<IT_FM_DEPARTMENTServices, BITableServices>();
 builder.Services.AddScoped<IT_HM_RangePlanServices, T_HM_RangePlanServices>();
 builder.Services.AddScoped<IBIAnalysisService, BIAnalysisService>();
+builder.Services.AddScoped<NORNEZA.BaseData.Domain.IServices.IBIBSSafeCheckService, NORNEZA.BaseData.Services.BIBSSafeCheckService>();
 builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
 builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();

@@ -16,6 +16,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid EVENT_RECORD_ID { get; set; }
+
         public Guid? OPERATION_STEP_ID { get; set; }
     }
 }
