@@ -141,13 +141,16 @@ public class FMControllerTests(ApiFixture api)
         var org = Guid.NewGuid();
         var liable = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "采矿车间", DEPARTMENT_TYPE = (int)FMDepartmentType.workshop };
         T_HM_EVALUATE_RISK Risk(int mine, EvaluateLevelEnum level) => new() { ORG_ID = org, MineType = mine, EVALUATE_LEVEL = level, DEPARTMENT_LIABLE_ID = liable.ID };
-        ApiFixture.Insert(liable, Risk(1, EvaluateLevelEnum.重大风险), Risk(1, EvaluateLevelEnum.重大风险), Risk(1, EvaluateLevelEnum.一般风险), Risk(0, EvaluateLevelEnum.低风险));
+        ApiFixture.Insert(liable, Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.一般风险), Risk(0, EvaluateLevelEnum.低风险));
 
         await api.Post(Path + "getRiskType", new { OrgId = org });
         await api.Post(Path + "getRiskType", new { OrgId = org });
 
-        var levels = ApiFixture.Read<T_BI_RISK_LEVEL1>().Where(r => r.ORG_ID == org).OrderBy(r => r.RiskType);
-        Assert.Equal(new[] { (1, EvaluateLevelEnum.重大风险, 2), (1, EvaluateLevelEnum.一般风险, 1) }, levels.Select(r => (r.MineType, r.RiskType.Value, r.RiskCount)));
+        // Every level of every production unit has a row, with 0 where it has no risk.
+        var levels = ApiFixture.Read<T_BI_RISK_LEVEL1>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(Enum.GetValues<EvaluateLevelEnum>().Length * Enum.GetValues<FMProductionUnit>().Length, levels.Count);
+        Assert.Equal(new[] { (20, EvaluateLevelEnum.重大风险, 2), (20, EvaluateLevelEnum.一般风险, 1) },
+            levels.Where(r => r.RiskCount > 0).OrderBy(r => r.RiskType).Select(r => (r.MineType, r.RiskType.Value, r.RiskCount)));
         var departments = ApiFixture.Read<T_BI_RISK_LEVEL2>().Where(r => r.ORG_ID == org && r.RiskType == EvaluateLevelEnum.重大风险);
         Assert.Equal((liable.ID, "采矿车间", FMDepartmentType.workshop, 2), departments.Select(r => (r.DEPARTMENT_ID.Value, r.DepName, r.DEPARTMENT_TYPE, r.RiskCount)).Single());
     }

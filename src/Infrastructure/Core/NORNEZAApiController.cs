@@ -253,6 +253,22 @@ namespace NORNEZA.Infrastructure.Core
         }
 
         /// <summary>
+        /// How many rows match, scoped to filter.OrgId where one is given.
+        /// </summary>
+        protected int GetCount<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null) where TEntity : EntityBase
+        {
+            return Query(expression, filter, null).Count();
+        }
+
+        /// <summary>
+        /// Deletes the rows with these IDs. Inside UnifiedCommit it is part of its transaction.
+        /// </summary>
+        protected void BantchDeleteEntity<TEntity>(List<Guid> ids) where TEntity : EntityBase
+        {
+            BantchDeleteEntityNoCommit<TEntity>(ids);
+        }
+
+        /// <summary>
         /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>
         protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)
@@ -295,6 +311,63 @@ namespace NORNEZA.Infrastructure.Core
                 [NORNEZA.Infrastructure.Enums.OperateType.FinishMeeting] = "结束会议",
                 [NORNEZA.Infrastructure.Enums.OperateType.WaitingMeetingM] = "转待召开会议",
             };
+        }
+
+        /// <summary>
+        /// The controller's own reads and writes, for the code that calls them as a service's.
+        /// </summary>
+        protected EntityService _entityService => new EntityService(this);
+
+        protected EntityService _userService => _entityService;
+
+        public class EntityService
+        {
+            private readonly NORNEZAApiController<T> controller;
+
+            public EntityService(NORNEZAApiController<T> controller)
+            {
+                this.controller = controller;
+            }
+
+            public void BantchAddEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// Saves at once, or at the end of the UnifiedCommit it is called in.
+            /// </summary>
+            public void BantchAddEntity<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+                controller.Commit();
+            }
+
+            public void BantchUpdateEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchUpdateEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// The rows of the organisation with these IDs.
+            /// </summary>
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+        }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
         }
     }
 }

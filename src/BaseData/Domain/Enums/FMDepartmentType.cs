@@ -15,5 +15,11 @@ namespace NORNEZA.BaseData.Domain.Enums
         relevance = 6,
         Company = 7,
         Building = 8,
+        部门 = 0,
+        车间 = 1,
+        班组 = 2,
+        DEPT = 0,
+        FACTORY = 1,
+        GROUP_CLASS = 2,
     }
 }

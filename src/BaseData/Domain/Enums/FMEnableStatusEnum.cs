@@ -7,5 +7,6 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         是 = 0,
         Enable = 0,
+        启用 = 0,
     }
 }

@@ -10,5 +10,7 @@ namespace NORNEZA.MS.Domain.Enums
         NOTYET = 2,
         OVERTIME = 1,
         NOTOVERTIME = 2,
+        否 = 0,
+        是 = 1,
     }
 }

@@ -7,5 +7,7 @@ namespace NORNEZA.MS.Domain.Enums
     {
         FINISH = 5,
         PASS = 5,
+        Disposed = 5,
+        五步均已完成 = 5,
     }
 }

@@ -5,6 +5,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
     /// 关键作业票: a crucial-licence job; IS_PUBLISH 5 is published.
+    /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
     {
@@ -22,5 +23,12 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_PERSON.CRUCIAL_LICENSE_JOB_ID))]
         public List<T_FO_CRUCIAL_LICENSE_PERSON> Nav_CrucialLicensePerson { get; set; }
+        public int IS_OVERTIME { get; set; }
+
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid LICENSE_JOB_ID { get; set; }
     }
 }

@@ -26,5 +26,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(CLASS_TEAM_ID))]
         public T_FM_TEAM Nav_Team { get; set; }
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid CURRENT_CLASS_RECORD_ID { get; set; }
     }
 }

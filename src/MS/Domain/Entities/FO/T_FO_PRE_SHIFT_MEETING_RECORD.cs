@@ -24,5 +24,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(TEAM_ID))]
         public T_FM_TEAM Nav_Team { get; set; }
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid PRE_SHIFT_MEETING_RECORD_ID { get; set; }
     }
 }

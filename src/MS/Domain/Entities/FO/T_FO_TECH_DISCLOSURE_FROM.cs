@@ -3,10 +3,20 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 技术交底表: the technical disclosure of a crucial-licence job (JOB_NAME_ID).
+    /// 技术交底表: the technical briefing of a job.
     /// </summary>
     public class T_FO_TECH_DISCLOSURE_FROM : EntityBase
     {
+        public int FORM_STATUS { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TECH_DISCLOSURE_FORM_ID { get; set; }
+
         public Guid? JOB_NAME_ID { get; set; }
 
         public string CODE { get; set; }
@@ -22,7 +32,5 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public bool IS_OUTSOURCE { get; set; }
 
         public Guid? RELATED_ID { get; set; }
-
-        public int FORM_STATUS { get; set; }
     }
 }

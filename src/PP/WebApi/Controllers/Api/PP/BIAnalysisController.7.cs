@@ -3,37 +3,28 @@ using System.Linq;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using DevExtreme.AspNet.Data;
 
 using NORNEZA.Utility;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.EF;
-using NORNEZA.Infrastructure.Excel;
 
 using NORNEZA.WebApi.Models;
 using NORNEZA.MS.Services.Application.IBIAnalysisService;
 using NORNEZA.MS.Domain.Entities.SC.BI;
 using NORNEZA.MS.Domain.Entities;
-using NORNEZA.BaseData.Services.Application.IEvaluateLicensePlanService;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Services.Contracts.Dtos;
 using Microsoft.AspNetCore.Authorization;
-using NORNEZA.BaseData.Services.Application.IPermissionLevelService;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.BaseData.Services.Contracts.Dtos;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Services.Application.IFormCollectService;
-using NORNEZA.BaseData.Services.Application.IUserInfoService;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
     /// <summary>
     /// BI分析控制器
     /// </summary>
-    [Route("api/PP/BIAnalysis")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
 
-    public class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
+    public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN_ANALYSIS>
     {
         private readonly IBIAnalysisService _serviceBIAnalysisService;
         private readonly IT_HM_RangePlanServices _serviceT_HM_RangePlanServices;
@@ -310,7 +301,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // the service is not asked. The inline note marks this as the back-filled case.
                 if (rangePlans == null || rangePlans.Count == 0) // 补录
                 {
-                    return ResponseMessage(0);
+                    return ResponseMessage(0m);
                 }
 
                 // Sorting by CompleteTimes descending and then taking Last picks the range plan
@@ -327,7 +318,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             if (queryData != null)
                 return ResponseMessage(queryData.Value);
             else
-                return ResponseMessage(0);
+                return ResponseMessage(0m);
         }
 
         /// <summary>
@@ -356,7 +347,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             var queryData = _serviceBIAnalysisService.GetHMNoticeTable(year).AsQueryable();
 
-            var planIDs = queryData.Select(t => t.PlanID).Distinct();
+            var planIDs = queryData.Select(t => t.PlanID).Distinct().ToList();
 
 
             // Notice releases whose EVALUATION_PLAN_ID is among the plan IDs returned by the
@@ -1042,16 +1033,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             // Only the six reminder notice types declared above are selected. Each notification
             // row becomes one DTO carrying its organisation, init date and notice type.
             var query = (from a in this._serviceIT_BI_NOTIFICATION_TASK_NEWServices.GetQueryable().DefaultIfEmpty()
-                         where a.NOTICE_TYPE == evaluationStartDateReminder ||
-                         a.NOTICE_TYPE == deadForautoEvaluationCheck||
-                         a.NOTICE_TYPE == deadForOrgEvaluationCheck1 ||
-                         a.NOTICE_TYPE == deadForOrgEvaluationCheck2 ||
-                         a.NOTICE_TYPE == deadForCompanyEvaluationCheck1 ||
-                         a.NOTICE_TYPE == deadForCompanyEvaluationCheck2
+                         where a.NOTICE_TYPE.ToString() == evaluationStartDateReminder ||
+                         a.NOTICE_TYPE.ToString() == deadForautoEvaluationCheck||
+                         a.NOTICE_TYPE.ToString() == deadForOrgEvaluationCheck1 ||
+                         a.NOTICE_TYPE.ToString() == deadForOrgEvaluationCheck2 ||
+                         a.NOTICE_TYPE.ToString() == deadForCompanyEvaluationCheck1 ||
+                         a.NOTICE_TYPE.ToString() == deadForCompanyEvaluationCheck2
                          select new BIAnalysisDto {
                              SendOrgID = a.ORG_ID,
-                             AnalyzeDate = a.INIT_DATE,
-                             NoticeType = a.NOTICE_TYPE
+                             AnalyzeDate = a.CREATE_DATE,
+                             NoticeType = a.NOTICE_TYPE.ToString()
                          }).ToList();
 
             // When no reminder of any of the six types exists, one placeholder row per type is
