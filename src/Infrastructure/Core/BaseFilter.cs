@@ -38,5 +38,11 @@ namespace NORNEZA.Infrastructure.Core
         {
             return OrgId;
         }
+
+        /// <summary>GetOrderEntities orders the rows by these fields, ascending.</summary>
+        public List<DataOrder> Orders { get; set; }
+
+        /// <summary>No data rules are part of this program: every row of the organisation is read.</summary>
+        public bool IgnoreDataRule { get; set; }
     }
 }

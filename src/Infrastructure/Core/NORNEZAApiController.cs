@@ -92,6 +92,8 @@ namespace NORNEZA.Infrastructure.Core
         {
             IQueryable<TEntity> query = Context.Set<TEntity>().AsNoTracking();
             var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
+            // Navigations named in SelectField are loaded with the rows.
+            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Where(f => f.StartsWith("Nav_")));
             foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())
                 query = query.Include(path);
             if (filter?.OrgId != null)
@@ -231,5 +233,26 @@ namespace NORNEZA.Infrastructure.Core
             Context.ChangeTracker.Clear();
         }
         #endregion
+
+        /// <summary>
+        /// The matching rows, ordered by the filter's Orders fields, ascending.
+        /// </summary>
+        protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter, params string[] include) where TEntity : EntityBase
+        {
+            var query = Query(expression, filter, include);
+            IOrderedQueryable<TEntity> ordered = null;
+            foreach (var field in (filter?.Orders ?? new List<DataOrder>()).Select(o => o.Field))
+                ordered = ordered == null ? query.OrderBy(e => EF.Property<object>(e, field)) : ordered.ThenBy(e => EF.Property<object>(e, field));
+            return (ordered ?? query).ToList();
+        }
+
+        /// <summary>
+        /// Inserts the row at once; inside UnifiedCommit it is saved with the rest.
+        /// </summary>
+        protected void AddEntity<TEntity>(TEntity entity) where TEntity : EntityBase
+        {
+            AddEntityNoCommit(entity);
+            Commit();
+        }
     }
 }

@@ -7,5 +7,10 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
+
+        Vice = 0,
+        Department = 1,
+        District = 2,
+        Care = 3,
     }
 }

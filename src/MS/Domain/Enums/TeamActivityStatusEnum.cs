@@ -6,5 +6,8 @@ namespace NORNEZA.MS.Domain.Enums
     public enum TeamActivityStatusEnum
     {
         FINISH = 2,
+
+        等待中 = 0,
+        已完成 = 2,
     }
 }

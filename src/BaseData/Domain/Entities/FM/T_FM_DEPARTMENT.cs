@@ -13,5 +13,7 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         /// <summary>The production unit of a mine (FMProductionUnit).</summary>
         public int? MineType { get; set; }
+
+        public Guid? USER_ID { get; set; }
     }
 }

@@ -32,5 +32,7 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [ForeignKey(nameof(T_FM_DEPARTMENT_CALENDAR_CONFIG_TEAM.DEPARTMENT_CALENDAR_CONFIG_ID))]
         public ICollection<T_FM_DEPARTMENT_CALENDAR_CONFIG_TEAM> Nav_DepartmentCalendarConfigTeam { get; set; }
+
+        public bool IS_HANDOVER { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using NORNEZA.Infrastructure.Core;
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
@@ -25,5 +26,24 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public int NUM { get; set; }
 
         public int ENABLE_STATUS { get; set; }
+
+        public bool RUN_STATUS { get; set; }
+
+        public bool SHIFT_CLASS_RUN_STATUS { get; set; }
+
+        [ForeignKey(nameof(TEAM_ID))]
+        public T_FM_TEAM Nav_Team { get; set; }
+
+        [ForeignKey(nameof(CLASS_ID))]
+        public T_FM_CLASS Nav_Class { get; set; }
+
+        [ForeignKey(nameof(DEPARTMENT_ID))]
+        public T_FM_DEPARTMENT Nav_DepartMent { get; set; }
+
+        [ForeignKey(nameof(DEPARTMENT_CALENDAR_CONFIG_ID))]
+        public T_FM_DEPARTMENT_CALENDAR_CONFIG Nav_DepartmentCalendarConfig { get; set; }
+
+        [ForeignKey(nameof(T_FM_DEPARTMENT_SCHEDULING_DETAIL.DEPARTMENT_SCHEDULING_ID))]
+        public ICollection<T_FM_DEPARTMENT_SCHEDULING_DETAIL> Nav_DepartmentSchedulingDetail { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using NORNEZA.Infrastructure.Core;
 using System;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
@@ -11,5 +12,8 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public Guid DEPARTMENT_SCHEDULING_ID { get; set; }
 
         public Guid? PERSON_ID { get; set; }
+
+        [ForeignKey(nameof(PERSON_ID))]
+        public T_FM_PERSON Nav_Person { get; set; }
     }
 }

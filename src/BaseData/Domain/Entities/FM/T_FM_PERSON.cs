@@ -1,4 +1,5 @@
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
@@ -8,5 +9,13 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
     public class T_FM_PERSON : EntityBase
     {
         public string NAME { get; set; }
+
+        public Guid? POST_ID { get; set; }
+
+        [ForeignKey(nameof(POST_ID))]
+        public T_FM_USER_POST Nav_Post { get; set; }
+
+        [InverseProperty(nameof(T_FM_USER.Nav_Person))]
+        public T_FM_USER Nav_User { get; set; }
     }
 }

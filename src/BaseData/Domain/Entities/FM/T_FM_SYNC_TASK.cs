@@ -16,5 +16,7 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public DateTime? UPDATE_SUCCES_TIME { get; set; }
 
         public DateTime? TASK_END_TIME { get; set; }
+
+        public string INTERFACE_ADDRESS { get; set; }
     }
 }

@@ -15,5 +15,21 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SHIFT_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public Guid? DEPARTMENT_POST_ID { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        public Guid? CLASS_ID { get; set; }
+
+        public string NAME { get; set; }
+
+        public Guid? CHARGE_USER_ID { get; set; }
+
+        public Guid? NEXT_CLASS_TEAM_ID { get; set; }
+
+        public int SUPPLIES_STATUS { get; set; }
+
+        public int SUPPLIES_USED { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Enums;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
@@ -15,5 +16,24 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public FOPreMeetingStatusEnum PRE_MEETING_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public Guid? CLASS_ID { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        public Guid? USER_ID { get; set; }
+
+        public DateTime START_TIME { get; set; }
+
+        public DateTime END_TIME { get; set; }
+
+        public string NAME { get; set; }
+
+        public Guid? DEPARTMENT_SCHEDULING_ID { get; set; }
+
+        public WFDisableStatusEnum IS_RUN { get; set; }
+
+        [ForeignKey(nameof(T_FO_PRE_SHIFT_MEETING_RECORD_USER.PRE_SHIFT_MEETING_RECORD_ID))]
+        public ICollection<T_FO_PRE_SHIFT_MEETING_RECORD_USER> Nav_Users { get; set; }
     }
 }

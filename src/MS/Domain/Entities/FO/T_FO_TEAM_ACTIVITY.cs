@@ -15,5 +15,17 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int TA_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public string CODE { get; set; }
+
+        public string TITLE { get; set; }
+
+        public string ADDRESS { get; set; }
+
+        public string ACTIVITY_CONTENT { get; set; }
+
+        public string DURATION { get; set; }
+
+        public Guid? NOTE_AKER_ID { get; set; }
     }
 }

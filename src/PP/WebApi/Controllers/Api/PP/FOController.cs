@@ -1,12 +1,7 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.Infrastructure.Api.Model;
-using NORNEZA.Infrastructure.Business;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.Core.Entities;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Enums;
@@ -420,7 +415,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // Meetings are taken from today when their start time of day has passed, IS_RUN is
                 // still disabled and they were not marked absent. Switching IS_RUN on below keeps
                 // each meeting from producing jobs twice.
-                var preShiftMeetings = GetEntities<T_FO_PRE_SHIFT_MEETING_RECORD>(t => t.MEETING_TIME.Date == dt.Date && t.START_TIME.TimeOfDay < dt.TimeOfDay && t.IS_RUN == WFDisableStatusEnum.禁用 && t.PRE_MEETING_STATUS != PreMeetingEnum.缺席, new BaseFilter(filter.OrgId), "Nav_Users");
+                var preShiftMeetings = GetEntities<T_FO_PRE_SHIFT_MEETING_RECORD>(t => t.MEETING_TIME.Date == dt.Date && t.START_TIME.TimeOfDay < dt.TimeOfDay && t.IS_RUN == WFDisableStatusEnum.禁用 && t.PRE_MEETING_STATUS != (FOPreMeetingStatusEnum)PreMeetingEnum.缺席, new BaseFilter(filter.OrgId), "Nav_Users");
                 if (preShiftMeetings != null && preShiftMeetings.Any())
                 {
                     preShiftMeetings.ForEach(t =>

@@ -1,21 +1,12 @@
-using NORNEZA.BaseData.Domain.IServices;
-using NORNEZA.BaseData.Domain.Dto;
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
-using NORNEZA.BaseData.Domain.IRepositories;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.IoC;
-using NORNEZA.MS.Domain.Dto.Export;
 using NORNEZA.MS.Domain.Entities.HM;
-using NORNEZA.MS.Domain.Enums.Common;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using NPOI.HPSF;
-using NPOI.SS.Formula.Functions;
 using System.Linq.Expressions;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.MS.Domain.Enums;
@@ -132,7 +123,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             // departmentIds starts with the department itself and is extended
                             // through the ref argument, so rows liable to it or to the departments
                             // the service returns are counted.
-                            DepartmentService.GetDepartmentIds(filter.GetOrgId(), new List<Guid>() { department.ID }, ref departmentIds);
+                            DepartmentService.GetDepartmentIds(filter.GetOrgId().Value, new List<Guid>() { department.ID }, ref departmentIds);
 
                             var areas = fengxianpingjia.Where(t => departmentIds.Contains(t.DEPARTMENT_LIABLE_ID.Value)).Select(t => t.AREA_ID).Distinct();
                             var levels = fengxianpingjia.Where(t => departmentIds.Contains(t.DEPARTMENT_LIABLE_ID.Value)).Select(t => t.LEVEL).Distinct();
@@ -675,7 +666,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // Only daily links with status 0 are used. Their permit type and the three
                     // measure lists are loaded with them, because they are copied onto each job or
                     // record.
-                    var links = GetEntities<T_HM_OPERATION_LINK>(t => t.CYCLE_TYPE == OccupationalCycleStatus.每日 && t.STATUS == 0, new BaseFilter(filter.OrgId), "Nav_WorkPermitType",
+                    var links = GetEntities<T_HM_OPERATION_LINK>(t => t.CYCLE_TYPE == (CycleEnum)OccupationalCycleStatus.每日 && t.STATUS == 0, new BaseFilter(filter.OrgId), "Nav_WorkPermitType",
                                                                                                                                                                                                              "Nav_SafeConfirms",
                                                                                                                                                                                                              "Nav_SafeMeasures",
                                                                                                                                                                                                              "Nav_DealMeasures");

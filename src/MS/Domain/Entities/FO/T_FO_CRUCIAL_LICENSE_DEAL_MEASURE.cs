@@ -1,0 +1,18 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 关键作业许可票处理措施: one checklist item of a crucial licence job.
+    /// </summary>
+    public class T_FO_CRUCIAL_LICENSE_DEAL_MEASURE : EntityBase
+    {
+        public Guid? CRUCIAL_LICENSE_JOB_ID { get; set; }
+
+        public string NAME { get; set; }
+
+        public int NUM { get; set; }
+
+        public string CODE { get; set; }
+    }
+}

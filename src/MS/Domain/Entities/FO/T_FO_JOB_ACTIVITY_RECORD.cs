@@ -1,0 +1,22 @@
+using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业活动记录: a job activity record, with the checklists of its step.
+    /// </summary>
+    public class T_FO_JOB_ACTIVITY_RECORD : EntityBase
+    {
+        public Guid? OPERATION_STEP_ID { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_DETAIL.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_DETAIL> Nav_Details { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_FLOW.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_FLOW> Nav_Flow { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_MEASURE.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_MEASURE> Nav_Measure { get; set; }
+    }
+}

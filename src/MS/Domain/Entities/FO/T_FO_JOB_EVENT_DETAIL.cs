@@ -1,0 +1,18 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 作业活动记录表安全确认: one checklist item of a job event record.
+    /// </summary>
+    public class T_FO_JOB_EVENT_DETAIL : EntityBase
+    {
+        public Guid? JOB_EVENT_RECORD_ID { get; set; }
+
+        public string SafeConfirmsStr { get; set; }
+
+        public bool IS_CONFIRM { get; set; }
+
+        public int NUM { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.HM
+{
+    /// <summary>
+    /// 作业步骤: an operation step.
+    /// </summary>
+    public class T_HM_OPERATION_STEP : EntityBase
+    {
+        public string NAME { get; set; }
+    }
+}

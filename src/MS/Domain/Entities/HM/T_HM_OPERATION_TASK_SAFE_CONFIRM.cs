@@ -1,0 +1,18 @@
+using NORNEZA.Infrastructure.Core;
+
+namespace NORNEZA.MS.Domain.Entities.HM
+{
+    /// <summary>
+    /// 作业环节安全确认: one item of an operation link's checklist.
+    /// </summary>
+    public class T_HM_OPERATION_TASK_SAFE_CONFIRM : EntityBase
+    {
+        public Guid? OPERATION_LINK_ID { get; set; }
+
+        public string NAME { get; set; }
+
+        public int NUM { get; set; }
+
+        public string CODE { get; set; }
+    }
+}
