@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
@@ -13,10 +12,10 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public Guid? POST_ID { get; set; }
 
-        [ForeignKey(nameof(POST_ID))]
-        public T_FM_USER_POST Nav_Post { get; set; }
-
         [InverseProperty(nameof(T_FM_USER.Nav_Person))]
         public T_FM_USER Nav_User { get; set; }
+
+        [ForeignKey(nameof(POST_ID))]
+        public T_FM_USER_POST Nav_Post { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.Infrastructure.Core;
 using System.ComponentModel.DataAnnotations.Schema;
-using NORNEZA.MS.Domain.Entities.PF;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
@@ -21,25 +20,16 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string NAME { get; set; }
 
+        public Guid? APPROVE_ROLE_ID { get; set; }
+
+        [ForeignKey(nameof(APPROVE_ROLE_ID))]
+        public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }
+
+        public Guid? PERSON_ID { get; set; }
+
+        [ForeignKey(nameof(PERSON_ID))]
+        public T_FM_PERSON Nav_Person { get; set; }
+
         public string CODE { get; set; }
-
-        public Guid? PERSON_ID { get; set; }
-
-        public Guid? APPROVE_ROLE_ID { get; set; }
-
-        [ForeignKey(nameof(PERSON_ID))]
-        public T_FM_PERSON Nav_Person { get; set; }
-
-        [ForeignKey(nameof(APPROVE_ROLE_ID))]
-        public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }
-        public Guid? APPROVE_ROLE_ID { get; set; }
-
-        [ForeignKey(nameof(APPROVE_ROLE_ID))]
-        public T_PF_APPROVAL_ROLE Nav_ApproveRole { get; set; }
-
-        public Guid? PERSON_ID { get; set; }
-
-        [ForeignKey(nameof(PERSON_ID))]
-        public T_FM_PERSON Nav_Person { get; set; }
     }
 }
