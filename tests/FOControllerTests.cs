@@ -94,14 +94,19 @@ public class FOControllerTests(ApiFixture api)
         var next = Shift(leader, start.AddMinutes(30), start.AddHours(8));
         next.DEPARTMENT_CALENDAR_CONFIG_ID = shift.DEPARTMENT_CALENDAR_CONFIG_ID;
         ApiFixture.Update(next);
+        // A shift of another department, processed after the first, has no next shift.
+        var alone = Shift(leader, start.AddHours(-7), start.AddMinutes(40), User("钳工二", fitter));
+        alone.DEPARTMENT_ID = Guid.NewGuid();
+        ApiFixture.Update(alone);
 
         await Post("CreateCurrentClassRecord", start.ToString("s"));
 
-        var records = Rows<T_FO_CURRENT_CLASS_RECORD>(r => r.ORG_ID == org);
+        Assert.Equal(Guid.Empty, Rows<T_FO_CURRENT_CLASS_RECORD>(r => r.DEPARTMENT_ID == alone.DEPARTMENT_ID).Single().NEXT_CLASS_TEAM_ID);
+        var records = Rows<T_FO_CURRENT_CLASS_RECORD>(r => r.ORG_ID == org && r.DEPARTMENT_ID == org);
         Assert.Equal(new[] { (fitter, 1), (welder, 2) }, records.OrderBy(r => r.NAME.Contains("焊工"))
             .Select(r => (r.DEPARTMENT_POST_ID.Value, Rows<T_FO_CURRENT_CLASS_RECORD_USER>(u => u.CURRENT_CLASS_RECORD_ID == r.ID).Count)));
         Assert.All(records, r => Assert.Equal((next.ID, shift.TEAM_ID, (Guid?)leader.ID), (r.NEXT_CLASS_TEAM_ID.Value, r.CLASS_TEAM_ID, r.CHARGE_USER_ID)));
-        Assert.Equal(3, Rows<T_FM_NOTIFICATION_TASK>(t => t.ORG_ID == org && t.SOURCE_FORMCODE == "FO005").Count);
+        Assert.Equal(4, Rows<T_FM_NOTIFICATION_TASK>(t => t.ORG_ID == org && t.SOURCE_FORMCODE == "FO005").Count);
         Assert.True(Rows<T_FM_DEPARTMENT_SCHEDULING>(s => s.ID == shift.ID).Single().SHIFT_CLASS_RUN_STATUS);
     }
 

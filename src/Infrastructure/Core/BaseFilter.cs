@@ -39,7 +39,7 @@ namespace NORNEZA.Infrastructure.Core
             return OrgId;
         }
 
-        /// <summary>GetOrderEntities orders the rows by these fields, ascending.</summary>
+        /// <summary>Rows are read ordered by these fields, ascending.</summary>
         public List<DataOrder> Orders { get; set; }
 
         /// <summary>No data rules are part of this program: every row of the organisation is read.</summary>

@@ -1,7 +1,7 @@
 namespace NORNEZA.Infrastructure.Core
 {
     /// <summary>
-    /// A field that GetOrderEntities orders the rows by, ascending.
+    /// A field that the rows are read ordered by, ascending.
     /// </summary>
     public class DataOrder
     {

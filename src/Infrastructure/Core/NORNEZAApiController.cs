@@ -100,6 +100,11 @@ namespace NORNEZA.Infrastructure.Core
                 query = query.Where(e => e.ORG_ID == filter.OrgId);
             if (expression != null)
                 query = query.Where(expression);
+            // Rows come ordered by the filter's Orders fields, ascending.
+            IOrderedQueryable<TEntity> ordered = null;
+            foreach (var field in (filter?.Orders ?? new List<DataOrder>()).Select(o => o.Field))
+                ordered = ordered == null ? query.OrderBy(e => EF.Property<object>(e, field)) : ordered.ThenBy(e => EF.Property<object>(e, field));
+            query = ordered ?? query;
             return query;
         }
         #endregion
@@ -235,15 +240,11 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
-        /// The matching rows, ordered by the filter's Orders fields, ascending.
+        /// The matching rows, ordered by the filter's Orders fields.
         /// </summary>
         protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter, params string[] include) where TEntity : EntityBase
         {
-            var query = Query(expression, filter, include);
-            IOrderedQueryable<TEntity> ordered = null;
-            foreach (var field in (filter?.Orders ?? new List<DataOrder>()).Select(o => o.Field))
-                ordered = ordered == null ? query.OrderBy(e => EF.Property<object>(e, field)) : ordered.ThenBy(e => EF.Property<object>(e, field));
-            return (ordered ?? query).ToList();
+            return Query(expression, filter, include).ToList();
         }
 
         /// <summary>

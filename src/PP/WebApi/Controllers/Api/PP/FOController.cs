@@ -303,10 +303,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // Shifts are ordered by START_TIME through opFilter1, so FirstOrDefault
                         // below finds the earliest later shift.
                         var departClass = GetOrderEntities<T_FM_DEPARTMENT_SCHEDULING>(t => t.START_TIME >= dt && t.DATE_TIME < longToday && t.START_TIME != t.END_TIME, opFilter1, "Nav_DepartmentCalendarConfig", "Nav_DepartmentCalendarConfig").ToList();
-                        Guid newRecordID = Guid.Empty;
                         //产生班组数据
                         foreach (var shiftClass in shiftClassList)
                         {
+                            Guid newRecordID = Guid.Empty;
                             var classPer = shiftClass.Nav_DepartmentSchedulingDetail;
                             var teamPosts = classPer.Where(i => i.Nav_Person.POST_ID != null).Select(i => i.Nav_Person.Nav_Post.ID).Distinct().ToList();
                             //拿到当班人员所拥有的岗位集合
@@ -320,10 +320,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                t.START_TIME >= shiftClass.END_TIME && t.Nav_DepartmentCalendarConfig.IS_HANDOVER == true && t.Nav_DepartmentCalendarConfig.CALENDAR_ID == shiftClass.Nav_DepartmentCalendarConfig.CALENDAR_ID);
                                 if (nextClass != null)//获取下一个班次的班组
                                 {
-                                    // newRecordID is declared outside the loop and is not reset
-                                    // for each shift. A shift with no handover match keeps the
-                                    // value from an earlier shift in the batch, or Guid.Empty when
-                                    // there is none.
                                     newRecordID = nextClass.ID;
                                 }
                             }
