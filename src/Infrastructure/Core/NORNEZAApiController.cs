@@ -93,7 +93,7 @@ namespace NORNEZA.Infrastructure.Core
             IQueryable<TEntity> query = Context.Set<TEntity>().AsNoTracking();
             var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
             // Navigations named in SelectField are loaded with the rows.
-            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Where(f => f.StartsWith("Nav_")));
+            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => NavigationPath(typeof(TEntity), f)));
             foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())
                 query = query.Include(path);
             if (filter?.OrgId != null)
@@ -240,11 +240,123 @@ namespace NORNEZA.Infrastructure.Core
         #endregion
 
         /// <summary>
-        /// The matching rows, ordered by the filter's Orders fields.
+        /// How many rows match, scoped to filter.OrgId where one is given.
         /// </summary>
-        protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter, params string[] include) where TEntity : EntityBase
+        protected int GetCount<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null) where TEntity : EntityBase
         {
-            return Query(expression, filter, include).ToList();
+            return Query(expression, filter, null).Count();
+        }
+
+        /// <summary>
+        /// Deletes the rows with these IDs. Inside UnifiedCommit it is part of its transaction.
+        /// </summary>
+        protected void BantchDeleteEntity<TEntity>(List<Guid> ids) where TEntity : EntityBase
+        {
+            BantchDeleteEntityNoCommit<TEntity>(ids);
+        }
+
+        /// <summary>
+        /// Runs the job as SafeExecute does; a failed result carries the given code.
+        /// </summary>
+        protected JsonActionResult<TResult> SafeExecute<TResult>(Func<TResult> action, int errCode)
+        {
+            var result = SafeExecute(action);
+            if (!result.IsSuccessful)
+                result.ErrCode = errCode;
+            return result;
+        }
+
+        /// <summary>
+        /// The matching rows, ordered by the filter's Orders fields where it names some, else by
+        /// their creation time.
+        /// </summary>
+        protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null, params string[] include) where TEntity : EntityBase
+        {
+            var query = Query(expression, filter, include);
+            return (filter?.Orders?.Any() == true ? query : query.OrderBy(e => e.CREATE_TIME)).ToList();
+        }
+
+        /// <summary>
+        /// The row with this ID, with the include paths loaded, or null.
+        /// </summary>
+        protected TEntity GetEntity<TEntity>(Guid id, params string[] include) where TEntity : EntityBase
+        {
+            return Query<TEntity>(e => e.ID == id, null, include).FirstOrDefault();
+        }
+
+        protected MigrationContext GetDbContext()
+        {
+            return Context;
+        }
+
+        /// <summary>The name business log entries of this controller go under.</summary>
+        protected string BusinessName => ControllerContext.ActionDescriptor.ControllerName;
+
+        /// <summary>The name of each action a business log entry records.</summary>
+        protected Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string> LogActionDic()
+        {
+            return new Dictionary<NORNEZA.Infrastructure.Enums.OperateType, string>
+            {
+                [NORNEZA.Infrastructure.Enums.OperateType.FinishMeeting] = "结束会议",
+                [NORNEZA.Infrastructure.Enums.OperateType.WaitingMeetingM] = "转待召开会议",
+            };
+        }
+
+        /// <summary>
+        /// The controller's own reads and writes, for the code that calls them as a service's.
+        /// </summary>
+        protected EntityService _entityService => new EntityService(this);
+
+        protected EntityService _userService => _entityService;
+
+        public class EntityService
+        {
+            private readonly NORNEZAApiController<T> controller;
+
+            public EntityService(NORNEZAApiController<T> controller)
+            {
+                this.controller = controller;
+            }
+
+            public void BantchAddEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// Saves at once, or at the end of the UnifiedCommit it is called in.
+            /// </summary>
+            public void BantchAddEntity<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchAddEntityNoCommit(entities);
+                controller.Commit();
+            }
+
+            public void BantchUpdateEntityNoCommit<TEntity>(IEnumerable<TEntity> entities) where TEntity : EntityBase
+            {
+                controller.BantchUpdateEntityNoCommit(entities);
+            }
+
+            /// <summary>
+            /// The rows of the organisation with these IDs.
+            /// </summary>
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId) where TEntity : EntityBase
+            {
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+            }
+        }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
         }
 
         /// <summary>
@@ -254,6 +366,25 @@ namespace NORNEZA.Infrastructure.Core
         {
             AddEntityNoCommit(entity);
             Commit();
+        }
+
+        /// <summary>
+        /// The leading navigations of a SelectField entry ("Nav_Team" of "Nav_Team.NAME"), as far
+        /// as the model has them.
+        /// </summary>
+        private string NavigationPath(Type type, string field)
+        {
+            var entity = Context.Model.FindEntityType(type);
+            var names = new List<string>();
+            foreach (var name in field.Split('.'))
+            {
+                var navigation = entity?.FindNavigation(name);
+                if (navigation == null)
+                    break;
+                names.Add(name);
+                entity = navigation.TargetEntityType;
+            }
+            return string.Join(".", names);
         }
     }
 }

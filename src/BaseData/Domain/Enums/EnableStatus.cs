@@ -1,10 +1,11 @@
 namespace NORNEZA.BaseData.Domain.Enums
 {
     /// <summary>
-    /// 启用状态: a user's ENABLE_STATUS; 0 is enabled.
+    /// 启用状态 (ENABLE_STATUS): 0 is enabled.
     /// </summary>
     public enum EnableStatus
     {
+        Enabled = 0,
         Enable = 0,
     }
 }

@@ -12,5 +12,11 @@ namespace NORNEZA.BaseData.Domain.Enums
         Department = 1,
         District = 2,
         Care = 3,
+        部门 = 0,
+        车间 = 1,
+        班组 = 2,
+        DEPT = 0,
+        FACTORY = 1,
+        GROUP_CLASS = 2,
     }
 }

@@ -8,5 +8,7 @@ namespace NORNEZA.MS.Domain.Enums
         FINISH = 5,
 
         未提交 = 0,
+        Disposed = 5,
+        五步均已完成 = 5,
     }
 }

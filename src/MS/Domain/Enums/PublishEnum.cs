@@ -1,10 +1,11 @@
 namespace NORNEZA.MS.Domain.Enums
 {
     /// <summary>
-    /// 发布状态: whether a crucial licence job is published (IS_PUBLISH).
+    /// 发布状态 of a crucial or licensed job (IS_PUBLISH): 5 is published (finished).
     /// </summary>
     public enum PublishEnum
     {
+        已发布 = 5,
         未发布 = 0,
     }
 }

@@ -20,6 +20,8 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string NAME { get; set; }
 
+        public string CODE { get; set; }
+
         public Guid? APPROVE_ROLE_ID { get; set; }
 
         [ForeignKey(nameof(APPROVE_ROLE_ID))]
@@ -29,7 +31,5 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [ForeignKey(nameof(PERSON_ID))]
         public T_FM_PERSON Nav_Person { get; set; }
-
-        public string CODE { get; set; }
     }
 }

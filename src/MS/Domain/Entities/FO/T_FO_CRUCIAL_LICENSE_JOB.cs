@@ -4,21 +4,29 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 关键作业许可票: a crucial licence job, with the checklists of its step.
+    /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
     {
+        public int IS_PUBLISH { get; set; }
+
+        public Guid? OPERATION_STEP_ID { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid LICENSE_JOB_ID { get; set; }
+
         public string CODE { get; set; }
 
         public Guid? APPLY_USER_ID { get; set; }
 
         public int IS_AUTO { get; set; }
 
-        public Guid? OPERATION_STEP_ID { get; set; }
-
         public int AUDIT_LEVEL { get; set; }
-
-        public int IS_PUBLISH { get; set; }
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM.CRUCIAL_LICENSE_JOB_ID))]
         public ICollection<T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM> Nav_SafeConfirms { get; set; }

@@ -31,5 +31,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SUPPLIES_STATUS { get; set; }
 
         public int SUPPLIES_USED { get; set; }
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid CURRENT_CLASS_RECORD_ID { get; set; }
     }
 }

@@ -35,5 +35,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_PRE_SHIFT_MEETING_RECORD_USER.PRE_SHIFT_MEETING_RECORD_ID))]
         public ICollection<T_FO_PRE_SHIFT_MEETING_RECORD_USER> Nav_Users { get; set; }
+        public int COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid PRE_SHIFT_MEETING_RECORD_ID { get; set; }
     }
 }

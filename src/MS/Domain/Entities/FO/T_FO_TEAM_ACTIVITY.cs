@@ -27,5 +27,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public string DURATION { get; set; }
 
         public Guid? NOTE_AKER_ID { get; set; }
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TEAM_ACTIVITY_ID { get; set; }
     }
 }

@@ -4,13 +4,15 @@ using NORNEZA.MS.Domain.Enums;
 namespace NORNEZA.MS.Domain.Entities.HM
 {
     /// <summary>
-    /// 风险评价计划: a risk evaluation plan.
+    /// 年度风险评价计划审核表
     /// </summary>
     public class T_HM_EVALUATION_PLAN : EntityBase
     {
-        public DateTime? EVALUATION_DATE { get; set; }
-
         public FOPreMeetingStatusEnum STATUS { get; set; }
+
+        public int IS_OVERTIME { get; set; }
+
+        public DateTime? EVALUATION_DATE { get; set; }
 
         public string DOCUMENT_NAME { get; set; }
 

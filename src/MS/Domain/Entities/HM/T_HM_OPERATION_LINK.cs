@@ -5,10 +5,14 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace NORNEZA.MS.Domain.Entities.HM
 {
     /// <summary>
-    /// 作业环节: an operation step as it is worked, with its permit type and checklists.
+    /// 作业环节: a link of an operation step, in a production unit (MineType, a FMProductionUnit number).
     /// </summary>
     public class T_HM_OPERATION_LINK : EntityBase
     {
+        public Guid? OPERATION_STEP_ID { get; set; }
+
+        public int? MineType { get; set; }
+
         public DisableStatusEnum IS_RUN { get; set; }
 
         public string SafeConfirmsStr { get; set; }
@@ -22,8 +26,6 @@ namespace NORNEZA.MS.Domain.Entities.HM
         public int STATUS { get; set; }
 
         public int IS_IMPORTANT { get; set; }
-
-        public Guid? OPERATION_STEP_ID { get; set; }
 
         public Guid? WORK_PERMIT_TYPE_ID { get; set; }
 
