@@ -81,6 +81,12 @@ public class ApiFixture : IDisposable
         Client.Dispose();
         factory.Dispose();
     }
+
+    /// <summary>The database settings of the program's context hold before this fixture's first connection.</summary>
+    static ApiFixture()
+    {
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MigrationContext).TypeHandle);
+    }
 }
 
 [CollectionDefinition("api")]

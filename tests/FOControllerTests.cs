@@ -69,13 +69,18 @@ public class FOControllerTests(ApiFixture api)
         var team = new T_FM_TEAM { ORG_ID = org, NAME = "甲班", CHARGE_PERSON_ID = leader.PERSON_ID };
         var busy = new T_FM_TEAM { ORG_ID = org, NAME = "乙班", CHARGE_PERSON_ID = leader.PERSON_ID };
         var sync = new T_FM_SYNC_TASK { INTERFACE_ADDRESS = "PP/FOController/CreateTeamActivity" };
-        ApiFixture.Insert(team, busy, sync, new T_FM_TEAM_PERSON { ORG_ID = org, TEAM_ID = team.ID, PERSON_ID = member.PERSON_ID });
+        ApiFixture.Insert(team, busy, new T_FM_TEAM_PERSON { ORG_ID = org, TEAM_ID = team.ID, PERSON_ID = member.PERSON_ID });
         ApiFixture.Insert(Enumerable.Range(0, 4).Select(_ => new T_FO_TEAM_ACTIVITY { ORG_ID = org, TEAM_ID = busy.ID, ACTIVITY_TIME = DateTime.Now }).ToArray());
 
+        // Without its sync row the job is not held back; with it, it runs once in six days.
+        await Post("CreateTeamActivity");
+        ApiFixture.Insert(sync);
         await Post("CreateTeamActivity");
         await Post("CreateTeamActivity");
 
-        var activity = Rows<T_FO_TEAM_ACTIVITY>(a => a.ORG_ID == org && a.TEAM_ID == team.ID).Single();
+        var activities = Rows<T_FO_TEAM_ACTIVITY>(a => a.ORG_ID == org && a.TEAM_ID == team.ID);
+        Assert.Equal(2, activities.Count);
+        var activity = activities[0];
         Assert.Equal(("甲班-班组安全活动", (Guid?)leader.ID, (int)TeamActivityStatusEnum.等待中), (activity.TITLE, activity.NOTE_AKER_ID, activity.TA_STATUS));
         Assert.NotEmpty(activity.CODE);
         Assert.Equal((Guid?)member.ID, Rows<T_FO_TEAM_ACTIVITY_USER>(u => u.TEAM_ACTIVITY_ID == activity.ID).Single().USER_ID);

@@ -18,6 +18,13 @@ namespace NORNEZA.Migrations
     {
         private readonly string connectionString;
 
+        static MigrationContext()
+        {
+            // A date never set (DateTime.MinValue) is stored as such, not as -infinity, whose
+            // year or month the database cannot take.
+            AppContext.SetSwitch("Npgsql.DisableDateTimeInfinityConversions", true);
+        }
+
         public MigrationContext(string connectionString)
         {
             this.connectionString = connectionString;

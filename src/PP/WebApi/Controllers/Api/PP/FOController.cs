@@ -252,7 +252,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             BantchAddEntityNoCommit(listUser);
                             // The sync time is saved in the same callback as the activities, so a
                             // failed save does not push back the next run.
-                            UpdateEntityNoCommit(sync);
+                            if (sync != null) UpdateEntityNoCommit(sync);
                         });
                 }
                 return true;
