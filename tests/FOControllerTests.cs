@@ -121,6 +121,7 @@ public class FOControllerTests(ApiFixture api)
         var post = Guid.NewGuid();
         var users = new[] { User("甲", post), User("乙", post) };
         var meeting = new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, MEETING_TIME = DateTime.Now, START_TIME = DateTime.Today };
+        var absent = new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, MEETING_TIME = DateTime.Now, START_TIME = DateTime.Today, PRE_MEETING_STATUS = (FOPreMeetingStatusEnum)PreMeetingEnum.缺席 };
         var step = new T_HM_OPERATION_STEP { ORG_ID = org, NAME = "焊接" };
         var hotWork = new T_HM_WORK_PERMIT_TYPE { ORG_ID = org, NAME = "动火" };
         var permitted = new T_HM_OPERATION_LINK { ORG_ID = org, CYCLE_TYPE = CycleEnum.每日, WORK_PERMIT_TYPE_ID = hotWork.ID, OPERATION_STEP_ID = step.ID };
@@ -131,6 +132,7 @@ public class FOControllerTests(ApiFixture api)
             new T_HM_OPERATION_TASK_SAFE_MEASURE { ORG_ID = org, OPERATION_LINK_ID = permitted.ID, NAME = "措施", NUM = 1 },
             new T_HM_OPERATION_TASK_SAFE_CONFIRM { ORG_ID = org, OPERATION_LINK_ID = general.ID, NAME = "确认", NUM = 1 });
         ApiFixture.Insert(users.Select(u => new T_FO_PRE_SHIFT_MEETING_RECORD_USER { ORG_ID = org, PRE_SHIFT_MEETING_RECORD_ID = meeting.ID, USER_ID = u.ID }).ToArray());
+        ApiFixture.Insert(absent, new T_FO_PRE_SHIFT_MEETING_RECORD_USER { ORG_ID = org, PRE_SHIFT_MEETING_RECORD_ID = absent.ID, USER_ID = users[0].ID });
 
         await Post("CreateDailyJobs");
 
@@ -144,6 +146,7 @@ public class FOControllerTests(ApiFixture api)
         Assert.False(Rows<T_FO_JOB_EVENT_DETAIL>(d => d.JOB_EVENT_RECORD_ID == record.ID).Single().IS_CONFIRM);
         Assert.Equal(2, Rows<T_FM_NOTIFICATION_TASK>(t => t.SOURCE_DATA_ID == record.ID && t.SOURCE_FORMCODE == "FO015").Count);
         Assert.Equal(WFDisableStatusEnum.启用, Rows<T_FO_PRE_SHIFT_MEETING_RECORD>(m => m.ID == meeting.ID).Single().IS_RUN);
+        Assert.Equal(WFDisableStatusEnum.禁用, Rows<T_FO_PRE_SHIFT_MEETING_RECORD>(m => m.ID == absent.ID).Single().IS_RUN);
     }
 
     [Fact]

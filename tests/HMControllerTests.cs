@@ -119,7 +119,7 @@ public class HMControllerTests(ApiFixture api)
     }
 
     /// <summary>Runs the call with the local clock (TZ) set so that it is about the given hour.</summary>
-    internal static async Task AtLocalHour(int hour, Func<Task> call)
+    private static async Task AtLocalHour(int hour, Func<Task> call)
     {
         int offset = (hour - DateTime.UtcNow.Hour + 36) % 24 - 12;
         Environment.SetEnvironmentVariable("TZ", $"Etc/GMT{(offset >= 0 ? "-" : "+")}{Math.Abs(offset)}");
