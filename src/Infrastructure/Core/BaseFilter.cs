@@ -40,6 +40,10 @@ namespace NORNEZA.Infrastructure.Core
         }
 
         /// <summary>Reads past the caller's data rules; no data rules are part of this program.</summary>
+        /// <summary>Rows are read ordered by these fields, ascending.</summary>
+        public List<DataOrder> Orders { get; set; }
+
+        /// <summary>No data rules are part of this program: every row of the organisation is read.</summary>
         public bool IgnoreDataRule { get; set; }
     }
 }

@@ -94,12 +94,19 @@ namespace NORNEZA.Infrastructure.Core
             var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
             // A SelectField entry that names a navigation ("Nav_X" or "Nav_X.FIELD") loads it.
             paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => string.Join(".", f.Split('.').TakeWhile(p => p.StartsWith("Nav_")))));
+            // Navigations named in SelectField are loaded with the rows.
+            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => NavigationPath(typeof(TEntity), f)));
             foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())
                 query = query.Include(path);
             if (filter?.OrgId != null)
                 query = query.Where(e => e.ORG_ID == filter.OrgId);
             if (expression != null)
                 query = query.Where(expression);
+            // Rows come ordered by the filter's Orders fields, ascending.
+            IOrderedQueryable<TEntity> ordered = null;
+            foreach (var field in (filter?.Orders ?? new List<DataOrder>()).Select(o => o.Field))
+                ordered = ordered == null ? query.OrderBy(e => EF.Property<object>(e, field)) : ordered.ThenBy(e => EF.Property<object>(e, field));
+            query = ordered ?? query;
             return query;
         }
         #endregion
@@ -280,11 +287,13 @@ namespace NORNEZA.Infrastructure.Core
         }
 
         /// <summary>
-        /// The matching rows, ordered by their creation time.
+        /// The matching rows, ordered by the filter's Orders fields where it names some, else by
+        /// their creation time.
         /// </summary>
         protected IEnumerable<TEntity> GetOrderEntities<TEntity>(Expression<Func<TEntity, bool>> expression, BaseFilter filter = null, params string[] include) where TEntity : EntityBase
         {
-            return Query(expression, filter, include).OrderBy(e => e.CREATE_TIME).ToList();
+            var query = Query(expression, filter, include);
+            return (filter?.Orders?.Any() == true ? query : query.OrderBy(e => e.CREATE_TIME)).ToList();
         }
 
         /// <summary>
@@ -368,6 +377,34 @@ namespace NORNEZA.Infrastructure.Core
         protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
         {
             return new HttpResponseMessageWrapper<TValue>(value);
+        }
+
+        /// <summary>
+        /// Inserts the row at once; inside UnifiedCommit it is saved with the rest.
+        /// </summary>
+        protected void AddEntity<TEntity>(TEntity entity) where TEntity : EntityBase
+        {
+            AddEntityNoCommit(entity);
+            Commit();
+        }
+
+        /// <summary>
+        /// The leading navigations of a SelectField entry ("Nav_Team" of "Nav_Team.NAME"), as far
+        /// as the model has them.
+        /// </summary>
+        private string NavigationPath(Type type, string field)
+        {
+            var entity = Context.Model.FindEntityType(type);
+            var names = new List<string>();
+            foreach (var name in field.Split('.'))
+            {
+                var navigation = entity?.FindNavigation(name);
+                if (navigation == null)
+                    break;
+                names.Add(name);
+                entity = navigation.TargetEntityType;
+            }
+            return string.Join(".", names);
         }
     }
 }

@@ -6,5 +6,6 @@ namespace NORNEZA.BaseData.Domain.Enums
     public enum EnableStatus
     {
         Enabled = 0,
+        Enable = 0,
     }
 }

@@ -15,6 +15,11 @@ namespace NORNEZA.BaseData.Domain.Enums
         relevance = 6,
         Company = 7,
         Building = 8,
+
+        Vice = 0,
+        Department = 1,
+        District = 2,
+        Care = 3,
         部门 = 0,
         车间 = 1,
         班组 = 2,

@@ -6,5 +6,6 @@ namespace NORNEZA.MS.Domain.Enums
     public enum PublishEnum
     {
         已发布 = 5,
+        未发布 = 0,
     }
 }

@@ -14,5 +14,8 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [InverseProperty(nameof(T_FM_USER.Nav_Person))]
         public T_FM_USER Nav_User { get; set; }
+
+        [ForeignKey(nameof(POST_ID))]
+        public T_FM_USER_POST Nav_Post { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
@@ -30,5 +31,22 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid LICENSE_JOB_ID { get; set; }
+
+        public string CODE { get; set; }
+
+        public Guid? APPLY_USER_ID { get; set; }
+
+        public int IS_AUTO { get; set; }
+
+        public int AUDIT_LEVEL { get; set; }
+
+        [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM.CRUCIAL_LICENSE_JOB_ID))]
+        public ICollection<T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM> Nav_SafeConfirms { get; set; }
+
+        [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_SAFE_MEASURE.CRUCIAL_LICENSE_JOB_ID))]
+        public ICollection<T_FO_CRUCIAL_LICENSE_SAFE_MEASURE> Nav_SafeMeasures { get; set; }
+
+        [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_DEAL_MEASURE.CRUCIAL_LICENSE_JOB_ID))]
+        public ICollection<T_FO_CRUCIAL_LICENSE_DEAL_MEASURE> Nav_DealMeasures { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
@@ -16,5 +17,16 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid JOB_ACTIVITY_RECORD_ID { get; set; }
+
+        public Guid? OPERATION_STEP_ID { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_DETAIL.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_DETAIL> Nav_Details { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_FLOW.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_FLOW> Nav_Flow { get; set; }
+
+        [ForeignKey(nameof(T_FO_JOB_ACTIVITY_MEASURE.JOB_ACTIVITY_RECORD_ID))]
+        public ICollection<T_FO_JOB_ACTIVITY_MEASURE> Nav_Measure { get; set; }
     }
 }

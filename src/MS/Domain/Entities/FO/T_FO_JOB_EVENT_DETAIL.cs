@@ -8,5 +8,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
     public class T_FO_JOB_EVENT_DETAIL : EntityBase
     {
         public Guid JOB_EVENT_RECORD_ID { get; set; }
+
+        public string SafeConfirmsStr { get; set; }
+
+        public bool IS_CONFIRM { get; set; }
+
+        public int NUM { get; set; }
     }
 }

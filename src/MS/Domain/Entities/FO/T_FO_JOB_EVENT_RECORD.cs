@@ -18,5 +18,9 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid EVENT_RECORD_ID { get; set; }
 
         public Guid? OPERATION_STEP_ID { get; set; }
+
+        public string CODE { get; set; }
+
+        public string JOB_DATE { get; set; }
     }
 }

@@ -20,6 +20,17 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(TEAM_ID))]
         public T_FM_TEAM Nav_Taem { get; set; }
+        public string CODE { get; set; }
+
+        public string TITLE { get; set; }
+
+        public string ADDRESS { get; set; }
+
+        public string ACTIVITY_CONTENT { get; set; }
+
+        public string DURATION { get; set; }
+
+        public Guid? NOTE_AKER_ID { get; set; }
         public int SAVE_STATE { get; set; }
 
         public Guid FORM_INSTANCE_ID { get; set; }

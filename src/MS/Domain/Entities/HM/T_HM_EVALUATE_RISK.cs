@@ -2,6 +2,8 @@ using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
+using NORNEZA.Infrastructure.Core;
+using NORNEZA.BaseData.Domain.Enums;
 
 namespace NORNEZA.MS.Domain.Entities.HM
 {
@@ -23,5 +25,18 @@ namespace NORNEZA.MS.Domain.Entities.HM
 
         [ForeignKey(nameof(TYPE_ID))]
         public T_HM_RISK_TYPE Nav_Type { get; set; }
+    /// 风险评价: an evaluated risk, with the level that controls it.
+    /// </summary>
+    public class T_HM_EVALUATE_RISK : EntityBase
+    {
+        public int STATUS { get; set; }
+
+        public Guid? DEPARTMENT_LIABLE_ID { get; set; }
+
+        public Guid? AREA_ID { get; set; }
+
+        public Guid? IDENTIFYING_ID { get; set; }
+
+        public FMDepartmentType LEVEL { get; set; }
     }
 }

@@ -11,5 +11,11 @@ namespace NORNEZA.MS.Domain.Entities.HM
         public FOPreMeetingStatusEnum STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public DateTime? EVALUATION_DATE { get; set; }
+
+        public string DOCUMENT_NAME { get; set; }
+
+        public Guid? RELEASE_USER_ID { get; set; }
     }
 }

@@ -1,12 +1,7 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.IServices;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.Infrastructure.Api.Model;
-using NORNEZA.Infrastructure.Business;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.Infrastructure.Core.Entities;
-using NORNEZA.Infrastructure.EF;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Enums;
@@ -257,7 +252,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             BantchAddEntityNoCommit(listUser);
                             // The sync time is saved in the same callback as the activities, so a
                             // failed save does not push back the next run.
-                            UpdateEntityNoCommit(sync);
+                            if (sync != null) UpdateEntityNoCommit(sync);
                         });
                 }
                 return true;
@@ -308,10 +303,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // Shifts are ordered by START_TIME through opFilter1, so FirstOrDefault
                         // below finds the earliest later shift.
                         var departClass = GetOrderEntities<T_FM_DEPARTMENT_SCHEDULING>(t => t.START_TIME >= dt && t.DATE_TIME < longToday && t.START_TIME != t.END_TIME, opFilter1, "Nav_DepartmentCalendarConfig", "Nav_DepartmentCalendarConfig").ToList();
-                        Guid newRecordID = Guid.Empty;
                         //产生班组数据
                         foreach (var shiftClass in shiftClassList)
                         {
+                            Guid newRecordID = Guid.Empty;
                             var classPer = shiftClass.Nav_DepartmentSchedulingDetail;
                             var teamPosts = classPer.Where(i => i.Nav_Person.POST_ID != null).Select(i => i.Nav_Person.Nav_Post.ID).Distinct().ToList();
                             //拿到当班人员所拥有的岗位集合
@@ -325,10 +320,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                t.START_TIME >= shiftClass.END_TIME && t.Nav_DepartmentCalendarConfig.IS_HANDOVER == true && t.Nav_DepartmentCalendarConfig.CALENDAR_ID == shiftClass.Nav_DepartmentCalendarConfig.CALENDAR_ID);
                                 if (nextClass != null)//获取下一个班次的班组
                                 {
-                                    // newRecordID is declared outside the loop and is not reset
-                                    // for each shift. A shift with no handover match keeps the
-                                    // value from an earlier shift in the batch, or Guid.Empty when
-                                    // there is none.
                                     newRecordID = nextClass.ID;
                                 }
                             }
@@ -420,7 +411,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // Meetings are taken from today when their start time of day has passed, IS_RUN is
                 // still disabled and they were not marked absent. Switching IS_RUN on below keeps
                 // each meeting from producing jobs twice.
-                var preShiftMeetings = GetEntities<T_FO_PRE_SHIFT_MEETING_RECORD>(t => t.MEETING_TIME.Date == dt.Date && t.START_TIME.TimeOfDay < dt.TimeOfDay && t.IS_RUN == WFDisableStatusEnum.禁用 && t.PRE_MEETING_STATUS != PreMeetingEnum.缺席, new BaseFilter(filter.OrgId), "Nav_Users");
+                var preShiftMeetings = GetEntities<T_FO_PRE_SHIFT_MEETING_RECORD>(t => t.MEETING_TIME.Date == dt.Date && t.START_TIME.TimeOfDay < dt.TimeOfDay && t.IS_RUN == WFDisableStatusEnum.禁用 && t.PRE_MEETING_STATUS != (FOPreMeetingStatusEnum)PreMeetingEnum.缺席, new BaseFilter(filter.OrgId), "Nav_Users");
                 if (preShiftMeetings != null && preShiftMeetings.Any())
                 {
                     preShiftMeetings.ForEach(t =>
