@@ -92,8 +92,6 @@ namespace NORNEZA.Infrastructure.Core
         {
             IQueryable<TEntity> query = Context.Set<TEntity>().AsNoTracking();
             var paths = (include ?? Array.Empty<string>()).Concat(filter?.Include ?? Array.Empty<string>());
-            // A SelectField entry that names a navigation ("Nav_X" or "Nav_X.FIELD") loads it.
-            paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => string.Join(".", f.Split('.').TakeWhile(p => p.StartsWith("Nav_")))));
             // Navigations named in SelectField are loaded with the rows.
             paths = paths.Concat((filter?.SelectField ?? Array.Empty<string>()).Select(f => NavigationPath(typeof(TEntity), f)));
             foreach (var path in paths.Where(p => !string.IsNullOrEmpty(p)).Distinct())

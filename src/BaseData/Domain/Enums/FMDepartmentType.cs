@@ -7,8 +7,7 @@ namespace NORNEZA.BaseData.Domain.Enums
     {
         矿山 = 0,
         岗位 = 3,
-        Department = 0,
-        workshop = 1,
+        workshop = 9,
         Team = 2,
         subFactory = 4,
         dept = 5,

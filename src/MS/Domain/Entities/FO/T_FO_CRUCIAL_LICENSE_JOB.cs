@@ -1,11 +1,9 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 关键作业票: a crucial-licence job; IS_PUBLISH 5 is published.
     /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
@@ -24,6 +22,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_PERSON.CRUCIAL_LICENSE_JOB_ID))]
         public List<T_FO_CRUCIAL_LICENSE_PERSON> Nav_CrucialLicensePerson { get; set; }
+
         public int IS_OVERTIME { get; set; }
 
         public int SAVE_STATE { get; set; }
@@ -33,8 +32,6 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid LICENSE_JOB_ID { get; set; }
 
         public string CODE { get; set; }
-
-        public Guid? APPLY_USER_ID { get; set; }
 
         public int IS_AUTO { get; set; }
 

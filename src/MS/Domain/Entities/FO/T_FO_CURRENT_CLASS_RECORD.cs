@@ -26,9 +26,8 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(CLASS_TEAM_ID))]
         public T_FM_TEAM Nav_Team { get; set; }
-        public Guid? DEPARTMENT_POST_ID { get; set; }
 
-        public Guid? DEPARTMENT_ID { get; set; }
+        public Guid? DEPARTMENT_POST_ID { get; set; }
 
         public Guid? CLASS_ID { get; set; }
 
@@ -41,6 +40,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SUPPLIES_STATUS { get; set; }
 
         public int SUPPLIES_USED { get; set; }
+
         public int COMMIT_STATE { get; set; }
 
         public Guid FORM_INSTANCE_ID { get; set; }

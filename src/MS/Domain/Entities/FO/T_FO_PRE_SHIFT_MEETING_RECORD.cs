@@ -2,7 +2,6 @@ using NORNEZA.Infrastructure.Core;
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Enums;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
@@ -25,9 +24,8 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(TEAM_ID))]
         public T_FM_TEAM Nav_Team { get; set; }
-        public Guid? CLASS_ID { get; set; }
 
-        public Guid? DEPARTMENT_ID { get; set; }
+        public Guid? CLASS_ID { get; set; }
 
         public Guid? USER_ID { get; set; }
 
@@ -43,6 +41,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_PRE_SHIFT_MEETING_RECORD_USER.PRE_SHIFT_MEETING_RECORD_ID))]
         public ICollection<T_FO_PRE_SHIFT_MEETING_RECORD_USER> Nav_Users { get; set; }
+
         public int COMMIT_STATE { get; set; }
 
         public Guid FORM_INSTANCE_ID { get; set; }
