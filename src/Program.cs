@@ -1,3 +1,4 @@
+using NORNEZA.WebApi.Models;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Services.FM;
 using NORNEZA.Migrations;
@@ -9,6 +10,8 @@ ConfigurationManager.Configuration = builder.Configuration;
 builder.Services.AddControllers();
 builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
+builder.Services.AddSingleton<FM_CACHE>();
+builder.Services.AddScoped<FMCompletionService>();
 
 var app = builder.Build();
 

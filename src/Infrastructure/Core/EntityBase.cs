@@ -22,5 +22,12 @@ namespace NORNEZA.Infrastructure.Core
         public DateTime? CREATE_TIME { get; set; }
 
         public DateTime? MODIFY_TIME { get; set; }
+
+        /// <summary>The IS_DELETED of a row that is not deleted.</summary>
+        public const bool DELETED_NORMAL_NORMAL = false;
+
+        /// <summary>IS_DELETED under the name the target pages use.</summary>
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public bool DELETED { get => IS_DELETED; set => IS_DELETED = value; }
     }
 }

@@ -8,5 +8,7 @@ namespace NORNEZA.MS.Domain.Enums
         NO = 0,
         YES = 1,
         NOTYET = 2,
+        No = 0,
+        Yes = 1,
     }
 }

@@ -6,5 +6,7 @@ namespace NORNEZA.MS.Domain.Enums
     public enum FOPreMeetingStatusEnum
     {
         FINISH = 5,
+        COMPLETE = 5,
+        End = 5,
     }
 }

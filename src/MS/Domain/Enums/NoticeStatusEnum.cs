@@ -6,5 +6,6 @@ namespace NORNEZA.MS.Domain.Enums
     public enum NoticeStatusEnum
     {
         UNFINISHED = 0,
+        超期办理完成 = 2,
     }
 }

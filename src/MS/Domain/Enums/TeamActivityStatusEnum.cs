@@ -6,5 +6,6 @@ namespace NORNEZA.MS.Domain.Enums
     public enum TeamActivityStatusEnum
     {
         FINISH = 2,
+        End = 2,
     }
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
@@ -13,5 +14,16 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         /// <summary>The production unit of a mine (FMProductionUnit).</summary>
         public int? MineType { get; set; }
+
+        public int ENABLE_STATUS { get; set; }
+
+        public int NUM { get; set; }
+
+        /// <summary>The IDs of the department's ancestors and its own.</summary>
+        public string PATH { get; set; }
+
+        /// <summary>The name under the column name of the completion pages.</summary>
+        [NotMapped]
+        public string DEPARTMENT_NAME { get => NAME; set => NAME = value; }
     }
 }

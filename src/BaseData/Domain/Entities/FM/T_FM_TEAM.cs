@@ -21,5 +21,14 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         [ForeignKey(nameof(CHARGE_PERSON_ID))]
         public T_FM_PERSON Nav_ChargePerson { get; set; }
+
+        /// <summary>101 a class team, 102 a team.</summary>
+        public int TYPE { get; set; }
+
+        public string TEAM_NAMESHORT { get; set; }
+
+        /// <summary>The name under the column name of the completion pages.</summary>
+        [NotMapped]
+        public string TEAM_NAME { get => NAME; set => NAME = value; }
     }
 }

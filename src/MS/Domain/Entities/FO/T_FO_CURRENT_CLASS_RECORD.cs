@@ -1,3 +1,5 @@
+using NORNEZA.BaseData.Domain.Entities.FM;
+using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Enums;
 
@@ -15,5 +17,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int SHIFT_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        [ForeignKey(nameof(CLASS_TEAM_ID))]
+        public T_FM_TEAM Nav_Team { get; set; }
     }
 }

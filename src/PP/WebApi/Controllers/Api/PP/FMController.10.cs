@@ -1,10 +1,8 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
-using NORNEZA.BaseData.Domain.Entities.IVTS;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.PP;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
-using NPOI.SS.Formula.Functions;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -14,6 +12,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
     public partial class FMController : AuthorizeApiController<T_FM_BASE_CONFIG>
     {
+        private FMCompletionService _bllService => HttpContext.RequestServices.GetRequiredService<FMCompletionService>();
+        private FMCompletionService _bllService_department => _bllService;
+
+        [HttpGet, Route("LoadDepartmentCompletionsAsync")]
         public async Task<ActionResult<QueryResult<u<n<Guid?, string, Guid?>,int, int, int, int, int>>>> LoadDepartmentCompletionsAsync(PageCondition pc,
             [FromQuery] string deparName, [FromQuery] string keyword, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null, [FromQuery] string type = null)
         {
@@ -46,6 +48,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                          && (string.IsNullOrEmpty(type) || type == t.TYPE));
             return new QueryResult<u<n<Guid?, string, Guid?>, int, int, int, int, int>>(DepartTemps.pager, arr.ToArray());
         }
+        [HttpGet, Route("LoadClassTeamCompletionsAsync")]
         public async Task<ActionResult<QueryResult<u<v<Guid, string, Guid?>, int, int, int, int, int>>>> LoadClassTeamCompletionsAsync(PageCondition pc,
            [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget = null, [FromQuery] decimal? monthTarget = null)
         {
@@ -70,6 +73,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                          && (!monthTarget.HasValue || monthTarget.Value == t.MONTH_TARGET));
             return new QueryResult<u<v<Guid, string, Guid?>, int, int, int, int, int>>(TeamTemps.pager, arr.ToArray());
         }
+        [HttpGet, Route("LoadTeamCompletionsAsync")]
         public async Task<ActionResult<QueryResult<u<n<Guid?, string, Guid?>, int, int, int, int, int>>>> LoadTeamCompletionsAsync(PageCondition pc, 
             [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null)
         {
@@ -98,6 +102,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// </summary>
         /// <param name="dc"></param>
         /// <returns></returns>
+        [HttpPost, Route("SaveDeparCompletionsAsync")]
         public async Task<ActionResult<T_FM_DEPARTMENT_COMPLETION[]>> SaveDeparCompletionsAsync([FromBody] T_FM_DEPARTMENT_COMPLETION[] dc)
         {
             var dbSet1 = _bllService;
@@ -143,6 +148,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// </summary>
         /// <param name="tc"></param>
         /// <returns></returns>
+        [HttpPost, Route("SaveClassTeamCompletionsAsync")]
         public async Task<ActionResult<T_FM_CLAZZ_TEAM_COMPLETION[]>> SaveClassTeamCompletionsAsync([FromBody] T_FM_CLAZZ_TEAM_COMPLETION[] tc)
         {
             var dbSet1 = _bllService;
@@ -179,6 +185,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// </summary>
         /// <param name="tc"></param>
         /// <returns></returns>
+        [HttpPost, Route("SaveTeamCompletionsAsync")]
         public async Task<ActionResult<T_FM_TEAM_COMPLETION[]>> SaveTeamCompletionsAsync([FromBody] T_FM_TEAM_COMPLETION[] tc)
         {
             var dbSet1 = _bllService;

@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
-using NORNEZA.BaseData.Domain.Enums.FM;
-using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.MS.Domain.Enums.FO;
 using NORNEZA.Utility;
 using NORNEZA.WebApi.Models;
 using Microsoft.AspNetCore.Mvc;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
-    [Route("api/PP/FMController")]
-    [TypeFilter(typeof(CustomActionFilterAttribute))]
     public partial class FMController : AuthorizeApiController<T_FM_BASE_CONFIG>
     {
         #region 结构性变更版本
@@ -24,6 +19,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// 现场管理领域-完成情况图表加载
         /// </summary>
         /// <returns></returns>
+        [HttpPost, Route("InspectiondepartmentCompletion")]
         public bool InspectiondepartmentCompletion(BaseFilter filter)
         {
             // Rebuilds every stored T_FM_DEPARTMENT_COMPLETION row from four form types over the
@@ -71,11 +67,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // the current month, twelve iterations, and stops once dt passes endTime.
                 for (DateTime dt = startTime; dt <= endTime; dt = dt.AddMonths(dt.Month - dt.Month + 1).AddDays(1 - dt.Day))
                 {
-                    // monthEnd is the last day of dt's month with its time text turned into
-                    // 23:59:59. This relies on the culture's default DateTime string ending in
-                    // "0:00:00" at midnight; a format without that text leaves monthEnd at
-                    // midnight and drops records from the last day.
-                    DateTime monthEnd = Convert.ToDateTime(dt.AddMonths(dt.Month - dt.Month + 1).AddDays(1 - dt.Day - 1).ToString().Replace("0:00:00", "23:59:59"));
+                    // monthEnd is the last day of dt's month at 23:59:59.
+                    DateTime monthEnd = dt.AddMonths(dt.Month - dt.Month + 1).AddDays(1 - dt.Day - 1).Date.Add(new TimeSpan(23, 59, 59));
 
                     //班前会议
                     var preShiift = preMeetingRecords.Where(t => t.CREATE_TIME >= dt && t.CREATE_TIME <= monthEnd).ToList();
@@ -278,10 +271,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         Key = group.Key,
                         totalCount = group.Count(),
-                        finishCount = group.Count(t => t.TA_STATUS == (int)TEAMACTIVITYSTATUSEnum.End),
-                        waitingCount = group.Count(add => add.TA_STATUS != (int)TEAMACTIVITYSTATUSEnum.End),
-                        onTimeCount = group.Count(app => app.TA_STATUS == (int)TEAMACTIVITYSTATUSEnum.End && app.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(cfg => cfg.TA_STATUS == (int)TEAMACTIVITYSTATUSEnum.End && cfg.OVERTIME == FOISOVERTIME.Yes),
+                        finishCount = group.Count(t => t.TA_STATUS == (int)TeamActivityStatusEnum.End),
+                        waitingCount = group.Count(add => add.TA_STATUS != (int)TeamActivityStatusEnum.End),
+                        onTimeCount = group.Count(app => app.TA_STATUS == (int)TeamActivityStatusEnum.End && app.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(cfg => cfg.TA_STATUS == (int)TeamActivityStatusEnum.End && cfg.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in activitiesResult)
                     {

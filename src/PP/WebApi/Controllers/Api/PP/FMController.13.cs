@@ -6,7 +6,6 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.Enums.PF;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.Entities.ST;
 using NORNEZA.MS.Domain.Entities;
 using NORNEZA.MS.Domain.Entities.FO;
 using Microsoft.AspNetCore.Mvc;
@@ -14,11 +13,7 @@ using NORNEZA.WebApi.Models;
 using NORNEZA.Utility;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.BI;
-using NORNEZA.MS.Domain.Statics;
-using Newtonsoft.Json.Linq;
-using NORNEZA.Utility.Extensions;
 using System.Data;
-using NORNEZA.MES.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.SE;
 
 
@@ -87,10 +82,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // month.
                 for (DateTime i = startTime; i <= endTime; i = i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day))
                 {
-                    // Month end is the first day of the next month minus one day, with the
-                    // midnight text swapped for 23:59:59. For example, 2024-03-01 gives 2024-03-31
-                    // 23:59:59. This relies on the default DateTime text containing "0:00:00".
-                    DateTime monthEnd = Convert.ToDateTime(i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day - 1).ToString().Replace("0:00:00", "23:59:59"));
+                    // Month end is the first day of the next month minus one day, at 23:59:59.
+                    // For example, 2024-03-01 gives 2024-03-31 23:59:59.
+                    DateTime monthEnd = i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day - 1).Date.Add(new TimeSpan(23, 59, 59));
                     List<T_FO_CRUCIAL_LICENSE_JOB> jobs = allJob.Where(t => t.CREATE_TIME >= i && t.CREATE_TIME <= monthEnd).ToList();
                     // Finish, on-time and late counts all test IS_PUBLISH against the same enum
                     // value, and waiting is its complement, so finish + waiting = total and

@@ -2,13 +2,9 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.SE;
-using NORNEZA.MS.Domain.Services;
 using NORNEZA.Utility;
-using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
-using System.Web;
-using static NORNEZA.WebApi.Models.DevOpsEnum;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
@@ -21,9 +17,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <summary>
         /// 计算月完成统计
         /// </summary>
-        [HttpGet]
+        [HttpGet, Route("CountJobCompetionStatistic")]
         [ControllerCode(true)]
-        public bool CountJobCompetionStatistic([FromServices] KeywordFilter filter)
+        public bool CountJobCompetionStatistic([FromQuery] KeywordFilter filter)
         {
             try
             {
@@ -62,10 +58,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 for (DateTime i = startTime; i <= end; i = i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day))
                 {
                     // monthEnd is the last day of the month at 23:59:59. Example: i = 2024-03-01
-                    // gives 2024-03-31 0:00:00, and the "0:00:00" text is replaced before parsing
-                    // back. This only works if the culture prints midnight as "0:00:00"; a
-                    // "00:00:00" or 12-hour format changes or breaks the parse.
-                    DateTime monthEnd = Convert.ToDateTime(i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day - 1).ToString().Replace("0:00:00", "23:59:59"));
+                    // gives 2024-03-31 23:59:59.
+                    DateTime monthEnd = i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day - 1).Date.Add(new TimeSpan(23, 59, 59));
                     var list = eventRecords.Where(t => t.CREATE_TIME >= i && t.CREATE_TIME <= monthEnd).ToList();
                     // For general records, FORM_STATUS 2 counts as waiting and every other status
                     // as finished, so waiting plus finished always equals the total.
@@ -211,9 +205,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <summary>
         /// 计算月完成统计
         /// </summary>
-        [HttpGet]
+        [HttpGet, Route("CountJobCompetionStatistic2")]
         [ControllerCode(true)]
-        public bool CountJobCompetionStatistic2([FromServices] KeywordFilter filter)
+        public bool CountJobCompetionStatistic2([FromQuery] KeywordFilter filter)
         {
             try
             {
@@ -227,7 +221,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 DateTime endTime = startTime.AddMonths(5);
                 while (startTime <= endTime)
                 {
-                    DateTime monthEnd = Convert.ToDateTime(startTime.AddMonths(startTime.Month - startTime.Month + 1).AddDays(1 - startTime.Day - 1).ToString().Replace("0:00:00", "23:59:59"));
+                    DateTime monthEnd = startTime.AddMonths(startTime.Month - startTime.Month + 1).AddDays(1 - startTime.Day - 1).Date.Add(new TimeSpan(23, 59, 59));
                     Console.WriteLine("开始时间："+startTime.ToString() + "----" + monthEnd);
                     startTime = startTime.AddMonths(1);
                 }

@@ -18,6 +18,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// 生产值班-班组完成率统计
         /// </summary>
         /// <returns></returns>
+        [HttpPost, Route("DepartmentCompletionStatistics")]
         public bool DepartmentCompletionStatistics([FromBody] KeywordFilter filter)
         {
             try

@@ -1,0 +1,21 @@
+using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace NORNEZA.MS.Domain.Entities.FO
+{
+    /// <summary>
+    /// 一般作业活动记录: a general job record; FORM_STATUS 2 is waiting.
+    /// </summary>
+    public class T_FO_JOB_EVENT_RECORD : EntityBase
+    {
+        public int FORM_STATUS { get; set; }
+
+        public Guid? CREATER_ID { get; set; }
+
+        [ForeignKey(nameof(CREATER_ID))]
+        public T_FM_USER Nav_CreateUser { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+    }
+}
