@@ -12,5 +12,13 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public string CHECKCONTENT { get; set; }
 
         public int? RiskContentState { get; set; }
+
+        public Guid? SAFE_CHECK_DETAIL_ID { get; set; }
+
+        /// <summary>The department that rectifies the hazard.</summary>
+        public Guid? ORG_ID_R { get; set; }
+
+        /// <summary>Whether the hazard was rectified late.</summary>
+        public bool OVERDUE_FLAG { get; set; }
     }
 }

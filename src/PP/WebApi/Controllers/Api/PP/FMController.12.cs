@@ -1,41 +1,20 @@
+using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Domain.IServices.FM;
-using NORNEZA.BaseData.Domain.IServices.FM.Safe;
-using NORNEZA.BaseData.Services.Dtos.FM;
-using NORNEZA.Infrastructure.Api;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Wordprocessing;
 using Microsoft.AspNetCore.Mvc;
-using MongoDB.Driver;
-using Newtonsoft.Json;
-using static ICSharpCode.SharpZipLib.Zip.ExtendedUnixData;
-using Config = NORNEZA.BaseData.Domain.Entities.BASE.Config;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Domain.IServices;
 using NORNEZA.Utility;
 using NORNEZA.BaseData.Services;
-using NORNEZA.MS.Domain.IServices.HM;
-using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Enums;
-using NORNEZA.BaseData.Domain.Models.WeChat;
 using NORNEZA.BaseData.Domain.IServices;
-using NORNEZA.BaseData.Domain.IServices.Config;
 using NORNEZA.MS.Domain.Entities;
-using Maticsoft.Common;
 using System;
-using NORNEZA.MS.Domain.IServices.PM;
-using NORNEZA.BaseData.Domain.IServices.FM.Evaluate;
-using NORNEZA.BaseData.Domain.IServices.Basic;
-using NPOI.SS.Formula.Functions;
 using System.Linq.Expressions;
-using NORNEZA.BaseData.Domain.Auto.ClassOwnerHomeData;
 using NORNEZA.WebApi.Models;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
-	[TypeFilter(typeof(CustomActionFilterAttribute))]
-	[Route("api/PP/FMController")]
 	public partial class FMController : AuthorizeApiController<T_FM_BASE_CONFIG>
 	{
 		/// <summary>
@@ -114,6 +93,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 			return true;
 		}
 
+		/// <summary>
+		/// Stages a task of the app's home page; it is saved with the work that hands it on.
+		/// </summary>
+		private void SaveAPP(T_FM_NOTIFICATION_TASK task)
+		{
+			AddEntityNoCommit(task);
+		}
 
 	} 
 }

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using NORNEZA.Infrastructure.Core;
-using NORNEZA.MS.Services.Contracts;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using NORNEZA.Services.Contracts.App;
 using NORNEZA.Utility;
-using NORNEZA.WebApi.Models.Request.App.WZB;
 using Microsoft.Extensions.Logging;
-using Serilog;
-using NORNEZA.BaseData.Services.Contracts;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.MS.Domain.Entities.BS;
@@ -19,7 +14,6 @@ using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.WebApi.Models;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Infrastructure.Api;
-using NORNEZA.MS.Domain.Entities.HiddenDanger;
 
 namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 {
@@ -157,7 +151,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 5://按时整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 1 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor5 == null)
                                     {
 
@@ -166,7 +160,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor5);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
                                     tempFactor5.COUNT = DoRiskCompleteTotal;
@@ -178,7 +172,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 10://逾期整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == 2 && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 2 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == 2 && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
 
@@ -187,7 +181,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor10);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID_R == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
                                     tempFactor10.COUNT = DoRiskCompleteTotal;
@@ -197,7 +191,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 15://未整改项
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == 2 && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 2 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == 2 && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor15 == null)
                                     {
 
@@ -206,7 +200,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor15);
                                     }
                                     //未整改的上报隐患数
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID_R == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     //未整改的检查隐患数
                                     DoRiskNotCompleteTotal = 0;
                                     if (listSubDetail != null && listSubDetail.Any())
@@ -238,7 +232,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 foreach (var itemD in listDepEj)
                 {
                     numD++;
-                    listSubDepID = listDep.Where(e => e.PATH.Contains(itemD.ID.ToString())).Select(e => e.ID).ToList();
+                    listSubDepID = listDep.Where(e => e.PATH.Contains(itemD.ID.ToString()) && e.ID != itemD.ID).Select(e => e.ID).ToList();
 
 
                     for (var perValY = 0; perValY < perValNum; perValY++)
@@ -250,7 +244,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 5://按时整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 1 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor5 == null)
                                     {
                                         tempFactor5 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 1, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -258,13 +252,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor5);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
 
                                     DoPeopleWomanTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 5).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
                                     }
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
@@ -275,7 +269,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 10://逾期整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && (kv.SOURCEVAL == 1) && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
                                         tempFactor10 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 2, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -283,12 +277,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor10);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
                                     DoPeopleWomanTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 10).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
                                     }
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
@@ -299,7 +293,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 15://未整改项
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && (kv.SOURCEVAL == 1) && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor15 == null)
                                     {
                                         tempFactor15 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 3, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -307,7 +301,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor15);
                                     }
                                     //未整改的上报隐患数
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     //未整改的检查隐患数
                                     DoRiskNotCompleteTotal = 0;
                                     if (listSubDetail != null && listSubDetail.Any())
@@ -319,7 +313,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 15).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
@@ -346,7 +340,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
 
                     numD++;
-                    listSubDepID = listDep.Where(e => e.PATH.Contains(itemD.ID.ToString())).Select(e => e.ID).ToList();
+                    listSubDepID = listDep.Where(e => e.PATH.Contains(itemD.ID.ToString()) && e.ID != itemD.ID).Select(e => e.ID).ToList();
 
 
                     for (var perValY = 0; perValY < perValNum; perValY++)
@@ -358,7 +352,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 5://按时整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 1 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor5 == null)
                                     {
                                         tempFactor5 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 1, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -366,12 +360,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor5);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
                                     DoPeopleWomanTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 5).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
                                     }
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
@@ -383,7 +377,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 for (int j = 0; j < NUM; j++)
                                 {
 
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && (kv.SOURCEVAL == 0) && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
                                         tempFactor10 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 2, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -391,12 +385,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor10);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
                                     DoPeopleWomanTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 10).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
                                     }
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
@@ -407,7 +401,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 15://未整改项
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 0 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor15 == null)
                                     {
                                         tempFactor15 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 3, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -415,7 +409,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor15);
                                     }
                                     //未整改的上报隐患数
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     //未整改的检查隐患数
                                     DoRiskNotCompleteTotal = 0;
                                     if (listSubDetail != null && listSubDetail.Any())
@@ -427,7 +421,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 15).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
@@ -462,7 +456,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 5://按时整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 1 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor5 == null)
                                     {
 
@@ -471,7 +465,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor5);
                                     }
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
 
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
@@ -482,7 +476,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 10://逾期整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && ((int)kv.SOURCEVAL == 1) && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
                                         tempFactor10 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 2, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -491,7 +485,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     }
                                     //逾期整改的隐患数量
 
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
 
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
@@ -502,7 +496,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 15://未整改项
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && ((int)kv.SOURCEVAL == 1) && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor15 == null)
                                     {
                                         tempFactor15 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 3, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -510,7 +504,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         UpdateResult.Add(tempFactor15);
                                     }
                                     //未整改的上报隐患数
-                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.ORG_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
+                                    DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     //未整改的检查隐患数
                                     DoRiskNotCompleteTotal = 0;
                                     if (listSubDetail != null && listSubDetail.Any())
@@ -522,7 +516,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.ORG_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && perVal == 15).Sum(e => e.COUNT);
+                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
@@ -546,13 +540,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     //整改率 
                     for (int j = 0; j < NUM; j++)
                     {
-                        var tempLin1 = UpdateResult.Where(kv => kv.SOURCEVAL == 15 && kv.VALUEVAL == 5 && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                        var tempLin1 = UpdateResult.Where(kv => kv.SOURCEVAL >= 5 && kv.SOURCEVAL <= 15 && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
 
                         N5Count = 0;
                         X5Count = tempLin1.Sum(e => e.COUNT);
                         if (X5Count > 0) N5Count = tempLin1.Where(e => !(e.SOURCEVAL == 15)).Sum(e => e.COUNT);
 
-                        var tempLin4 = UpdateResult.FirstOrDefault(kv => kv.TYPE_ID_R == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.ORG_ID == itemD.ID && kv.ORG_ID_R == Guid.Empty && kv.SOURCEVAL == 4 && kv.VALUEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                        var tempLin4 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 4 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                         if (tempLin4 == null)
                         {
                             tempLin4 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 4, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -590,6 +584,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 this.UnifiedCommit(() =>
                 {
                     this.UpdateEntity(UpdateResultSave, true);
+                    this.UpdateEntityNoCommit(taskSync);
                 });
 
 
