@@ -12,6 +12,11 @@ builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.Connec
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
 builder.Services.AddSingleton<FM_CACHE>();
 builder.Services.AddScoped<FMCompletionService>();
+builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
+builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
+builder.Services.AddScoped<IFMUserService, FMUserService>();
+builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
+builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
 
 var app = builder.Build();
 

@@ -10,5 +10,7 @@ namespace NORNEZA.MS.Domain.Enums
         NOTYET = 2,
         No = 0,
         Yes = 1,
+        OVERTIME = 1,
+        NOTOVERTIME = 2,
     }
 }

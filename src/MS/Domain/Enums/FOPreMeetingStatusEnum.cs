@@ -8,5 +8,6 @@ namespace NORNEZA.MS.Domain.Enums
         FINISH = 5,
         COMPLETE = 5,
         End = 5,
+        PASS = 5,
     }
 }

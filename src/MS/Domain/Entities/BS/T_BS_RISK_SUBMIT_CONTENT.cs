@@ -1,4 +1,6 @@
 using NORNEZA.Infrastructure.Core;
+using NORNEZA.BaseData.Domain.Entities.FM;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace NORNEZA.MS.Domain.Entities.BS
 {
@@ -20,5 +22,13 @@ namespace NORNEZA.MS.Domain.Entities.BS
 
         /// <summary>Whether the hazard was rectified late.</summary>
         public bool OVERDUE_FLAG { get; set; }
+        public bool? ISBACK { get; set; }
+
+        public DateTime? CHECKDATE { get; set; }
+
+        public DateTime? LastDateUser { get; set; }
+
+        [ForeignKey(nameof(DEPARTMENT_ID))]
+        public T_FM_DEPARTMENT Nav_Department { get; set; }
     }
 }

@@ -1,6 +1,8 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
+using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Enums;
 
 namespace NORNEZA.MS.Domain.Entities.FO
@@ -17,6 +19,8 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public FOPreMeetingStatusEnum PRE_MEETING_STATUS { get; set; }
 
         public FOISOVERTIME OVERTIME { get; set; }
+
+        public DateTime? MEETING_START_TIME { get; set; }
 
         public Guid? DEPARTMENT_ID { get; set; }
 
