@@ -3,7 +3,7 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
     /// <summary>
-    /// 班组完成情况: a team's form counts (per FORM_NAME, optionally per MONTH), a department target (TARGET_TYPE 201) or a unit's post-setting status (CHART_ID).
+    /// 班组填报完成情况: the counts of one form kind (FORM_NAME) of a team (optionally per MONTH), a department target (TARGET_TYPE 201) or a unit's post-setting status (CHART_ID).
     /// </summary>
     public class T_FM_DEPARTMENT_COMPLETION : EntityBase
     {
@@ -15,10 +15,6 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string SHOP_DEPARTMENT_NAME { get; set; }
 
-    /// 班组填报完成情况: the finished and total count of one form kind (FORM_NAME) of a team.
-    /// </summary>
-    public class T_FM_DEPARTMENT_COMPLETION : EntityBase
-    {
         public Guid? TEAM_ID { get; set; }
 
         public string TEAM_NAME { get; set; }
@@ -60,14 +56,5 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public int TEAM_SETTING_COUNT { get; set; }
 
         public int STD_POST_TOTAL_COUNT { get; set; }
-        public Guid? DEPARTMENT_ID { get; set; }
-
-        public string DEPARTMENT_NAME { get; set; }
-
-        public string FORM_NAME { get; set; }
-
-        public int FINISH_COUNT { get; set; }
-
-        public int TOTAL_COUNT { get; set; }
     }
 }

@@ -3,7 +3,7 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
     /// <summary>
-    /// 工单完成情况: a department's monthly work-ticket counts.
+    /// 作业票完成情况: the work-ticket counts of a department per month, or of a team ranked by NUM.
     /// </summary>
     public class T_FM_WORK_TICKET_COMPLETION : EntityBase
     {
@@ -23,10 +23,6 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string SHOP_DEPARTMENT_NAME { get; set; }
 
-    /// 作业票完成情况: the work-ticket task counts of a department (TEAM_*), ranked by NUM.
-    /// </summary>
-    public class T_FM_WORK_TICKET_COMPLETION : EntityBase
-    {
         public Guid? TEAM_ID { get; set; }
 
         public string TEAM_NAME { get; set; }
@@ -42,8 +38,5 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public int ONTIME_COUNT { get; set; }
 
         public int OVER_FINISH_COUNT { get; set; }
-        public int OVER_FINISH_COUNT { get; set; }
-
-        public int WAITTING_COUNT { get; set; }
     }
 }
