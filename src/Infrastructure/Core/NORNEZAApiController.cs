@@ -251,5 +251,22 @@ namespace NORNEZA.Infrastructure.Core
         {
             BantchDeleteEntityNoCommit<TEntity>(entities.Select(e => e.ID).ToList());
         }
+
+        /// <summary>The organisation of the caller.</summary>
+        protected Guid? GetOrgId()
+        {
+            return NORNEZA.Infrastructure.Api.AppContext.CurrentSession.OrgId;
+        }
+
+        /// <summary>
+        /// Updates the rows, inserting those not stored yet; with commit they are saved (inside
+        /// UnifiedCommit, at its end).
+        /// </summary>
+        protected void UpdateEntity<TEntity>(IEnumerable<TEntity> entities, bool commit) where TEntity : EntityBase
+        {
+            BantchUpdateEntityNoCommit(entities);
+            if (commit)
+                Commit();
+        }
     }
 }

@@ -9,5 +9,7 @@ namespace NORNEZA.MS.Domain.Enums
         Org = 0,
         /// <summary>Safe checks per unit, check type and month.</summary>
         FMBasic = 1,
+        /// <summary>Hazards rectified on time, late and not, and the rectification rate, per department and month.</summary>
+        Month1 = 2,
     }
 }

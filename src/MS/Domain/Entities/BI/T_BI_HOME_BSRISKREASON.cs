@@ -30,5 +30,8 @@ namespace NORNEZA.MS.Domain.Entities.BI
         public int COUNT { get; set; }
 
         public string CODE { get; set; }
+
+        /// <summary>The rate of a rate row (NUMS 4), in per cent.</summary>
+        public decimal PERCENT { get; set; }
     }
 }

@@ -17,11 +17,9 @@ namespace NORNEZA.MS.Domain.Entities.BS
 
         public Guid? SAFE_CHECK_DETAIL_ID { get; set; }
 
-        /// <summary>The department that rectifies the hazard.</summary>
-        public Guid? ORG_ID_R { get; set; }
-
         /// <summary>Whether the hazard was rectified late.</summary>
         public bool OVERDUE_FLAG { get; set; }
+
         public bool? ISBACK { get; set; }
 
         public DateTime? CHECKDATE { get; set; }

@@ -1,8 +1,6 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
 using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
-using System.ComponentModel.DataAnnotations.Schema;
-using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.MS.Domain.Enums;
 
 namespace NORNEZA.MS.Domain.Entities.FO
