@@ -12,6 +12,7 @@ builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.Connec
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
 builder.Services.AddSingleton<FM_CACHE>();
 builder.Services.AddScoped<FMCompletionService>();
+builder.Services.AddHttpContextAccessor();
 builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
 builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();
@@ -19,6 +20,7 @@ builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
 builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
 
 var app = builder.Build();
+NORNEZA.Infrastructure.Api.AppContext.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccessor>();
 
 using (var scope = app.Services.CreateScope())
 {
