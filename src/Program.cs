@@ -12,12 +12,13 @@ builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.Connec
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
 builder.Services.AddSingleton<FM_CACHE>();
 builder.Services.AddScoped<FMCompletionService>();
-builder.Services.AddHttpContextAccessor();
 builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
 builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();
 builder.Services.AddScoped<IFMDepartmentService, FMDepartmentService>();
 builder.Services.AddScoped<IPFSysLogService, PFSysLogService>();
+builder.Services.AddScoped<IFMNoticeService, FMNoticeService>();
+builder.Services.AddHttpContextAccessor();
 
 var app = builder.Build();
 NORNEZA.Infrastructure.Api.AppContext.HttpContextAccessor = app.Services.GetRequiredService<IHttpContextAccessor>();
