@@ -12,5 +12,7 @@ namespace NORNEZA.MS.Domain.Enums
         Yes = 1,
         OVERTIME = 1,
         NOTOVERTIME = 2,
+        否 = 0,
+        是 = 1,
     }
 }

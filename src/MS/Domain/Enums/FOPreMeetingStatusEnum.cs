@@ -9,5 +9,7 @@ namespace NORNEZA.MS.Domain.Enums
         COMPLETE = 5,
         End = 5,
         PASS = 5,
+        Disposed = 5,
+        五步均已完成 = 5,
     }
 }

@@ -6,5 +6,11 @@ namespace NORNEZA.MS.Domain.Enums
     public enum FOShiftStatusEnum
     {
         STATUS2_PASSED = 3,
+    /// 岗位交接班状态 (SHIFT_STATUS): the finished states of a current-class and of a change-shift record.
+    /// </summary>
+    public enum FOShiftStatusEnum
+    {
+        已交接班 = 3,
+        确认完成 = 4,
     }
 }

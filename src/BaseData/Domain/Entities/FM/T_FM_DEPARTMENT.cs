@@ -25,5 +25,11 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         /// <summary>The name under the column name of the completion pages.</summary>
         [NotMapped]
         public string DEPARTMENT_NAME { get => NAME; set => NAME = value; }
+        /// <summary>The head of the department.</summary>
+        public Guid? USER_ID { get; set; }
+
+        public int DEPARTMENT_STATUS { get; set; }
+
+        public int ENABLE_STATUS { get; set; }
     }
 }

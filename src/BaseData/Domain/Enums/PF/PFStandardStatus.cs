@@ -6,5 +6,12 @@ namespace NORNEZA.BaseData.Domain.Enums.PF
     public enum PFStandardStatus
     {
         Archived = 5,
+    /// 单据状态 of a form row.
+    /// </summary>
+    public enum PFStandardStatus
+    {
+        未编辑 = 0,
+        SaveDraft = 1,
+        Modify = 2,
     }
 }

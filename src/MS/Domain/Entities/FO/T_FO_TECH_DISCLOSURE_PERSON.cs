@@ -15,5 +15,6 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? CREATER_ID { get; set; }
 
         public FOUserShiftStatusEnum DEAL_STATUS { get; set; }
+        public Guid? USER_ID { get; set; }
     }
 }

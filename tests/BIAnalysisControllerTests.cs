@@ -1,0 +1,142 @@
+using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.BaseData.Domain.Enums;
+using NORNEZA.MS.Domain.Entities.BS;
+using NORNEZA.MS.Domain.Entities.FO;
+using NORNEZA.MS.Domain.Entities.HM;
+using NORNEZA.MS.Domain.Entities.SC.BI;
+using NORNEZA.MS.Domain.Enums;
+using NORNEZA.MS.Domain.Enums.BI;
+using Xunit;
+
+namespace NORNEZA.WebApi.Tests;
+
+[Collection("api")]
+public class BIAnalysisControllerTests(ApiFixture api)
+{
+    private async Task Run(string job, object body)
+    {
+        var result = await api.Post("/api/PP/BIAnalysis/" + job, body);
+        Assert.True(result.GetProperty("isSuccessful").GetBoolean(), result.ToString());
+    }
+
+    private static T_FM_NOTIFICATION_TASK LateNotice(Guid org, Guid source) =>
+        new() { ORG_ID = org, NOTICE_STATUS = 2, SOURCE_DATA_ID = source };
+
+    private static T_BI_FORM_RUN_ANALYSIS Row(Guid org, string form) =>
+        ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Single(r => r.ORG_ID == org && r.FORM_NAME == form);
+
+    private static (int, int, int, int, string, string) Counts(T_BI_FORM_RUN_ANALYSIS r) =>
+        (r.TOTAL_QTY, r.FINISH_QTY, r.OVER_FINISH_QTY, r.UNFINISH_QTY, r.FINISH_RATE, r.NORMAL_FINISH_RATE);
+
+    [Fact]
+    public async Task AddRiskMoudleInfoCountsEachFormAndUpdatesTheStoredRow()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed };
+        var stored = new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, MOUDLE_NAME = "风险管理", FORM_NAME = "年度风险评价计划审核表", NUM = 99, TOTAL_QTY = 7 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID), stored,
+            new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed },
+            new T_HM_EVALUATION_PLAN { ORG_ID = org },
+            new T_HM_JOBTASK_IDENTIFY { ORG_ID = org, IS_PUBLISH = FOPreMeetingStatusEnum.Disposed });
+
+        await Run("AddRiskMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(13, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "风险管理"));
+        var plan = Row(org, "年度风险评价计划审核表");
+        Assert.Equal((stored.ID, 99), (plan.ID, plan.NUM));
+        Assert.Equal((3, 1, 1, 1, "67%", "33%"), Counts(plan));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "作业任务识别")));
+        var empty = Row(org, "作业任务分析文件发布");
+        Assert.Equal((13, 0, "0%"), (empty.NUM, empty.TOTAL_QTY, empty.FINISH_RATE));
+    }
+
+    [Fact]
+    public async Task AddSafeCheckMoudleInfoCountsPlannedChecksAsTheRecordPopulation()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_BS_SAFE_CHECK { ORG_ID = org, STATUSPLAN = 20, STATUCHECK = 20 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID),
+            new T_BS_SAFE_CHECK { ORG_ID = org, STATUSPLAN = 20 },
+            new T_BS_SAFE_CHECK { ORG_ID = org },
+            new T_BS_RISK_SUBMIT { ORG_ID = org, SUBMIT_STATUS = 40 });
+
+        await Run("AddSafeCheckMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(5, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "安全检查"));
+        Assert.Equal((3, 1, 1, 1, "67%", "33%"), Counts(Row(org, "检查任务制定")));
+        Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "检查记录")));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "隐患上报")));
+    }
+
+    [Fact]
+    public async Task AddOperationMoudleInfoCountsHandoversFromTheHandoverRecords()
+    {
+        var org = Guid.NewGuid();
+        var late = new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 };
+        ApiFixture.Insert(late, LateNotice(org, late.ID),
+            new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.确认完成, OVERTIME = FOISOVERTIME.是 },
+            new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.已交接班, OVERTIME = FOISOVERTIME.否 },
+            new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org },
+            new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 });
+
+        await Run("AddOperationMoudleInfo", new { OrgId = org });
+
+        Assert.Equal(9, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "作业现场管理"));
+        Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "岗位当班工作记录")));
+        Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "岗位交接班记录")));
+        Assert.Equal((2, 1, 1, 0, "100%", "50%"), Counts(Row(org, "作业活动记录（一般作业）")));
+    }
+
+    [Fact]
+    public async Task AddTaskInfoReplacesTheSummariesOfEachLevelWindowAndModule()
+    {
+        var org = Guid.NewGuid();
+        var now = DateTime.Now;
+        var mine = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "矿山部" };
+        var shop = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "车间", PARENT_ID = mine.ID };
+        T_BI_NOTIFICATION_TASK_NEW Task(int daysAgo, string module, int status) => new()
+            { ORG_ID = org, CREATE_DATE = now.AddDays(-daysAgo), DEPT_DEPARTMENT_ID = mine.ID, MOUDLE_NAME = module, NOTICE_STATUS = status };
+        var recent = Task(2, "风险管理", 1);
+        recent.SHOP_DEPARTMENT_ID = shop.ID;
+        ApiFixture.Insert(mine, shop, new T_FM_DEPARTMENT { ORG_ID = org, NAME = "选矿部" }, recent,
+            Task(20, "风险管理", 2), Task(100, "安全检查", 0), Task(400, "安全检查", 1),
+            new T_BI_SYSTEM_RUN_SUMMARY { ORG_ID = org, DEPARTMENT_NAME = "旧" });
+
+        await Run("AddTaskInfo", new { OrgId = org });
+
+        var rows = ApiFixture.Read<T_BI_SYSTEM_RUN_SUMMARY>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(10, rows.Count);
+        var all = rows.Single(r => r.DEPARTMENT_ID == mine.ID && r.TYPE == BIEnums.FilterTimeType.ALL);
+        Assert.Equal((3, 1, 1, 1, "67", "33"), (all.TOTAL_QTY, all.FINISH_QTY, all.OVER_FINISH_QTY, all.UNFINISH_QTY, all.FINISH_RATE, all.NORMAL_FINISH_RATE));
+        Assert.Equal(FMDepartmentType.DEPT, all.DEPARTMENT_TYPE);
+        Assert.Equal(new[] { 1, 2, 2, 3 }, new[] { BIEnums.FilterTimeType.PASTWEEK, BIEnums.FilterTimeType.PASTMONTH, BIEnums.FilterTimeType.PASTTHREEMONTH, BIEnums.FilterTimeType.PASTYEAR }
+            .Select(w => rows.Single(r => r.DEPARTMENT_ID == mine.ID && r.TYPE == w).TOTAL_QTY));
+        var workshop = rows.Single(r => r.DEPARTMENT_ID == shop.ID && r.TYPE == BIEnums.FilterTimeType.PASTWEEK);
+        Assert.Equal((FMDepartmentType.FACTORY, mine.ID, "车间"), (workshop.DEPARTMENT_TYPE, workshop.PARENT_DEPARTMENT_ID.Value, workshop.DEPARTMENT_NAME));
+        var modules = ApiFixture.Read<T_BI_MOULD_RUN_SUMMARY>().Where(r => r.ORG_ID == org && r.TYPE == BIEnums.FilterTimeType.ALL).ToList();
+        Assert.Equal((2, "100"), modules.Where(m => m.MOUDLE_NAME == "风险管理").Select(m => (m.TOTAL_QTY, m.FINISH_RATE)).Single());
+        var months = ApiFixture.Read<T_BI_DEPARTMENT_MONTH_RUN>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(24, months.Count);
+        Assert.Equal(12, months.Where(m => m.DEPARTMENT_ID == mine.ID).Select(m => m.MONTHStr).Distinct().Count());
+    }
+
+    [Fact]
+    public async Task UpdateTaskTableNewCopiesTheTableAndNamesTheModuleOfTheBICopies()
+    {
+        var org = Guid.NewGuid();
+        var hour = DateTime.Now.AddHours(-1);
+        T_FM_NOTIFICATION_TASK Notice(string code, string table) => new() { ORG_ID = org, CREATE_TIME = hour, SOURCE_FORMCODE = code, TABLE_NAME = table };
+        var tasks = new[] { Notice("FO001", "T_FO_A"), Notice("SC010", "T_SC_MT_MEETING"), Notice("PF135", "T_PF_A") };
+        var copies = tasks.Select(t => new T_BI_NOTIFICATION_TASK_NEW { ORG_ID = org, TASK_ID = t.ID, CREATE_DATE = hour }).ToArray();
+        ApiFixture.Insert(tasks);
+        ApiFixture.Insert(copies);
+
+        await Run("UpdateTaskTableNew", new { OrgId = org });
+
+        var stored = ApiFixture.Read<T_BI_NOTIFICATION_TASK_NEW>().Where(r => r.ORG_ID == org).ToDictionary(r => r.TASK_ID.Value);
+        Assert.Equal(("T_FO_A", "FO001", "作业现场管理"), (stored[tasks[0].ID].TABLE_NAME, stored[tasks[0].ID].SOURCE_FORMCODE, stored[tasks[0].ID].MOUDLE_NAME));
+        Assert.Equal("会议管理", stored[tasks[1].ID].MOUDLE_NAME);
+        Assert.Null(stored[tasks[2].ID].TABLE_NAME);
+    }
+}
