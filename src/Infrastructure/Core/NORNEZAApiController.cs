@@ -267,6 +267,8 @@ namespace NORNEZA.Infrastructure.Core
             BantchUpdateEntityNoCommit(entities);
             if (commit)
                 Commit();
+        }
+
         /// <summary>
         /// Runs the job as SafeExecute does; a failed result carries the given code.
         /// </summary>

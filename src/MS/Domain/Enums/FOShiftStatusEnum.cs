@@ -1,16 +1,12 @@
 namespace NORNEZA.MS.Domain.Enums
 {
     /// <summary>
-    /// 交接班状态 (T_FO_CHANGE_SHIFT_RECORD.SHIFT_STATUS), as ChangeShiftStatusEnum.
-    /// </summary>
-    public enum FOShiftStatusEnum
-    {
-        STATUS2_PASSED = 3,
     /// 岗位交接班状态 (SHIFT_STATUS): the finished states of a current-class and of a change-shift record.
     /// </summary>
     public enum FOShiftStatusEnum
     {
         已交接班 = 3,
         确认完成 = 4,
+        STATUS2_PASSED = 3,
     }
 }

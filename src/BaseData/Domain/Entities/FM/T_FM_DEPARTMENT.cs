@@ -29,7 +29,5 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
         public Guid? USER_ID { get; set; }
 
         public int DEPARTMENT_STATUS { get; set; }
-
-        public int ENABLE_STATUS { get; set; }
     }
 }

@@ -1,11 +1,6 @@
 namespace NORNEZA.BaseData.Domain.Enums.PF
 {
     /// <summary>
-    /// 单据状态 of a form.
-    /// </summary>
-    public enum PFStandardStatus
-    {
-        Archived = 5,
     /// 单据状态 of a form row.
     /// </summary>
     public enum PFStandardStatus
@@ -13,5 +8,6 @@ namespace NORNEZA.BaseData.Domain.Enums.PF
         未编辑 = 0,
         SaveDraft = 1,
         Modify = 2,
+        Archived = 5,
     }
 }

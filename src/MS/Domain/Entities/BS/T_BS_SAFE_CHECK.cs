@@ -3,7 +3,7 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.BS
 {
     /// <summary>
-    /// 安全检查: a safe check of a department (DEPARTMENTID), of a check type; ENABLE_STATUS 0 is enabled.
+    /// 安全检查: a safety check of a department (DEPARTMENTID), of a check type, planned (STATUSPLAN) then carried out (STATUCHECK); 20 is done; ENABLE_STATUS 0 is enabled.
     /// </summary>
     public class T_BS_SAFE_CHECK : EntityBase
     {
@@ -12,10 +12,7 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public int ENABLE_STATUS { get; set; }
 
         public Guid? CHECK_TYPE_ID { get; set; }
-    /// 安全检查: a safety check, planned (STATUSPLAN) then carried out (STATUCHECK); 20 is done.
-    /// </summary>
-    public class T_BS_SAFE_CHECK : EntityBase
-    {
+
         public int STATUSPLAN { get; set; }
 
         public int STATUCHECK { get; set; }

@@ -4,9 +4,7 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 关键/许可作业: a critical or licensed job of a department.
-    /// 关键作业票: a crucial-licence job; IS_PUBLISH 5 is published.
-    /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
+    /// 关键许可作业: a crucial or licensed job of a department and an operation step; IS_PUBLISH is a PublishEnum (5 published).
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
     {
@@ -15,6 +13,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? DEPARTMENT_ID { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
         public Guid? OPERATION_STEP_ID { get; set; }
 
         public string JOB_LOCATION { get; set; }
@@ -27,8 +26,5 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_PERSON.CRUCIAL_LICENSE_JOB_ID))]
         public List<T_FO_CRUCIAL_LICENSE_PERSON> Nav_CrucialLicensePerson { get; set; }
-        public Guid? OPERATION_STEP_ID { get; set; }
-
-        public int IS_OVERTIME { get; set; }
     }
 }

@@ -24,11 +24,6 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? RELATED_ID { get; set; }
 
         public int FORM_STATUS { get; set; }
-    /// 技术交底表: the technical briefing of a job.
-    /// </summary>
-    public class T_FO_TECH_DISCLOSURE_FROM : EntityBase
-    {
-        public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
     }

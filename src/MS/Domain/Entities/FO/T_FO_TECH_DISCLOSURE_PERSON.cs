@@ -15,6 +15,5 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? CREATER_ID { get; set; }
 
         public FOUserShiftStatusEnum DEAL_STATUS { get; set; }
-        public Guid? USER_ID { get; set; }
     }
 }
