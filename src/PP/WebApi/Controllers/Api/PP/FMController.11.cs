@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.BaseData.Domain.Enums;
+using NORNEZA.Infrastructure.Api;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Enums;

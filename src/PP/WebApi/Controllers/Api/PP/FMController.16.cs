@@ -12,6 +12,7 @@ using System.Linq.Expressions;
 using System.Numerics;
 using System.Security.Cryptography;
 using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.Infrastructure.Api;
 using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Enums;
