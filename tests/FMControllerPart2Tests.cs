@@ -214,8 +214,9 @@ public class FMControllerPart2Tests(ApiFixture api)
         var (company, workshop, group) = Departments(org);
         var now = DateTime.Now;
         var task = new T_FM_SYNC_TASK { ORG_ID = org, SYNC_PARAM = "x" };
-        ApiFixture.Insert(task,
-            new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = group.ID, CREATE_TIME = now },
+        var reported = new T_BS_SAFE_CHECK_DETAIL { ORG_ID = org, DEPARTMENT_ID = group.ID, CHECKRESULT = 20, CREATE_TIME = now };
+        ApiFixture.Insert(task, reported,
+            new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = group.ID, CREATE_TIME = now, SAFE_CHECK_DETAIL_ID = reported.ID },
             new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = group.ID, CREATE_TIME = now, OVERDUE_FLAG = true },
             new T_BS_SAFE_CHECK_DETAIL { ORG_ID = org, DEPARTMENT_ID = group.ID, CHECKRESULT = 20, CREATE_TIME = now });
         var path = $"{Path}ExecCalcuteDepAndRiskReason?OrgId={org}&Keyword={task.ID}&Parameter1=2";
