@@ -12,6 +12,7 @@ builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.Connec
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
 builder.Services.AddSingleton<FM_CACHE>();
 builder.Services.AddScoped<FMCompletionService>();
+builder.Services.AddScoped<NORNEZA.BaseData.Domain.IServices.IBIBSSafeCheckService, NORNEZA.BaseData.Services.BIBSSafeCheckService>();
 builder.Services.AddScoped<IFMNotificationTaskService, FMNotificationTaskService>();
 builder.Services.AddScoped<IPFCodeRuleService, PFCodeRuleService>();
 builder.Services.AddScoped<IFMUserService, FMUserService>();

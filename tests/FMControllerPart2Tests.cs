@@ -174,7 +174,7 @@ public class FMControllerPart2Tests(ApiFixture api)
         var done = new T_SE_YEAR_TRAIN_PLAN_DETAIL { ORG_ID = org, YEAR_TRAIN_PLAN_ID = plan.ID, RESPONSIBILITY_DEP_ID = department.ID };
         ApiFixture.Insert(department, plan, done,
             new T_SE_YEAR_TRAIN_PLAN_DETAIL { ORG_ID = org, YEAR_TRAIN_PLAN_ID = plan.ID, RESPONSIBILITY_DEP_ID = department.ID },
-            new T_SE_TRAIN_NOTIFY { ORG_ID = org, TRAIN_PLAN_DETAIL_ID = done.ID, STATUS = 5 },
+            new T_SE_TRAIN_NOTIFY { ORG_ID = org, TRAIN_PLAN_DETAIL_ID = done.ID, STATUS = 30 },
             new T_SE_TRAIN_NOTIFY { ORG_ID = org, TRAIN_PLAN_DETAIL_ID = done.ID, STATUS = 0 });
 
         await api.Post(Path + "PlanFinishPrecent?OrgId=" + org, new { });

@@ -52,5 +52,6 @@ namespace NORNEZA.MS.Domain.Enums
         V120100270546 = 146,
         V120100270550 = 150,
         V120100270552 = 152,
+        DrillPlan = 200,
     }
 }

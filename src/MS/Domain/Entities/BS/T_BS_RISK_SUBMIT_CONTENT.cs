@@ -28,5 +28,14 @@ namespace NORNEZA.MS.Domain.Entities.BS
 
         [ForeignKey(nameof(DEPARTMENT_ID))]
         public T_FM_DEPARTMENT Nav_Department { get; set; }
+
+        public bool? ISFINISHINTTIME { get; set; }
+
+        public DateTime? OKDATE { get; set; }
+
+        public Guid? SAFE_CHECK_ID { get; set; }
+
+        [ForeignKey(nameof(SAFE_CHECK_ID))]
+        public T_BS_SAFE_CHECK Nav_SafeCheck { get; set; }
     }
 }
