@@ -1,7 +1,9 @@
+using System;
+
 namespace NORNEZA.Infrastructure.Api
 {
     /// <summary>
-    /// The organisation and user of a caller.
+    /// The organisation and user of a signed-in caller.
     /// </summary>
     public class AppSession
     {

@@ -378,5 +378,13 @@ namespace NORNEZA.Infrastructure.Core
                 return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
             }
         }
+
+        /// <summary>
+        /// Answers the value itself as the response body.
+        /// </summary>
+        protected HttpResponseMessageWrapper<TValue> ResponseMessage<TValue>(TValue value)
+        {
+            return new HttpResponseMessageWrapper<TValue>(value);
+        }
     }
 }

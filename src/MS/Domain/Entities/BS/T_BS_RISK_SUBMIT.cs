@@ -10,5 +10,11 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public int SUBMIT_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid RISK_SUBMIT_ID { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace NORNEZA.MS.Domain.Entities.BS
         public int DEALSITUATION { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
     }
 }

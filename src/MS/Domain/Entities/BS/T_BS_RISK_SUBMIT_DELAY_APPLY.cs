@@ -8,5 +8,7 @@ namespace NORNEZA.MS.Domain.Entities.BS
     public class T_BS_RISK_SUBMIT_DELAY_APPLY : EntityBase
     {
         public int IS_OVERTIME { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
     }
 }

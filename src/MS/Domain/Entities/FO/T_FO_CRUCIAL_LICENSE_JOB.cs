@@ -26,5 +26,12 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_PERSON.CRUCIAL_LICENSE_JOB_ID))]
         public List<T_FO_CRUCIAL_LICENSE_PERSON> Nav_CrucialLicensePerson { get; set; }
+        public int IS_OVERTIME { get; set; }
+
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid LICENSE_JOB_ID { get; set; }
     }
 }

@@ -10,5 +10,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public string IS_OPERATION_ISOLATED { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid JOB_ACTIVITY_RECORD_ID { get; set; }
     }
 }

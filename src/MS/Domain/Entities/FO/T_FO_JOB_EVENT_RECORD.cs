@@ -21,6 +21,12 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid? DEPARTMENT_ID { get; set; }
         public int IS_OVERTIME { get; set; }
 
+        public int PERSON_INVOLVED_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid EVENT_RECORD_ID { get; set; }
+
         public Guid? OPERATION_STEP_ID { get; set; }
     }
 }

@@ -10,5 +10,11 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public int FORM_STATUS { get; set; }
 
         public int IS_OVERTIME { get; set; }
+
+        public string COMMIT_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid PRE_OPER_SCH_ID { get; set; }
     }
 }

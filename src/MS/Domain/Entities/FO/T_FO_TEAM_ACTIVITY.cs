@@ -20,5 +20,10 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(TEAM_ID))]
         public T_FM_TEAM Nav_Taem { get; set; }
+        public int SAVE_STATE { get; set; }
+
+        public Guid FORM_INSTANCE_ID { get; set; }
+
+        public Guid TEAM_ACTIVITY_ID { get; set; }
     }
 }
