@@ -4,13 +4,6 @@ using NORNEZA.MS.Domain.Enums;
 namespace NORNEZA.MS.Domain.Entities.BS
 {
     /// <summary>
-    /// 安全检查: a safety check of a department (DEPARTMENTID), of a check type, level and inspection
-    /// object (CHECKOBJECT), planned (STATUSPLAN) then carried out (STATUCHECK; 20 is done).
-    /// </summary>
-    public class T_BS_SAFE_CHECK : EntityBase
-    {
-        public Guid? DEPARTMENTID { get; set; }
-
     /// 安全检查: a safety check, of a check type, level and inspection object (CHECKOBJECT), planned
     /// (STATUSPLAN) then carried out (STATUCHECK; 20 is done).
     /// </summary>

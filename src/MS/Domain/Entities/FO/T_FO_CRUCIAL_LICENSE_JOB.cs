@@ -4,15 +4,12 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 关键许可作业: a crucial or licensed job of a department and an operation step; IS_PUBLISH is a PublishEnum (5 published).
+    /// 关键作业票: a crucial-licence job; IS_PUBLISH 5 is published.
+    /// 关键许可作业: a crucial or licensed job of an operation step; IS_PUBLISH is a PublishEnum.
     /// </summary>
     public class T_FO_CRUCIAL_LICENSE_JOB : EntityBase
     {
         public int IS_PUBLISH { get; set; }
-
-        public Guid? DEPARTMENT_ID { get; set; }
-
-        public int IS_OVERTIME { get; set; }
 
         public Guid? OPERATION_STEP_ID { get; set; }
 
@@ -33,5 +30,7 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public Guid FORM_INSTANCE_ID { get; set; }
 
         public Guid LICENSE_JOB_ID { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
     }
 }

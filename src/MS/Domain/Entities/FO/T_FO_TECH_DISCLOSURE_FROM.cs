@@ -32,9 +32,5 @@ namespace NORNEZA.MS.Domain.Entities.FO
         public bool IS_OUTSOURCE { get; set; }
 
         public Guid? RELATED_ID { get; set; }
-
-        public int FORM_STATUS { get; set; }
-
-        public int IS_OVERTIME { get; set; }
     }
 }
