@@ -29,6 +29,7 @@ namespace NORNEZA.Infrastructure.Core
         /// <summary>IS_DELETED under the name the target pages use.</summary>
         [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public bool DELETED { get => IS_DELETED; set => IS_DELETED = value; }
+
         public Guid? CREATER_ID { get; set; }
     }
 }

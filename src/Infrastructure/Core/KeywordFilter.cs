@@ -19,6 +19,7 @@ namespace NORNEZA.Infrastructure.Core
         {
             return string.IsNullOrEmpty(Keyword) || (text ?? "").Contains(Keyword, StringComparison.OrdinalIgnoreCase);
         }
+
         /// <summary>The batch (of meeting plans) a job works on.</summary>
         public Guid? PKID { get; set; }
 
