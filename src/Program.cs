@@ -1,3 +1,4 @@
+using NORNEZA.WebApi.Models;
 using NORNEZA.BaseData.Domain.IServices.FM;
 using NORNEZA.BaseData.Services.FM;
 using NORNEZA.Migrations;
@@ -11,6 +12,8 @@ ConfigurationManager.Configuration = builder.Configuration;
 builder.Services.AddControllers();
 builder.Services.AddScoped(_ => new MigrationContext(ConfigurationManager.ConnectionStrings["default"]));
 builder.Services.AddScoped<IFMSyncLogDetailService, FMSyncLogDetailService>();
+builder.Services.AddSingleton<FM_CACHE>();
+builder.Services.AddScoped<FMCompletionService>();
 builder.Services.AddScoped<IT_BI_FORM_RUN_ANALYSISService, BITableServices>();
 builder.Services.AddScoped<IT_HM_NOTICE_RELEASEServices, BITableServices>();
 builder.Services.AddScoped<IT_HM_RISK_TASKServices, BITableServices>();

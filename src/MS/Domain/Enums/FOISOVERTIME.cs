@@ -8,6 +8,8 @@ namespace NORNEZA.MS.Domain.Enums
         NO = 0,
         YES = 1,
         NOTYET = 2,
+        No = 0,
+        Yes = 1,
         OVERTIME = 1,
         NOTOVERTIME = 2,
         否 = 0,

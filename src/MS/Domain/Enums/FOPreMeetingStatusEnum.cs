@@ -6,6 +6,8 @@ namespace NORNEZA.MS.Domain.Enums
     public enum FOPreMeetingStatusEnum
     {
         FINISH = 5,
+        COMPLETE = 5,
+        End = 5,
         PASS = 5,
 
         未提交 = 0,

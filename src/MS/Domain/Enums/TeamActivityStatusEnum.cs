@@ -9,5 +9,6 @@ namespace NORNEZA.MS.Domain.Enums
 
         等待中 = 0,
         已完成 = 2,
+        End = 2,
     }
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
 
 namespace NORNEZA.BaseData.Domain.Entities.FM
@@ -18,6 +19,12 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public int NUM { get; set; }
 
+        /// <summary>The IDs of the department's ancestors and its own.</summary>
+        public string PATH { get; set; }
+
+        /// <summary>The name under the column name of the completion pages.</summary>
+        [NotMapped]
+        public string DEPARTMENT_NAME { get => NAME; set => NAME = value; }
         /// <summary>The head of the department.</summary>
         public Guid? USER_ID { get; set; }
 

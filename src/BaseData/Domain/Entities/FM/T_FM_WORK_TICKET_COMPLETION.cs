@@ -3,10 +3,26 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.BaseData.Domain.Entities.FM
 {
     /// <summary>
-    /// 作业票完成情况: the work-ticket task counts of a department (TEAM_*), ranked by NUM.
+    /// 作业票完成情况: the work-ticket counts of a department per month, or of a team ranked by NUM.
     /// </summary>
     public class T_FM_WORK_TICKET_COMPLETION : EntityBase
     {
+        public DateTime MONTH { get; set; }
+
+        public string MONTHStr { get; set; }
+
+        public DateTime START_TIME { get; set; }
+
+        public DateTime END_TIME { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
+
+        public string DEPARTMENT_NAME { get; set; }
+
+        public Guid? SHOP_DEPARTMENT_ID { get; set; }
+
+        public string SHOP_DEPARTMENT_NAME { get; set; }
+
         public Guid? TEAM_ID { get; set; }
 
         public string TEAM_NAME { get; set; }
@@ -17,8 +33,10 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public int FINISH_COUNT { get; set; }
 
-        public int OVER_FINISH_COUNT { get; set; }
-
         public int WAITTING_COUNT { get; set; }
+
+        public int ONTIME_COUNT { get; set; }
+
+        public int OVER_FINISH_COUNT { get; set; }
     }
 }

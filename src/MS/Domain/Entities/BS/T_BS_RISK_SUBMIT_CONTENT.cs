@@ -15,6 +15,11 @@ namespace NORNEZA.MS.Domain.Entities.BS
 
         public int? RiskContentState { get; set; }
 
+        public Guid? SAFE_CHECK_DETAIL_ID { get; set; }
+
+        /// <summary>Whether the hazard was rectified late.</summary>
+        public bool OVERDUE_FLAG { get; set; }
+
         public bool? ISBACK { get; set; }
 
         public DateTime? CHECKDATE { get; set; }

@@ -45,5 +45,6 @@ namespace NORNEZA.MS.Domain.Entities.FO
 
         [ForeignKey(nameof(T_FO_CRUCIAL_LICENSE_DEAL_MEASURE.CRUCIAL_LICENSE_JOB_ID))]
         public ICollection<T_FO_CRUCIAL_LICENSE_DEAL_MEASURE> Nav_DealMeasures { get; set; }
+        public Guid? DEPARTMENT_ID { get; set; }
     }
 }

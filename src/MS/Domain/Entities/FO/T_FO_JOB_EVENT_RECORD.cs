@@ -1,14 +1,24 @@
+using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.Infrastructure.Core;
+using System.ComponentModel.DataAnnotations.Schema;
 using NORNEZA.Infrastructure.Core;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
+    /// 一般作业活动记录: a general job record; FORM_STATUS 2 is waiting.
     /// 作业活动记录（一般作业）: a record of a general job.
     /// </summary>
     public class T_FO_JOB_EVENT_RECORD : EntityBase
     {
         public int FORM_STATUS { get; set; }
 
+        public Guid? CREATER_ID { get; set; }
+
+        [ForeignKey(nameof(CREATER_ID))]
+        public T_FM_USER Nav_CreateUser { get; set; }
+
+        public Guid? DEPARTMENT_ID { get; set; }
         public int IS_OVERTIME { get; set; }
 
         public int PERSON_INVOLVED_STATE { get; set; }
