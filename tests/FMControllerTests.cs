@@ -7,6 +7,7 @@ using NORNEZA.MS.Domain.Entities.BI;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.HM;
+using NORNEZA.MS.Domain.Entities.SE;
 using NORNEZA.MS.Domain.Enums;
 using NORNEZA.PP.Domain.Entities.TK;
 using Xunit;
@@ -97,7 +98,7 @@ public class FMControllerTests(ApiFixture api)
             rows.Select(r => (r.TEAM_ID.Value, r.NUM, r.TOTAL_COUNT, r.FINISH_COUNT, r.OVER_FINISH_COUNT, r.WAITTING_COUNT)));
     }
 
-    /// <summary>A department whose two users have four work-ticket tasks: finished, late, open and open.</summary>
+    /// <summary>A department whose two users have four work-ticket tasks: two finished, one late, one open.</summary>
     private static T_FM_DEPARTMENT InsertWorkTickets(Guid org)
     {
         var department = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "检修车间" };
@@ -105,7 +106,7 @@ public class FMControllerTests(ApiFixture api)
         var other = new T_FM_USER { ORG_ID = org, DEPARTMENT_ID = department.ID };
         var job = new T_FO_CRUCIAL_LICENSE_JOB { ORG_ID = org };
         T_FM_NOTIFICATION_TASK Task(T_FM_USER owner, int status) => new() { ORG_ID = org, SOURCE_DATA_ID = job.ID, USER_ID = owner.ID, NOTICE_STATUS = status };
-        ApiFixture.Insert(department, user, other, job, Task(user, 1), Task(other, 2), Task(user, 0), Task(other, 0),
+        ApiFixture.Insert(department, user, other, job, Task(user, 1), Task(other, 1), Task(other, 2), Task(user, 0),
             new T_FM_NOTIFICATION_TASK { ORG_ID = org, SOURCE_DATA_ID = Guid.NewGuid(), USER_ID = user.ID, NOTICE_STATUS = 1 });
         return department;
     }
@@ -120,7 +121,7 @@ public class FMControllerTests(ApiFixture api)
 
         var row = Assert.Single(ApiFixture.Read<T_FM_WORK_TICKET_COMPLETION>(), r => r.ORG_ID == org);
         Assert.Equal((department.ID, "检修车间", 1), (row.TEAM_ID.Value, row.TEAM_NAME, row.NUM));
-        Assert.Equal((4, 1, 1, 2), (row.TOTAL_COUNT, row.FINISH_COUNT, row.OVER_FINISH_COUNT, row.WAITTING_COUNT));
+        Assert.Equal((4, 2, 1, 1), (row.TOTAL_COUNT, row.FINISH_COUNT, row.OVER_FINISH_COUNT, row.WAITTING_COUNT));
     }
 
     [Fact]
@@ -132,7 +133,7 @@ public class FMControllerTests(ApiFixture api)
         await api.Post(Path + "CreateWorkTiketCompletionNew", new { OrgId = org });
 
         var row = Assert.Single(ApiFixture.Read<T_FM_WORK_TICKET_COMPLETION>(), r => r.ORG_ID == org);
-        Assert.Equal((department.ID, 4, 2), (row.TEAM_ID.Value, row.TOTAL_COUNT, row.WAITTING_COUNT));
+        Assert.Equal((department.ID, 4, 1), (row.TEAM_ID.Value, row.TOTAL_COUNT, row.WAITTING_COUNT));
     }
 
     [Fact]
@@ -153,6 +154,24 @@ public class FMControllerTests(ApiFixture api)
             levels.Where(r => r.RiskCount > 0).OrderBy(r => r.RiskType).Select(r => (r.MineType, r.RiskType.Value, r.RiskCount)));
         var departments = ApiFixture.Read<T_BI_RISK_LEVEL2>().Where(r => r.ORG_ID == org && r.RiskType == EvaluateLevelEnum.重大风险);
         Assert.Equal((liable.ID, "采矿车间", FMDepartmentType.workshop, 2), departments.Select(r => (r.DEPARTMENT_ID.Value, r.DepName, r.DEPARTMENT_TYPE, r.RiskCount)).Single());
+    }
+
+    [Fact]
+    public async Task BITaskWritesTheRiskLevelsAndTheTrainingPlanRates()
+    {
+        var org = Guid.NewGuid();
+        var department = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "安全科" };
+        var plan = new T_SE_YEAR_TRAIN_PLAN { ORG_ID = org, PLAN_YEAR = DateTime.Now.Year, STATUS = (int)YearPlanStatusEnum.进行中 };
+        ApiFixture.Insert(department, plan,
+            new T_HM_EVALUATE_RISK { ORG_ID = org, MineType = 20, EVALUATE_LEVEL = EvaluateLevelEnum.较大风险, DEPARTMENT_LIABLE_ID = department.ID },
+            new T_SE_YEAR_TRAIN_PLAN_DETAIL { ORG_ID = org, YEAR_TRAIN_PLAN_ID = plan.ID, RESPONSIBILITY_DEP_ID = department.ID });
+
+        var result = await api.Post(Path + "BITask", new { OrgId = org });
+
+        Assert.True(result.GetProperty("data").GetBoolean());
+        Assert.Single(ApiFixture.Read<T_BI_RISK_LEVEL1>(), r => r.ORG_ID == org && r.RiskCount == 1 && r.RiskType == EvaluateLevelEnum.较大风险);
+        var rate = Assert.Single(ApiFixture.Read<T_BI_TRAIN_PLAN_COUNT>(), r => r.ORG_ID == org);
+        Assert.Equal(("安全科", 1, 0), (rate.DepName, rate.planCount, rate.activeCount));
     }
 
     [Fact]
