@@ -1,13 +1,11 @@
-using System.Text.Json;
-
 namespace NORNEZA.Utility
 {
     public static class JsonExtensions
     {
-        /// <summary>The object as JSON text.</summary>
+        /// <summary>The object as JSON text, as JsonProvider writes it.</summary>
         public static string ToJson(this object value)
         {
-            return JsonSerializer.Serialize(value);
+            return JsonProvider.Serialize(value);
         }
     }
 }
