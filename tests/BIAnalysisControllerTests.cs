@@ -40,8 +40,10 @@ public class BIAnalysisControllerTests(ApiFixture api)
             new T_HM_EVALUATION_PLAN { ORG_ID = org },
             new T_HM_JOBTASK_IDENTIFY { ORG_ID = org, IS_PUBLISH = FOPreMeetingStatusEnum.Disposed });
 
+        var start = DateTime.Now.AddSeconds(-1);
         await Run("AddRiskMoudleInfo", new { OrgId = org });
 
+        Assert.All(ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Where(r => r.ORG_ID == org), r => Assert.True(r.ANALYSIS_DATE >= start));
         Assert.Equal(13, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "风险管理"));
         var plan = Row(org, "年度风险评价计划审核表");
         Assert.Equal((stored.ID, 99), (plan.ID, plan.NUM));
@@ -61,8 +63,10 @@ public class BIAnalysisControllerTests(ApiFixture api)
             new T_BS_SAFE_CHECK { ORG_ID = org },
             new T_BS_RISK_SUBMIT { ORG_ID = org, SUBMIT_STATUS = 40 });
 
+        var start = DateTime.Now.AddSeconds(-1);
         await Run("AddSafeCheckMoudleInfo", new { OrgId = org });
 
+        Assert.All(ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Where(r => r.ORG_ID == org), r => Assert.True(r.ANALYSIS_DATE >= start));
         Assert.Equal(5, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "安全检查"));
         Assert.Equal((3, 1, 1, 1, "67%", "33%"), Counts(Row(org, "检查任务制定")));
         Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "检查记录")));
@@ -80,8 +84,10 @@ public class BIAnalysisControllerTests(ApiFixture api)
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org },
             new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 });
 
+        var start = DateTime.Now.AddSeconds(-1);
         await Run("AddOperationMoudleInfo", new { OrgId = org });
 
+        Assert.All(ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Where(r => r.ORG_ID == org), r => Assert.True(r.ANALYSIS_DATE >= start));
         Assert.Equal(9, ApiFixture.Read<T_BI_FORM_RUN_ANALYSIS>().Count(r => r.ORG_ID == org && r.MOUDLE_NAME == "作业现场管理"));
         Assert.Equal((1, 1, 0, 0, "100%", "100%"), Counts(Row(org, "岗位当班工作记录")));
         Assert.Equal((2, 0, 1, 1, "50%", "0%"), Counts(Row(org, "岗位交接班记录")));

@@ -86,21 +86,20 @@ public class BIAnalysisTaskCopyTests(ApiFixture api)
     public async Task AddCopiesTheTasksOf2022WithoutChangedSources()
     {
         var org = Guid.NewGuid();
-        var (_, workshop, _, _) = Org(org);
-        var user = new T_FM_USER { ORG_ID = org, DEPARTMENT_ID = workshop.ID };
+        var (company, workshop, group, user) = Org(org);
         Guid kept = Guid.NewGuid(), changed = Guid.NewGuid();
         T_FM_NOTIFICATION_TASK Task(Guid sourceId, int? change = null) => new()
         {
             ORG_ID = org, USER_ID = user.ID, SOURCE_DATA_ID = sourceId, SOURCE_FORMCODE = "SE001", NOTICE_TITLE = "培训",
             IS_DELETED = true, NOTICE_TEMPLATE_NO = "TASK01", IS_CHANGE = change, CREATE_TIME = new DateTime(2022, 6, 1)
         };
-        ApiFixture.Insert(user, Task(kept), Task(changed), Task(changed, 1));
+        ApiFixture.Insert(Task(kept), Task(changed), Task(changed, 1));
 
         var result = await api.Post("/api/PP/BIAnalysis/add", new { OrgId = org });
 
         Assert.True(result.GetProperty("isSuccessful").GetBoolean());
         var row = Assert.Single(ApiFixture.Read<T_BI_NOTIFICATION_TASK>(), t => t.ORG_ID == org);
-        Assert.Equal((kept, workshop.ID, workshop.ID, "安全教育培训"), (row.SOURCE_DATA_ID, row.DEPARTMENT_ID, row.SHOP_DEPARTMENT_ID, row.MOUDLE_NAME));
+        Assert.Equal((kept, group.ID, workshop.ID, company.ID, "安全教育培训"), (row.SOURCE_DATA_ID, row.CLASS_DEPARTMENT_ID, row.SHOP_DEPARTMENT_ID, row.DEPT_DEPARTMENT_ID, row.MOUDLE_NAME));
     }
 
     [Fact]

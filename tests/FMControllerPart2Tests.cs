@@ -215,7 +215,10 @@ public class FMControllerPart2Tests(ApiFixture api)
         var now = DateTime.Now;
         var task = new T_FM_SYNC_TASK { ORG_ID = org, SYNC_PARAM = "x" };
         var reported = new T_BS_SAFE_CHECK_DETAIL { ORG_ID = org, DEPARTMENT_ID = group.ID, CHECKRESULT = 20, CREATE_TIME = now };
-        ApiFixture.Insert(task, reported,
+        var unit = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "无上级单元", DEPARTMENT_TYPE = 3 };
+        unit.PATH = unit.ID.ToString();
+        ApiFixture.Insert(task, reported, unit,
+            new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = unit.ID, CREATE_TIME = now },
             new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = group.ID, CREATE_TIME = now, SAFE_CHECK_DETAIL_ID = reported.ID },
             new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, DEPARTMENT_ID = group.ID, CREATE_TIME = now, OVERDUE_FLAG = true },
             new T_BS_SAFE_CHECK_DETAIL { ORG_ID = org, DEPARTMENT_ID = group.ID, CHECKRESULT = 20, CREATE_TIME = now });
@@ -225,10 +228,11 @@ public class FMControllerPart2Tests(ApiFixture api)
         await api.Post(path, new { });
 
         var rows = ApiFixture.Read<T_BI_HOME_BSRISKREASON>().Where(r => r.ORG_ID == org && r.TYPE == BSCaculateType.Month1 && r.MONTH == now.Month).ToList();
-        Assert.Equal(3 * 4, rows.Count);
+        Assert.Equal(4 * 4, rows.Count);
         int Count(T_FM_DEPARTMENT d, int kind) => rows.Single(r => r.DEPARTMENT_ID == d.ID && r.SOURCEVAL == kind).COUNT;
         Assert.Equal((1, 1, 3), (Count(group, 5), Count(group, 10), Count(group, 15)));
         Assert.Equal((1, 3), (Count(workshop, 5), Count(workshop, 15)));
+        Assert.Equal((1, 3, 1), (Count(company, 5), Count(company, 15), Count(unit, 15)));
         Assert.Equal(40m, rows.Single(r => r.DEPARTMENT_ID == group.ID && r.NUMS == 4).PERCENT);
         var stamped = ApiFixture.Read<T_FM_SYNC_TASK>().Single(t => t.ID == task.ID);
         Assert.Equal("", stamped.SYNC_PARAM);

@@ -158,15 +158,22 @@ public class SCControllerTests(ApiFixture api)
         var creator = new T_FM_USER { ORG_ID = org, NAME = "评估人" };
         var meeting = new T_SC_MT_MEETING { ORG_ID = org, MEETINGTYPE = SCMEETINGTYPE.综合会议, CREACTTYPE = CREACTTYPEEnum.变化识别与评估, CREATER_ID = creator.ID };
         var end = new T_SC_MT_MEETING_END { ORG_ID = org, MEETING_ID = meeting.ID, CREATE_TIME = new DateTime(2019, 6, 1) };
-        ApiFixture.Insert(creator, meeting, end);
+        var trainer = new T_FM_USER { ORG_ID = org, NAME = "评估甲" };
+        var training = new T_SC_MT_MEETING { ORG_ID = org, MEETINGTYPE = SCMEETINGTYPE.综合会议, CREACTTYPE = CREACTTYPEEnum.应急年度培训, CREATER_ID = trainer.ID };
+        var head = new T_PF_APPROVAL_ROLE { NAME = "安环部负责人" };
+        ApiFixture.Insert(creator, meeting, end, trainer, training, head, new T_FM_USER { ORG_ID = org, NAME = "负责人", APPROVE_ROLE_ID = head.ID },
+            new T_SC_MT_MEETING_END { ORG_ID = org, MEETING_ID = training.ID, CREATE_TIME = new DateTime(2019, 6, 1) });
 
         var done = await api.Client.GetFromJsonAsync<bool>($"/api/PP/SC?OrgId={org}&Parameter1=2019-06-02");
 
         Assert.True(done);
         var ended = ApiFixture.Read<T_SC_MT_MEETING_END>().Single(e => e.ID == end.ID);
         Assert.Equal((true, 1), (ended.ISEND, ended.RUN_COUNT));
-        var task = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Single(t => t.ORG_ID == org);
-        Assert.Equal((creator.ID, "PR023", "变化识别评估表"), (task.USER_ID, task.SOURCE_FORMCODE, task.NOTICE_TITLE));
+        var tasks = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToList();
+        var task = tasks.Single(t => t.SOURCE_FORMCODE == "PR023");
+        Assert.Equal((creator.ID, "变化识别评估表"), (task.USER_ID, task.NOTICE_TITLE));
+        var law = tasks.Single(t => t.SOURCE_FORMCODE == "LR010");
+        Assert.Equal((trainer.ID, "法律法规更新与融入"), (law.USER_ID, law.NOTICE_TITLE));
     }
 
     [Fact]

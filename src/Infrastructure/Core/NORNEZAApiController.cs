@@ -373,16 +373,16 @@ namespace NORNEZA.Infrastructure.Core
             }
 
             /// <summary>
-            /// The rows of the organisation with these IDs.
+            /// The rows of the organisation with these IDs, with the include paths loaded.
             /// </summary>
-            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId) where TEntity : EntityBase
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid> ids, Guid? orgId, params string[] include) where TEntity : EntityBase
             {
-                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId), include);
             }
 
-            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId) where TEntity : EntityBase
+            public IEnumerable<TEntity> BantchGetEntities<TEntity>(List<Guid?> ids, Guid? orgId, params string[] include) where TEntity : EntityBase
             {
-                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId));
+                return controller.GetEntities<TEntity>(e => ids.Contains(e.ID), new BaseFilter(orgId), include);
             }
         }
 

@@ -37,7 +37,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var userIds = sendTaskInfos.Select(m => m.USER_ID).Distinct().ToList();
                 var userInfos = _userService.BantchGetEntities<T_FM_USER>(userIds, pageFilter.OrgId);
                 var departmentIds = userInfos.Select(m => m.DEPARTMENT_ID).Distinct().ToList();
-                var departmentInfos = _userService.BantchGetEntities<T_FM_DEPARTMENT>(departmentIds, pageFilter.OrgId);
+                var departmentInfos = _userService.BantchGetEntities<T_FM_DEPARTMENT>(departmentIds, pageFilter.OrgId, "Nav_Parent");
                 var addTaskInfos = new List<T_BI_NOTIFICATION_TASK>();
                 sendTaskInfos.ForEach(t =>
                 {

@@ -407,6 +407,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // updated or none are. The list always holds five rows by this point.
                     UnifiedCommit(() =>
                     {
+                        formAnalysis.ForEach(t => t.ANALYSIS_DATE = DateTime.Now);
                         if (formAnalysis != null && formAnalysis.Any())
                             BantchSaveEntityNoCommit(formAnalysis);
                     });

@@ -515,6 +515,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // statistics are updated, or, if the commit fails, none of them are.
                     UnifiedCommit(() =>
                     {
+                        formAnalysis.ForEach(t => t.ANALYSIS_DATE = DateTime.Now);
                         // formAnalysis always holds one entry per form at this point, whether the
                         // entry is new or was loaded.
                         if (formAnalysis != null && formAnalysis.Any()) BantchSaveEntityNoCommit(formAnalysis);

@@ -1056,6 +1056,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // is written or none of them is.
                     UnifiedCommit(() =>
                     {
+                        formAnalysis.ForEach(t => t.ANALYSIS_DATE = DateTime.Now);
                         // The list always holds thirteen rows at this point, so this guard passes
                         // on every run that gets this far.
                         if (formAnalysis != null && formAnalysis.Any())

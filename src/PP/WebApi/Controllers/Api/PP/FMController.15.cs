@@ -340,7 +340,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
 
                     numD++;
-                    listSubDepID = listDep.Where(e => e.PATH.Contains(itemD.ID.ToString()) && e.ID != itemD.ID).Select(e => e.ID).ToList();
+                    listSubDepID = listDep.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
 
 
                     for (var perValY = 0; perValY < perValNum; perValY++)
@@ -446,6 +446,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 foreach (var itemD in listDepRyNg)
                 {
                     numD++;
+                    listSubDepID = listDep.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
 
                     for (var perValY = 0; perValY < perValNum; perValY++)
                     {

@@ -217,6 +217,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           IEnumerable<T_FM_USER> source8 = this.GetEntities<T_FM_USER>(e => listUserID.Contains<Guid?>((Guid?) e.ID), (BaseFilter) null, (string[]) null);
           List<Guid> listAllIDTask = new List<Guid>();
           List<string> listAllNameTask = new List<string>();
+          source8.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+          {
+            if (listAllIDTask.Contains(e.ID))
+              return;
+            listAllIDTask.Add(e.ID);
+            listAllNameTask.Add(e.NAME);
+          }));
           listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) this.NotificationTaskService.InsertUserNoticeTaskModels("法律法规更新与融入", (List<Guid>) null, filter.OrgId, listAllIDTask, listAllNameTask, DateTime.Now, 0, "LR010"));
         }
         // No MEETINGTYPE filter is applied here, so any meeting type with this CREACTTYPE matches.
