@@ -33,7 +33,8 @@ public class CMControllerTests(ApiFixture api)
         var workshop = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "车间", DEPARTMENT_TYPE = 1 };
         T_FM_USER Officer(T_FM_DEPARTMENT department) => new() { ORG_ID = org, NAME = "安全员", DEPARTMENT_ID = department.ID, APPROVE_ROLE_ID = role.ID };
         var task = new T_FM_SYNC_TASK { ORG_ID = org, SYNC_PARAM = "2041-03-01" };
-        ApiFixture.Insert(team, workshop, Officer(team), Officer(team), Officer(workshop), config, task);
+        // An officer without a department is passed over.
+        ApiFixture.Insert(team, workshop, Officer(team), Officer(team), Officer(workshop), new T_FM_USER { ORG_ID = org, NAME = "安全员", APPROVE_ROLE_ID = role.ID }, config, task);
         if (stored == null) ApiFixture.Insert(role);
 
         var result = await api.Post("/api/PP/CM/DailyRun", new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = "2041-03-01" });

@@ -69,7 +69,10 @@ public class FOControllerTests(ApiFixture api)
         var team = new T_FM_TEAM { ORG_ID = org, NAME = "甲班", CHARGE_PERSON_ID = leader.PERSON_ID };
         var busy = new T_FM_TEAM { ORG_ID = org, NAME = "乙班", CHARGE_PERSON_ID = leader.PERSON_ID };
         var sync = new T_FM_SYNC_TASK { INTERFACE_ADDRESS = "PP/FOController/CreateTeamActivity" };
-        ApiFixture.Insert(team, busy, new T_FM_TEAM_PERSON { ORG_ID = org, TEAM_ID = team.ID, PERSON_ID = member.PERSON_ID });
+        // A member whose person has no user is left out.
+        var stranger = new T_FM_PERSON { ORG_ID = org, NAME = "临时工" };
+        ApiFixture.Insert(team, busy, stranger, new T_FM_TEAM_PERSON { ORG_ID = org, TEAM_ID = team.ID, PERSON_ID = member.PERSON_ID },
+            new T_FM_TEAM_PERSON { ORG_ID = org, TEAM_ID = team.ID, PERSON_ID = stranger.ID });
         ApiFixture.Insert(Enumerable.Range(0, 4).Select(_ => new T_FO_TEAM_ACTIVITY { ORG_ID = org, TEAM_ID = busy.ID, ACTIVITY_TIME = DateTime.Now }).ToArray());
 
         // Without its sync row the job is not held back; with it, it runs once in six days.

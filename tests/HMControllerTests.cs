@@ -52,6 +52,21 @@ public class HMControllerTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task CreateAnnualRiskEvaluatePlanIssuesARunOnceScheduleOnce()
+    {
+        var role = new T_PF_APPROVAL_ROLE { NAME = "审批" };
+        var approver = new T_FM_USER { ORG_ID = org, NAME = "李四", APPROVE_ROLE_ID = role.ID };
+        var schedule = new T_HM_EVALUATION_SCHEDULE { ORG_ID = org, START_TIME = DateTime.Today.AddDays(-3), Cycle = HMCycleEnum.只执行一次, APPROVE_ROLE_ID = role.ID };
+        ApiFixture.Insert(role, approver, schedule);
+
+        await Post("CreateAnnualRiskEvaluatePlan");
+        await Post("CreateAnnualRiskEvaluatePlan");
+
+        var plan = Rows<T_HM_EVALUATION_PLAN>(p => p.ORG_ID == org).Single();
+        Assert.Equal(approver.ID, Rows<T_FM_NOTIFICATION_TASK>(t => t.SOURCE_DATA_ID == plan.ID).Single().USER_ID);
+    }
+
+    [Fact]
     public async Task UpdateEvaluateTimeAnswersTrue()
     {
         await Post("updateEvaluateTime");

@@ -13,6 +13,9 @@ public class OGControllerTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var due = DateTime.Now.Date.AddMonths(3);
+        // A day that yesterday's run reached too (28 February from both 29 and 30 November) was
+        // that run's to remind of: today's has nothing new.
+        if (DateTime.Now.Date.AddDays(-1).AddMonths(3) == due) return;
         var user = new T_FM_USER { ORG_ID = org, NAME = "李四" };
         var related = new T_OG_RELATED { ORG_ID = org, NAME = "甲建设", USER_ID = user.ID };
         var qualification = new T_OG_RELATED_QUALIFICATION { ORG_ID = org, RELATED_ID = related.ID };
@@ -22,6 +25,9 @@ public class OGControllerTests(ApiFixture api)
         var person = new T_OG_RELATED_USER { ORG_ID = org, NAME = "王五", CERTIFICATE_NAME = "电工", RELATED_ID = related.ID, VALIDITY_TIME = due };
         ApiFixture.Insert(user, related, qualification, item, agreement, detail, person,
             new T_OG_RELATED_AGREEMENT { ORG_ID = org, NAME = "后到期", RELATED_ID = related.ID, END_TIME = due.AddDays(1) });
+        // A contractor without a responsible user has no one to remind and is passed over.
+        var unassigned = new T_OG_RELATED { ORG_ID = org, NAME = "乙运输" };
+        ApiFixture.Insert(unassigned, new T_OG_RELATED_AGREEMENT { ORG_ID = org, NAME = "运输合同", RELATED_ID = unassigned.ID, END_TIME = due });
 
         var result = await api.Post("/api/PP/OGController/OGTask", new { OrgId = org });
 

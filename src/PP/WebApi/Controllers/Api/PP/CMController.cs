@@ -224,7 +224,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         // surveyed. listDeptID keeps just the first officer found
                                         // in each department, so each team gets exactly one
                                         // survey.
-                                        if (roleUser.Nav_Department.DEPARTMENT_TYPE == 0)//班组级
+                                        if (roleUser.Nav_Department?.DEPARTMENT_TYPE == 0)//班组级
                                         {
                                             if (roleUser.DEPARTMENT_ID.HasValue && !listDeptID.Contains(roleUser.DEPARTMENT_ID.Value))
                                             {

@@ -222,13 +222,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         {
                             "Nav_Person.Nav_User"
                         };
-                        // Members are loaded one team at a time. Every member is added with
-                        // on-time attendance and an unsigned status, to be edited later.
+                        // Members are loaded one team at a time. Every member with a user is
+                        // added with on-time attendance and an unsigned status, to be edited later.
                         var listTeamPer = GetEntities<T_FM_TEAM_PERSON>(t => t.TEAM_ID == rs.ID, opMemberFilter).ToList();
                         if (listTeamPer.Count() > 0)
                         {
                             foreach (var teamPer in listTeamPer)
                             {
+                                if (teamPer.Nav_Person.Nav_User == null) continue;
                                 var user = new T_FO_TEAM_ACTIVITY_USER();
                                 user.ID = Guid.NewGuid();
                                 user.ORG_ID = filter.OrgId;
@@ -430,7 +431,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     opFilter.SelectField = new List<string>() { "POST_ID", "OPERATION_LINK_ID" };
                     var opLinkPostList = GetEntities<T_HM_OPERATION_LINK_POST>(t => allPostIds.Contains(t.POST_ID), opFilter);
                     var opLinkIds = opLinkPostList.Select(t => t.OPERATION_LINK_ID).Distinct().ToList();
-                    opFilter.SelectField = new List<string>() { "ID", "OPERATION_STEP_ID", "IS_IMPORTANT", "Nav_OperationStep", "Nav_WorkPermitType",
+                    opFilter.SelectField = new List<string>() { "ID", "OPERATION_STEP_ID", "IS_IMPORTANT", "AUDIT_LEVEL", "Nav_OperationStep", "Nav_WorkPermitType",
                     "Nav_SafeConfirms","Nav_SafeMeasures","Nav_DealMeasures"};
                     var opLinkList = GetEntities<T_HM_OPERATION_LINK>(t => opLinkIds.Contains(t.ID) && t.CYCLE_TYPE == CycleEnum.每日, opFilter);
                     foreach (var s in preShiftMeetings)
@@ -688,7 +689,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         //安全确认清单
                         if (item.Nav_SafeConfirms == null || !item.Nav_SafeConfirms.Any() || String.IsNullOrEmpty(item.Nav_SafeConfirms.FirstOrDefault().NAME))
                         {
-                            if (item.Nav_SafeConfirms.Any())
+                            if (item.Nav_SafeConfirms != null && item.Nav_SafeConfirms.Any())
                                 deleteId1s.AddRange(item.Nav_SafeConfirms.Select(t => t.ID));
                             // When several operation links share a step, only the first one found
                             // is used as the template.
@@ -815,7 +816,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         //安全确认清单
                         if (item.Nav_Details == null || !item.Nav_Details.Any() || String.IsNullOrEmpty(item.Nav_Details.FirstOrDefault().SafeConfirmsStr))
                         {
-                            if (item.Nav_Details.Any())
+                            if (item.Nav_Details != null && item.Nav_Details.Any())
                                 deleteId1s.AddRange(item.Nav_Details.Select(t => t.ID));
                             var linkTemp = linkJobs.FirstOrDefault(t => t.OPERATION_STEP_ID == item.OPERATION_STEP_ID);
                             if (linkTemp != null && linkTemp.Nav_SafeConfirms != null && linkTemp.Nav_SafeConfirms.Any())
@@ -834,7 +835,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         //安全措施
                         if (item.Nav_Flow == null || !item.Nav_Flow.Any() || String.IsNullOrEmpty(item.Nav_Flow.FirstOrDefault().SafeMeasuresStr))
                         {
-                            if (item.Nav_Flow.Any())
+                            if (item.Nav_Flow != null && item.Nav_Flow.Any())
                                 deleteId2s.AddRange(item.Nav_Flow.Select(t => t.ID));
                             var linkTemp = linkJobs.FirstOrDefault(t => t.OPERATION_STEP_ID == item.OPERATION_STEP_ID);
                             if (linkTemp != null && linkTemp.Nav_SafeMeasures != null && linkTemp.Nav_SafeMeasures.Any())

@@ -75,16 +75,21 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         time = time.AddYears(1);
                     }
+                    else if (isRun.Cycle == HMCycleEnum.只执行一次)
+                    {
+                        time = DateTime.MaxValue.Date;
+                    }
 
-                    // Short date string of the start moved on by one cycle. A cycle outside the
-                    // four listed leaves it equal to the start.
+                    // Short date string of the start moved on by one cycle. A schedule marked to
+                    // run once moves to the last date there is, which marks it as run.
                     var z = time.ToShortDateString();
                     // A plan is issued only on the stored start date, or on the date one cycle
-                    // after it; a schedule marked to run once is issued on every call. Both sides
-                    // are short date strings in the same culture, so the time of day is ignored.
+                    // after it; a schedule marked to run once is issued on the first call. Both
+                    // sides are short date strings in the same culture, so the time of day is
+                    // ignored.
                     // Example: a start on the 10th with a monthly cycle matches on the 10th of
                     // this month and the 10th of next month.
-                    if (now.Equals(n) || now.Equals(z) || isRun.Cycle == HMCycleEnum.只执行一次)
+                    if (now.Equals(n) || now.Equals(z) || (isRun.Cycle == HMCycleEnum.只执行一次 && isRun.START_TIME != DateTime.MaxValue.Date))
                     {
                         // The start is moved forward by one cycle so the next run compares against
                         // the new date. It is only written inside the notification callback

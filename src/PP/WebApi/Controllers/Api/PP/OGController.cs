@@ -41,8 +41,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
         /// <summary>
         /// This gathers the agreements, qualification details and staff certificates that expire on
-        /// the same calendar day three months from now. It raises one notice per record for the
-        /// contractor's responsible user.
+        /// the same calendar day three months from now, and at the end of a short month the later
+        /// days of that month too. It raises one notice per record for the contractor's
+        /// responsible user.
         /// </summary>
         private void CreateReleatedAlert(KeywordFilter filter)
         {
@@ -60,17 +61,20 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
             DateTime dt = DateTime.Now;
             // AddMonths keeps the day of the month but clamps it to the target month's last day.
-            // For example, 30 Nov gives 28 Feb, or 29 Feb in a leap year.
+            // For example, 30 Nov gives 28 Feb, or 29 Feb in a leap year. Each run therefore takes
+            // the days after the one yesterday's run reached, up to compareDay: on 28 Feb it takes
+            // 28 to 31 May, and on 30 Nov, after 29 Nov reached 28 Feb, none.
             DateTime compareDay = dt.AddMonths(3);
+            DateTime lastCompareDay = dt.AddDays(-1).AddMonths(3);
 
             //合同/协议
-            var relatedAgreementTask = GetEntities<T_OG_RELATED_AGREEMENT>(t => t.END_TIME.Value.Year == compareDay.Year && t.END_TIME.Value.Month == compareDay.Month && t.END_TIME.Value.Day == compareDay.Day, agreementFilter);
+            var relatedAgreementTask = GetEntities<T_OG_RELATED_AGREEMENT>(t => t.END_TIME.Value.Date > lastCompareDay.Date && t.END_TIME.Value.Date <= compareDay.Date, agreementFilter);
 
             //资质
-            var qualificationTask = GetEntities<T_OG_RELATED_QUALIFICATION_DETAIL>(t => t.VALID_PERIOD.Value.Year == compareDay.Year && t.VALID_PERIOD.Value.Month == compareDay.Month && t.VALID_PERIOD.Value.Day == compareDay.Day, qualificationFilter);
+            var qualificationTask = GetEntities<T_OG_RELATED_QUALIFICATION_DETAIL>(t => t.VALID_PERIOD.Value.Date > lastCompareDay.Date && t.VALID_PERIOD.Value.Date <= compareDay.Date, qualificationFilter);
 
             //人员信息
-            var relatedUserTask = GetEntities<T_OG_RELATED_USER>(t => t.VALIDITY_TIME.Value.Year == compareDay.Year && t.VALIDITY_TIME.Value.Month == compareDay.Month && t.VALIDITY_TIME.Value.Day == compareDay.Day, userFilter);
+            var relatedUserTask = GetEntities<T_OG_RELATED_USER>(t => t.VALIDITY_TIME.Value.Date > lastCompareDay.Date && t.VALIDITY_TIME.Value.Date <= compareDay.Date, userFilter);
 
             // These four lists are parallel: index i of each one describes the same notice. Every
             // loop must append to all four together to keep them aligned.
@@ -83,11 +87,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             {
                 foreach (var item in relatedAgreementTask)
                 {
+                    // A record whose contractor has no responsible user has no one to notify and
+                    // is passed over, before anything is added to the four lists.
+                    if (item.Nav_Related.Nav_User == null) continue;
                     sendMsgs.Add("相关方《" + item.Nav_Related.NAME + "》合同/协议表中的" + item.NAME + "将于" + item.END_TIME.Value.ToShortDateString() + "到期，请及时处理！");
                     BUSINESS_IDS.Add(item.ID);
-                    // If the contractor has no USER_ID, .Value throws here and the whole run stops
-                    // before anything is committed. A missing Nav_User stops it the same way on
-                    // the next line.
                     SEND_USER_IDS.Add(item.Nav_Related.USER_ID.Value);
                     SEND_USER_NAMES.Add(item.Nav_Related.Nav_User.NAME);
                 }
@@ -97,6 +101,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             {
                 foreach (var item in qualificationTask)
                 {
+                    if (item.Nav_Qualification.Nav_Related.Nav_User == null) continue;
                     sendMsgs.Add("相关方《" + item.Nav_Qualification.Nav_Related.NAME + "》资质情况表中的" + item.Nav_Item.NAME + "将于" + item.VALID_PERIOD.Value.ToShortDateString() + "到期，请及时处理！");
                     // The business ID is the detail row's ID, not the parent qualification's ID.
                     BUSINESS_IDS.Add(item.ID);
@@ -109,6 +114,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             {
                 foreach (var item in relatedUserTask)
                 {
+                    if (item.Nav_Related.Nav_User == null) continue;
                     sendMsgs.Add("相关方《" + item.Nav_Related.NAME + "》人员信息表中" + item.NAME + "的" + item.CERTIFICATE_NAME + "证书将于" + item.VALIDITY_TIME.Value.ToShortDateString() + "到期，请及时处理！");
                     BUSINESS_IDS.Add(item.ID);
                     SEND_USER_IDS.Add(item.Nav_Related.USER_ID.Value);
