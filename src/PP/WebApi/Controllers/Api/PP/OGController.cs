@@ -41,9 +41,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
         /// <summary>
         /// This gathers the agreements, qualification details and staff certificates that expire on
-        /// the same calendar day three months from now, and at the end of a short month the later
-        /// days of that month too. It raises one notice per record for the contractor's
-        /// responsible user.
+        /// the same calendar day three months from now, or on the days before it that yesterday's
+        /// run did not reach. It raises one notice per record for the contractor's responsible
+        /// user.
         /// </summary>
         private void CreateReleatedAlert(KeywordFilter filter)
         {
@@ -62,8 +62,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             DateTime dt = DateTime.Now;
             // AddMonths keeps the day of the month but clamps it to the target month's last day.
             // For example, 30 Nov gives 28 Feb, or 29 Feb in a leap year. Each run therefore takes
-            // the days after the one yesterday's run reached, up to compareDay: on 28 Feb it takes
-            // 28 to 31 May, and on 30 Nov, after 29 Nov reached 28 Feb, none.
+            // the days after the one yesterday's run reached, up to compareDay: on 1 Mar it takes
+            // 29 May to 1 Jun, and on 30 Nov, after 29 Nov reached 28 Feb, none.
             DateTime compareDay = dt.AddMonths(3);
             DateTime lastCompareDay = dt.AddDays(-1).AddMonths(3);
 
