@@ -40,7 +40,8 @@ public class FMControllerPart2Tests(ApiFixture api)
         var (company, workshop, group) = Departments(org);
         var team = new T_FM_TEAM { ORG_ID = org, NAME = "甲班", DEPARTMENT_ID = group.ID };
         var yesterday = DateTime.Now.AddDays(-1);
-        ApiFixture.Insert(team,
+        var otherOrgs = new T_FM_DEPARTMENT_COMPLETION { ORG_ID = Guid.NewGuid(), TOTAL_COUNT = 1 };
+        ApiFixture.Insert(team, otherOrgs,
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = yesterday, PRE_MEETING_STATUS = FOPreMeetingStatusEnum.COMPLETE },
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = yesterday },
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = DateTime.Now.AddMonths(-4) },
@@ -55,6 +56,7 @@ public class FMControllerPart2Tests(ApiFixture api)
         Assert.Equal((company.ID, "公司", workshop.ID, "车间", "甲班"), (meetings.DEPARTMENT_ID, meetings.DEPARTMENT_NAME, meetings.SHOP_DEPARTMENT_ID, meetings.SHOP_DEPARTMENT_NAME, meetings.TEAM_NAME));
         var activities = rows.Single(r => r.FORM_NAME == "班组安全活动记录");
         Assert.Equal((1, 1, 1), (activities.TOTAL_COUNT, activities.FINISH_COUNT, activities.OVERTIME_COUNT));
+        Assert.Contains(ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION>(), r => r.ID == otherOrgs.ID);
     }
 
     [Fact]
@@ -65,7 +67,8 @@ public class FMControllerPart2Tests(ApiFixture api)
         var team = new T_FM_TEAM { ORG_ID = org, NAME = "乙班", DEPARTMENT_ID = group.ID };
         var lastMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-1);
         var lastSecond = lastMonth.AddMonths(1).AddSeconds(-1);
-        ApiFixture.Insert(team,
+        var otherOrgs = new T_FM_DEPARTMENT_COMPLETION { ORG_ID = Guid.NewGuid(), TOTAL_COUNT = 1 };
+        ApiFixture.Insert(team, otherOrgs,
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = lastSecond, SHIFT_STATUS = 3 },
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = lastMonth, SHIFT_STATUS = 1 },
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, TEAM_ID = team.ID, DEPARTMENT_ID = group.ID, CREATE_TIME = DateTime.Now.AddMinutes(-1), SHIFT_STATUS = 3 });
@@ -77,6 +80,7 @@ public class FMControllerPart2Tests(ApiFixture api)
         Assert.Equal((lastMonth, lastSecond, 2, 1, 1), (rows[0].START_TIME, rows[0].END_TIME, rows[0].TOTAL_COUNT, rows[0].FINISH_COUNT, rows[0].WAITTING_COUNT));
         Assert.Equal((company.ID, workshop.ID, "岗位交接班"), (rows[0].DEPARTMENT_ID, rows[0].SHOP_DEPARTMENT_ID, rows[0].FORM_NAME));
         Assert.Equal($"{DateTime.Now.Year}年{DateTime.Now.Month}月", rows[1].MONTHStr);
+        Assert.Contains(ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION>(), r => r.ID == otherOrgs.ID);
     }
 
     [Fact]
@@ -152,7 +156,8 @@ public class FMControllerPart2Tests(ApiFixture api)
         var (company, workshop, group) = Departments(org);
         var now = DateTime.Now;
         var late = new T_FO_CRUCIAL_LICENSE_JOB { ORG_ID = org, DEPARTMENT_ID = group.ID, IS_PUBLISH = 5, CREATE_TIME = now };
-        ApiFixture.Insert(late,
+        var otherOrgs = new T_FM_WORK_TICKET_COMPLETION { ORG_ID = Guid.NewGuid(), TOTAL_COUNT = 1 };
+        ApiFixture.Insert(late, otherOrgs,
             new T_FO_CRUCIAL_LICENSE_JOB { ORG_ID = org, DEPARTMENT_ID = group.ID, IS_PUBLISH = 5, CREATE_TIME = now },
             new T_FO_CRUCIAL_LICENSE_JOB { ORG_ID = org, DEPARTMENT_ID = group.ID, IS_PUBLISH = 1, CREATE_TIME = now },
             new T_FM_NOTIFICATION_TASK { ORG_ID = org, NOTICE_STATUS = 2, SOURCE_DATA_ID = late.ID, CREATE_TIME = now });
@@ -163,6 +168,7 @@ public class FMControllerPart2Tests(ApiFixture api)
         Assert.Equal((3, 2, 1, 1, 1), (row.TOTAL_COUNT, row.FINISH_COUNT, row.WAITTING_COUNT, row.ONTIME_COUNT, row.OVER_FINISH_COUNT));
         Assert.Equal((company.ID, workshop.ID, group.ID), (row.DEPARTMENT_ID, row.SHOP_DEPARTMENT_ID, row.TEAM_ID));
         Assert.Equal(new DateTime(now.Year, now.Month, 1).AddMonths(1).AddSeconds(-1), row.END_TIME);
+        Assert.Contains(ApiFixture.Read<T_FM_WORK_TICKET_COMPLETION>(), r => r.ID == otherOrgs.ID);
     }
 
     [Fact]
@@ -172,16 +178,17 @@ public class FMControllerPart2Tests(ApiFixture api)
         var department = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "培训部" };
         var plan = new T_SE_YEAR_TRAIN_PLAN { ORG_ID = org, PLAN_YEAR = DateTime.Now.Year, STATUS = 1 };
         var done = new T_SE_YEAR_TRAIN_PLAN_DETAIL { ORG_ID = org, YEAR_TRAIN_PLAN_ID = plan.ID, RESPONSIBILITY_DEP_ID = department.ID };
-        ApiFixture.Insert(department, plan, done,
+        var otherOrgs = new T_BI_TRAIN_PLAN_COUNT { ORG_ID = Guid.NewGuid(), planCount = 1 };
+        ApiFixture.Insert(department, plan, done, otherOrgs,
             new T_SE_YEAR_TRAIN_PLAN_DETAIL { ORG_ID = org, YEAR_TRAIN_PLAN_ID = plan.ID, RESPONSIBILITY_DEP_ID = department.ID },
             new T_SE_TRAIN_NOTIFY { ORG_ID = org, TRAIN_PLAN_DETAIL_ID = done.ID, STATUS = 30 },
             new T_SE_TRAIN_NOTIFY { ORG_ID = org, TRAIN_PLAN_DETAIL_ID = done.ID, STATUS = 0 });
 
         await api.Post(Path + "PlanFinishPrecent?OrgId=" + org, new { });
 
-        var rows = ApiFixture.Read<T_BI_TRAIN_PLAN_COUNT>().Where(r => r.ORG_ID == org).ToList();
-        Assert.NotEmpty(rows);
-        Assert.All(rows, r => Assert.Equal(("培训部", 2, 1, 0.5), (r.DepName, r.planCount, r.activeCount, r.finishPrecent)));
+        var row = ApiFixture.Read<T_BI_TRAIN_PLAN_COUNT>().Single(r => r.ORG_ID == org);
+        Assert.Equal(("培训部", 2, 1, 0.5), (row.DepName, row.planCount, row.activeCount, row.finishPrecent));
+        Assert.Contains(ApiFixture.Read<T_BI_TRAIN_PLAN_COUNT>(), r => r.ID == otherOrgs.ID);
     }
 
     [Fact]

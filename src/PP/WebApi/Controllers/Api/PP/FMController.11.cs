@@ -23,8 +23,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         [HttpPost, Route("InspectiondepartmentCompletion")]
         public bool InspectiondepartmentCompletion(BaseFilter filter)
         {
-            // Rebuilds every stored T_FM_DEPARTMENT_COMPLETION row from four form types over the
-            // window from the first day of the month eleven months back up to the end of today.
+            // Rebuilds the organisation's T_FM_DEPARTMENT_COMPLETION rows from four form types over
+            // the window from the first day of the month eleven months back up to the end of today.
             // Any exception is rethrown as a plain Exception carrying only the stack trace text,
             // or the request path and message when no stack trace exists, so the original
             // exception type is not passed on.
@@ -317,10 +317,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // than wiped.
                     if (completions.Any() && completions.Count > 0)
                     {
-                        // Deletes every completion row, with no filter by organisation, before the
-                        // batch insert. Both run inside one UnifiedCommit, so the table is
-                        // replaced as a single unit.
-                        DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => true);
+                        // Deletes this organisation's completion rows before the batch insert.
+                        // Both run inside one UnifiedCommit, so its rows are replaced as a single
+                        // unit.
+                        DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                         BantchAddEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(completions);
                     }
                 });

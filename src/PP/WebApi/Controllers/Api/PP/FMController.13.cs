@@ -148,15 +148,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                 }
                 
-                // The delete and the insert share one commit, so the table is replaced as a whole.
+                // The delete and the insert share one commit, so the organisation's rows are
+                // replaced as a whole.
                 UnifiedCommit(() =>
                 {
                     // The old rows are cleared only when there are new rows, so a run with no jobs
-                    // keeps the previous table.
+                    // keeps the previous rows.
                     if (completions.Any()&&completions.Count > 0)
                     {
                         //先删除
-                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => true);
+                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                         //后新增
                         BantchAddEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(completions);
                     }
@@ -185,9 +186,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             try
             {
-                // This delete runs on its own before any data is read, so a later failure leaves
-                // the table empty.
-                DeleteEntity<T_BI_TRAIN_PLAN_COUNT>(t => true);
                 List< T_BI_TRAIN_PLAN_COUNT > items=new List< T_BI_TRAIN_PLAN_COUNT >();
                 var baseFilter = new BaseFilter(filter.GetOrgId());
                 //年度培训计划中，进行中状态，找到其中的任务
@@ -197,9 +195,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 && (int)t.Nav_YearTrainPlan.STATUS == (int)YearPlanStatusEnum.进行中, baseFilter);
                 //找到完成的培训通知单
                 var trainNotifies = GetEntities<T_SE_TRAIN_NOTIFY>(t => t.TRAIN_PLAN_DETAIL_ID != null && (int)t.STATUS == (int)PFStandardStatus.Archived,new BaseFilter(filter.GetOrgId()));
-                // This holds one entry per plan detail, so a department with several details is
-                // handled once per detail. A null RESPONSIBILITY_DEP_ID is kept as its own key.
-                var deps=datas.Select(t => t.RESPONSIBILITY_DEP_ID).ToList();
+                // This holds one entry per responsible department. A null RESPONSIBILITY_DEP_ID is
+                // kept as its own key.
+                var deps=datas.Select(t => t.RESPONSIBILITY_DEP_ID).Distinct().ToList();
                 var allDeps = GetEntities<T_FM_DEPARTMENT>(t => t.IS_DELETED==false, new BaseFilter(filter.GetOrgId()));
                 foreach (var dep in deps)
                 {
@@ -217,9 +215,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
               
                 
-                // Only inserts happen here, since the old rows were removed at the start.
+                // The organisation's old rows are deleted in the same commit as the inserts.
                 UnifiedCommit(() =>
                 {
+                    DeleteEntityNoCommit<T_BI_TRAIN_PLAN_COUNT>(t => t.ORG_ID == filter.GetOrgId());
                     BantchAddEntityNoCommit<T_BI_TRAIN_PLAN_COUNT>(items);
                 });
 

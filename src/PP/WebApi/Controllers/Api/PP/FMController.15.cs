@@ -52,7 +52,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 BaseFilter bf = new BaseFilter(filter.OrgId);
 
 
-                bf.SelectField = new List<string>() { "ID", "NAME", "DEPARTMENT_TYPE", "PARENT_ID" };
+                bf.SelectField = new List<string>() { "ID", "NAME", "DEPARTMENT_TYPE", "PARENT_ID", "NUM", "PATH" };
                 bf.IgnoreDataRule = true;
 
 

@@ -210,10 +210,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // the previous summary rather than leaving a half-written table.
                 UnifiedCommit(() =>
                 {
-                    // The delete predicate matches every row, not only this organisation's, so the
-                    // whole summary table is replaced on each run. When no records fall in the
-                    // window, the table ends up empty.
-                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => true);
+                    // The organisation's summary rows are replaced on each run. When no records
+                    // fall in the window, it ends up with none.
+                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                     if (completions.Any() && completions.Count > 0)
                         BantchAddEntityNoCommit(completions);
                 });
