@@ -88,10 +88,9 @@ public class FMControllerPart2Tests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var department = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "安全环保部" };
-        ApiFixture.Insert(department);
+        ApiFixture.Insert(department, new T_FM_DEPARTMENT_COMPLETION { ORG_ID = org, SHOP_DEPARTMENT_ID = department.ID, TOTAL_COUNT = 4, FINISH_COUNT = 3 });
 
         var saved = await api.Post(Path + "SaveDeparCompletionsAsync", new[] { new { DEPARTMENT_ID = department.ID, YEAR_TARGET = 0.9m, MONTH_TARGET = 0.8m, TYPE = "A" } });
-        ApiFixture.Insert(new T_FM_DEPARTMENT_COMPLETION { ORG_ID = org, SHOP_DEPARTMENT_ID = department.ID, TOTAL_COUNT = 4, FINISH_COUNT = 3 });
 
         Assert.Equal(201, P(saved[0], "TARGET_TYPE").GetInt32());
         var page = await api.Client.GetFromJsonAsync<JsonElement>(Path + "LoadDepartmentCompletionsAsync?keyword=aqhb&yearTarget=0.9&PageSize=50");
@@ -198,7 +197,8 @@ public class FMControllerPart2Tests(ApiFixture api)
         var (company, workshop, _) = Departments(org);
         var user = new T_FM_USER { ORG_ID = org, DEPARTMENT_ID = workshop.ID };
         var now = DateTime.Now;
-        ApiFixture.Insert(user,
+        var otherOrgs = new T_FM_JOB_ACTIVITY_COMPLETION { ORG_ID = Guid.NewGuid(), TOTAL_COUNT = 1 };
+        ApiFixture.Insert(user, otherOrgs,
             new T_FO_JOB_EVENT_RECORD { ORG_ID = org, CREATER_ID = user.ID, FORM_STATUS = 2, CREATE_TIME = now },
             new T_FO_JOB_EVENT_RECORD { ORG_ID = org, CREATER_ID = user.ID, FORM_STATUS = 4, CREATE_TIME = now },
             new T_FO_CRUCIAL_LICENSE_JOB { ORG_ID = org, DEPARTMENT_ID = company.ID, IS_PUBLISH = 5, CREATE_TIME = now });
@@ -212,6 +212,7 @@ public class FMControllerPart2Tests(ApiFixture api)
         Assert.Equal((2, 1, 1, company.ID, workshop.ID), (general.TOTAL_COUNT, general.WAITTING_COUNT, general.FINISH_COUNT, general.DEPARTMENT_ID, general.SHOP_DEPARTMENT_ID));
         var crucial = rows.Single(r => r.FORM_NAME == "关键/许可作业活动记录");
         Assert.Equal((1, 1, company.ID), (crucial.TOTAL_COUNT, crucial.FINISH_COUNT, crucial.DEPARTMENT_ID));
+        Assert.Contains(ApiFixture.Read<T_FM_JOB_ACTIVITY_COMPLETION>(), r => r.ID == otherOrgs.ID);
     }
 
     [Fact]

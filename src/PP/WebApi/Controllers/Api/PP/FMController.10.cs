@@ -125,12 +125,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     TYPE = t.TYPE
                 };
             }).ToList();
-            // Runs inside UpdateCache, so the delete-all and the batch insert are staged without a
+            // Runs inside UpdateCache, so the delete and the batch insert are staged without a
             // commit and take effect together with the cache refresh. Every stored department
-            // target is removed, not only the submitted departments.
+            // target (TARGET_TYPE 201) is removed, not only the submitted departments; the
+            // statistics rows of the table stay.
             void replaceCompletions()
             {
-                 dbSet1.DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => true);
+                 dbSet1.DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => t.TARGET_TYPE == 201);
                 // An empty or null body still clears all department targets; it just inserts
                 // nothing afterwards.
                 if (completions.Any() && completions.Count > 0)

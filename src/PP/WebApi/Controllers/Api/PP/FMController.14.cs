@@ -175,14 +175,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
 
 
-                // Rows for all organisations are deleted and replaced in one commit, but only when
+                // The organisation's rows are deleted and replaced in one commit, but only when
                 // at least one row was produced; if nothing falls in the range, the old statistics
                 // are kept.
                 UnifiedCommit(() =>
                 {
                     if (completions != null && completions.Any() && completions.Count > 0)
                     {
-                        DeleteEntityNoCommit<T_FM_JOB_ACTIVITY_COMPLETION>(t => true);
+                        DeleteEntityNoCommit<T_FM_JOB_ACTIVITY_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                         BantchAddEntityNoCommit(completions);
                     }
                 });
