@@ -35,7 +35,7 @@ public class BIAnalysisControllerTests(ApiFixture api)
         var org = Guid.NewGuid();
         var late = new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed };
         var stored = new T_BI_FORM_RUN_ANALYSIS { ORG_ID = org, MOUDLE_NAME = "风险管理", FORM_NAME = "年度风险评价计划审核表", NUM = 99, TOTAL_QTY = 7 };
-        ApiFixture.Insert(late, LateNotice(org, late.ID), stored,
+        ApiFixture.Insert(late, LateNotice(org, late.ID), stored, new T_FM_NOTIFICATION_TASK { ORG_ID = org, NOTICE_STATUS = 2 },
             new T_HM_EVALUATION_PLAN { ORG_ID = org, STATUS = FOPreMeetingStatusEnum.Disposed },
             new T_HM_EVALUATION_PLAN { ORG_ID = org },
             new T_HM_JOBTASK_IDENTIFY { ORG_ID = org, IS_PUBLISH = FOPreMeetingStatusEnum.Disposed });
@@ -78,7 +78,7 @@ public class BIAnalysisControllerTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var late = new T_FO_JOB_EVENT_RECORD { ORG_ID = org, FORM_STATUS = (int)APPROVEMENTSTATUSENUM.审批完成 };
-        ApiFixture.Insert(late, LateNotice(org, late.ID),
+        ApiFixture.Insert(late, LateNotice(org, late.ID), new T_FM_NOTIFICATION_TASK { ORG_ID = org, NOTICE_STATUS = 2 },
             new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.确认完成, OVERTIME = FOISOVERTIME.是 },
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, SHIFT_STATUS = (int)FOShiftStatusEnum.已交接班, OVERTIME = FOISOVERTIME.否 },
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org },
@@ -128,6 +128,20 @@ public class BIAnalysisControllerTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task AddTaskInfoGivesMonthlyRowsOnlyToTheDepartmentThatExists()
+    {
+        var org = Guid.NewGuid();
+        var plant = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "选矿部" };
+        ApiFixture.Insert(plant);
+
+        await Run("AddTaskInfo", new { OrgId = org });
+
+        var months = ApiFixture.Read<T_BI_DEPARTMENT_MONTH_RUN>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal(12, months.Count(m => m.DEPARTMENT_ID == plant.ID));
+        Assert.Equal(12, months.Count);
+    }
+
+    [Fact]
     public async Task UpdateTaskTableNewCopiesTheTableAndNamesTheModuleOfTheBICopies()
     {
         var org = Guid.NewGuid();
@@ -144,6 +158,8 @@ public class BIAnalysisControllerTests(ApiFixture api)
         Assert.Equal(("T_FO_A", "FO001", "作业现场管理"), (stored[tasks[0].ID].TABLE_NAME, stored[tasks[0].ID].SOURCE_FORMCODE, stored[tasks[0].ID].MOUDLE_NAME));
         Assert.Equal("会议管理", stored[tasks[1].ID].MOUDLE_NAME);
         Assert.Null(stored[tasks[2].ID].TABLE_NAME);
+        var failed = await api.Post("/api/PP/BIAnalysis/UpdateTaskTableNew", new { OrgId = org, Parameter1 = "2024-03-01" });
+        Assert.Equal("错误日志：[Message]必须传入开始日期和结束日期，以|符号分隔", failed.GetProperty("errorMessage").GetString());
     }
 
     [Fact]
@@ -177,31 +193,29 @@ public class BIAnalysisControllerTests(ApiFixture api)
         Assert.Equal(new[] { 7, 8, 8, 8, 0 }, tasks.Select(t => types[t.ID]));
     }
 
-    /// <summary>The window of these jobs is [now - 1 hour, today 00:00): it holds notices only when run before 01:00.</summary>
+    /// <summary>The window of these jobs is the last hour before the run.</summary>
     [Theory]
     [InlineData("AddNoticeTask")]
     [InlineData("AddNoticeTaskNew")]
     public async Task AddNoticeTaskSummarisesEachTitleOfTheLastHourAndClosesTheNotices(string job)
     {
         var org = Guid.NewGuid();
-        T_FM_NOTIFICATION_TASK Notice(int minutesBeforeMidnight) =>
-            new() { ORG_ID = org, NOTICE_TITLE = "巡检", NOTICE_TIME = DateTime.Today.AddMinutes(-minutesBeforeMidnight), TABLE_NAME = "T_A" };
-        ApiFixture.Insert(Notice(1), Notice(2));
-        var inWindow = DateTime.Now < DateTime.Today.AddMinutes(59);
+        Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+        T_FM_NOTIFICATION_TASK Notice(int minutesAgo, Guid person) =>
+            new() { ORG_ID = org, NOTICE_TITLE = "巡检", NOTICE_TIME = DateTime.Now.AddMinutes(-minutesAgo), TABLE_NAME = "T_A", NOTICE_PERSON_ID = person };
+        var old = Notice(90, first);
+        ApiFixture.Insert(Notice(1, first), Notice(2, first), Notice(3, second), old);
 
         await Run(job, new { OrgId = org });
 
-        var summaries = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.NOTICE_ORGID == org).ToList();
-        var notices = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToList();
-        if (!inWindow)
-        {
-            Assert.Empty(summaries);
-            Assert.All(notices, n => Assert.Equal((0, null), (n.NOTICE_STATUS, n.HANDLER)));
-            return;
-        }
-        var summary = Assert.Single(summaries);
+        var summaries = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.NOTICE_ORGID == org).ToDictionary(t => t.NOTICE_PERSON_ID.Value);
+        Assert.Equal(2, summaries.Count);
+        var summary = summaries[first];
         Assert.Equal((2, "有2条[巡检]通知需要处理", -1, "T_A"), (summary.StatusCount, summary.Message, summary.NOTICE_TYPE, summary.TABLE_NAME));
-        Assert.All(notices, n => Assert.Equal(((int)FMNoticeStatusType.STATUS_COMPLETED, 1, "后台通知系统"), (n.NOTICE_STATUS, n.TASK_STATUS, n.HANDLER)));
+        Assert.Equal((1, "有1条[巡检]通知需要处理"), (summaries[second].StatusCount, summaries[second].Message));
+        var notices = ApiFixture.Read<T_FM_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToList();
+        Assert.All(notices.Where(n => n.ID != old.ID), n => Assert.Equal(((int)FMNoticeStatusType.STATUS_COMPLETED, 1, "后台通知系统"), (n.NOTICE_STATUS, n.TASK_STATUS, n.HANDLER)));
+        Assert.Equal((0, null), notices.Where(n => n.ID == old.ID).Select(n => (n.NOTICE_STATUS, n.HANDLER)).Single());
     }
 
     private static async Task<string> ErrorLog(Func<Task> action)
@@ -253,13 +267,14 @@ public class BIAnalysisControllerTests(ApiFixture api)
         T_FO_CRUCIAL_LICENSE_JOB Job(T_HM_OPERATION_STEP step) => new() { ORG_ID = org, OPERATION_STEP_ID = step.ID };
         ApiFixture.Insert(crucial, licensed, plain, Job(crucial), Job(crucial), Job(licensed), Job(plain),
             new T_HM_OPERATION_LINK { ORG_ID = org, OPERATION_STEP_ID = crucial.ID, MineType = (int)FMProductionUnit.矿山 },
+            new T_HM_OPERATION_LINK { ORG_ID = org, OPERATION_STEP_ID = licensed.ID, MineType = (int)FMProductionUnit.选矿 },
             new T_BI_JOB_PROFILE { ORG_ID = org, JobName = "旧" });
 
         await Run("JobProfile", new { OrgId = org });
 
         var rows = ApiFixture.Read<T_BI_JOB_PROFILE>().Where(r => r.ORG_ID == org).ToList();
         Assert.Equal(Enum.GetValues<FMProductionUnit>().Length * 2, rows.Count);
-        Assert.All(rows, r => Assert.Equal(r.JobName == "关键作业" ? 2 : 1, r.RiskCount));
+        Assert.All(rows, r => Assert.Equal((r.MineType, r.JobName) switch { (FMProductionUnit.矿山, "关键作业") => 2, (FMProductionUnit.选矿, "许可作业") => 1, _ => 0 }, r.RiskCount));
         Assert.Equal(2, rows.Count(r => r.MineType == FMProductionUnit.矿山));
     }
 }

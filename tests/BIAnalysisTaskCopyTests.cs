@@ -37,14 +37,16 @@ public class BIAnalysisTaskCopyTests(ApiFixture api)
         var fresh = Task("HM012", 0, day);
         var done = Task("BS001", 1, day.AddDays(1));
         var outside = Task("FO001", 0, day.AddDays(3));
+        var lastSecond = Task("FO001", 0, day.Date.AddDays(2).AddMilliseconds(-500));
         var copy = new T_BI_NOTIFICATION_TASK_NEW { ORG_ID = org, TASK_ID = done.ID, NOTICE_STATUS = 0 };
-        ApiFixture.Insert(fresh, done, outside, copy);
+        ApiFixture.Insert(fresh, done, outside, lastSecond, copy);
 
         var result = await api.Post("/api/PP/BIAnalysis/EncapsulateData", new { OrgId = org, Parameter1 = "2024-03-01|2024-03-02" });
 
         Assert.True(result.GetBoolean());
         var copies = ApiFixture.Read<T_BI_NOTIFICATION_TASK_NEW>().Where(t => t.ORG_ID == org).ToList();
-        Assert.Equal(2, copies.Count);
+        Assert.Equal(3, copies.Count);
+        Assert.Single(copies, t => t.TASK_ID == lastSecond.ID);
         Assert.Equal(1, copies.Single(t => t.TASK_ID == done.ID).NOTICE_STATUS);
         var added = copies.Single(t => t.TASK_ID == fresh.ID);
         Assert.Equal((group.ID, workshop.ID, company.ID), (added.CLASS_DEPARTMENT_ID, added.SHOP_DEPARTMENT_ID, added.DEPT_DEPARTMENT_ID));
@@ -56,7 +58,7 @@ public class BIAnalysisTaskCopyTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var (company, workshop, group, user) = Org(org);
-        Guid source = Guid.NewGuid(), stored = Guid.NewGuid();
+        Guid source = Guid.NewGuid(), stored = Guid.NewGuid(), older = Guid.NewGuid();
         var day = new DateTime(2024, 3, 1, 10, 0, 0);
         T_FM_NOTIFICATION_TASK Task(Guid? sourceId, string title, int status, double hours, int type = 0) => new()
         {
@@ -67,14 +69,16 @@ public class BIAnalysisTaskCopyTests(ApiFixture api)
         (meeting.SOURCE_FORMCODE, meeting.TABLE_NAME) = ("SC050", "T_SC_MT_MEETING");
         ApiFixture.Insert(Task(source, "later", 0, 5), Task(source, "first", 1, 1), Task(source, "first", 2, 2),
             Task(stored, "stored", 1, 1), Task(Guid.NewGuid(), "请审核", 1, 1), Task(Guid.NewGuid(), "type 7", 1, 1, 7),
-            Task(Guid.NewGuid(), "next day", 1, 24), meeting,
-            new T_BI_NOTIFICATION_TASK { ORG_ID = org, SOURCE_DATA_ID = stored, CREATE_DATE = day });
+            Task(Guid.NewGuid(), "next day", 1, 24), meeting, Task(older, "older", 1, 1),
+            new T_BI_NOTIFICATION_TASK { ORG_ID = org, SOURCE_DATA_ID = stored, CREATE_DATE = day },
+            new T_BI_NOTIFICATION_TASK { ORG_ID = org, SOURCE_DATA_ID = older, CREATE_DATE = day.AddDays(-10) });
 
         var result = await api.Post("/api/PP/BIAnalysis/TaskDataCreate", new { OrgId = org, Parameter1 = "2024-03-01|2024-03-02" });
 
         Assert.True(result.GetBoolean());
         var rows = ApiFixture.Read<T_BI_NOTIFICATION_TASK>().Where(t => t.ORG_ID == org).ToList();
-        Assert.Equal(3, rows.Count);
+        Assert.Equal(4, rows.Count);
+        Assert.Single(rows, t => t.SOURCE_DATA_ID == older);
         Assert.Equal("会议管理", rows.Single(t => t.SOURCE_DATA_ID == meeting.SOURCE_DATA_ID).MOUDLE_NAME);
         var row = rows.Single(t => t.SOURCE_DATA_ID == source);
         Assert.Equal((source, "first", 0, day.AddHours(1)), (row.SOURCE_DATA_ID, row.NOTICE_TITLE, row.NOTICE_STATUS, row.CREATE_DATE));

@@ -43,16 +43,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             if (taskInfo.Any())
             {
-                // TASK_ID.Value throws if any existing record has a null TASK_ID. The resulting
-                // list is not used afterwards.
+                // TASK_ID.Value throws if any existing record has a null TASK_ID.
                 List<Guid> taskInfoIds = taskInfo.Select(m => m.TASK_ID.Value).ToList();
                 // 关联通知任务
                 var dataIds = taskInfo.Select(m => m.SOURCE_DATA_ID).ToList();
                 // Only PF130 tasks whose start and end both fall inside [year, yearEnd] are
-                // copied. This branch skips tasks whose id already appears as a SOURCE_DATA_ID of
-                // an existing record, so rerunning it does not duplicate them. A null FORMCODE
+                // copied. This branch skips tasks whose id already appears as the TASK_ID of an
+                // existing record, so rerunning it does not duplicate them. A null FORMCODE
                 // throws on ToUpper.
-                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= year && t.TASK_ENDDT <= yearEnd && !dataIds.Contains(t.ID)).ToList();
+                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= year && t.TASK_ENDDT <= yearEnd && !taskInfoIds.Contains(t.ID)).ToList();
 
                 List<T_BI_NOTIFICATION_TASK_NEW> addTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
                 List<T_BI_NOTIFICATION_TASK_NEW> updateTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
@@ -234,13 +233,29 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     SENDTIME = t.SENDTIME
                 }));
 
-                // Unlike the branch above, this path does not fill the class, workshop or
-                // department ids. It also saves with BantchAddEntity, which commits, rather than
-                // staging the rows.
+                // Unlike the branch above, this path saves with BantchAddEntity, which commits,
+                // rather than staging the rows.
                 if (addTaskInfos.Any())
                 {
                     foreach (var t in addTaskInfos)
                     {
+                        var user = userInfos.FirstOrDefault(m => m.ID == t.USER_ID);
+                        var department = user == null ? null : departmentInfos.FirstOrDefault(m => m.ID == user.DEPARTMENT_ID);
+                        if (department?.DEPARTMENT_TYPE == 2)
+                        {
+                            t.CLASS_DEPARTMENT_ID = department.ID;
+                            t.SHOP_DEPARTMENT_ID = department.PARENT_ID;
+                            t.DEPT_DEPARTMENT_ID = department.Nav_Parent?.PARENT_ID;
+                        }
+                        else if (department?.DEPARTMENT_TYPE == 1)
+                        {
+                            t.SHOP_DEPARTMENT_ID = department.ID;
+                            t.DEPT_DEPARTMENT_ID = department.PARENT_ID;
+                        }
+                        else if (department?.DEPARTMENT_TYPE == 0)
+                        {
+                            t.DEPT_DEPARTMENT_ID = department.ID;
+                        }
                         if (t.SOURCE_FORMCODE == "PF119")
                         {
                             t.MOUDLE_NAME = "审批管理";

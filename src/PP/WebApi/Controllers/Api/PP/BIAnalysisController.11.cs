@@ -58,10 +58,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     DateTime yearStart = DateTime.Parse(dateTimes[0]);
                     DateTime yearEnd = DateTime.Parse(dateTimes[1]);
                     fileter.SelectField = new List<string> { "SOURCE_DATA_ID" };
-                    // Only SOURCE_DATA_ID is loaded from records already stored in the range, so
-                    // notifications whose source already has a row are skipped and a rerun over
-                    // the same range adds nothing new for those sources.
-                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= yearStart && t.CREATE_DATE < yearEnd, fileter).ToList();
+                    // Only SOURCE_DATA_ID is loaded from every record already stored, whatever its
+                    // date, so notifications whose source already has a row are skipped and a
+                    // rerun adds nothing new for those sources.
+                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
                     fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
@@ -74,7 +74,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 else
                 {
                     fileter.SelectField = new List<string> { "SOURCE_DATA_ID" };
-                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => t.CREATE_DATE >= week, fileter).ToList();
+                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
                     fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
@@ -227,10 +227,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
             catch (Exception ex)
             {
-                // Any failure is rethrown with only the stack trace, or the request path and
-                // message when there is no trace, so the original exception type is not kept.
+                // The original exception is rethrown as the inner exception of one that carries
+                // its message; the request path is added only when there is no stack trace.
                 if (!string.IsNullOrEmpty(ex.StackTrace))
-                    throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                    throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 else
                     throw new Exception("【" + HttpContext.Request.Path + "】" + "错误日志：[Message]" + ex.Message);
             }

@@ -414,10 +414,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // When a stack trace exists, only the trace goes into the new exception's
-                    // message. Otherwise the request path and the original message are reported.
+                    // The original exception is rethrown as the inner exception of one that carries
+                    // its message; the request path is added only when there is no stack trace.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】" + "错误日志：[Message]" + ex.Message);
                 }
                 // The method returns true only after the commit completes without throwing.

@@ -81,12 +81,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // tasks whose notice status is completed.
                     tempFilter.SelectField = new List<string>() { "SOURCE_DATA_ID" };
                     var taskDatas = GetEntities<NORNEZA.BaseData.Domain.Entities.T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == (int)NORNEZA.BaseData.Domain.Enums.NOTICESTATUSENUM.通知完成, tempFilter);
-                    // SOURCE_DATA_ID is read with .Value, so every completed task row must carry a
-                    // source id; a null id throws InvalidOperationException, which the catch below
-                    // rethrows as a plain Exception. Tasks pointing at forms outside the five
-                    // lists are dropped here, so the per-form lookups below only scan relevant
-                    // rows.
-                    taskDatas = taskDatas.Where(t => sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
+                    // Completed tasks without a source id, and tasks pointing at forms outside the
+                    // five lists, are dropped here, so the per-form lookups below only scan
+                    // relevant rows.
+                    taskDatas = taskDatas.Where(t => t.SOURCE_DATA_ID.HasValue && sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
                     // A fresh filter is used here, not tempFilter, so the existing statistics rows
                     // load with all their columns. They are updated and saved back, so a trimmed
                     // field list must not reach them.
@@ -523,10 +521,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // The original exception is replaced. When a stack trace is present, only the
-                    // trace text is kept; otherwise the request path and message are. The original
-                    // exception type is lost in both cases.
-                    if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                    // The original exception is rethrown as the inner exception of one that carries
+                    // its message; the request path is added only when there is no stack trace.
+                    if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception($"【{HttpContext.Request.Path}】错误日志：[Message]" + ex.Message);
                 }
                 // True is returned only when the whole recalculation and the commit finished

@@ -609,8 +609,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     //按月缓存
                     List<T_BI_DEPARTMENT_MONTH_RUN> monthRuns = new List<T_BI_DEPARTMENT_MONTH_RUN>();
                     // Both departments are looked up by exact name among enabled, non-deleted
-                    // departments. If either is missing, its ID is null and the (Guid) cast below
-                    // throws. The whole run then fails before anything is deleted.
+                    // departments. If either is missing, its ID is null and it gets no monthly
+                    // rows.
                     var ksDepartId = departs.FirstOrDefault(t => t.NAME == "矿山部")?.ID;
                     var xkDepartId = departs.FirstOrDefault(t => t.NAME == "选矿部")?.ID;
                     // The month and day are read from the clock separately from dt. A run that
@@ -625,23 +625,20 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     for (int i = 1; i <= 12; i++)
                     {
                         // Gives day 1 of month i of the current year, at the current time of day.
-                        // For example, if now is 15 March 10:00 and i = 1, then AddMonths(-2)
-                        // gives 15 January and AddDays(-14) gives 1 January 10:00.
-                        var monthStart = DateTime.Now.AddMonths(i - currentMonth).AddDays(1 - currentDate);
+                        // For example, if now is 31 March 10:00 and i = 2, then AddDays(-30)
+                        // gives 1 March and AddMonths(-1) gives 1 February 10:00. Going back to
+                        // day 1 first keeps AddMonths from clamping a day the month lacks.
+                        var monthStart = DateTime.Now.AddDays(1 - currentDate).AddMonths(i - currentMonth);
                         // Gives the last day of month i, also at the current time of day. With the
-                        // same example, AddMonths(-1) gives 15 February and AddDays(-15) gives 31
-                        // January 10:00. Tasks before 10:00 on the first day fall outside the
+                        // same example, AddMonths(0) gives 1 March and AddDays(-1) gives 28
+                        // February 10:00. Tasks before 10:00 on the first day fall outside the
                         // range, and tasks up to 10:00 on the last day fall inside it.
-                        var monthEnd = DateTime.Now.AddMonths(i - currentMonth + 1).AddDays(1 - currentDate - 1);
+                        var monthEnd = DateTime.Now.AddDays(1 - currentDate).AddMonths(i - currentMonth + 1).AddDays(-1);
 
-                        // When ksDepartId is null, this comparison matches tasks with no
-                        // department, but the cast just below still throws.
                         var ksfactorys = data.Where(t => t.CREATE_DATE >= monthStart && t.CREATE_DATE <= monthEnd && t.DEPT_DEPARTMENT_ID == ksDepartId).ToList();
-                        if (ksfactorys.Any())
+                        if (ksDepartId != null && ksfactorys.Any())
                         {
                             T_BI_DEPARTMENT_MONTH_RUN monthrunItem = new T_BI_DEPARTMENT_MONTH_RUN();
-                            // A null ksDepartId makes this cast throw InvalidOperationException,
-                            // which the catch below turns into a new exception.
                             monthrunItem.DEPARTMENT_ID = (Guid)ksDepartId;
                             monthrunItem.ORG_ID = pageFilter.OrgId;
                             var depart = departs.FirstOrDefault(m => m.ID == ksDepartId);
@@ -661,10 +658,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             monthrunItem.NORMAL_FINISH_RATE = normalfinishrate.ToString("0");
                             monthRuns.Add(monthrunItem);
                         }
-                        else
+                        else if (ksDepartId != null)
                         {
                             // An empty month still gets a row with both rates "0", so every
-                            // department always has twelve monthly rows.
+                            // department found always has twelve monthly rows.
                             T_BI_DEPARTMENT_MONTH_RUN monthrunItem = new T_BI_DEPARTMENT_MONTH_RUN();
                             monthrunItem.DEPARTMENT_ID = (Guid)ksDepartId;
                             monthrunItem.ORG_ID = pageFilter.OrgId;
@@ -695,11 +692,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // The same monthly build for the second department; it follows the same
                         // null and December rules as the first.
                         var xhfactorys = data.Where(t => t.CREATE_DATE >= monthStart && t.CREATE_DATE <= monthEnd && t.DEPT_DEPARTMENT_ID == xkDepartId).ToList();
-                        if (xhfactorys.Any())
+                        if (xkDepartId != null && xhfactorys.Any())
                         {
                             T_BI_DEPARTMENT_MONTH_RUN monthrunItem = new T_BI_DEPARTMENT_MONTH_RUN();
-                            // Throws when the second department's name is not found, which stops
-                            // the whole run.
                             monthrunItem.DEPARTMENT_ID = (Guid)xkDepartId;
                             monthrunItem.ORG_ID = pageFilter.OrgId;
                             var depart = departs.FirstOrDefault(m => m.ID == xkDepartId);
@@ -715,7 +710,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             monthrunItem.NORMAL_FINISH_RATE = normalfinishrate.ToString("0");
                             monthRuns.Add(monthrunItem);
                         }
-                        else
+                        else if (xkDepartId != null)
                         {
                             T_BI_DEPARTMENT_MONTH_RUN monthrunItem = new T_BI_DEPARTMENT_MONTH_RUN();
                             monthrunItem.DEPARTMENT_ID = (Guid)xkDepartId;
@@ -770,11 +765,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // The rethrown exception carries only the stack trace text when one exists.
-                    // The original message and type are then dropped. The request path is added
-                    // only when there is no stack trace.
+                    // The original exception is rethrown as the inner exception of one that carries
+                    // its message; the request path is added only when there is no stack trace.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     else
                         throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }

@@ -81,10 +81,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception err)
                 {
-                    // When a stack trace exists, only the trace is rethrown and the original
-                    // message is dropped. The request path appears only in the fallback branch.
+                    // The original exception is rethrown as the inner exception of one that carries
+                    // its message; the request path is added only when there is no stack trace.
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -123,7 +123,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -138,19 +138,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 try
                 {
                     DateTime dt = DateTime.Now;
-                    DateTime endTime = dt.Date;
+                    DateTime endTime = dt;
 
                     // The notices considered are those with a notice time from one hour before now
-                    // up to, but not including, today's midnight.
+                    // up to, but not including, now.
                     DateTime starttime = dt.AddHours(-1);
 
                     var noticeLst = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_TIME >= starttime && t.NOTICE_TIME < endTime, pageFilter);
                     List<T_FM_NOTIFICATION_TASK> noticeLstX = new List<T_FM_NOTIFICATION_TASK>();
-                    // Each distinct title produces one summary notice. Fields such as the
-                    // recipient, link and table name are copied from the first notice in the
-                    // group, so notices with the same title but different recipients collapse into
-                    // one summary addressed to the first.
-                    foreach (var item in noticeLst.GroupBy(m => m.NOTICE_TITLE))
+                    // Each distinct title of each recipient produces one summary notice. Fields
+                    // such as the link and table name are copied from the first notice in the
+                    // group.
+                    foreach (var item in noticeLst.GroupBy(m => new { m.NOTICE_TITLE, m.NOTICE_PERSON_ID }))
                     {
                         T_FM_NOTIFICATION_TASK task = new T_FM_NOTIFICATION_TASK();
                         task.NOTICE_TITLE = item.FirstOrDefault().NOTICE_TITLE;
@@ -207,7 +206,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -255,7 +254,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -291,7 +290,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -331,11 +330,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         {
                             var items = opSteps.Where(m => m.STEP_TYPE == level);
                             List<Guid> stepItems = items.Select(m => m.ID).ToList();
-                            // linkItem is computed but not used by the profile built below, so
-                            // RiskCount depends only on the step type, not on the unit. The same
-                            // count repeats for every unit.
-                            var linkItem = opSetpLinks.FirstOrDefault(m => stepItems.Contains(m.OPERATION_STEP_ID.Value) && m.MineType.Value == DataHelper.GetInt(unit));
-                            int countJob = licenseJobs.Where(m => stepItems.Contains(m.OPERATION_STEP_ID.Value)).Count();
+                            // Only the jobs of the steps linked to this unit are counted.
+                            var linkItem = opSetpLinks.Where(m => stepItems.Contains(m.OPERATION_STEP_ID.Value) && m.MineType.Value == DataHelper.GetInt(unit)).Select(m => m.OPERATION_STEP_ID).ToList();
+                            int countJob = licenseJobs.Where(m => linkItem.Contains(m.OPERATION_STEP_ID)).Count();
 
                             T_BI_JOB_PROFILE pro = new T_BI_JOB_PROFILE();
                             pro.ORG_ID = pageFilter.OrgId;
@@ -359,7 +356,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;
@@ -375,13 +372,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 try
                 {
                     DateTime dt = DateTime.Now;
-                    DateTime endTime = dt.Date;
+                    DateTime endTime = dt;
                     DateTime starttime = dt.AddHours(-1);
                     // This has the same window, grouping and close-then-summarize steps as
                     // AddNoticeTask, so the two routes behave the same way.
                     var noticeLst = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_TIME >= starttime && t.NOTICE_TIME < endTime, pageFilter);
                     List<T_FM_NOTIFICATION_TASK> noticeLstX = new List<T_FM_NOTIFICATION_TASK>();
-                    foreach (var item in noticeLst.GroupBy(m => m.NOTICE_TITLE))
+                    foreach (var item in noticeLst.GroupBy(m => new { m.NOTICE_TITLE, m.NOTICE_PERSON_ID }))
                     {
                         T_FM_NOTIFICATION_TASK task = new T_FM_NOTIFICATION_TASK();
                         task.NOTICE_TITLE = item.FirstOrDefault().NOTICE_TITLE;
@@ -427,7 +424,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception err)
                 {
                     if (!string.IsNullOrEmpty(err.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + err.StackTrace);
+                        throw new Exception("错误日志：[Message]" + err.Message, err);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + err.Message);
                 }
                 return true;

@@ -171,11 +171,10 @@ public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN
             }
             catch (Exception ex)
             {
-                // The rethrown exception carries the stack trace when one exists, and otherwise
-                // the request path and message. In both cases the original exception type is
-                // dropped.
+                // The original exception is rethrown as the inner exception of one that carries
+                // its message; the request path is added only when there is no stack trace.
                 if (!string.IsNullOrEmpty(ex.StackTrace))
-                    throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                    throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 else
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
             }

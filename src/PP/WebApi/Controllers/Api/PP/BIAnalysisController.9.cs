@@ -48,8 +48,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
 
                     var year = DateTime.Parse($"{temp[0]} 00:00:00");
-                    // The end date is stretched to 23:59:59 so a single day such as "d|d" covers
-                    // that whole day.
+                    // The end date is stretched to 23:59:59, and the window ends one second later,
+                    // so a single day such as "d|d" covers that whole day.
                     var yearEnd = DateTime.Parse($"{temp[1]} 23:59:59");
 
                     filter.SelectField = new List<string>
@@ -61,7 +61,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // The window is matched on MODIFY_TIME, not CREATE_TIME. An older task that
                     // was modified inside the range is picked up again, and its existing copy
                     // becomes a candidate for a status refresh.
-                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= year && t.MODIFY_TIME < yearEnd && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
+                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= year && t.MODIFY_TIME < yearEnd.AddSeconds(1) && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
 
                     var taskInfoIds = taskInfoTemps.Select(t => t.ID).ToList();
 
@@ -321,10 +321,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
             catch (Exception ex)
             {
-                // When a stack trace exists, only the trace is rethrown and the original message
-                // is not included. The request path is added only in the other branch.
+                // The original exception is rethrown as the inner exception of one that carries
+                // its message; the request path is added only when there is no stack trace.
                 if (!String.IsNullOrEmpty(ex.StackTrace))
-                    throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                    throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 else
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
             }

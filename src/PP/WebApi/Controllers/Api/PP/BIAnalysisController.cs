@@ -159,7 +159,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // notifications with NOTICE_STATUS 2 that point at one of those records are
                     // kept, and only SOURCE_DATA_ID is loaded because nothing else is read. Later,
                     // a record counts as late only if it appears in this list.
-                    var Notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == 2, nbf).Where(t => sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
+                    var Notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == 2, nbf).Where(t => t.SOURCE_DATA_ID.HasValue && sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
                     // This loads the organisation's existing summary rows so each form type can
                     // update its own row instead of adding a second one. It must run before any
                     // branch below looks up a row by module and form name.
@@ -1067,11 +1067,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // This replaces the original exception with a new one carrying only the stack
-                    // trace text. The message is included only when no stack trace exists, and
-                    // then it is prefixed with the request path.
+                    // The original exception is rethrown as the inner exception of one that carries
+                    // its message; the request path is added only when there is no stack trace.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】" + "错误日志：[Message]" + ex.Message);
 
                 }
