@@ -132,13 +132,15 @@ public class BIAnalysisControllerTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var plant = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "选矿部" };
-        ApiFixture.Insert(plant);
+        var monthStart = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+        ApiFixture.Insert(plant, new T_BI_NOTIFICATION_TASK_NEW { ORG_ID = org, CREATE_DATE = monthStart.AddSeconds(1), DEPT_DEPARTMENT_ID = plant.ID, NOTICE_STATUS = 1 });
 
         await Run("AddTaskInfo", new { OrgId = org });
 
         var months = ApiFixture.Read<T_BI_DEPARTMENT_MONTH_RUN>().Where(r => r.ORG_ID == org).ToList();
         Assert.Equal(12, months.Count(m => m.DEPARTMENT_ID == plant.ID));
         Assert.Equal(12, months.Count);
+        Assert.Equal("100", months.Single(m => m.MONTHStr == $"{monthStart.Year}年{monthStart.Month}月").FINISH_RATE);
     }
 
     [Fact]

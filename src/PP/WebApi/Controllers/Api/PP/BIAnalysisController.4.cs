@@ -624,16 +624,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // current one still get a row, because the task data ends today.
                     for (int i = 1; i <= 12; i++)
                     {
-                        // Gives day 1 of month i of the current year, at the current time of day.
-                        // For example, if now is 31 March 10:00 and i = 2, then AddDays(-30)
-                        // gives 1 March and AddMonths(-1) gives 1 February 10:00. Going back to
-                        // day 1 first keeps AddMonths from clamping a day the month lacks.
-                        var monthStart = DateTime.Now.AddDays(1 - currentDate).AddMonths(i - currentMonth);
-                        // Gives the last day of month i, also at the current time of day. With the
-                        // same example, AddMonths(0) gives 1 March and AddDays(-1) gives 28
-                        // February 10:00. Tasks before 10:00 on the first day fall outside the
-                        // range, and tasks up to 10:00 on the last day fall inside it.
-                        var monthEnd = DateTime.Now.AddDays(1 - currentDate).AddMonths(i - currentMonth + 1).AddDays(-1);
+                        // Gives day 1 of month i of the current year, at midnight. For example, if
+                        // today is 31 March and i = 2, then AddDays(-30) gives 1 March and
+                        // AddMonths(-1) gives 1 February. Going back to day 1 first keeps
+                        // AddMonths from clamping a day the month lacks.
+                        var monthStart = DateTime.Today.AddDays(1 - currentDate).AddMonths(i - currentMonth);
+                        // Gives the last moment of month i. With the same example, AddMonths(0)
+                        // gives 1 March and one tick less is the end of 28 February, so the whole
+                        // first and last days fall inside the range.
+                        var monthEnd = DateTime.Today.AddDays(1 - currentDate).AddMonths(i - currentMonth + 1).AddTicks(-1);
 
                         var ksfactorys = data.Where(t => t.CREATE_DATE >= monthStart && t.CREATE_DATE <= monthEnd && t.DEPT_DEPARTMENT_ID == ksDepartId).ToList();
                         if (ksDepartId != null && ksfactorys.Any())
