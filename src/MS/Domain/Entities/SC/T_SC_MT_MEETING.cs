@@ -38,7 +38,7 @@ namespace NORNEZA.MS.Domain.Entities.SC
 
         public Guid? USER_ID_RECORDER { get; set; }
 
-        /// <summary>The plan (or batch) the meeting belongs to, as the meeting ends read it.</summary>
+        /// <summary>The plan the meeting belongs to, as the meeting end and begin jobs read it.</summary>
         public Guid PLAN_SET_ID { get; set; }
 
         /// <summary>The plan the meeting was made from, as the plan run writes it.</summary>

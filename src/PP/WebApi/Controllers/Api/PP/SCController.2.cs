@@ -165,15 +165,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var dbUser=GetEntity<T_FM_USER>(e=>e.ID== item.USER_ID_RECORDER && e.ENABLE_STATUS== (int)UserStatus.Yes);
              
 
-                        // dbUser is null when the recorder is missing or disabled, and reading
-                        // NAME then throws, which aborts the whole batch before any commit.
+                        // dbUser is null when the recorder is missing, disabled or unset: the
+                        // meeting still begins, only the recorder's to-do is not made.
                         // Meeting types numbered 40 and above open form SC030, and the rest open
                         // SC034.
-                        var taskmodel = NotificationTaskService.InsertUserNoticeTaskModel(
-                             $"{ item.MEETINGTYPE.GetDescription()}会议纪要",operMinutes.ID,operMinutes.ORG_ID, item.USER_ID_RECORDER.Value,dbUser.NAME, DateTime.Now,0,
-                             (int)item.MEETINGTYPE >= 40 ? "SC030" : "SC034",
-                            FMTASKTYPE.Meeting);
-                        listTask.Add(taskmodel);
+                        if (dbUser != null)
+                        {
+                            var taskmodel = NotificationTaskService.InsertUserNoticeTaskModel(
+                                 $"{ item.MEETINGTYPE.GetDescription()}会议纪要",operMinutes.ID,operMinutes.ORG_ID, item.USER_ID_RECORDER.Value,dbUser.NAME, DateTime.Now,0,
+                                 (int)item.MEETINGTYPE >= 40 ? "SC030" : "SC034",
+                                FMTASKTYPE.Meeting);
+                            listTask.Add(taskmodel);
+                        }
 
                         //将 此会议相关的参会人记录及预列席记录读取
                         var listPall = GetEntities<T_SC_MT_MEETING_PALL>(e => e.MEETING_ID == item.ID);

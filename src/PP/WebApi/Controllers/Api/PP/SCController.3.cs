@@ -135,11 +135,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // this in-memory copy.
                 var departList = dbContext.GetDbSet<T_FM_DEPARTMENT>().ToList();
 
-                // Unlike MeetingEndToOther, meetings here are selected with PLAN_SET_ID equal to
-                // filter.PKID. They are read without tracking, so the assignments below change
+                // As in MeetingEndToOther, meetings are selected by PLAN_SET_ID among the batch's
+                // plan sets. They are read without tracking, so the assignments below change
                 // only these in-memory objects, which are then handed to the service.
+                var planSetIds = plan_sets.Select(e => e.ID).ToList();
                 var meetings = dbContext.GetDbSet<T_SC_MT_MEETING>().AsNoTracking()
-                    .Where(e => e.PLAN_SET_ID == filter.PKID)
+                    .Where(e => planSetIds.Contains(e.PLAN_SET_ID))
                     .ToList();
 
                 // A meeting group is filled only when some plan set in the batch has the matching
@@ -560,8 +561,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // This candidate pool is queried live instead of taken from
                                 // departList. It holds the heads of type 3 departments linked to
                                 // production units. There is no Distinct here, so a head linked to
-                                // two units appears twice and is twice as likely to be picked. The
-                                // pool must not be empty.
+                                // two units appears twice and is twice as likely to be picked. When
+                                // the pool is empty, the organizers are left as they are.
                                 var departIds = dbContext.GetDbSet<T_FM_DEPARTMENT_PRODUCTION_UNIT>()
                                     .Include(e => e.Nav_Department)
                                     .Where(e => e.Nav_Department.DEPARTMENT_TYPE == 3 && e.Nav_Department.USER_ID != null)
@@ -569,7 +570,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     .ToList();
 
 
-                                foreach (var _entity in repairBuilder)
+                                foreach (var _entity in departIds.Any() ? repairBuilder : [])
                                 {
                                     // Each meeting draws its own random index from 0 to Count - 1
                                     // of this pool.

@@ -142,7 +142,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var dtFirst = dt.Date;
                         var listPlansetId = listPlanSetRund.Select(e => e.ID).ToList();
                         var dtCheckMin = dtFirst.AddMinutes(-30);
-                        var listMeetings = GetOrderEntities<T_SC_MT_MEETING>(e => (int?)e.CREACTTYPE == (int)CREACTTYPEEnum.Manual 
+                        var listMeetings = GetOrderEntities<T_SC_MT_MEETING>(e => ((int?)e.CREACTTYPE == (int)CREACTTYPEEnum.Manual || (int?)e.CREACTTYPE == (int)CREACTTYPEEnum.AutomaticEmergency)
                         && e.CREATE_TIME>=dtCheckMin  && e.CREATE_TIME <= dtFirst.AddDays(1) 
                         && e.PLANSET_ID.HasValue &&  listPlansetId.Contains(e.PLANSET_ID.Value)).ToList();
                         Guid PLANSET_ID = Guid.Empty;

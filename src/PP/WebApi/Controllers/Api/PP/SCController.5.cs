@@ -246,13 +246,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         if (source17 != null && source17.Any<T_SC_MT_MEETING>())
         {
           // The recipient is the user in the type-0, status-2 department whose approval role name
-          // contains "安环部安全员". No task is sent if either that department or that user is not
-          // found.
+          // contains "安环部安全员". No task is sent if that department, that role or that user is
+          // not found.
           T_FM_DEPARTMENT depSafe = this.GetEntity<T_FM_DEPARTMENT>(e => !e.IS_DELETED && e.DEPARTMENT_TYPE == 0 && e.DEPARTMENT_STATUS == 2);
           if ((object) depSafe != null)
           {
             T_PF_APPROVAL_ROLE approrole = this.GetEntity<T_PF_APPROVAL_ROLE>(e => e.NAME.Contains("安环部安全员"));
-            T_FM_USER entity = this.GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID.HasValue && e.DEPARTMENT_ID.Value == depSafe.ID && e.APPROVE_ROLE_ID.HasValue && e.APPROVE_ROLE_ID.Value == approrole.ID);
+            T_FM_USER entity = (object) approrole == null ? (T_FM_USER) null : this.GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID.HasValue && e.DEPARTMENT_ID.Value == depSafe.ID && e.APPROVE_ROLE_ID.HasValue && e.APPROVE_ROLE_ID.Value == approrole.ID);
             if ((object) entity != null)
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("认可与奖励上报", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "OG028"));
           }

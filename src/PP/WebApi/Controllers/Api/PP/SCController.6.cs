@@ -70,22 +70,22 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // d counts the records written across the whole run. It goes into the sync log,
                 // and the sync task is only marked finished when d is above zero.
                 var d = 0;
-                // These locals are reused on every pass of the loop. listMTContent is only
-                // assigned when an agenda name is found, so a pass without one can still see the
-                // list left by an earlier request.
+                // These locals are reused on every pass of the loop. listMTContent is cleared at
+                // the start of each pass and only assigned when an agenda name is found.
                 T_SC_MT_MEETING entityMT = null;
                 List<T_SC_MT_MEETING_CONTENT> listMTContent = null;
                 T_FM_NOTIFICATION_TASK taskNotice = null;
                 T_FM_USER user = null;
                 foreach (var item in items)
                 {
+                    listMTContent = null;
                     #region 开启会议
-                    // This branch reads user.DEPARTMENT_ID.Value and user.Nav_Department without
-                    // checking them, so a creator with no department throws and ends the whole
-                    // run.
+                    // A request whose creator has no department is skipped without being marked,
+                    // and it is tried again on the next run.
                     if (item.SOURCETYPE == SOURCETYPE.事故调查小组成立会)
                     {
                         user = this.GetEntity<T_FM_USER>(item.USER_ID, nameof(T_FM_USER.Nav_Department));//查询创建人
+                        if (!user.DEPARTMENT_ID.HasValue) continue;
                         entityMT = new T_SC_MT_MEETING();
                         entityMT.ID = Guid.NewGuid();
                         entityMT.MEETINGTYPE = SCMEETINGTYPE.安全会议;
@@ -259,17 +259,20 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 //更新任务执行状态
                 if (d > 0)
                 {
-                    // filter.Keyword is taken to be the sync task ID. The null check on taskSync
-                    // only happens inside the commit, after its fields have already been set.
+                    // filter.Keyword is taken to be the sync task ID. When it names none, only the
+                    // sync log records the run.
                     var taskSync = this.GetEntity<T_FM_SYNC_TASK>(filter.Keyword);
-                    if (taskSync.SYNC_PARAM != null)
+                    if (taskSync != null)
                     {
-                        // Clearing SYNC_PARAM means a later run of this task starts without the
-                        // parameters given to this one.
-                        taskSync.SYNC_PARAM = "";
+                        if (taskSync.SYNC_PARAM != null)
+                        {
+                            // Clearing SYNC_PARAM means a later run of this task starts without the
+                            // parameters given to this one.
+                            taskSync.SYNC_PARAM = "";
+                        }
+                        taskSync.TASK_END_TIME = DateTime.Now;
+                        taskSync.UPDATE_SUCCES_TIME = DateTime.Now;
                     }
-                    taskSync.TASK_END_TIME = DateTime.Now;
-                    taskSync.UPDATE_SUCCES_TIME = DateTime.Now;
                     this.UnifiedCommit(() =>
                     {
                         if (taskSync != null) this.UpdateEntityNoCommit(taskSync);
