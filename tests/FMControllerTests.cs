@@ -22,6 +22,14 @@ public class FMControllerTests(ApiFixture api)
     private static T_FM_DEPARTMENT_COMPLETION Form(Guid org, Guid team, string form, int finish, int total) =>
         new() { ORG_ID = org, TEAM_ID = team, TEAM_NAME = "班组", FORM_NAME = form, FINISH_COUNT = finish, TOTAL_COUNT = total };
 
+    /// <summary>A stored ranking row of another organisation, which the ranking jobs leave alone.</summary>
+    private static T_FM_DEPARTMENT_COMPLETION_SORT ForeignRanking()
+    {
+        var row = new T_FM_DEPARTMENT_COMPLETION_SORT { ORG_ID = Guid.NewGuid(), TEAM_NAME = "他厂班组", NUM = 1 };
+        ApiFixture.Insert(row);
+        return row;
+    }
+
     [Fact]
     public async Task CreateDepartmentCompletionRanksTeamsByTheirRateOverAllFourForms()
     {
@@ -29,10 +37,12 @@ public class FMControllerTests(ApiFixture api)
         Guid teamA = Guid.NewGuid(), teamB = Guid.NewGuid();
         ApiFixture.Insert(Form(org, teamA, "班前会议", 3, 4), Form(org, teamA, "岗位当班", 1, 1),
             Form(org, teamB, "班组安全活动记录", 1, 4), Form(org, teamB, "岗位交接班", 0, 0));
+        var foreign = ForeignRanking();
 
         var result = await api.Post(Path + "CreateDepartmentCompletion", new { OrgId = org });
 
         Assert.True(result.GetProperty("data").GetBoolean());
+        Assert.Contains(ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>(), r => r.ID == foreign.ID);
         var rows = ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>().Where(r => r.ORG_ID == org).OrderBy(r => r.NUM).ToList();
         Assert.Equal(new[] { teamA, teamB }, rows.Select(r => r.TEAM_ID.Value));
         Assert.Equal((0.8, 3, 1), (rows[0].CALC, rows[0].TEAM_FINISH_COUNT, rows[0].POST_TOTAL_COUNT));
@@ -45,9 +55,11 @@ public class FMControllerTests(ApiFixture api)
         var org = Guid.NewGuid();
         var teams = Enumerable.Range(1, 9).Select(i => (Id: Guid.NewGuid(), Finish: i)).ToList();
         ApiFixture.Insert(teams.Select(t => Form(org, t.Id, "班前会议", t.Finish, 9)).ToArray());
+        var foreign = ForeignRanking();
 
         await api.Post(Path + "CreateDepartmentCompletionSort", new { OrgId = org });
 
+        Assert.Contains(ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>(), r => r.ID == foreign.ID);
         var rows = ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>().Where(r => r.ORG_ID == org).OrderBy(r => r.NUM).ToList();
         Assert.Equal(Enumerable.Range(1, 8), rows.Select(r => r.NUM));
         Assert.Equal(teams.Skip(1).Reverse().Select(t => t.Id), rows.Select(r => r.TEAM_ID.Value));
@@ -57,18 +69,25 @@ public class FMControllerTests(ApiFixture api)
     public async Task CreateDepartmentCompletionNewCountsTheFormsOfTheLastMonth()
     {
         var org = Guid.NewGuid();
-        Guid team = Guid.NewGuid(), parent = Guid.NewGuid();
+        Guid team = Guid.NewGuid(), parent = Guid.NewGuid(), other = Guid.NewGuid(), section = Guid.NewGuid();
         var today = DateTime.Today;
-        T_FM_DEPARTMENT_COMPLETION_NEW_CACl Row(int type, DateTime work, DateTime day) =>
-            new() { TEAM_ID = team, TEAM_NAME = "甲班", PARTENT_ID = parent, PARTENT_NAME = "车间", TYPE = type, WORK_TIME = work, DATE_ROW = day };
+        T_FM_DEPARTMENT_COMPLETION_NEW_CACl Row(int type, DateTime work, DateTime day, Guid? owner = null) =>
+            new() { ORG_ID = owner ?? org, TEAM_ID = team, TEAM_NAME = "甲班", PARTENT_ID = parent, PARTENT_NAME = "车间", TYPE = type, WORK_TIME = work, DATE_ROW = day };
         ApiFixture.Insert(Row(1, today.AddDays(-5), today.AddDays(-5)), Row(1, today.AddDays(-5), today),
-            Row(3, today.AddDays(-3), today.AddDays(-3)), Row(1, today, today.AddDays(-5)));
+            Row(3, today.AddDays(-3), today.AddDays(-3)), Row(1, today, today.AddDays(-5)), Row(1, today.AddDays(-5), today.AddDays(-5), Guid.NewGuid()),
+            new T_FM_DEPARTMENT_COMPLETION_NEW_CACl { ORG_ID = org, TEAM_ID = other, TEAM_NAME = "乙班", DEPARTMENT_ID = section, DEPARTMENT_NAME = "工段", PARTENT_NAME = "车间", TYPE = 2, WORK_TIME = today.AddDays(-2), DATE_ROW = today.AddDays(-2) });
+        var foreign = ForeignRanking();
 
         await api.Post(Path + "CreateDepartmentCompletionNew", new { OrgId = org });
 
-        var row = Assert.Single(ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>(), r => r.TEAM_ID == team);
+        var rows = ApiFixture.Read<T_FM_DEPARTMENT_COMPLETION_SORT>();
+        var row = Assert.Single(rows, r => r.TEAM_ID == team);
         Assert.Equal((parent, "车间", org), (row.DEPARTMENT_ID.Value, row.DEPARTMENT_NAME, row.ORG_ID.Value));
         Assert.Equal((1, 1, 1, 0.5), (row.TEAM_TOTAL_COUNT, row.TEAM_FINISH_COUNT, row.ACTIVITY_TOTAL_COUNT, row.CALC));
+        // A team with a department of its own keeps that department's name.
+        var own = Assert.Single(rows, r => r.TEAM_ID == other);
+        Assert.Equal((section, "工段", 1), (own.DEPARTMENT_ID.Value, own.DEPARTMENT_NAME, own.POST_TOTAL_COUNT));
+        Assert.Contains(rows, r => r.ID == foreign.ID);
     }
 
     [Fact]
@@ -142,7 +161,10 @@ public class FMControllerTests(ApiFixture api)
         var org = Guid.NewGuid();
         var liable = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "采矿车间", DEPARTMENT_TYPE = (int)FMDepartmentType.workshop };
         T_HM_EVALUATE_RISK Risk(int mine, EvaluateLevelEnum level) => new() { ORG_ID = org, MineType = mine, EVALUATE_LEVEL = level, DEPARTMENT_LIABLE_ID = liable.ID };
-        ApiFixture.Insert(liable, Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.一般风险), Risk(0, EvaluateLevelEnum.低风险));
+        var missing = Guid.NewGuid();
+        ApiFixture.Insert(liable, Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.重大风险), Risk(20, EvaluateLevelEnum.一般风险), Risk(0, EvaluateLevelEnum.低风险),
+            new T_HM_EVALUATE_RISK { ORG_ID = org, MineType = 20, EVALUATE_LEVEL = EvaluateLevelEnum.较大风险, DEPARTMENT_LIABLE_ID = missing },
+            new T_HM_EVALUATE_RISK { ORG_ID = org, EVALUATE_LEVEL = EvaluateLevelEnum.低风险, DEPARTMENT_LIABLE_ID = liable.ID });
 
         await api.Post(Path + "getRiskType", new { OrgId = org });
         await api.Post(Path + "getRiskType", new { OrgId = org });
@@ -150,10 +172,11 @@ public class FMControllerTests(ApiFixture api)
         // Every level of every production unit has a row, with 0 where it has no risk.
         var levels = ApiFixture.Read<T_BI_RISK_LEVEL1>().Where(r => r.ORG_ID == org).ToList();
         Assert.Equal(Enum.GetValues<EvaluateLevelEnum>().Length * Enum.GetValues<FMProductionUnit>().Length, levels.Count);
-        Assert.Equal(new[] { (20, EvaluateLevelEnum.重大风险, 2), (20, EvaluateLevelEnum.一般风险, 1) },
+        Assert.Equal(new[] { (20, EvaluateLevelEnum.重大风险, 2), (20, EvaluateLevelEnum.较大风险, 1), (20, EvaluateLevelEnum.一般风险, 1) },
             levels.Where(r => r.RiskCount > 0).OrderBy(r => r.RiskType).Select(r => (r.MineType, r.RiskType.Value, r.RiskCount)));
-        var departments = ApiFixture.Read<T_BI_RISK_LEVEL2>().Where(r => r.ORG_ID == org && r.RiskType == EvaluateLevelEnum.重大风险);
-        Assert.Equal((liable.ID, "采矿车间", FMDepartmentType.workshop, 2), departments.Select(r => (r.DEPARTMENT_ID.Value, r.DepName, r.DEPARTMENT_TYPE, r.RiskCount)).Single());
+        var departments = ApiFixture.Read<T_BI_RISK_LEVEL2>().Where(r => r.ORG_ID == org).ToList();
+        Assert.Equal((liable.ID, "采矿车间", FMDepartmentType.workshop, 2), departments.Where(r => r.RiskType == EvaluateLevelEnum.重大风险).Select(r => (r.DEPARTMENT_ID.Value, r.DepName, r.DEPARTMENT_TYPE, r.RiskCount)).Single());
+        Assert.DoesNotContain(departments, r => r.DEPARTMENT_ID == missing);
     }
 
     [Fact]
@@ -254,19 +277,27 @@ public class FMControllerTests(ApiFixture api)
 
         var row = Assert.Single(ApiFixture.Read<T_BI_HOME_INDICATOR>(), r => r.ORG_ID == org);
         Assert.Equal((statistic, workshop.ID, 3m, 12m), (row.STATISTICS_ID, row.DEPARTMENT_ID, row.TEXT, row.PERSONNUM.Value));
+        // An organisation without indicators makes no rows, and the run still succeeds.
+        Assert.True((await api.Post(Path + "CaculateCorrect", new { OrgId = Guid.NewGuid() })).GetProperty("isSuccessful").GetBoolean());
     }
 
     [Fact]
-    public async Task CaculateCorrectRollsAWorkshopCountIntoItsParentOnce()
+    public async Task CaculateCorrectRollsWorkshopAndRelevanceCountsIntoTheirParentsOnce()
     {
         var org = Guid.NewGuid();
         var (_, workshop, parent) = InsertIndicators(org, 2, (IndicatorTargetType)1, true);
+        var office = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "办公室", DEPARTMENT_TYPE = (int)FMDepartmentType.dept };
+        T_FM_DEPARTMENT Linked(T_FM_DEPARTMENT above) => new() { ORG_ID = org, NAME = "关联", DEPARTMENT_TYPE = (int)FMDepartmentType.relevance, PARENT_ID = above.ID };
+        T_FM_DEPARTMENT intoParent = Linked(parent), intoOffice = Linked(office);
+        T_FM_HIDDEN_DANGER Danger(T_FM_DEPARTMENT department) => new() { ORG_ID = org, DEPARTMENT_ID = department.ID, CREATE_TIME = DateTime.Now };
+        ApiFixture.Insert(office, intoParent, intoOffice, Danger(intoParent), Danger(intoOffice), Danger(intoOffice));
 
         await api.Post(Path + "CaculateCorrect", new { OrgId = org });
 
         var rows = ApiFixture.Read<T_BI_HOME_INDICATOR>().Where(r => r.ORG_ID == org).ToList();
         Assert.Equal(3m, rows.Single(r => r.DEPARTMENT_ID == workshop.ID).TEXT);
-        Assert.Equal(3m, rows.Single(r => r.DEPARTMENT_ID == parent.ID).TEXT);
+        Assert.Equal(4m, rows.Single(r => r.DEPARTMENT_ID == parent.ID).TEXT);
+        Assert.Equal(2m, rows.Single(r => r.DEPARTMENT_ID == office.ID).TEXT);
     }
 
     [Fact]
@@ -274,19 +305,24 @@ public class FMControllerTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var company = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "公司", DEPARTMENT_TYPE = (int)FMDepartmentType.Company };
-        var team = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "班组", DEPARTMENT_TYPE = (int)FMDepartmentType.Team };
+        var department = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "部门", DEPARTMENT_TYPE = (int)FMDepartmentType.Department };
+        var team = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "班组", DEPARTMENT_TYPE = (int)FMDepartmentType.Team, PARENT_ID = department.ID };
+        var area = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "生产区域", DEPARTMENT_TYPE = (int)FMDepartmentType.Building };
+        var post = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "岗位", DEPARTMENT_TYPE = (int)FMDepartmentType.岗位, PARENT_ID = area.ID };
         var type = new T_BS_CHECK_TYPE { ORG_ID = org, NAME = "日常检查" };
         var task = new T_FM_SYNC_TASK { ORG_ID = org };
         T_BS_SAFE_CHECK Check(T_FM_DEPARTMENT department, int monthsAgo) =>
             new() { ORG_ID = org, DEPARTMENTID = department.ID, CHECK_TYPE_ID = type.ID, CREATE_TIME = DateTime.Now.AddMonths(-monthsAgo) };
-        ApiFixture.Insert(company, team, type, task, Check(company, 0), Check(company, 0), Check(company, 1), Check(team, 0), Check(company, 3));
+        ApiFixture.Insert(company, department, team, area, post, type, task, Check(company, 0), Check(company, 0), Check(company, 1), Check(team, 0), Check(company, 3),
+            Check(area, 0), Check(post, 1));
 
         await api.Post(Path + "CaculateCheckCount", new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = "2" });
 
         var rows = ApiFixture.Read<T_BI_HOME_BSRISKREASON>().Where(r => r.ORG_ID == org && r.TYPE == BSCaculateType.FMBasic).ToList();
         int Count(T_FM_DEPARTMENT unit, int monthsAgo) => rows.Single(r => r.DEPARTMENT_ID == unit.ID && r.MONTH == DateTime.Now.AddMonths(-monthsAgo).Month).COUNT;
-        Assert.Equal(4, rows.Count);
+        Assert.Equal(8, rows.Count);
         Assert.Equal((2, 1, 1, 0), (Count(company, 0), Count(company, 1), Count(team, 0), Count(team, 1)));
+        Assert.Equal((1, 0, 1, 1), (Count(department, 0), Count(department, 1), Count(area, 0), Count(area, 1)));
         Assert.NotNull(ApiFixture.Read<T_FM_SYNC_TASK>().Single(t => t.ID == task.ID).TASK_END_TIME);
     }
 
@@ -306,6 +342,12 @@ public class FMControllerTests(ApiFixture api)
         var stamped = ApiFixture.Read<T_FM_SYNC_TASK>().Single(t => t.ID == task.ID);
         Assert.Equal("", stamped.SYNC_PARAM);
         Assert.NotNull(stamped.CURR_TASK_START_TIME);
+
+        var failed = await api.Post(Path + "SendMsg", new { OrgId = org, Keyword = task.ID.ToString(), Parameter1 = $"KEY={user.ID},DATA_ID=x" });
+
+        Assert.False(failed.GetProperty("isSuccessful").GetBoolean());
+        Assert.Contains(Assert.Throws<FormatException>(() => new Guid("x")).Message, failed.GetProperty("errorMessage").GetString());
+        Assert.Single(ApiFixture.Read<T_FM_NOTIFICATION_TASK>(), t => t.USER_ID == user.ID);
     }
 
     [Fact]
@@ -317,6 +359,7 @@ public class FMControllerTests(ApiFixture api)
         ApiFixture.Insert(team,
             new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, CLASS_TEAM_ID = team.ID, CLASS_START_TIME = day, CLASS_END_TIME = day.AddHours(8), SHIFT_STATUS = 4, OVERTIME = FOISOVERTIME.OVERTIME },
             new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, CLASS_TEAM_ID = team.ID, CLASS_START_TIME = day, CLASS_END_TIME = day.AddHours(8), SHIFT_STATUS = 1 },
+            new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, CLASS_TEAM_ID = team.ID, DEPARTMENT_ID = Guid.NewGuid(), CLASS_START_TIME = day, CLASS_END_TIME = day.AddHours(8), SHIFT_STATUS = 1 },
             new T_FO_CURRENT_CLASS_RECORD { ORG_ID = org, CLASS_TEAM_ID = team.ID, CLASS_START_TIME = day, CLASS_END_TIME = day.AddDays(2), SHIFT_STATUS = 4 },
             new T_FO_CHANGE_SHIFT_RECORD { ORG_ID = org, TEAM_ID = team.ID, CREATE_TIME = day, SHIFT_STATUS = 3, OVERTIME = FOISOVERTIME.NOTOVERTIME },
             new T_FO_TEAM_ACTIVITY { ORG_ID = org, TEAM_ID = team.ID, CREATE_TIME = day, TA_STATUS = 0 },
@@ -327,7 +370,7 @@ public class FMControllerTests(ApiFixture api)
 
         var entry = result.GetProperty("data").EnumerateArray().Single(e => e.GetProperty("group").GetProperty("id").GetGuid() == team.ID);
         int Get(string block, string count) => entry.GetProperty(block).GetProperty(count).GetInt32();
-        Assert.Equal((2, 1, 1, 1), (Get("accessCount", "all"), Get("accessCount", "success"), Get("accessCount", "fail"), entry.GetProperty("accessCount").GetProperty("overtimeSuccess").GetProperty("over").GetInt32()));
+        Assert.Equal((3, 1, 2, 1), (Get("accessCount", "all"), Get("accessCount", "success"), Get("accessCount", "fail"), entry.GetProperty("accessCount").GetProperty("overtimeSuccess").GetProperty("over").GetInt32()));
         Assert.Equal((1, 1, 1, 0, 1, 1), (Get("workRemain", "all"), Get("workRemain", "success"), Get("teamActivity", "all"), Get("teamActivity", "success"), Get("preShiftMeeting", "all"), Get("preShiftMeeting", "success")));
     }
 

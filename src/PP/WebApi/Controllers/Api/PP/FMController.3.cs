@@ -34,18 +34,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             {
                 try
                 {
-                    //先将保存数据的两个表清空 
-                    //将本企业风险等级的两个表数据全部清空重新赋值
                     var refreshOrgId = filter.GetOrgId();
-                    DeleteEntity<T_BI_RISK_LEVEL1>(t => t.ORG_ID == refreshOrgId);
-                    DeleteEntity<T_BI_RISK_LEVEL2>(t => t.ORG_ID == refreshOrgId);
                     List<T_BI_RISK_LEVEL1> risk1s = new List<T_BI_RISK_LEVEL1>();
                     List<T_BI_RISK_LEVEL2> risk2s = new List<T_BI_RISK_LEVEL2>();
                     //根据企业id进行刷新数据 先查询出企业所有的风险等级评估数据
                     BaseFilter baseFilter = new BaseFilter(filter.GetOrgId());
                     baseFilter.SelectField = new[] { "MineType", "EVALUATE_LEVEL", "DEPARTMENT_LIABLE_ID" };
                     baseFilter.Include = new[] { "Nav_DepartmentLiable" };
-                    var allriskinfo = GetEntities<T_HM_EVALUATE_RISK>(t => t.MineType != 0, baseFilter);
+                    var allriskinfo = GetEntities<T_HM_EVALUATE_RISK>(t => t.MineType != null && t.MineType != 0, baseFilter);
                     //根据井口类型分组 统计各个风险等级的数量 先查询出整个企业各个井口的风险等级数据
                     var deptriskinfo = allriskinfo.GroupBy(risk => new { risk.MineType, risk.EVALUATE_LEVEL })
                             .Select(g => new { g.Key.MineType, g.Key.EVALUATE_LEVEL, Count = g.Count(r => r.EVALUATE_LEVEL != null) });
@@ -67,6 +63,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     foreach (var riskType in allriskinfos)
                     {
                         var dept = deptList.FirstOrDefault(t => t.ID == riskType.DepName);
+                        // A risk whose liable department is deleted or missing gets no department row.
+                        if (dept == null) continue;
                         T_BI_RISK_LEVEL2 level2 = new T_BI_RISK_LEVEL2();
                         level2.MineType = riskType.MineType.Value;
                         level2.DepName = dept.NAME;//部门
@@ -98,6 +96,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     //循环完毕 接着保存风险等级1 和风险等级2的数据
                     UnifiedCommit(() =>
                     {
+                        //先将保存数据的两个表清空 
+                        //将本企业风险等级的两个表数据全部清空重新赋值
+                        DeleteEntity<T_BI_RISK_LEVEL1>(t => t.ORG_ID == refreshOrgId);
+                        DeleteEntity<T_BI_RISK_LEVEL2>(t => t.ORG_ID == refreshOrgId);
                         BantchAddEntityNoCommit(risk1s);
                         BantchAddEntityNoCommit(risk2s);
                     });

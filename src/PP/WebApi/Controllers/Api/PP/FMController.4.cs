@@ -386,12 +386,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                         #region 准备所有部门
 
-                        // Only workshops drive this loop. Relevance departments and depts
+                        // Workshops, then relevance departments, drive this loop. Depts
                         // contribute through the branches below.
-                        foreach (var ditem in depdic[FMDepartmentType.workshop])
+                        foreach (var ditem in depdic[FMDepartmentType.workshop].Concat(depsRelevances))
                         {                            
-                            // hdSum starts as the workshop's own hidden-danger count, or 0 when it
-                            // has none.
+                            // hdSum starts as the department's own hidden-danger count, or 0 when
+                            // it has none.
                             Decimal hdSum = 0;//隐患计算变量
                             if (dicNtic.ContainsKey(ditem.ID))
                             {
@@ -442,8 +442,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             }
                             //向上汇总是否为流程化组织关联部门
                             var relevanceItem = depsRelevances.Where(a => a.ID == ditem.ID).FirstOrDefault();//判断部门是否为关联部门
-                            // A workshop that is also listed as a relevance department is rolled
-                            // up into its parent instead of being split into children.
+                            // A relevance department is rolled up into its parent instead of
+                            // being split into children.
                             if (relevanceItem != null)//是
                             {                                
                                 // When the parent is not among the loaded departments, a
@@ -477,7 +477,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                            RESULT11 = null,
                                            RESULT12 = null,
                                            PERSONNUM = null,
-                                           TEXT = hdSum
+                                           TEXT = 0
                                        };
 
                                 //加上本部门流程化组织关联的解析隐患数据
@@ -647,10 +647,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
 
                     // Existing rows for the org are replaced: those with no year, and yearly rows
-                    // (no quarter or month) of the year taken from the first new row. This lookup
-                    // needs at least one new row.
+                    // (no quarter or month) of the year of the new rows' date.
                     List<T_BI_HOME_INDICATOR> homedatas = this.GetEntities<T_BI_HOME_INDICATOR>(e => e.ORG_ID == filter.OrgId && (e.YEAR == null ||
-                        (e.YEAR.Value == listHomeData[0].UPDATETIME.Value.Date.Year
+                        (e.YEAR.Value == nowDate.Year
                         && e.QUARTER == null
                         && e.MONTH == null))).ToList();
                     // The new rows are saved and the old ones deleted in one commit, so the

@@ -202,6 +202,67 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         }
                     }
 
+                    //统计班组
+                    numd = 0;
+                    numn1 = 0;
+                    var objTeams = all.Where(e => e.DEPARTMENT_TYPE == (int)FMDepartmentType.Team).OrderBy(e => e.NUM);
+                    foreach (var itemD in objTeams)
+                    {
+                        numd++;
+                        // Teams roll up their direct children the same way departments do. They are
+                        // counted first, so a department's roll-up finds its teams' rows of this run.
+                        listSubDepID = all.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
+                        foreach (var typeItem in safeCheckType)
+                        {
+                            numn1++;
+                            perSOURCEID = typeItem.ID;
+                            check2 = check.FirstOrDefault(e => e.CHECK_TYPE_ID == perSOURCEID && e.DEPARTMENTID == itemD.ID);
+                            if (check2 == null)
+                            {
+                                if (listSubDepID != null && listSubDepID.Any())
+                                {
+                                    check2 = check.FirstOrDefault(e => e.CHECK_TYPE_ID == perSOURCEID && listSubDepID.Contains(e.DEPARTMENTID.Value));
+                                    if (check2 == null)
+                                    {
+                                        continue;
+                                    }
+                                }
+                                else
+                                {
+                                    continue;
+                                }
+                            }
+
+                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
+                            for (int j = 0; j < months; j++)
+                            {
+                                var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
+                                if (rowCompany1 == null)
+                                {
+                                    rowCompany1 = GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, perSOURCEID, numn1, filter.OrgId, 0, listMonth[j], CaculateType);
+                                    riskList.Add(rowCompany1);
+                                }
+                                count = check.Where(e => e.DEPARTMENTID == itemD.ID && e.CHECK_TYPE_ID == perSOURCEID
+                                && e.CREATE_TIME.HasValue
+                                && e.CREATE_TIME.Value.Year == listYear[j]
+                                && e.CREATE_TIME.Value.Month == listMonth[j]
+                                ).Count();
+                                numj1 = 0;
+                                if (listSubDepID != null && listSubDepID.Any())
+                                {
+                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
+                                    if (processRate != null && processRate.Any())
+                                    {
+                                        numj1 = processRate.Sum(e => e.COUNT);
+                                    }
+                                }
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.NUMD = numd;
+                                rowCompany1.COUNT = count + numj1;
+                                rowCompany1.CODE = CODE;
+                            }
+                        }
+                    }
                     //统计部门
                     numd = 0;
                     numn1 = 0;
@@ -269,14 +330,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             }
                         }
                     }
-                    //统计班组
+                    //统计生产区域
                     numd = 0;
                     numn1 = 0;
-                    var objTeams = all.Where(e => e.DEPARTMENT_TYPE == (int)FMDepartmentType.Team).OrderBy(e => e.NUM);
-                    foreach (var itemD in objTeams)
+                    // Only top-level production areas, those without a parent, are counted at this
+                    // level.
+                    var objBuildings = all.Where(e => e.DEPARTMENT_TYPE == (int)FMDepartmentType.Building && e.PARENT_ID == null);
+                    foreach (var itemD in objBuildings)
                     {
                         numd++;
-                        // Teams roll up their direct children the same way departments do.
                         listSubDepID = all.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
                         foreach (var typeItem in safeCheckType)
                         {
@@ -298,8 +360,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     continue;
                                 }
                             }
-
-                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
                             for (int j = 0; j < months; j++)
                             {
                                 var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
@@ -308,69 +368,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     rowCompany1 = GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, perSOURCEID, numn1, filter.OrgId, 0, listMonth[j], CaculateType);
                                     riskList.Add(rowCompany1);
                                 }
-                                count = check.Where(e => e.DEPARTMENTID == itemD.ID && e.CHECK_TYPE_ID == perSOURCEID
-                                && e.CREATE_TIME.HasValue
-                                && e.CREATE_TIME.Value.Year == listYear[j]
-                                && e.CREATE_TIME.Value.Month == listMonth[j]
-                                ).Count();
-                                numj1 = 0;
-                                if (listSubDepID != null && listSubDepID.Any())
-                                {
-                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
-                                    if (processRate != null && processRate.Any())
-                                    {
-                                        numj1 = processRate.Sum(e => e.COUNT);
-                                    }
-                                }
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
-                                rowCompany1.NUMD = numd;
-                                rowCompany1.COUNT = count + numj1;
-                                rowCompany1.CODE = CODE;
-                            }
-                        }
-                    }
-                    //统计生产区域
-                    numd = 0;
-                    numn1 = 0;
-                    // Only top-level production areas, those without a parent, are counted at this
-                    // level.
-                    var objBuildings = all.Where(e => e.DEPARTMENT_TYPE == (int)FMDepartmentType.Building && e.PARENT_ID == null);
-                    foreach (var itemD in objBuildings)
-                    {
-                        numd++;
-                        listSubDepID = all.Where(e => e.PARENT_ID.HasValue && e.PARENT_ID.Value == itemD.ID).Select(e => e.ID).ToList();
-                        foreach (var typeItem in safeCheckType)
-                        {
-                            numn1++;
-                            perSOURCEID = typeItem.ID;
-                            // The lookup here matches on check type only, not on department.
-                            check2 = check.FirstOrDefault(e => e.CHECK_TYPE_ID == perSOURCEID);
-                            if (check2 == null)
-                            {
-                                if (listSubDepID != null && listSubDepID.Any())
-                                {
-                                    check2 = check.FirstOrDefault(e => e.CHECK_TYPE_ID == perSOURCEID && listSubDepID.Contains(e.DEPARTMENTID.Value));
-                                    if (check2 == null)
-                                    {
-                                        continue;
-                                    }
-                                }
-                                else
-                                {
-                                    continue;
-                                }
-                            }
-                            for (int j = 0; j < months; j++)
-                            {
-                                var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
-                                if (rowCompany1 == null)
-                                {
-                                    rowCompany1 = GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, perSOURCEID, numn1, filter.OrgId, 0, listMonth[j], CaculateType);
-                                    riskList.Add(rowCompany1);
-                                }
-                                // The count for an area matches every check of the type in month
-                                // j, regardless of department, and adds no sub-unit sum.
-                                count = check.Where(e => e.CREATE_TIME.HasValue
+                                // The count for an area holds its own checks of the type in month
+                                // j and those of its direct sub-units.
+                                count = check.Where(e => (e.DEPARTMENTID == itemD.ID || listSubDepID.Contains(e.DEPARTMENTID.Value)) && e.CREATE_TIME.HasValue
                                 && e.CHECK_TYPE_ID == perSOURCEID
                                 && e.CREATE_TIME.Value.Year == listYear[j]
                                 && e.CREATE_TIME.Value.Month == listMonth[j]

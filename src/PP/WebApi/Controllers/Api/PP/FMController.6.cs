@@ -37,8 +37,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Guid? personId = null;
                     if (!string.IsNullOrEmpty(filter.Parameter1))
                     {
-                        // Any parse failure in this block is ignored. Ids parsed before the
-                        // failure stay set, and the message is still sent.
+                        // A parse failure in this block fails the run, and no message is sent.
                         try
                         {
                             // Parameter1 may hold "NAME=guid" pairs joined by commas, a single
@@ -87,7 +86,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         }
                         catch
                         {
-
+                            throw;
                         }
 
                     }
@@ -110,11 +109,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // A non-empty stack trace takes priority. Only when it is missing does the
-                    // error carry the request path and the message.
+                    // The error keeps the message and the original exception; with a stack trace it
+                    // carries the trace, otherwise the request path.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
-                    throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
+                        throw new Exception("错误日志：[Message]" + ex.Message + ",[StackTrace]" + ex.StackTrace, ex);
+                    throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message, ex);
                 }
                 return true;
             });

@@ -176,23 +176,24 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        // Anonymous types are read-only, so the entry is rebuilt and put back at
-                        // the same index. Every entry must keep the same member names, because
-                        // later loops read them through dynamic binding and a missing member
-                        // throws at run time.
+                        // Shift counts are added to the stored block, so several groups for one
+                        // team add up. Anonymous types are read-only, so the entry is rebuilt and
+                        // put back at the same index. Every entry must keep the same member names,
+                        // because later loops read them through dynamic binding and a missing
+                        // member throws at run time.
                         result[result.IndexOf(m)] = new
                         {
                             group = m.group,
                             count = m.count,
                             AccessCount = new
                             {
-                                all = group.Count,
-                                success = group.SuccessCount,
-                                fail = group.FailCount,
+                                all = m.AccessCount.all + group.Count,
+                                success = m.AccessCount.success + group.SuccessCount,
+                                fail = m.AccessCount.fail + group.FailCount,
                                 overtimeSuccess = new
                                 {
-                                    over = group.OverSuccessCount,
-                                    notover = group.NotOverSuccessCount,
+                                    over = m.AccessCount.overtimeSuccess.over + group.OverSuccessCount,
+                                    notover = m.AccessCount.overtimeSuccess.notover + group.NotOverSuccessCount,
                                 },
                             },
                             WorkRemain = m.WorkRemain,

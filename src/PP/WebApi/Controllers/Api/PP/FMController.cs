@@ -100,11 +100,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                 UnifiedCommit(() =>
                 {
-                    // The delete predicate matches every row in the table, not only this org's
-                    // rows. Delete and insert are committed together, so readers see either the
-                    // old top eight or the new ones.
-                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => true);
-                    // When there are no groups, the table is left empty after the delete.
+                    // Only this org's rows are deleted. Delete and insert are committed together,
+                    // so readers see either the old top eight or the new ones.
+                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => t.ORG_ID == filter.OrgId);
+                    // When there are no groups, the org is left without rows after the delete.
                     if (completionSorts.Any() && completionSorts.Count > 0) BantchAddEntityNoCommit(completionSorts);
                 });
                 return true;
@@ -131,12 +130,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     SELECT 
                                         Team_Id,team_Name,
                                         CASE WHEN DEPARTMENT_ID IS NULL THEN PARTENT_ID ELSE DEPARTMENT_ID END AS DEPARTMENT_ID,
-                                        CASE WHEN department_name IS NULL THEN partent_name ELSE departmentname END AS departmentname,
+                                        CASE WHEN department_name IS NULL THEN partent_name ELSE department_name END AS departmentname,
                                         type,
                                         date_row,
                                         CASE when date_row >= DATE(CURRENT_DATE - INTERVAL '31 days') AND date_row < DATE(CURRENT_DATE - INTERVAL '1 days') then 0  ELSE 1 END AS tagNum
                                     FROM T_FM_DEPARTMENT_COMPLETION_NEW_CACl
-                                    WHERE work_time >= Date(CURRENT_DATE - INTERVAL '31 days')
+                                    WHERE org_id = @OrgId
+                                      AND work_time >= Date(CURRENT_DATE - INTERVAL '31 days')
                                       AND work_time < Date(CURRENT_DATE - INTERVAL '1 days')
                                 )
                                 SELECT 
@@ -158,7 +158,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // The query runs through Dapper outside the EF change tracker. It reuses the
                 // context's connection string.
                 var  cs = this.DBContext.Database.GetDbConnection().ConnectionString;
-                var results = DapperHelper.Query<T_FM_DEPARTMENT_COMPLETION_SORT>(cs, sql);
+                var results = DapperHelper.Query<T_FM_DEPARTMENT_COMPLETION_SORT>(cs, sql, new { filter.OrgId });
                 // Each row's rate is finished over total across all four form types, the same as
                 // in the other two report actions.
                 foreach (var item in results)
@@ -180,9 +180,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 UnifiedCommit(() =>
                 {
-                    // This replaces the whole table in one commit, as in
+                    // This replaces the org's rows in one commit, as in
                     // CreateDepartmentCompletion.
-                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => true);
+                    DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => t.ORG_ID == filter.OrgId);
                     if (completionSorts1.Any() && completionSorts1.Count > 0) BantchAddEntityNoCommit(completionSorts1);
                 });
                 return true;
@@ -290,8 +290,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     UnifiedCommit(() =>
                     {
-                        // The whole table is cleared and refilled in one commit.
-                        DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => true);
+                        // The org's rows are cleared and refilled in one commit.
+                        DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => t.ORG_ID == filter.OrgId);
                         if (completionSorts.Any() && completionSorts.Count > 0) BantchAddEntityNoCommit(completionSorts);
                     });
                 }
