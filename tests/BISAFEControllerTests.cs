@@ -105,7 +105,9 @@ public class BISAFEControllerTests(ApiFixture api)
         var april = Check(org, new DateTime(2047, 4, 6), type.ID, true, true, checkObject: 9);
         // An object without typed checks comes first: it writes nothing and leaves nothing to the next.
         ApiFixture.Insert(Check(org, new DateTime(2047, 4, 1), null, false, false, checkObject: 8));
+        // Object 7 has a stored hazard month older than the window: it is not counted for object 9.
         ApiFixture.Insert(type, april, Check(org, new DateTime(2047, 5, 6), type.ID, false, false, checkObject: 9),
+            new T_BI_BSCHECKTYPE_YEAR { ORG_ID = org, YEAR = 2047, MONTH = 1, MineType = (BSMineTypeEnum)7, INTTIMECOUNT = 100 },
             new T_BS_RISK_SUBMIT_CONTENT { ORG_ID = org, CREATE_TIME = new DateTime(2047, 4, 8), ISFINISHINTTIME = true, OKDATE = new DateTime(2047, 4, 9), SAFE_CHECK_ID = april.ID });
 
         var result = await api.Post("/api/PP/BISAFE/AddDepartmentSafeInfoYear", new { OrgId = org, Parameter1 = "2047-05-15" });

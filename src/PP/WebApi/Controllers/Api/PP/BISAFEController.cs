@@ -73,8 +73,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 string Code = "BI002_BSSAFECHECK";
 
                 // The service fills all four outputs for this org and time. The ref lists are
-                // replaced, so the empty lists above only serve as defaults.
+                // replaced, so the empty lists above only serve as defaults. When it reports a
+                // failure, the stored statistics are kept and nothing is written.
                 bool bSuccId = SafeCheckService.SafeCheckGet(filter.OrgId.Value, dtNow, ref listSafeCheck, ref listCheckType, ref listSummary, ref modelLog);
+                if (!bSuccId)
+                    return false;
 
                 List<Guid> listIDSafeCheck = new List<Guid>();
                 List<Guid> listIDCheckType = new List<Guid>();
