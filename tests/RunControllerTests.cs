@@ -78,6 +78,21 @@ public class RunControllerTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task RunningTakesBackAConfigurationThatFailsPartWay()
+    {
+        // Today is a holiday; tomorrow the night shift finds no second team group and the
+        // configuration fails after team A's day shift is built.
+        InsertCalendar(3, new T_FM_HOLIDAY_DETAIL { ORG_ID = org, START_TIME = today, END_TIME = today, WORK = false });
+        ApiFixture.Execute(ApiFixture.Database, $"DELETE FROM t_fm_department_calendar_config_team WHERE team_id = '{teamB}'");
+
+        var result = await api.Post("/api/PP/DepartmentCalendar/Running", new { OrgId = org });
+
+        Assert.True(result.GetProperty("isSuccessful").GetBoolean());
+        Assert.Empty(Shifts());
+        Assert.Equal(today, ApiFixture.Read<T_FM_DEPARTMENT_CALENDAR_CONFIG>().Single(c => c.ID == config.ID).CURR_TIME);
+    }
+
+    [Fact]
     public async Task RunningFailsWithoutTheBaseConfig()
     {
         var result = await api.Post("/api/PP/DepartmentCalendar/Running", new { OrgId = Guid.NewGuid() });

@@ -94,6 +94,10 @@ namespace NORNEZA.PP.WebApi.Controllers
                     //循环每一个日历配置
                     foreach (var sh in Configdata)
                     {
+                        // Where this configuration stood, so a failure can take back what it built.
+                        var shiftCount = shiftList.Count;
+                        var shiftDetailCount = shiftDetailList.Count;
+                        var currTime = sh.CURR_TIME;
                         //下面写报错不停止
                         try
                         {
@@ -321,9 +325,13 @@ namespace NORNEZA.PP.WebApi.Controllers
                         }
                         catch(Exception e)
                         {
-                            // A failure in one configuration is logged, and processing moves on to
-                            // the remaining configurations.
+                            // A failure in one configuration is logged, the schedules it built and
+                            // its start date are taken back, and processing moves on to the
+                            // remaining configurations.
                             Console.WriteLine(e.ToString());
+                            shiftList.RemoveRange(shiftCount, shiftList.Count - shiftCount);
+                            shiftDetailList.RemoveRange(shiftDetailCount, shiftDetailList.Count - shiftDetailCount);
+                            sh.CURR_TIME = currTime;
                             continue;
                         }
                     }
