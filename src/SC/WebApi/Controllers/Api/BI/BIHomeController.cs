@@ -108,10 +108,10 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                 List<T_BI_HRISK_TOP> listRiskTop = new List<T_BI_HRISK_TOP>();
                 //1.2.1 获取最近几个月的清单
                  Expression<Func<T_BI_HRISKCHANGE_PEC, bool>> csw = (e) => !e.IS_DELETED;
-                // If the window stays inside one year, only months from dtMin onward are loaded.
-                // Otherwise every row from dtMin's year onward is loaded, and the monthly loop
-                // below picks the exact months.
-                if (dtMin.Year == dtNow.Year)
+                // If the window, which ends at the current real month, stays inside one year,
+                // only months from dtMin onward are loaded. Otherwise every row from dtMin's year
+                // onward is loaded, and the monthly loop below picks the exact months.
+                if (dtMin.Year == DateTime.Now.Year)
                 {
                     csw = csw.And(e => e.YEAR == dtMin.Year && e.MONTH >= dtMin.Month);
                 }
@@ -205,9 +205,9 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                 }
                 foreach (var item in listChangePec)
                 {
-                    // When there are no hazards, or none rectified, the stored rate is 0 but the
-                    // display text is "100.00%".
-                    if (item.COUNT == 0 || item.COUNT_DEL == 0)
+                    // When there are no hazards, the stored rate is 0 but the display text is
+                    // "100.00%".
+                    if (item.COUNT == 0)
                     {
                         item.CHANGE_PERCENT = 0;
                         item.CHANGE_PERCENT_SHOW = "100.00%";
@@ -215,7 +215,8 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                     else
                     {
                         // Rectified over total as a percentage, rounded to two decimals. For
-                        // example, 3 rectified out of 4 gives 75.00 and "75.00%".
+                        // example, 3 rectified out of 4 gives 75 and "75%", none rectified 0 and
+                        // "0%".
                         item.CHANGE_PERCENT = Math.Round(Convert.ToDecimal(100.0 * item.COUNT_DEL / item.COUNT), 2);
                         item.CHANGE_PERCENT_SHOW = item.CHANGE_PERCENT.ToString() + "%";
                     }
@@ -242,10 +243,9 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                     }
                     riskCountModel.COUNT_CHANGE = 0;
                     riskCountModel.COUNT_UNCHANGE = 0;
-                    // The whole-year hazard list is loaded once and filtered by department here.
-                    // Unlike the monthly step, only the mine's own ID is matched, not its
-                    // sub-departments.
-                    var listCount1 = listSubmitContentPec2.Where(e => e.DEPARTMENT_ID.Value == item.Key.ID);
+                    // The whole-year hazard list is loaded once and filtered by department here,
+                    // the mine and its sub-departments as in the monthly step.
+                    var listCount1 = listSubmitContentPec2.Where(e => item.Value.Contains(e.DEPARTMENT_ID.Value));
                     if (listCount1 != null && listCount1.Any())
                     {
                         foreach (var item3 in listCount1)
