@@ -24,7 +24,8 @@ public class BIControllerTests(ApiFixture api)
         var team = new T_FM_TEAM { ORG_ID = org, NAME = "甲班", DEPARTMENT_ID = group.ID, CHARGE_PERSON_ID = leader.ID };
         var late = new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, MEETING_TIME = now.AddDays(-2), PRE_MEETING_STATUS = FOPreMeetingStatusEnum.FINISH };
         var onTime = new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, MEETING_TIME = now.AddDays(-2), PRE_MEETING_STATUS = FOPreMeetingStatusEnum.FINISH };
-        ApiFixture.Insert(company, workshop, group, leader, team, late, onTime,
+        var otherOrg = new T_BI_SAFETASK_FINISH { ORG_ID = Guid.NewGuid(), STARTTIME = now, ENDTIME = now };
+        ApiFixture.Insert(company, workshop, group, leader, team, late, onTime, otherOrg,
             new T_FM_SYNC_TASK { ORG_ID = org, CODE = "BI001" },
             new T_FM_NOTIFICATION_TASK { ORG_ID = org, NOTICE_STATUS = 2, SOURCE_DATA_ID = late.ID, CREATE_TIME = now.AddDays(-1) },
             new T_FO_PRE_SHIFT_MEETING_RECORD { ORG_ID = org, TEAM_ID = team.ID, MEETING_TIME = now.AddDays(-40) },
@@ -46,6 +47,24 @@ public class BIControllerTests(ApiFixture api)
         Assert.Equal((1, 1, 1, 1), (week.FO02_FINISH, week.FO03_FINISH, week.FO04_TOTAL, week.FO04_UNFINISH));
         var quarter = rows.Single(r => r.FILTER_TIME == BIEnums.FilterTimeType.THREEMONTH);
         Assert.Equal((3, 1), (quarter.FO01_TOTAL, quarter.FO01_UNFINISH));
+        Assert.Contains(ApiFixture.Read<T_BI_SAFETASK_FINISH>(), r => r.ID == otherOrg.ID);
+    }
+
+    [Fact]
+    public async Task UpdateSafeTaskDataKeepsTheLastFiguresWhenTheRebuildFails()
+    {
+        var org = Guid.NewGuid();
+        var company = new T_FM_DEPARTMENT { ORG_ID = org, NAME = "公司" };
+        var leader = new T_FM_PERSON { ORG_ID = org, NAME = "李四" };
+        // The team's department has no parents to take DEPARTMENT_NAME from, so the rebuild throws.
+        var team = new T_FM_TEAM { ORG_ID = org, NAME = "乙班", DEPARTMENT_ID = company.ID, CHARGE_PERSON_ID = leader.ID };
+        var last = new T_BI_SAFETASK_FINISH { ORG_ID = org, TEAM_ID = team.ID, STARTTIME = DateTime.Now, ENDTIME = DateTime.Now };
+        ApiFixture.Insert(company, leader, team, last, new T_FM_SYNC_TASK { ORG_ID = org, CODE = "BI001" });
+
+        var result = await api.Post("/api/PP/BIController/updateSafeTaskData", new { OrgId = org });
+
+        Assert.False(result.GetProperty("isSuccessful").GetBoolean());
+        Assert.Contains(ApiFixture.Read<T_BI_SAFETASK_FINISH>(), r => r.ID == last.ID);
     }
 
     [Fact]

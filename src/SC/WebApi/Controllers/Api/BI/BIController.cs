@@ -124,10 +124,6 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                 }
                 BantchUpdateEntity(fo04s, new string[] { nameof(T_FO_PRE_SHIFT_MEETING_RECORD.OVERTIME) });
 
-                // Every row matching the predicate is removed before the rebuild, so the table
-                // holds only the latest run. This delete is not part of the commit at the end of
-                // the method.
-                DeleteEntity<T_BI_SAFETASK_FINISH>(t => true);
                 BaseFilter teamFilter = new BaseFilter(filter.GetOrgId());
                 teamFilter.Include = new string[] { "Nav_Department.Nav_Parent.Nav_Parent", "Nav_ChargePerson" };
                 // A charge person is required because each row reads Nav_ChargePerson.NAME. The
@@ -228,10 +224,12 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                         biSafeFinishs.Add(biSafeFinish);
                     }
                 }
-                // All rows are added in one commit. Nothing is added when there are no qualifying
+                // The organisation's rows of the previous run are replaced in one commit, so the
+                // table holds only its latest run. Nothing is added when there are no qualifying
                 // teams.
                 UnifiedCommit(() =>
                 {
+                    DeleteEntityNoCommit<T_BI_SAFETASK_FINISH>(t => t.ORG_ID == filter.GetOrgId());
                     if (biSafeFinishs.Any())
                         BantchAddEntityNoCommit(biSafeFinishs);
                 });
