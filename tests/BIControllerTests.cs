@@ -73,7 +73,8 @@ public class BIControllerTests(ApiFixture api)
         var org = Guid.NewGuid();
         Guid regular = Guid.NewGuid(), occasional = Guid.NewGuid();
         var day = new DateTime(2024, 5, 10);
-        ApiFixture.Insert(
+        var otherOrg = new T_BI_ACTIVE_USER_RECORD { ORG_ID = Guid.NewGuid(), DATE = day.AddDays(-1), COUNT = 7 };
+        ApiFixture.Insert(otherOrg,
             new T_BI_LOGIN_RECORD { ORG_ID = org, USER_ID = regular, CREATE_TIME = day.AddHours(-14) },
             new T_BI_LOGIN_RECORD { ORG_ID = org, USER_ID = regular, CREATE_TIME = day.AddHours(-13) },
             new T_BI_LOGIN_RECORD { ORG_ID = org, USER_ID = regular, CREATE_TIME = day.AddDays(-1).AddHours(-14) },
@@ -89,6 +90,7 @@ public class BIControllerTests(ApiFixture api)
         Assert.All(counts, r => Assert.Equal(day.AddDays(-1), r.DATE));
         Assert.Equal(1, counts.Single(r => r.type == 0).COUNT);
         Assert.Equal(2, counts.Single(r => r.type == 1).COUNT);
+        Assert.Contains(ApiFixture.Read<T_BI_ACTIVE_USER_RECORD>(), r => r.ID == otherOrg.ID);
     }
 
     [Fact]

@@ -296,9 +296,9 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                  };
                  UnifiedCommit(() =>
                  {
-                     // Both existing rows for D-1 are deleted before adding, so rerunning for the
-                     // same day replaces the figures instead of duplicating them.
-                     DeleteEntityNoCommit<T_BI_ACTIVE_USER_RECORD>(t => t.DATE == maxDate.AddDays(-1));
+                     // The organisation's rows for D-1 are deleted before adding, so rerunning for
+                     // the same day replaces the figures instead of duplicating them.
+                     DeleteEntityNoCommit<T_BI_ACTIVE_USER_RECORD>(t => t.DATE == maxDate.AddDays(-1) && t.ORG_ID == filter.GetOrgId());
                      AddEntityNoCommit<T_BI_ACTIVE_USER_RECORD>(activeUserCount);
                      AddEntityNoCommit<T_BI_ACTIVE_USER_RECORD>(LoginUserCount);
                  });
