@@ -25,9 +25,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         {
             // Rebuilds the organisation's T_FM_DEPARTMENT_COMPLETION rows from four form types over
             // the window from the first day of the month eleven months back up to the end of today.
-            // Any exception is rethrown as a plain Exception carrying only the stack trace text,
-            // or the request path and message when no stack trace exists, so the original
-            // exception type is not passed on.
+            // Any exception is rethrown as a plain Exception carrying its message, with the
+            // original exception inside, or the request path and message when no stack trace
+            // exists.
             try
             {
                 List<T_FM_DEPARTMENT_COMPLETION> completions = new List<T_FM_DEPARTMENT_COMPLETION>();
@@ -329,7 +329,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             catch (Exception e)
             {
                 if (!string.IsNullOrEmpty(e.StackTrace))
-                    throw new Exception("错误日志：[StackTrace]" + e.StackTrace);
+                    throw new Exception("错误日志：[Message]" + e.Message, e);
 
                 throw new Exception("【" + HttpContext.Request.Path + "】" + "错误日志：[Message]" + e.Message);
             }

@@ -191,10 +191,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
             catch (Exception ex)
             {
-                // The rethrown exception holds only the stack trace when one exists, so the
-                // original message and type are lost; the request path is added only when the
-                // stack trace is empty.
-                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                // The rethrown exception holds the message and the original exception when a
+                // stack trace exists; the request path is added only when the stack trace is
+                // empty.
+                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 else throw new Exception("【" + this.HttpContext.Request.Path + "】" + "错误日志：[Message]" + ex.Message);
             }
             return true;
@@ -241,7 +241,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
             catch (Exception ex)
             {
-                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 else throw new Exception("【" + this.HttpContext.Request.Path + "】" + "错误日志：[Message]" + ex.Message);
             }
             return true;

@@ -75,7 +75,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }
                 return true;
@@ -149,7 +149,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }
                 return true;
@@ -228,7 +228,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }
                 return true;
@@ -251,7 +251,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }
                 return true;

@@ -106,7 +106,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception e)
                 {
-                    if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[StackTrace]{e.StackTrace}");
+                    if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[Message]{e.Message}", e);
                     else throw new Exception($"【{HttpContext.Request.Path}】错误日志：[Message]{e.Message}");
                 }
                 bool rs = true;
@@ -203,7 +203,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                 catch (Exception e)
                 {
-                    if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[StackTrace]{e.StackTrace}");
+                    if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[Message]{e.Message}", e);
                     else throw new Exception($"【{HttpContext.Request.Path}】错误日志：[Message]{e.Message}");
                 }
                 return true;

@@ -278,11 +278,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // Any failure is rethrown with the stack trace, or with the request path and
-                    // message when no trace exists. SafeExecute receives it instead of a false
-                    // result.
+                    // Any failure is rethrown with its message and the original exception, or with
+                    // the request path and message when no trace exists. SafeExecute receives it
+                    // instead of a false result.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     else
                         throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }
@@ -666,7 +666,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     else
                         throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
                 }

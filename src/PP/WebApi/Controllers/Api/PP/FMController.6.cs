@@ -109,10 +109,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 catch (Exception ex)
                 {
-                    // The error keeps the message and the original exception; with a stack trace it
-                    // carries the trace, otherwise the request path.
+                    // The error keeps the message and the original exception; without a stack trace
+                    // it also names the request path.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：[Message]" + ex.Message + ",[StackTrace]" + ex.StackTrace, ex);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
                     throw new Exception("【" + HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message, ex);
                 }
                 return true;

@@ -220,9 +220,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             catch (Exception ex)
             {
                 // Any failure is rethrown rather than returning false. The new exception carries
-                // the stack trace when one exists, otherwise the request path and message.
+                // the message and the original exception, and the request path when no stack
+                // trace exists.
                 if (!string.IsNullOrEmpty(ex.StackTrace))
-                    throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                    throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 throw new Exception($"【{this.HttpContext.Request.Path}】错误日志：[Message]" + ex.Message);
             }
             // true is returned only after the commit has completed.

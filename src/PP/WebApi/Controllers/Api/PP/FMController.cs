@@ -298,10 +298,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 catch (Exception ex)
                 {
 
-                    // When a stack trace exists, only the trace is passed on and the message is
-                    // dropped. Otherwise the request path and message are used.
+                    // When a stack trace exists, the message is passed on with the original exception
+                    // inside. Otherwise the request path and message are used.
                     if (!string.IsNullOrEmpty(ex.StackTrace))
-                        throw new Exception("错误日志：" + "[StackTrace]" + ex.StackTrace);
+                        throw new Exception("错误日志：[Message]" + ex.Message, ex);
 
                     throw new Exception("【" + HttpContext.Request.Path + "】" + "错误日志：" + "[Message]" + ex.Message);
                 }

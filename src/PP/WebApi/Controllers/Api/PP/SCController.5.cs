@@ -388,10 +388,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
       }
       catch (Exception ex)
       {
-        // When a stack trace exists, the rethrown message carries it. Otherwise the message
-        // carries the request path and the original message.
+        // When a stack trace exists, the rethrown message carries the original message and
+        // exception. Otherwise the message carries the request path and the original message.
         if (!string.IsNullOrEmpty(ex.StackTrace))
-          throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+          throw new Exception("错误日志：[Message]" + ex.Message, ex);
         throw new Exception("【" + this.HttpContext.Request.Path + "】错误日志：[Message]" + ex.Message);
       }
     }

@@ -282,9 +282,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
             catch (Exception ex)
             {
-                // Only the stack trace or only the message is kept, never both. The original
-                // exception type and inner exception are dropped.
-                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[StackTrace]" + ex.StackTrace);
+                // The message is kept, with the original exception inside when a stack trace
+                // exists, or with the request path when none does.
+                if (!string.IsNullOrEmpty(ex.StackTrace)) throw new Exception("错误日志：[Message]" + ex.Message, ex);
                 throw new Exception($"【{this.HttpContext.Request.Path}】错误日志：[Message]" + ex.Message);
             }
             return true;
