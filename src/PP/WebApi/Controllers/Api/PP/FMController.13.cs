@@ -86,16 +86,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // For example, 2024-03-01 gives 2024-03-31 23:59:59.
                     DateTime monthEnd = i.AddMonths(i.Month - i.Month + 1).AddDays(1 - i.Day - 1).Date.Add(new TimeSpan(23, 59, 59));
                     List<T_FO_CRUCIAL_LICENSE_JOB> jobs = allJob.Where(t => t.CREATE_TIME >= i && t.CREATE_TIME <= monthEnd).ToList();
-                    // Finish, on-time and late counts all test IS_PUBLISH against the same enum
-                    // value, and waiting is its complement, so finish + waiting = total and
+                    // Finish, on-time and late counts all test IS_PUBLISH against the published
+                    // value (5), and waiting is its complement, so finish + waiting = total and
                     // on-time + late = finish.
                     var result = jobs.GroupBy(m => m.DEPARTMENT_ID).Select(group => new {
                         departmetId = group.Key,
                         totalCount = group.Count(),
-                        finishCount = group.Where(m => m.IS_PUBLISH == (int)JobStatusEnum.未开工).Count(),
-                        waitingCount = group.Where(m => m.IS_PUBLISH != (int)JobStatusEnum.未开工).Count(),
-                        onTimeCount = group.Where(on=>on.IS_OVERTIME==0&& on.IS_PUBLISH == (int)JobStatusEnum.未开工).Count(),
-                        overFinishCount = group.Where(or => or.IS_OVERTIME == 1 && or.IS_PUBLISH== (int)JobStatusEnum.未开工).Count(),
+                        finishCount = group.Where(m => m.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
+                        waitingCount = group.Where(m => m.IS_PUBLISH != (int)PublishEnum.已发布).Count(),
+                        onTimeCount = group.Where(on=>on.IS_OVERTIME==0&& on.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
+                        overFinishCount = group.Where(or => or.IS_OVERTIME == 1 && or.IS_PUBLISH== (int)PublishEnum.已发布).Count(),
                     }).ToList();
                     foreach (var item in result)
                     {

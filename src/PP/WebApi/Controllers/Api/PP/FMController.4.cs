@@ -449,7 +449,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // When the parent is not among the loaded departments, a
                                 // placeholder with an empty id stands in, so rows still gather
                                 // under one key.
-                                var destinationAssociation = lstAllDepts.Where(a => a.ID == relevanceItem.PARENT_ID).FirstOrDefault() ?? new T_FM_DEPARTMENT() { NAME = "资源为空，无对应班组", NUM = 999 };//获取该部门对应上级科室
+                                var destinationAssociation = lstAllDepts.Where(a => a.ID == relevanceItem.PARENT_ID).FirstOrDefault() ?? new T_FM_DEPARTMENT() { ID = Guid.Empty, NAME = "资源为空，无对应班组", NUM = 999 };//获取该部门对应上级科室
 
                                 // The row is reused if one already exists for this statistic and
                                 // target, so several relevance departments accumulate into the
