@@ -16,8 +16,6 @@ namespace NORNEZA.BaseData.Domain.Entities.FM
 
         public string DEPARTMENT_NAME { get; set; }
 
-        public string DEPARTMENTNAME { get; set; }
-
         public Guid? PARTENT_ID { get; set; }
 
         public string PARTENT_NAME { get; set; }
