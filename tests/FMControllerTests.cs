@@ -109,12 +109,15 @@ public class FMControllerTests(ApiFixture api)
             new() { ORG_ID = org, DEPARTMENT_ID = department.ID, ISBACK = false, RiskContentState = state, LastDateUser = day, CHECKDATE = day.AddDays(lateDays) };
         ApiFixture.Insert(first, second, Hazard(first, 60, 0), Hazard(first, 80, -1), Hazard(first, 60, -2), Hazard(first, 60, -3), Hazard(first, 60, -4),
             Hazard(second, 80, 0), Hazard(second, 60, 2), Hazard(second, 10, 0));
+        var foreign = new T_FM_HIDDEN_DANGER_RECTIFICATION { ORG_ID = Guid.NewGuid() };
+        ApiFixture.Insert(foreign);
 
         await api.Post(Path + "UpdateRiskDeal", new { OrgId = org });
 
         var rows = ApiFixture.Read<T_FM_HIDDEN_DANGER_RECTIFICATION>().Where(r => r.ORG_ID == org).OrderBy(r => r.NUM).ToList();
         Assert.Equal(new[] { (first.ID, 1, 5, 5, 0, 0), (second.ID, 2, 3, 1, 1, 1) },
             rows.Select(r => (r.TEAM_ID.Value, r.NUM, r.TOTAL_COUNT, r.FINISH_COUNT, r.OVER_FINISH_COUNT, r.WAITTING_COUNT)));
+        Assert.Contains(ApiFixture.Read<T_FM_HIDDEN_DANGER_RECTIFICATION>(), r => r.ID == foreign.ID);
     }
 
     /// <summary>A department whose two users have four work-ticket tasks: two finished, one late, one open.</summary>
@@ -135,12 +138,15 @@ public class FMControllerTests(ApiFixture api)
     {
         var org = Guid.NewGuid();
         var department = InsertWorkTickets(org);
+        var foreign = new T_FM_WORK_TICKET_COMPLETION { ORG_ID = Guid.NewGuid() };
+        ApiFixture.Insert(foreign);
 
         await api.Post(Path + "CreateWorkTiketCompletion", new { OrgId = org });
 
         var row = Assert.Single(ApiFixture.Read<T_FM_WORK_TICKET_COMPLETION>(), r => r.ORG_ID == org);
         Assert.Equal((department.ID, "检修车间", 1), (row.TEAM_ID.Value, row.TEAM_NAME, row.NUM));
         Assert.Equal((4, 2, 1, 1), (row.TOTAL_COUNT, row.FINISH_COUNT, row.OVER_FINISH_COUNT, row.WAITTING_COUNT));
+        Assert.Contains(ApiFixture.Read<T_FM_WORK_TICKET_COMPLETION>(), r => r.ID == foreign.ID);
     }
 
     [Fact]

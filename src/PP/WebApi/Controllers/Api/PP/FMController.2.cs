@@ -67,7 +67,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     listResult = listResult.OrderBy(e => e.NUM).Take(2).ToList();
                     UnifiedCommit(() =>
                     {
-                        DeleteEntityNoCommit<T_FM_HIDDEN_DANGER_RECTIFICATION>(t => true);
+                        DeleteEntityNoCommit<T_FM_HIDDEN_DANGER_RECTIFICATION>(t => t.ORG_ID == filter.GetOrgId());
                         if (listResult.Any() && listResult.Count > 0)
                             BantchAddEntityNoCommit(listResult);
                     });
@@ -141,7 +141,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                     UnifiedCommit(() =>
                     {
-                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => true);
+                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                         if (completions.Any() && completions.Count > 0)
                             BantchAddEntityNoCommit(completions);
                     });
@@ -220,7 +220,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                     UnifiedCommit(() =>
                     {
-                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => true);
+                        DeleteEntityNoCommit<T_FM_WORK_TICKET_COMPLETION>(t => t.ORG_ID == filter.GetOrgId());
                         if (completions.Any() && completions.Count > 0)
                             BantchAddEntityNoCommit(completions);
                     });
