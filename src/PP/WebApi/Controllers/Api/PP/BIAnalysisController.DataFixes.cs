@@ -1,5 +1,6 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.BaseData.Services;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.FO;
@@ -56,18 +57,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         if (department != null)
                         {
                             task.DEPARTMENT_ID = department.ID;
-                            if (department.DEPARTMENT_TYPE == 2)
+                            if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                             {
                                 task.CLASS_DEPARTMENT_ID = department.ID;
                                 task.SHOP_DEPARTMENT_ID = department.PARENT_ID;
                                 task.DEPT_DEPARTMENT_ID = department.Nav_Parent?.PARENT_ID;
                             }
-                            else if (department.DEPARTMENT_TYPE == 1)
+                            else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                             {
                                 task.SHOP_DEPARTMENT_ID = department.ID;
                                 task.DEPT_DEPARTMENT_ID = department.PARENT_ID;
                             }
-                            else if (department.DEPARTMENT_TYPE == 0)
+                            else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                             {
                                 task.DEPT_DEPARTMENT_ID = department.ID;
                             }

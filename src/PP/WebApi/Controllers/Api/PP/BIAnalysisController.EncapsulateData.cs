@@ -1,5 +1,6 @@
 using NORNEZA.BaseData.Domain.Entities;
 using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.SC.BI;
 using NORNEZA.Utility;
@@ -178,7 +179,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // Type 2 is a class, 1 a workshop and 0 a department. Each level
                                 // fills the ids from itself upward and leaves the lower levels
                                 // null. Any other type leaves all three ids unset.
-                                if (department.DEPARTMENT_TYPE == 2)
+                                if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                                 {
                                     task.CLASS_DEPARTMENT_ID = department.ID;
                                     task.SHOP_DEPARTMENT_ID = department.PARENT_ID;
@@ -186,13 +187,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     // with the class.
                                     task.DEPT_DEPARTMENT_ID = department.Nav_Parent?.PARENT_ID;
                                 }
-                                else if (department.DEPARTMENT_TYPE == 1)
+                                else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                                 {
                                     task.CLASS_DEPARTMENT_ID = null;
                                     task.SHOP_DEPARTMENT_ID = department.ID;
                                     task.DEPT_DEPARTMENT_ID = department.PARENT_ID;
                                 }
-                                else if (department.DEPARTMENT_TYPE == 0)
+                                else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                                 {
                                     task.CLASS_DEPARTMENT_ID = null;
                                     task.SHOP_DEPARTMENT_ID = null;

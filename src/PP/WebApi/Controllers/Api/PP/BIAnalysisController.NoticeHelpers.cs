@@ -6,6 +6,7 @@ using NORNEZA.WebApi.Models;
 using NORNEZA.BaseData.Domain.Entities;
 using Microsoft.AspNetCore.Mvc;
 using NORNEZA.BaseData.Domain.Entities.FM;
+using NORNEZA.BaseData.Domain.Enums;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -88,7 +89,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var department = departmentInfos.FirstOrDefault(m => m.ID == user.DEPARTMENT_ID);
                         if (department != null)
                         {
-                            if (department.DEPARTMENT_TYPE == 2)
+                            if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                             {
                                 t.CLASS_DEPARTMENT_ID = department.ID;
                                 t.SHOP_DEPARTMENT_ID = department.PARENT_ID;
@@ -97,7 +98,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 // stays null even when the class has a parent workshop.
                                 t.DEPT_DEPARTMENT_ID = department.Nav_Parent?.PARENT_ID;
                             }
-                            else if (department.DEPARTMENT_TYPE == 1)
+                            else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                             {
                                 // The user belongs directly to a workshop, so there is no class
                                 // level. The workshop's parent becomes the department.
@@ -105,7 +106,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 t.SHOP_DEPARTMENT_ID = department.ID;
                                 t.DEPT_DEPARTMENT_ID = department.PARENT_ID;
                             }
-                            else if (department.DEPARTMENT_TYPE == 0)
+                            else if (department.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                             {
                                 t.CLASS_DEPARTMENT_ID = null;
                                 t.SHOP_DEPARTMENT_ID = null;
@@ -241,18 +242,18 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         var user = userInfos.FirstOrDefault(m => m.ID == t.USER_ID);
                         var department = user == null ? null : departmentInfos.FirstOrDefault(m => m.ID == user.DEPARTMENT_ID);
-                        if (department?.DEPARTMENT_TYPE == 2)
+                        if (department?.DEPARTMENT_TYPE == (int)FMDepartmentType.班组)
                         {
                             t.CLASS_DEPARTMENT_ID = department.ID;
                             t.SHOP_DEPARTMENT_ID = department.PARENT_ID;
                             t.DEPT_DEPARTMENT_ID = department.Nav_Parent?.PARENT_ID;
                         }
-                        else if (department?.DEPARTMENT_TYPE == 1)
+                        else if (department?.DEPARTMENT_TYPE == (int)FMDepartmentType.车间)
                         {
                             t.SHOP_DEPARTMENT_ID = department.ID;
                             t.DEPT_DEPARTMENT_ID = department.PARENT_ID;
                         }
-                        else if (department?.DEPARTMENT_TYPE == 0)
+                        else if (department?.DEPARTMENT_TYPE == (int)FMDepartmentType.部门)
                         {
                             t.DEPT_DEPARTMENT_ID = department.ID;
                         }
