@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.BS;
 using NORNEZA.MS.Domain.Entities.SC.BI;
@@ -68,7 +69,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // Only SOURCE_DATA_ID is needed, because a task is used purely as an overdue
                     // marker.
                     baseFilter.SelectField = new List<string> { "SOURCE_DATA_ID" };
-                    var notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == 2, baseFilter);
+                    var notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == (int)NOTICESTATUSENUM.通知完成, baseFilter);
                     // Only notification tasks with NOTICE_STATUS 2 whose SOURCE_DATA_ID is one of
                     // the collected ids are kept. An item counts as overdue when at least one such
                     // task points at it, however many there are.

@@ -1,4 +1,5 @@
 using NORNEZA.BaseData.Domain.Entities;
+using NORNEZA.BaseData.Domain.Enums;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.HM;
 using NORNEZA.MS.Domain.Entities.SC.BI;
@@ -159,7 +160,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // notifications with NOTICE_STATUS 2 that point at one of those records are
                     // kept, and only SOURCE_DATA_ID is loaded because nothing else is read. Later,
                     // a record counts as late only if it appears in this list.
-                    var Notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == 2, nbf).Where(t => t.SOURCE_DATA_ID.HasValue && sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
+                    var Notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == (int)NOTICESTATUSENUM.通知完成, nbf).Where(t => t.SOURCE_DATA_ID.HasValue && sourceIds.Contains(t.SOURCE_DATA_ID.Value)).ToList();
                     // This loads the organisation's existing summary rows so each form type can
                     // update its own row instead of adding a second one. It must run before any
                     // branch below looks up a row by module and form name.
