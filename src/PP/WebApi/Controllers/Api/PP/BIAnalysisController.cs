@@ -164,7 +164,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // This loads the organisation's existing summary rows so each form type can
                     // update its own row instead of adding a second one. It must run before any
                     // branch below looks up a row by module and form name.
-                    var iTypes = GetEntities<T_BI_FORM_RUN_ANALYSIS>(t => true, new BaseFilter(filter.OrgId)).ToList();
+                    var biFormRuns = GetEntities<T_BI_FORM_RUN_ANALYSIS>(t => true, new BaseFilter(filter.OrgId)).ToList();
                     #region 年度风险评价计划审核表
 
                     if (risk_fm_EvaluationPlan.Any())
@@ -206,7 +206,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // Rows are matched only by these two literal names. If either string
                         // changes here or in stored data, a new row is created and the old one is
                         // left as it is.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "年度风险评价计划审核表");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "年度风险评价计划审核表");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -215,7 +215,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             // NUM fixes the position of each form type from 1 to 13. It is set
                             // only when the row is new, so an existing row keeps its stored NUM.
                             risk_info.NUM = 1;
-                            // The organisation ID is set only on new rows. Rows found in iTypes
+                            // The organisation ID is set only on new rows. Rows found in biFormRuns
                             // already came from this organisation's filter.
                             risk_info.ORG_ID = filter.OrgId;
                         }
@@ -233,7 +233,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         // When the form has no records, the existing row is still updated with
                         // zeros. Without this, counts from an earlier run would stay in place.
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "年度风险评价计划审核表");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "年度风险评价计划审核表");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -285,7 +285,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var normal_finish_rate = normal.ToString("0") + "%";
                         // This name must match the stored FORM_NAME exactly for the existing row
                         // to be reused.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "风险评价计划发布");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "风险评价计划发布");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -304,7 +304,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "风险评价计划发布");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "风险评价计划发布");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -351,7 +351,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
                         // A new row for this form gets NUM 3.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识任务");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识任务");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -370,7 +370,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识任务");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识任务");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -419,7 +419,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var normal_finish_rate = normal.ToString("0") + "%";
                         // This form name is used for both the lookup and a new row. The two must
                         // stay identical.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识记录表");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识记录表");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -438,7 +438,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识记录表");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "危险源/风险辨识记录表");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -487,7 +487,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var normal_finish_rate = normal.ToString("0") + "%";
                         // The stored FORM_NAME here is 职业危害辨识任务, not the region title above.
                         // Existing rows are found by this string.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识任务");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识任务");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -506,7 +506,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识任务");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识任务");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -551,7 +551,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识记录表");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识记录表");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -570,7 +570,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识记录表");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "职业危害辨识记录表");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -616,7 +616,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "评价结果表");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "评价结果表");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -635,7 +635,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "评价结果表");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "评价结果表");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -686,7 +686,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -705,7 +705,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -753,7 +753,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别分析");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别分析");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -772,7 +772,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别分析");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务识别分析");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -817,7 +817,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "一般任务分析");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "一般任务分析");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -836,7 +836,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "一般任务分析");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "一般任务分析");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -882,7 +882,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "关键任务分析");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "关键任务分析");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -901,7 +901,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "关键任务分析");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "关键任务分析");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -946,7 +946,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         var finish_rate = whole_rate.ToString("0") + "%";
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "许可任务分析");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "许可任务分析");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -965,7 +965,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "许可任务分析");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "许可任务分析");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
@@ -1015,7 +1015,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         double normal = total_qty == 0 ? 0 : ((double)finish_qty / total_qty) * 100;
                         var normal_finish_rate = normal.ToString("0") + "%";
                         // File publish is the last form type and gets NUM 13 when new.
-                        var risk_info = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务分析文件发布");
+                        var risk_info = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务分析文件发布");
                         if (risk_info == null)
                         {
                             risk_info = new T_BI_FORM_RUN_ANALYSIS();
@@ -1034,7 +1034,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     else
                     {
-                        var risk_infos = iTypes.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务分析文件发布");
+                        var risk_infos = biFormRuns.FirstOrDefault(t => t.MOUDLE_NAME == "风险管理" && t.FORM_NAME == "作业任务分析文件发布");
                         if (risk_infos == null)
                         {
                             risk_infos = new T_BI_FORM_RUN_ANALYSIS();
