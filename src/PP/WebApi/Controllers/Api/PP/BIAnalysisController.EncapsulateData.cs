@@ -30,7 +30,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // at 09:30 picks up everything modified since 00:00 yesterday, so two runs on the
                 // same day overlap. The TASK_ID check below keeps the overlap from being copied
                 // twice.
-                var week = date.AddDays(-1).Date;
+                var yesterday = date.AddDays(-1).Date;
                 var newTaskInfos = new List<T_FM_NOTIFICATION_TASK>();
                 var notificationTaskList = new List<T_BI_NOTIFICATION_TASK_NEW>();
                 var addTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
@@ -48,10 +48,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (temp[1].Length == 0)
                         throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
 
-                    var year = DateTime.Parse($"{temp[0]} 00:00:00");
+                    var startTime = DateTime.Parse($"{temp[0]} 00:00:00");
                     // The end date is stretched to 23:59:59, and the window ends one second later,
                     // so a single day such as "d|d" covers that whole day.
-                    var yearEnd = DateTime.Parse($"{temp[1]} 23:59:59");
+                    var endTime = DateTime.Parse($"{temp[1]} 23:59:59");
 
                     filter.SelectField = new List<string>
                         {
@@ -62,7 +62,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // The window is matched on MODIFY_TIME, not CREATE_TIME. An older task that
                     // was modified inside the range is picked up again, and its existing copy
                     // becomes a candidate for a status refresh.
-                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= year && t.MODIFY_TIME < yearEnd.AddSeconds(1) && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
+                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= startTime && t.MODIFY_TIME < endTime.AddSeconds(1) && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
 
                     var taskInfoIds = taskInfoTemps.Select(t => t.ID).ToList();
 
@@ -101,7 +101,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         };
                     // Same selection as the ranged branch, but open-ended: there is no upper bound
                     // on MODIFY_TIME.
-                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= week && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
+                    var taskInfoTemps = GetEntities<T_FM_NOTIFICATION_TASK>(t => !t.IS_DELETED && t.MODIFY_TIME >= yesterday && t.USER_ID != null && t.SOURCE_FORMCODE != null, filter).ToList();
 
                     var taskInfoIds = taskInfoTemps.Select(t => t.ID).ToList();
 

@@ -38,7 +38,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <summary>
         /// 通知看板状态关联
         /// </summary>
-        private void NoticeTaskInfo(KeywordPageFilter pageFilter, List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime year, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime yearEnd,
+        private void NoticeTaskInfo(KeywordPageFilter pageFilter, List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime startTime, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime endTime,
             List<T_FM_USER> userInfos, List<T_FM_DEPARTMENT> departmentInfos
             )
         {
@@ -48,11 +48,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 List<Guid> taskInfoIds = taskInfo.Select(m => m.TASK_ID.Value).ToList();
                 // 关联通知任务
                 var dataIds = taskInfo.Select(m => m.SOURCE_DATA_ID).ToList();
-                // Only PF130 tasks whose start and end both fall inside [year, yearEnd] are
+                // Only PF130 tasks whose start and end both fall inside [startTime, endTime] are
                 // copied. This branch skips tasks whose id already appears as the TASK_ID of an
                 // existing record, so rerunning it does not duplicate them. A null FORMCODE
                 // throws on ToUpper.
-                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= year && t.TASK_ENDDT <= yearEnd && !taskInfoIds.Contains(t.ID)).ToList();
+                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= startTime && t.TASK_ENDDT <= endTime && !taskInfoIds.Contains(t.ID)).ToList();
 
                 List<T_BI_NOTIFICATION_TASK_NEW> addTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
                 List<T_BI_NOTIFICATION_TASK_NEW> updateTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
@@ -207,7 +207,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             {
                 // With no existing dashboard records there is nothing to exclude, so every PF130
                 // task in the window is copied.
-                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= year && t.TASK_ENDDT <= yearEnd).ToList();
+                var updateInfo = taskInfoTemps.Where(t => t.FORMCODE.ToUpper() == "PF130" && t.TASK_STARTDT >= startTime && t.TASK_ENDDT <= endTime).ToList();
                 List<T_BI_NOTIFICATION_TASK_NEW> addTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
                 List<T_BI_NOTIFICATION_TASK_NEW> updateTaskInfos = new List<T_BI_NOTIFICATION_TASK_NEW>();
                 addTaskInfos.AddRange(updateInfo?.Select(t => new T_BI_NOTIFICATION_TASK_NEW
@@ -341,7 +341,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <summary>
         ///通知看板状态修改
         /// </summary>
-        private void NoticeTaskInfoOnly(List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime year, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime yearEnd
+        private void NoticeTaskInfoOnly(List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime startTime, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime endTime
             )
         {
             if (taskInfo.Any())
@@ -386,7 +386,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         /// <summary>
         ///通知看板状态修改
         /// </summary>
-        private void NoticeUpdate(List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime year, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime yearEnd
+        private void NoticeUpdate(List<T_BI_NOTIFICATION_TASK_NEW> taskInfo, DateTime startTime, List<T_FM_NOTIFICATION_TASK> taskInfoTemps, DateTime endTime
             )
         {
             if (taskInfo.Any())

@@ -28,7 +28,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     DateTime dt = DateTime.Now;
                     // By default the window runs from the start of yesterday up to now. For
                     // example, at 10:00 it covers 24 hours and 10 minutes' worth of tasks.
-                    DateTime week = dt.AddDays(-1).Date;
+                    DateTime startTime = dt.AddDays(-1).Date;
                     if (!string.IsNullOrEmpty(pageFilter.Parameter1))
                     {
                         if (!pageFilter.Parameter1.Contains("|"))
@@ -47,7 +47,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // inclusive. For example, "2024-01-01|2024-01-02" takes tasks created from
                         // midnight on the first through midnight on the second. A start that fails
                         // to parse throws and aborts the run.
-                        week = DateTime.Parse(times[0]);
+                        startTime = DateTime.Parse(times[0]);
                         dt = DateTime.Parse(times[1]);
                     }                    
                     var formInfos = GetEntities<T_PF_FORM>(t => t.TABLE_NAME != null, new BaseFilter(pageFilter.OrgId)).ToList();
@@ -56,7 +56,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // The query excludes tasks that UpdateNoticeType owns (PF135, PF119, types 7,
                     // 8 and 2) and tasks that already have a table name, so a rerun only touches
                     // rows that are still unfilled.
-                    var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= week && t.CREATE_TIME <= dt && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119" && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.NOTICE_TYPE != 2 && t.SOURCE_FORMCODE != null && t.TABLE_NAME == null, new BaseFilter(pageFilter.OrgId)).ToList();
+                    var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= startTime && t.CREATE_TIME <= dt && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119" && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.NOTICE_TYPE != 2 && t.SOURCE_FORMCODE != null && t.TABLE_NAME == null, new BaseFilter(pageFilter.OrgId)).ToList();
                     taskInfos.ForEach(t =>
                     {
                         if (t.SOURCE_FORMCODE.Contains("_SHOWPRINT"))

@@ -55,8 +55,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     // DateTime.Parse uses the server culture; the end date is exclusive, so
                     // "2024-01-01|2024-02-01" covers all of January but not the first of February.
-                    DateTime yearStart = DateTime.Parse(dateTimes[0]);
-                    DateTime yearEnd = DateTime.Parse(dateTimes[1]);
+                    DateTime startTime = DateTime.Parse(dateTimes[0]);
+                    DateTime endTime = DateTime.Parse(dateTimes[1]);
                     fileter.SelectField = new List<string> { "SOURCE_DATA_ID" };
                     // Only SOURCE_DATA_ID is loaded from every record already stored, whatever its
                     // date, so notifications whose source already has a row are skipped and a
@@ -65,7 +65,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
                     fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
-                    notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= yearStart && t.CREATE_TIME < yearEnd && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
+                    notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= startTime && t.CREATE_TIME < endTime && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
                     // The title check and form-code exclusions run in memory after the query, so
                     // they apply only to rows already loaded; a null NOTICE_TITLE here would throw
                     // and end the whole run through the catch block.

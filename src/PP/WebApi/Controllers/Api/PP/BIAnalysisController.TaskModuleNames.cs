@@ -32,7 +32,7 @@ public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN
                 DateTime dt = DateTime.Now;
                 // The default range runs from midnight yesterday to now. For example, a call at
                 // 10:30 on day N covers day N-1 00:00 through day N 10:30.
-                DateTime week = dt.AddDays(-1).Date;
+                DateTime startTime = dt.AddDays(-1).Date;
                 if (!string.IsNullOrEmpty(pageFilter.Parameter1))
                 {
                     // Parameter1 has the form "start|end". A missing separator or an empty end
@@ -41,7 +41,7 @@ public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN
                     if (!pageFilter.Parameter1.Contains("|")) throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
                     string[] datetime = pageFilter.Parameter1.Split("|");
                     if (datetime[1].Length == 0) throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
-                    week = DateTime.Parse(datetime[0]);
+                    startTime = DateTime.Parse(datetime[0]);
                     dt = DateTime.Parse(datetime[1]);
                 }
 
@@ -50,13 +50,13 @@ public partial class BIAnalysisController : AuthorizeApiController<T_BI_FORM_RUN
                 // Tasks with form code PF135 or PF119, notice types 2, 7 and 8, and tasks without
                 // a form code or table name are left out. Because of this, every matched task has
                 // a non-null SOURCE_FORMCODE, so the StartsWith calls below cannot hit null.
-                var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= week && t.CREATE_TIME <= dt && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119"
+                var taskInfos = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= startTime && t.CREATE_TIME <= dt && t.SOURCE_FORMCODE != "PF135" && t.SOURCE_FORMCODE != "PF119"
                 && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.NOTICE_TYPE != 2 && t.SOURCE_FORMCODE != null && t.TABLE_NAME != null, new BaseFilter(pageFilter.OrgId)).ToList();
                 List<Guid> taskIds = taskInfos.Select(t => t.ID).ToList();
                 // CREATE_DATE on the BI rows is filtered by the same range as CREATE_TIME on the
                 // tasks. A BI row whose date falls outside the range is skipped, even when its
                 // task is inside it.
-                var biTaskInfos = GetEntities<T_BI_NOTIFICATION_TASK_NEW>(t => t.CREATE_DATE >= week && t.CREATE_DATE <= dt, new BaseFilter(pageFilter.OrgId)).ToList();
+                var biTaskInfos = GetEntities<T_BI_NOTIFICATION_TASK_NEW>(t => t.CREATE_DATE >= startTime && t.CREATE_DATE <= dt, new BaseFilter(pageFilter.OrgId)).ToList();
                 // Only BI rows whose TASK_ID points at one of the notification tasks loaded above
                 // are kept. Rows without a TASK_ID, or whose task was excluded by the filters, are
                 // never touched.
