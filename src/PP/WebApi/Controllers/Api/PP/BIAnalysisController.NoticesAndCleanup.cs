@@ -274,13 +274,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // to the billing time.
                     DateTime yesterTime = dt.AddDays(-13).Date;
 
-                    var RunAnalysislst = GetEntities<T_BI_JOB_EVENT>(t => t.BILLING_TIME < yesterTime, filter).Select(t => t.ID).Distinct().ToList();
-                    LogHelper.Error("DeleteJobevent:" + HttpContext.Request.Path + "：待删除的量：" + RunAnalysislst.Count.ToString());                    
+                    var jobEventIds = GetEntities<T_BI_JOB_EVENT>(t => t.BILLING_TIME < yesterTime, filter).Select(t => t.ID).Distinct().ToList();
+                    LogHelper.Error("DeleteJobevent:" + HttpContext.Request.Path + "：待删除的量：" + jobEventIds.Count.ToString());                    
                     UnifiedCommit(() =>
                     {
-                        if (RunAnalysislst != null && RunAnalysislst.Any())
+                        if (jobEventIds != null && jobEventIds.Any())
                         {
-                            BantchDeleteEntityNoCommit<T_BI_JOB_EVENT>(RunAnalysislst);
+                            BantchDeleteEntityNoCommit<T_BI_JOB_EVENT>(jobEventIds);
                             var countSql = @"SELECT COUNT(1) FROM T_BI_JOB_EVENT " + "WHERE BILLING_TIME < @yesterTime";
                             int resultCount = BaseDapperBLL.ExecuteScalar<int>(countSql, new { yesterTime }, false);
                             LogHelper.Error("DeleteJobevent:" + HttpContext.Request.Path + "：剩余数量：" + resultCount.ToString());    

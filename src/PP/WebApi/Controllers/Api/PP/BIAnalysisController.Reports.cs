@@ -257,12 +257,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
             // Keeps only places that have at least one range plan. A place with no range plan is
             // left out of the result.
-            var f = (from b in queryData
+            var placesWithPlans = (from b in queryData
                      where rangePlans.Select(t => t.PlanRangePlaceID).Contains(b.PlanRangePlaceID)
                      select b).AsQueryable();
 
 
-            return ResponseMessage(f);
+            return ResponseMessage(placesWithPlans);
         }
 
 
@@ -358,11 +358,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
             // Keeps only rows whose PlanID has at least one notice release. Plans with no release
             // are dropped.
-            var f = (from b in queryData
+            var releasedPlans = (from b in queryData
                      where plans.Select(t=>t.EVALUATION_PLAN_ID).Contains(b.PlanID)
                      select b).AsQueryable();
 
-            return ResponseMessage(f);
+            return ResponseMessage(releasedPlans);
         }
 
 

@@ -35,7 +35,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 DateTime week = time.AddDays(-7).Date;
 
                 List<T_FM_NOTIFICATION_TASK> notificationTasks = new List<T_FM_NOTIFICATION_TASK>();
-                List<T_BI_NOTIFICATION_TASK> Task = new List<T_BI_NOTIFICATION_TASK>();
+                List<T_BI_NOTIFICATION_TASK> storedTasks = new List<T_BI_NOTIFICATION_TASK>();
                 List<T_BI_NOTIFICATION_TASK> addTaskInfos = new List<T_BI_NOTIFICATION_TASK>();
 
                 var fileter = new BaseFilter(pageFilter.OrgId);
@@ -61,8 +61,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // Only SOURCE_DATA_ID is loaded from every record already stored, whatever its
                     // date, so notifications whose source already has a row are skipped and a
                     // rerun adds nothing new for those sources.
-                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
-                    var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
+                    storedTasks = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
+                    var dataIds = storedTasks.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
                     fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= startTime && t.CREATE_TIME < endTime && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();
@@ -74,8 +74,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 else
                 {
                     fileter.SelectField = new List<string> { "SOURCE_DATA_ID" };
-                    Task = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
-                    var dataIds = Task.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
+                    storedTasks = GetEntities<T_BI_NOTIFICATION_TASK>(t => true, fileter).ToList();
+                    var dataIds = storedTasks.Select(t => t.SOURCE_DATA_ID).Distinct().ToList();
 
                     fileter.SelectField = new List<string> { "NOTICE_TITLE", "NOTICE_STATUS", "USER_ID", "SOURCE_FORMCODE", "SOURCE_DATA_ID", "CREATE_TIME", "CREATER_ID", "TABLE_NAME" };
                     notificationTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.CREATE_TIME >= week && t.NOTICE_TYPE != 7 && t.NOTICE_TYPE != 8 && t.USER_ID != null, fileter).ToList();

@@ -99,10 +99,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (dept1.Any())
                     {
                         //各部门(全部)
-                        var dept1ToMonthGroups = dept1.GroupBy(t => t.DEPT_DEPARTMENT_ID).ToList();
-                        // Despite the variable name, this groups the full one-year set and writes
-                        // TYPE ALL.
-                        dept1ToMonthGroups.ForEach(t =>
+                        var dept1Groups = dept1.GroupBy(t => t.DEPT_DEPARTMENT_ID).ToList();
+                        // This groups the full one-year set and writes TYPE ALL.
+                        dept1Groups.ForEach(t =>
                         {
                             T_BI_SYSTEM_RUN_SUMMARY departSummaryItem = new T_BI_SYSTEM_RUN_SUMMARY();
                             // The key is never null here because dept1 excludes null department
@@ -163,9 +162,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     }
                     if (shop1.Any())
                     {
-                        var shop1ToMonthGroups = shop1.GroupBy(t => t.SHOP_DEPARTMENT_ID).ToList();
+                        var shop1Groups = shop1.GroupBy(t => t.SHOP_DEPARTMENT_ID).ToList();
                         // Workshop rows, all-period.
-                        shop1ToMonthGroups.ForEach(t =>
+                        shop1Groups.ForEach(t =>
                         {
                             T_BI_SYSTEM_RUN_SUMMARY departSummaryItem = new T_BI_SYSTEM_RUN_SUMMARY();
                             // The cast is safe only because shop1 excludes null workshop IDs.
@@ -193,8 +192,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (group1.Any())
                     {
                         // Team rows, all-period; grouped on team ID alone.
-                        var group1ToMonthGroups = group1.GroupBy(t => t.CLASS_DEPARTMENT_ID).ToList();
-                        group1ToMonthGroups.ForEach(t =>
+                        var group1Groups = group1.GroupBy(t => t.CLASS_DEPARTMENT_ID).ToList();
+                        group1Groups.ForEach(t =>
                         {
                             T_BI_SYSTEM_RUN_SUMMARY departSummaryItem = new T_BI_SYSTEM_RUN_SUMMARY();
                             departSummaryItem.DEPARTMENT_ID = (Guid)t.Key;
