@@ -13,18 +13,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
     public partial class FMController : AuthorizeApiController<T_FM_BASE_CONFIG>
     {
         private FMCompletionService _bllService => HttpContext.RequestServices.GetRequiredService<FMCompletionService>();
-        private FMCompletionService _bllService_department => _bllService;
 
         [HttpGet, Route("LoadDepartmentCompletionsAsync")]
         public async Task<ActionResult<QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>,int, int, int, int, int>>>> LoadDepartmentCompletionsAsync(PageCondition pc,
             [FromQuery] string deparName, [FromQuery] string keyword, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null, [FromQuery] string type = null)
         {
-            var dbSet1 = _bllService;
             // All completions are loaded into memory once, so each paged row can look up its
             // figures without another query.
-            R_FM_DEPARTMENT_COMPLETION[] completions = dbSet1.GetSchedulingCompletions().ToArray();
+            R_FM_DEPARTMENT_COMPLETION[] completions = _bllService.GetSchedulingCompletions().ToArray();
             var filter = new KeywordFilter(keyword);
-            var DepartTemps = await this._bllService_department.Context.GetQueryResult<T_FM_DEPARTMENT, string, Guid?, int, int>(pc, c =>
+            var DepartTemps = await this._bllService.Context.GetQueryResult<T_FM_DEPARTMENT, string, Guid?, int, int>(pc, c =>
             {
                 
                 var cc = c.Select(t => new { ID = t.ID, DEPARTMENT_NAME = t.DEPARTMENT_NAME,PARENT_ID=t.PARENT_ID });
@@ -33,7 +31,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // The keyword is matched against the name followed by its first-letter spelling,
                 // so either form of the name can match.
                 if (filter != null) cc = cc.Where(ent => filter.Verify(ent.DEPARTMENT_NAME+ PinYinHelper.GetFirstSpell(ent.DEPARTMENT_NAME)));
-                return dbSet1.GetDepartments(cc).ToArray();
+                return _bllService.GetDepartments(cc).ToArray();
             });
             // The year, month and type filters run after paging, on the current page only. A page
             // can therefore hold fewer rows than the page size while the pager still counts the
@@ -52,15 +50,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         public async Task<ActionResult<QueryResult<CompletionRow<ClassTeamKey<Guid, string, Guid?>, int, int, int, int, int>>>> LoadClassTeamCompletionsAsync(PageCondition pc,
            [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget = null, [FromQuery] decimal? monthTarget = null)
         {
-            var dbSet1 = _bllService;
-            R_FM_CLAZZ_TEAM_COMPLETION[] completions = dbSet1.GetTeamCompletions().ToArray();
+            R_FM_CLAZZ_TEAM_COMPLETION[] completions = _bllService.GetTeamCompletions().ToArray();
             var TeamTemps = await this._bllService.Context.GetQueryResult<T_FM_TEAM, string,string ,Guid?, int, int>(pc, c =>
             {
                 // 101 selects class teams; LoadTeamCompletionsAsync uses 102 for teams.
                 var cc = c.Where(t=>t.TYPE== 101).Select(t => new { ID = t.ID, TEAM_NAME = t.TEAM_NAME,TEAM_NAMESHORT =t.TEAM_NAMESHORT,DEPARTMENT_ID=t.DEPARTMENT_ID});
                 if (!string.IsNullOrEmpty(TEAM_NAMESHORT)) cc = cc.Where(ent => ent.TEAM_NAMESHORT == TEAM_NAMESHORT);
                 if (!string.IsNullOrEmpty(teamName)) cc = cc.Where(ent => ent.TEAM_NAME == teamName);
-                return dbSet1.GetClassTeams(cc).ToArray();
+                return _bllService.GetClassTeams(cc).ToArray();
             });
             // As with departments, the target filters apply only after paging, so pager totals
             // ignore them.
@@ -77,14 +74,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         public async Task<ActionResult<QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>, int, int, int, int, int>>>> LoadTeamCompletionsAsync(PageCondition pc, 
             [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null)
         {
-            var dbSet1 = _bllService;
-            R_FM_TEAM_COMPLETION[] completions = dbSet1.GetTeamCompletions().ToArray();
+            R_FM_TEAM_COMPLETION[] completions = _bllService.GetTeamCompletions().ToArray();
             var TeamTemps = await this._bllService.Context.GetQueryResult<T_FM_TEAM, string, string,Guid?, int, int>(pc, c =>
             {
                 var cc = c.Where(t=>t.TYPE==102).Select(t => new { ID = t.ID, TEAM_NAME = t.TEAM_NAME,TEAM_NAMESHORT=t.TEAM_NAMESHORT,DEPARTMENT_ID=t.DEPARTMENT_ID  });
                 if (!string.IsNullOrEmpty(TEAM_NAMESHORT)) cc = cc.Where(ent => ent.TEAM_NAMESHORT==TEAM_NAMESHORT);
                 if (!string.IsNullOrEmpty(teamName)) cc = cc.Where(ent => ent.TEAM_NAME ==teamName);
-                return dbSet1.GetTeams(cc).ToArray();
+                return _bllService.GetTeams(cc).ToArray();
             });
             // As with departments, the target filters apply only after paging, so pager totals
             // ignore them.
@@ -105,7 +101,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         [HttpPost, Route("SaveDeparCompletionsAsync")]
         public async Task<ActionResult<T_FM_DEPARTMENT_COMPLETION[]>> SaveDeparCompletionsAsync([FromBody] T_FM_DEPARTMENT_COMPLETION[] dc)
         {
-            var dbSet1 = _bllService;
             var startTime = DateTime.Now;
             // A null body is treated as an empty array. Each submitted row is copied into a new
             // entity with a fresh ID, so client-sent IDs and timestamps are never kept; only
@@ -131,16 +126,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             // statistics rows of the table stay.
             void replaceCompletions()
             {
-                 dbSet1.DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => t.TARGET_TYPE == 201);
+                 _bllService.DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION>(t => t.TARGET_TYPE == 201);
                 // An empty or null body still clears all department targets; it just inserts
                 // nothing afterwards.
                 if (completions.Any() && completions.Count > 0)
-                    dbSet1.BantchAddEntityNoCommit(completions);
+                    _bllService.BantchAddEntityNoCommit(completions);
             }
             var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
             // The cache predicate t => true and replaceCompletions are passed together so the
             // store and the shared cache are refreshed in one call.
-            await dbSet1.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
             // Returns the rows as saved, with their new server-side IDs.
             return completions.ToArray();   
         }
@@ -152,7 +147,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         [HttpPost, Route("SaveClassTeamCompletionsAsync")]
         public async Task<ActionResult<T_FM_CLAZZ_TEAM_COMPLETION[]>> SaveClassTeamCompletionsAsync([FromBody] T_FM_CLAZZ_TEAM_COMPLETION[] tc)
         {
-            var dbSet1 = _bllService;
             var startTime = DateTime.Now;
             // TYPE is not copied for class teams, unlike the department save.
             var completions = (tc == null ? new T_FM_CLAZZ_TEAM_COMPLETION[] { } : tc.ToArray()).Select(t =>
@@ -178,7 +172,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     _bllService.BantchAddEntityNoCommit(completions);
             }
             var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
-            await dbSet1.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
             return completions;
         }
         /// <summary>
@@ -189,7 +183,6 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         [HttpPost, Route("SaveTeamCompletionsAsync")]
         public async Task<ActionResult<T_FM_TEAM_COMPLETION[]>> SaveTeamCompletionsAsync([FromBody] T_FM_TEAM_COMPLETION[] tc)
         {
-            var dbSet1 = _bllService;
             var startTime = DateTime.Now;
             var completions = (tc == null ? new T_FM_TEAM_COMPLETION[] { } : tc.ToArray()).Select(t =>
             {
@@ -214,7 +207,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     _bllService.BantchAddEntityNoCommit(completions);
             }
             var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
-            await dbSet1.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
             return completions;
         }
 
