@@ -99,7 +99,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                 int DoRiskCompleteTotal = 0;//整改按时隐患数量
                 int DoRiskNotCompleteTotal = 0;//整改逾期隐患数量
-                int DoPeopleWomanTotal = 0;
+                int DoSubDepartmentTotal = 0;
                 int numD = 0;//部门序号
                 List<Guid> listSubDepID = new List<Guid>();
                 DateTime dtMinEd = DateTime.Now.AddMinutes(1);
@@ -254,15 +254,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                                     DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
 
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
                                     }
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
-                                    tempFactor5.COUNT = DoRiskCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor5.COUNT = DoRiskCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor5.CODE = CODE;
                                 }
                                 break;
@@ -278,15 +278,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     }
 
                                     DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
                                     }
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
-                                    tempFactor10.COUNT = DoRiskCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor10.COUNT = DoRiskCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor10.CODE = CODE;
                                 }
                                 break;
@@ -309,15 +309,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         DoRiskNotCompleteTotal = listSubDetail.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     }
 
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
-                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor15.CODE = CODE;
                                 }
                                 break;
@@ -361,15 +361,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     }
 
                                     DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && !e.OVERDUE_FLAG).Count();
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 5).Sum(e => e.COUNT);
                                     }
                                     tempFactor5.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor5.NUMD = numD;
-                                    tempFactor5.COUNT = DoRiskCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor5.COUNT = DoRiskCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor5.CODE = CODE;
                                 }
                                 break;
@@ -386,15 +386,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     }
 
                                     DoRiskCompleteTotal = listSubComplete.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1)) && e.OVERDUE_FLAG).Count();
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 10).Sum(e => e.COUNT);
                                     }
                                     tempFactor10.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor10.NUMD = numD;
-                                    tempFactor10.COUNT = DoRiskCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor10.COUNT = DoRiskCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor10.CODE = CODE;
                                 }
                                 break;
@@ -417,15 +417,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         DoRiskNotCompleteTotal = listSubDetail.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     }
 
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
-                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor15.CODE = CODE;
                                 }
                                 break;
@@ -513,15 +513,15 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         DoRiskNotCompleteTotal = listSubDetail.Where(e => e.DEPARTMENT_ID == itemD.ID && e.CREATE_TIME >= new DateTime(listYear[j], listMonth[j], 1) && (e.CREATE_TIME <= new DateTime(listYear[j], listMonth[j], 1).AddMonths(1).AddSeconds(-1))).Count();
                                     }
 
-                                    DoPeopleWomanTotal = 0;
+                                    DoSubDepartmentTotal = 0;
                                     if (listSubDepID != null && listSubDepID.Any())
 
                                     {
-                                        DoPeopleWomanTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
+                                        DoSubDepartmentTotal = UpdateResult.Where(e => listSubDepID.Contains(e.DEPARTMENT_ID) && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && e.SOURCEVAL == 15).Sum(e => e.COUNT);
                                     }
                                     tempFactor15.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                     tempFactor15.NUMD = numD;
-                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoPeopleWomanTotal;
+                                    tempFactor15.COUNT = DoRiskCompleteTotal + DoRiskNotCompleteTotal + DoSubDepartmentTotal;
                                     tempFactor15.CODE = CODE;
                                 }
                                 break;
