@@ -194,7 +194,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 && e.CREATE_TIME.Value.Year == listYear[j]
                                 && e.CREATE_TIME.Value.Month == listMonth[j]
                                 ).Count();
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count;
                                 rowCompany1.CODE = CODE;
@@ -256,7 +256,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         numj1 = processRate.Sum(e => e.COUNT);
                                     }
                                 }
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count + numj1;
                                 rowCompany1.CODE = CODE;
@@ -321,7 +321,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                         numj1 = processRate.Sum(e => e.COUNT);
                                     }
                                 }
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 // The stored count is the unit's own checks plus the summed counts
                                 // of its direct sub-units for the same type and month.
@@ -375,7 +375,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 && e.CREATE_TIME.Value.Year == listYear[j]
                                 && e.CREATE_TIME.Value.Month == listMonth[j]
                                 ).Count();
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count;
                                 rowCompany1.CODE = CODE;

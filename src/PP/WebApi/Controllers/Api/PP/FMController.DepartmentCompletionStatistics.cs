@@ -29,7 +29,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var startTime = DateTime.Now.AddMonths(-3);
                 // An enabled time setting of type 85 replaces the default start. Its RUNSETTIME is
                 // read with .Value, so an empty value throws and ends up in the catch below.
-                var setTime = GetEntity<T_PT_TIME_SET>(t => (int)t.SET_TYPE == 85 && t.ENABLE_STATUS == 0);
+                var setTime = GetEntity<T_PT_TIME_SET>(t => t.SET_TYPE == 85 && t.ENABLE_STATUS == 0);
                 if (setTime != null)
                     startTime = setTime.RUNSETTIME.Value;
 
@@ -70,8 +70,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var deparModel = deparList.FirstOrDefault(t => t.ID == deparId);
                     T_FM_DEPARTMENT_COMPLETION model = new T_FM_DEPARTMENT_COMPLETION()
                     {
-                        DEPARTMENT_ID = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.PARENT_ID,
-                        DEPARTMENT_NAME = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.Nav_Parent?.NAME,
+                        DEPARTMENT_ID = deparModel?.Nav_Parent?.PARENT_ID,
+                        DEPARTMENT_NAME = deparModel?.Nav_Parent?.Nav_Parent?.NAME,
                         SHOP_DEPARTMENT_ID = deparModel?.PARENT_ID,
                         SHOP_DEPARTMENT_NAME = deparModel?.Nav_Parent?.NAME,
                         TEAM_ID = item.Key.TEAM_ID,
@@ -111,8 +111,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var deparModel = deparList.FirstOrDefault(t => t.ID == deparId);
                     T_FM_DEPARTMENT_COMPLETION model = new T_FM_DEPARTMENT_COMPLETION()
                     {
-                        DEPARTMENT_ID = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.PARENT_ID,
-                        DEPARTMENT_NAME = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.Nav_Parent?.NAME,
+                        DEPARTMENT_ID = deparModel?.Nav_Parent?.PARENT_ID,
+                        DEPARTMENT_NAME = deparModel?.Nav_Parent?.Nav_Parent?.NAME,
                         SHOP_DEPARTMENT_ID = deparModel?.PARENT_ID,
                         SHOP_DEPARTMENT_NAME = deparModel?.Nav_Parent?.NAME,
                         TEAM_ID = item.Key.CLASS_TEAM_ID,
@@ -149,8 +149,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var deparModel = deparList.FirstOrDefault(t => t.ID == deparId);
                     T_FM_DEPARTMENT_COMPLETION model = new T_FM_DEPARTMENT_COMPLETION()
                     {
-                        DEPARTMENT_ID = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.PARENT_ID,
-                        DEPARTMENT_NAME = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.Nav_Parent?.NAME,
+                        DEPARTMENT_ID = deparModel?.Nav_Parent?.PARENT_ID,
+                        DEPARTMENT_NAME = deparModel?.Nav_Parent?.Nav_Parent?.NAME,
                         SHOP_DEPARTMENT_ID = deparModel?.PARENT_ID,
                         SHOP_DEPARTMENT_NAME = deparModel?.Nav_Parent?.NAME,
                         TEAM_ID = item.Key.TEAM_ID,
@@ -188,8 +188,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var deparModel = deparList.FirstOrDefault(t => t.ID == deparId);
                     T_FM_DEPARTMENT_COMPLETION model = new T_FM_DEPARTMENT_COMPLETION()
                     {
-                        DEPARTMENT_ID = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.PARENT_ID,
-                        DEPARTMENT_NAME = (deparModel?.Nav_Parent as TreeEntityBase<T_FM_DEPARTMENT>)?.Nav_Parent?.NAME,
+                        DEPARTMENT_ID = deparModel?.Nav_Parent?.PARENT_ID,
+                        DEPARTMENT_NAME = deparModel?.Nav_Parent?.Nav_Parent?.NAME,
                         SHOP_DEPARTMENT_ID = deparModel?.PARENT_ID,
                         SHOP_DEPARTMENT_NAME = deparModel?.Nav_Parent?.NAME,
                         TEAM_ID = item.Key.TEAM_ID,

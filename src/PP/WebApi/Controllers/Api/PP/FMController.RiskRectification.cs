@@ -244,7 +244,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 5://按时整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor5 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 1 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor5 == null)
                                     {
                                         tempFactor5 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 1, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -269,7 +269,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 10://逾期整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
                                         tempFactor10 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 2, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -293,7 +293,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 15://未整改项
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor15 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 3 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor15 == null)
                                     {
                                         tempFactor15 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 3, filter.OrgId, perVal, listMonth[j], CaculateType);
@@ -477,7 +477,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             case 10://逾期整改的隐患
                                 for (int j = 0; j < NUM; j++)
                                 {
-                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == (int)itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
+                                    var tempFactor10 = UpdateResult.FirstOrDefault(kv => (int)kv.DEPARTMENT_TYPE == itemD.DEPARTMENT_TYPE && kv.YEAR == listYear[j] && kv.DEPARTMENT_ID == itemD.ID && kv.SOURCEID == Guid.Empty && kv.NUMS == 2 && kv.SOURCEVAL == perVal && kv.MONTH == listMonth[j] && kv.TYPE == CaculateType);
                                     if (tempFactor10 == null)
                                     {
                                         tempFactor10 = this.GetRiskReason(itemD.DEPARTMENT_TYPE, listYear[j], itemD.ID, Guid.Empty, 2, filter.OrgId, perVal, listMonth[j], CaculateType);

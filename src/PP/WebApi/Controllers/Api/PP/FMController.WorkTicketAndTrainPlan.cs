@@ -192,9 +192,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 baseFilter.SelectField = new List<string> { "ID", "MOON" ,"RESPONSIBILITY_DEP_ID"};
                 // Only details of this calendar year's plans in the 进行中 status are counted.
                 var datas = GetEntities<T_SE_YEAR_TRAIN_PLAN_DETAIL>(t => t.Nav_YearTrainPlan.PLAN_YEAR ==DateTime.Now.Year 
-                && (int)t.Nav_YearTrainPlan.STATUS == (int)YearPlanStatusEnum.进行中, baseFilter);
+                && t.Nav_YearTrainPlan.STATUS == (int)YearPlanStatusEnum.进行中, baseFilter);
                 //找到完成的培训通知单
-                var trainNotifies = GetEntities<T_SE_TRAIN_NOTIFY>(t => t.TRAIN_PLAN_DETAIL_ID != null && (int)t.STATUS == (int)PFStandardStatus.Archived,new BaseFilter(filter.GetOrgId()));
+                var trainNotifies = GetEntities<T_SE_TRAIN_NOTIFY>(t => t.TRAIN_PLAN_DETAIL_ID != null && t.STATUS == (int)PFStandardStatus.Archived,new BaseFilter(filter.GetOrgId()));
                 // This holds one entry per responsible department. A null RESPONSIBILITY_DEP_ID is
                 // kept as its own key.
                 var deps=datas.Select(t => t.RESPONSIBILITY_DEP_ID).Distinct().ToList();
