@@ -109,8 +109,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[Message]{e.Message}", e);
                     else throw new Exception($"【{HttpContext.Request.Path}】错误日志：[Message]{e.Message}");
                 }
-                bool rs = true;
-                return rs;
+                return true;
             });
         }
 
