@@ -83,9 +83,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         Key = group.Key,
                         totalCount = group.Count(),
                         finishCount = group.Count(t => t.PRE_MEETING_STATUS == FOPreMeetingStatusEnum.End),
-                        waitingCount = group.Count(add => add.PRE_MEETING_STATUS != FOPreMeetingStatusEnum.End),
-                        onTimeCount = group.Count(app => app.PRE_MEETING_STATUS == FOPreMeetingStatusEnum.End && app.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(cfg => cfg.PRE_MEETING_STATUS == FOPreMeetingStatusEnum.End && cfg.OVERTIME == FOISOVERTIME.Yes),
+                        waitingCount = group.Count(t => t.PRE_MEETING_STATUS != FOPreMeetingStatusEnum.End),
+                        onTimeCount = group.Count(t => t.PRE_MEETING_STATUS == FOPreMeetingStatusEnum.End && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.PRE_MEETING_STATUS == FOPreMeetingStatusEnum.End && t.OVERTIME == FOISOVERTIME.Yes),
                     }).ToList();
                     foreach (var item in preResult)
                     {
@@ -152,9 +152,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         Key = group.Key,
                         totalCount = group.Count(),
                         finishCount = group.Count(t => t.SHIFT_STATUS == 4),
-                        waitingCount = group.Count(add => add.SHIFT_STATUS != 4),
-                        onTimeCount = group.Count(app => app.SHIFT_STATUS == 4 && app.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(cfg => cfg.SHIFT_STATUS == 4 && cfg.OVERTIME == FOISOVERTIME.Yes),
+                        waitingCount = group.Count(t => t.SHIFT_STATUS != 4),
+                        onTimeCount = group.Count(t => t.SHIFT_STATUS == 4 && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.SHIFT_STATUS == 4 && t.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in currentResult)
                     {
@@ -213,9 +213,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         Key = group.Key,
                         totalCount = group.Count(),
                         finishCount = group.Count(t => t.SHIFT_STATUS == 3),
-                        waitingCount = group.Count(add => add.SHIFT_STATUS != 3),
-                        onTimeCount = group.Count(app => app.SHIFT_STATUS == 3 && app.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(cfg => cfg.SHIFT_STATUS == 3 && cfg.OVERTIME == FOISOVERTIME.Yes),
+                        waitingCount = group.Count(t => t.SHIFT_STATUS != 3),
+                        onTimeCount = group.Count(t => t.SHIFT_STATUS == 3 && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.SHIFT_STATUS == 3 && t.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in handoversResult)
                     {
@@ -273,9 +273,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         Key = group.Key,
                         totalCount = group.Count(),
                         finishCount = group.Count(t => t.TA_STATUS == (int)TeamActivityStatusEnum.End),
-                        waitingCount = group.Count(add => add.TA_STATUS != (int)TeamActivityStatusEnum.End),
-                        onTimeCount = group.Count(app => app.TA_STATUS == (int)TeamActivityStatusEnum.End && app.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(cfg => cfg.TA_STATUS == (int)TeamActivityStatusEnum.End && cfg.OVERTIME == FOISOVERTIME.Yes),
+                        waitingCount = group.Count(t => t.TA_STATUS != (int)TeamActivityStatusEnum.End),
+                        onTimeCount = group.Count(t => t.TA_STATUS == (int)TeamActivityStatusEnum.End && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.TA_STATUS == (int)TeamActivityStatusEnum.End && t.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in activitiesResult)
                     {

@@ -68,8 +68,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
                     departmentId = group.Key,
                     totalCount = group.Count(),
-                    waitingCount = group.Count(rs => rs.FORM_STATUS == 2),
-                    finishCount = group.Count(sh => sh.FORM_STATUS != 2),
+                    waitingCount = group.Count(t => t.FORM_STATUS == 2),
+                    finishCount = group.Count(t => t.FORM_STATUS != 2),
                 })
                 .ToList();
                     foreach (var item in list1)
@@ -129,8 +129,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
                     departmentId = group.Key,
                     totalCount = group.Count(),
-                    finishCount = group.Count(coo => coo.IS_PUBLISH == 5),
-                    waitingCount = group.Count(cop => cop.IS_PUBLISH != 5),
+                    finishCount = group.Count(t => t.IS_PUBLISH == 5),
+                    waitingCount = group.Count(t => t.IS_PUBLISH != 5),
                 })
                 .ToList();
                     foreach (var item in list3)

@@ -94,8 +94,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         totalCount = group.Count(),
                         finishCount = group.Where(m => m.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
                         waitingCount = group.Where(m => m.IS_PUBLISH != (int)PublishEnum.已发布).Count(),
-                        onTimeCount = group.Where(on=>on.IS_OVERTIME==0&& on.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
-                        overFinishCount = group.Where(or => or.IS_OVERTIME == 1 && or.IS_PUBLISH== (int)PublishEnum.已发布).Count(),
+                        onTimeCount = group.Where(m=>m.IS_OVERTIME==0&& m.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
+                        overFinishCount = group.Where(m => m.IS_OVERTIME == 1 && m.IS_PUBLISH== (int)PublishEnum.已发布).Count(),
                     }).ToList();
                     foreach (var item in result)
                     {
