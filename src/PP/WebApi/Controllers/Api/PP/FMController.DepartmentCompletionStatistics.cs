@@ -100,10 +100,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                        {
                            group.Key,
                            totalCount = group.Count(),
-                           waitingCount = group.Count(i => i.SHIFT_STATUS != 4),
-                           finishCount = group.Count(i => i.SHIFT_STATUS == 4),
-                           onTimeCount = group.Count(i => i.SHIFT_STATUS == 4 && i.OVERTIME == FOISOVERTIME.NO),
-                           overTimeCount = group.Count(i => i.SHIFT_STATUS == 4 && i.OVERTIME == FOISOVERTIME.YES)
+                           waitingCount = group.Count(i => i.SHIFT_STATUS != (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED),
+                           finishCount = group.Count(i => i.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED),
+                           onTimeCount = group.Count(i => i.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED && i.OVERTIME == FOISOVERTIME.NO),
+                           overTimeCount = group.Count(i => i.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED && i.OVERTIME == FOISOVERTIME.YES)
                        }).ToList();
                 foreach (var item in currentList)
                 {
@@ -138,10 +138,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                        {
                            group.Key,
                            totalCount = group.Count(),
-                           waitingCount = group.Count(i => i.SHIFT_STATUS != 3),
-                           finishCount = group.Count(i => i.SHIFT_STATUS == 3),
-                           onTimeCount = group.Count(i => i.SHIFT_STATUS == 3 && i.OVERTIME == FOISOVERTIME.NO),
-                           overTimeCount = group.Count(i => i.SHIFT_STATUS == 3 && i.OVERTIME == FOISOVERTIME.YES)
+                           waitingCount = group.Count(i => i.SHIFT_STATUS != (int)FOShiftStatusEnum.STATUS2_PASSED),
+                           finishCount = group.Count(i => i.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED),
+                           onTimeCount = group.Count(i => i.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED && i.OVERTIME == FOISOVERTIME.NO),
+                           overTimeCount = group.Count(i => i.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED && i.OVERTIME == FOISOVERTIME.YES)
                        }).ToList();
                 foreach (var item in changeList)
                 {
@@ -177,10 +177,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                        {
                            group.Key,
                            totalCount = group.Count(),
-                           waitingCount = group.Count(i => i.TA_STATUS != 2),
-                           finishCount = group.Count(i => i.TA_STATUS == 2),
-                           onTimeCount = group.Count(i => i.TA_STATUS == 2 && i.OVERTIME == FOISOVERTIME.NO),
-                           overTimeCount = group.Count(i => i.TA_STATUS == 2 && i.OVERTIME == FOISOVERTIME.YES)
+                           waitingCount = group.Count(i => i.TA_STATUS != (int)TeamActivityStatusEnum.End),
+                           finishCount = group.Count(i => i.TA_STATUS == (int)TeamActivityStatusEnum.End),
+                           onTimeCount = group.Count(i => i.TA_STATUS == (int)TeamActivityStatusEnum.End && i.OVERTIME == FOISOVERTIME.NO),
+                           overTimeCount = group.Count(i => i.TA_STATUS == (int)TeamActivityStatusEnum.End && i.OVERTIME == FOISOVERTIME.YES)
                        }).ToList();
                 foreach (var item in taList)
                 {

@@ -151,10 +151,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         Key = group.Key,
                         totalCount = group.Count(),
-                        finishCount = group.Count(t => t.SHIFT_STATUS == 4),
-                        waitingCount = group.Count(t => t.SHIFT_STATUS != 4),
-                        onTimeCount = group.Count(t => t.SHIFT_STATUS == 4 && t.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(t => t.SHIFT_STATUS == 4 && t.OVERTIME == FOISOVERTIME.Yes),
+                        finishCount = group.Count(t => t.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED),
+                        waitingCount = group.Count(t => t.SHIFT_STATUS != (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED),
+                        onTimeCount = group.Count(t => t.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.SHIFT_STATUS == (int)FOCurrentClassRecordStsatusEnum.STATUS1_PASSED && t.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in currentResult)
                     {
@@ -212,10 +212,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     {
                         Key = group.Key,
                         totalCount = group.Count(),
-                        finishCount = group.Count(t => t.SHIFT_STATUS == 3),
-                        waitingCount = group.Count(t => t.SHIFT_STATUS != 3),
-                        onTimeCount = group.Count(t => t.SHIFT_STATUS == 3 && t.OVERTIME == FOISOVERTIME.No),
-                        overTimeCount = group.Count(t => t.SHIFT_STATUS == 3 && t.OVERTIME == FOISOVERTIME.Yes),
+                        finishCount = group.Count(t => t.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED),
+                        waitingCount = group.Count(t => t.SHIFT_STATUS != (int)FOShiftStatusEnum.STATUS2_PASSED),
+                        onTimeCount = group.Count(t => t.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED && t.OVERTIME == FOISOVERTIME.No),
+                        overTimeCount = group.Count(t => t.SHIFT_STATUS == (int)FOShiftStatusEnum.STATUS2_PASSED && t.OVERTIME == FOISOVERTIME.Yes),
                     });
                     foreach (var item in handoversResult)
                     {

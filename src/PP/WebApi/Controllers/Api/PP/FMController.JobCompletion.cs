@@ -2,6 +2,7 @@ using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.Infrastructure.Core;
 using NORNEZA.MS.Domain.Entities.FO;
 using NORNEZA.MS.Domain.Entities.SE;
+using NORNEZA.MS.Domain.Enums;
 using NORNEZA.Utility;
 using Microsoft.AspNetCore.Mvc;
 using System.Linq.Expressions;
@@ -94,19 +95,19 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             // levels are read through Nav_Parent, which is why Nav_Parent fields
                             // are in the select list. Other type values leave every level field
                             // empty.
-                            if (department.DEPARTMENT_TYPE == 0)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.厂部)
                             {
                                 entity.DEPARTMENT_ID = item.departmentId;
                                 entity.DEPARTMENT_NAME = department?.NAME;
                             }
-                            if (department.DEPARTMENT_TYPE == 1)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.车间)
                             {
                                 entity.DEPARTMENT_ID = department?.PARENT_ID;
                                 entity.DEPARTMENT_NAME = department?.Nav_Parent?.NAME;
                                 entity.SHOP_DEPARTMENT_ID = item.departmentId;
                                 entity.SHOP_DEPARTMENT_NAME = department?.NAME;
                             }
-                            if (department.DEPARTMENT_TYPE == 2)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.班组)
                             {
                                 entity.DEPARTMENT_ID = department?.Nav_Parent?.PARENT_ID;
                                 entity.DEPARTMENT_NAME = department?.Nav_Parent?.Nav_Parent?.NAME;
@@ -129,8 +130,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
                     departmentId = group.Key,
                     totalCount = group.Count(),
-                    finishCount = group.Count(t => t.IS_PUBLISH == 5),
-                    waitingCount = group.Count(t => t.IS_PUBLISH != 5),
+                    finishCount = group.Count(t => t.IS_PUBLISH == (int)PublishEnum.已发布),
+                    waitingCount = group.Count(t => t.IS_PUBLISH != (int)PublishEnum.已发布),
                 })
                 .ToList();
                     foreach (var item in list3)
@@ -148,19 +149,19 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         entity.END_TIME = monthEnd;
                         if (department != null)
                         {
-                            if (department.DEPARTMENT_TYPE == 0)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.厂部)
                             {
                                 entity.DEPARTMENT_ID = item.departmentId;
                                 entity.DEPARTMENT_NAME = department?.NAME;
                             }
-                            if (department.DEPARTMENT_TYPE == 1)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.车间)
                             {
                                 entity.DEPARTMENT_ID = department?.PARENT_ID;
                                 entity.DEPARTMENT_NAME = department?.Nav_Parent?.NAME;
                                 entity.SHOP_DEPARTMENT_ID = item.departmentId;
                                 entity.SHOP_DEPARTMENT_NAME = department?.NAME;
                             }
-                            if (department.DEPARTMENT_TYPE == 2)
+                            if (department.DEPARTMENT_TYPE == (int)DepartmentTypeEnum.班组)
                             {
                                 entity.DEPARTMENT_ID = department?.Nav_Parent?.PARENT_ID;
                                 entity.DEPARTMENT_NAME = department?.Nav_Parent?.Nav_Parent?.NAME;

@@ -130,7 +130,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Guid? orgId = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.OrgId;
                     Guid orgid = orgId.Value; var crucialLicenseJobFilter = new BaseFilter(orgid);
                     crucialLicenseJobFilter.SelectField = new[] { "ID", "OPERATION_STEP_ID", "ORG_ID", "JOB_LOCATION", "APPLY_USER_ID", "MONITOR_USER_ID", "CREATER_ID", "Nav_CrucialLicensePerson" };
-                    var jobLists = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_DELETED == false && t.IS_PUBLISH == 5, crucialLicenseJobFilter).ToList();
+                    var jobLists = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_DELETED == false && t.IS_PUBLISH == (int)PublishEnum.已发布, crucialLicenseJobFilter).ToList();
                     List<Guid> jobIds = jobLists.Select(t => t.ID).ToList();
                     crucialLicenseJobFilter.SelectField = new[] { "ID", "JOB_NAME_ID" };
                     var techLists = GetEntities<T_FO_TECH_DISCLOSURE_FROM>(t => t.IS_DELETED == false && jobIds.Contains(t.JOB_NAME_ID.Value), crucialLicenseJobFilter).ToList();
