@@ -88,14 +88,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // order. Only the first eight are kept.
                 var completionSorts = completions.OrderByDescending(t => t.CALC).Take(8).ToList();
 
-                int randNum = 1;
+                int rank = 1;
                 foreach (var item in completionSorts)
                 {
                     // Every stored row is stamped with the caller's OrgId.
                     item.ORG_ID = filter.OrgId;
                     // NUM is the rank, starting at 1 and in CALC order.
-                    item.NUM = randNum;
-                    randNum++;
+                    item.NUM = rank;
+                    rank++;
                 }
 
                 UnifiedCommit(() =>
@@ -171,12 +171,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // The ranking rules are the same here: top eight by rate, ties kept in query
                 // order.
                 var  completionSorts1 = results.OrderByDescending(t => t.CALC).Take(8).ToList();
-                int randNum = 1;
+                int rank = 1;
                 foreach (var item in completionSorts1)
                 {
                     item.ORG_ID = filter.OrgId;
-                    item.NUM = randNum;
-                    randNum++;
+                    item.NUM = rank;
+                    rank++;
                 }
                 UnifiedCommit(() =>
                 {
@@ -281,12 +281,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var completionSorts = completions.OrderByDescending(t => t.CALC).Take(8).ToList();
 
 
-                    int randNum = 1;
+                    int rank = 1;
                     foreach (var item in completionSorts)
                     {
                         item.ORG_ID = filter.OrgId;
-                        item.NUM = randNum;
-                        randNum++;
+                        item.NUM = rank;
+                        rank++;
                     }
                     UnifiedCommit(() =>
                     {
