@@ -233,7 +233,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 }
                             }
 
-                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
+                            IEnumerable<T_BI_HOME_BSRISKREASON> subRecords;
                             for (int j = 0; j < months; j++)
                             {
                                 var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
@@ -250,10 +250,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 numj1 = 0;
                                 if (listSubDepID != null && listSubDepID.Any())
                                 {
-                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
-                                    if (processRate != null && processRate.Any())
+                                    subRecords = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
+                                    if (subRecords != null && subRecords.Any())
                                     {
-                                        numj1 = processRate.Sum(e => e.COUNT);
+                                        numj1 = subRecords.Sum(e => e.COUNT);
                                     }
                                 }
                                 rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
@@ -295,7 +295,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     continue;
                                 }
                             }
-                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
+                            IEnumerable<T_BI_HOME_BSRISKREASON> subRecords;
                             for (int j = 0; j < months; j++)
                             {
                                 var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
@@ -315,10 +315,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     // Roll-up only reads sub-unit rows already stamped with this
                                     // run's CODE, so a child row not yet written in this run adds
                                     // nothing.
-                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
-                                    if (processRate != null && processRate.Any())
+                                    subRecords = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
+                                    if (subRecords != null && subRecords.Any())
                                     {
-                                        numj1 = processRate.Sum(e => e.COUNT);
+                                        numj1 = subRecords.Sum(e => e.COUNT);
                                     }
                                 }
                                 rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
