@@ -150,9 +150,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             code.CodeType = 601;
                             code.Count = 1;
                             code.OrgId = orgid;//所属企业
-                            string guid = CodeRuleService.NewGenSerial(code);
-                            var guids = guid.Split(',');
-                            tech.CODE = guids[0];//系统编号
+                            string serials = CodeRuleService.NewGenSerial(code);
+                            var serialList = serials.Split(',');
+                            tech.CODE = serialList[0];//系统编号
                             tech.ORG_ID = model.ORG_ID;//所属企业
                             tech.OPERATION_STEP_ID = model.OPERATION_STEP_ID;//操作步骤ID
                             tech.JOB_NAME_ID = model.ID;//作业名称ID
