@@ -170,9 +170,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 // The ranking rules are the same here: top eight by rate, ties kept in query
                 // order.
-                var  completionSorts1 = results.OrderByDescending(t => t.CALC).Take(8).ToList();
+                var  completionSorts = results.OrderByDescending(t => t.CALC).Take(8).ToList();
                 int rank = 1;
-                foreach (var item in completionSorts1)
+                foreach (var item in completionSorts)
                 {
                     item.ORG_ID = filter.OrgId;
                     item.NUM = rank;
@@ -183,7 +183,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // This replaces the org's rows in one commit, as in
                     // CreateDepartmentCompletion.
                     DeleteEntityNoCommit<T_FM_DEPARTMENT_COMPLETION_SORT>(t => t.ORG_ID == filter.OrgId);
-                    if (completionSorts1.Any() && completionSorts1.Count > 0) BantchAddEntityNoCommit(completionSorts1);
+                    if (completionSorts.Any() && completionSorts.Count > 0) BantchAddEntityNoCommit(completionSorts);
                 });
                 return true;
             });
