@@ -132,10 +132,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 if (completions.Any() && completions.Count > 0)
                     _bllService.BantchAddEntityNoCommit(completions);
             }
-            var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
+            var fmCache = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
             // The cache predicate t => true and replaceCompletions are passed together so the
             // store and the shared cache are refreshed in one call.
-            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            await _bllService.UpdateCache(fmCache, t => true, replaceCompletions);
             // Returns the rows as saved, with their new server-side IDs.
             return completions.ToArray();   
         }
@@ -171,8 +171,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 if (completions.Any() && completions.Count() > 0)
                     _bllService.BantchAddEntityNoCommit(completions);
             }
-            var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
-            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            var fmCache = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
+            await _bllService.UpdateCache(fmCache, t => true, replaceCompletions);
             return completions;
         }
         /// <summary>
@@ -206,8 +206,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 if (completions.Any() && completions.Count() > 0)
                     _bllService.BantchAddEntityNoCommit(completions);
             }
-            var _bllService_FM_CACHE = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
-            await _bllService.UpdateCache(_bllService_FM_CACHE, t => true, replaceCompletions);
+            var fmCache = this.HttpContext.RequestServices.GetService(typeof(FM_CACHE)) as FM_CACHE;
+            await _bllService.UpdateCache(fmCache, t => true, replaceCompletions);
             return completions;
         }
 
