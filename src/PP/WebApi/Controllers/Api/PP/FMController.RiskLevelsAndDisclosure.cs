@@ -109,8 +109,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     if (!string.IsNullOrEmpty(e.StackTrace)) throw new Exception($"错误日志：[Message]{e.Message}", e);
                     else throw new Exception($"【{HttpContext.Request.Path}】错误日志：[Message]{e.Message}");
                 }
-                bool rs = true;
-                return rs;
+                return true;
             });
         }
 
@@ -131,7 +130,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     Guid? orgId = NORNEZA.Infrastructure.Api.AppContext.CurrentSession.OrgId;
                     Guid orgid = orgId.Value; var crucialLicenseJobFilter = new BaseFilter(orgid);
                     crucialLicenseJobFilter.SelectField = new[] { "ID", "OPERATION_STEP_ID", "ORG_ID", "JOB_LOCATION", "APPLY_USER_ID", "MONITOR_USER_ID", "CREATER_ID", "Nav_CrucialLicensePerson" };
-                    var jobLists = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_DELETED == false && t.IS_PUBLISH == 5, crucialLicenseJobFilter).ToList();
+                    var jobLists = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_DELETED == false && t.IS_PUBLISH == (int)PublishEnum.已发布, crucialLicenseJobFilter).ToList();
                     List<Guid> jobIds = jobLists.Select(t => t.ID).ToList();
                     crucialLicenseJobFilter.SelectField = new[] { "ID", "JOB_NAME_ID" };
                     var techLists = GetEntities<T_FO_TECH_DISCLOSURE_FROM>(t => t.IS_DELETED == false && jobIds.Contains(t.JOB_NAME_ID.Value), crucialLicenseJobFilter).ToList();
@@ -151,9 +150,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             code.CodeType = 601;
                             code.Count = 1;
                             code.OrgId = orgid;//所属企业
-                            string guid = CodeRuleService.NewGenSerial(code);
-                            var guids = guid.Split(',');
-                            tech.CODE = guids[0];//系统编号
+                            string serials = CodeRuleService.NewGenSerial(code);
+                            var serialList = serials.Split(',');
+                            tech.CODE = serialList[0];//系统编号
                             tech.ORG_ID = model.ORG_ID;//所属企业
                             tech.OPERATION_STEP_ID = model.OPERATION_STEP_ID;//操作步骤ID
                             tech.JOB_NAME_ID = model.ID;//作业名称ID

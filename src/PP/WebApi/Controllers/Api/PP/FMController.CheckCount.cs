@@ -194,7 +194,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 && e.CREATE_TIME.Value.Year == listYear[j]
                                 && e.CREATE_TIME.Value.Month == listMonth[j]
                                 ).Count();
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count;
                                 rowCompany1.CODE = CODE;
@@ -233,7 +233,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 }
                             }
 
-                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
+                            IEnumerable<T_BI_HOME_BSRISKREASON> subRecords;
                             for (int j = 0; j < months; j++)
                             {
                                 var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
@@ -250,13 +250,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 numj1 = 0;
                                 if (listSubDepID != null && listSubDepID.Any())
                                 {
-                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
-                                    if (processRate != null && processRate.Any())
+                                    subRecords = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
+                                    if (subRecords != null && subRecords.Any())
                                     {
-                                        numj1 = processRate.Sum(e => e.COUNT);
+                                        numj1 = subRecords.Sum(e => e.COUNT);
                                     }
                                 }
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count + numj1;
                                 rowCompany1.CODE = CODE;
@@ -295,7 +295,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     continue;
                                 }
                             }
-                            IEnumerable<T_BI_HOME_BSRISKREASON> processRate;
+                            IEnumerable<T_BI_HOME_BSRISKREASON> subRecords;
                             for (int j = 0; j < months; j++)
                             {
                                 var rowCompany1 = riskList.FirstOrDefault(e => e.DEPARTMENT_ID == itemD.ID && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j]);
@@ -315,13 +315,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     // Roll-up only reads sub-unit rows already stamped with this
                                     // run's CODE, so a child row not yet written in this run adds
                                     // nothing.
-                                    processRate = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
-                                    if (processRate != null && processRate.Any())
+                                    subRecords = riskList.Where(e => e.CODE == CODE && e.SOURCEID == perSOURCEID && e.YEAR == listYear[j] && e.MONTH == listMonth[j] && listSubDepID.Contains(e.DEPARTMENT_ID));
+                                    if (subRecords != null && subRecords.Any())
                                     {
-                                        numj1 = processRate.Sum(e => e.COUNT);
+                                        numj1 = subRecords.Sum(e => e.COUNT);
                                     }
                                 }
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 // The stored count is the unit's own checks plus the summed counts
                                 // of its direct sub-units for the same type and month.
@@ -375,7 +375,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 && e.CREATE_TIME.Value.Year == listYear[j]
                                 && e.CREATE_TIME.Value.Month == listMonth[j]
                                 ).Count();
-                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)(int)itemD.DEPARTMENT_TYPE;
+                                rowCompany1.DEPARTMENT_TYPE = (FMDepartmentType)itemD.DEPARTMENT_TYPE;
                                 rowCompany1.NUMD = numd;
                                 rowCompany1.COUNT = count;
                                 rowCompany1.CODE = CODE;

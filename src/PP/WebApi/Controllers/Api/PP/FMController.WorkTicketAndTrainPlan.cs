@@ -94,8 +94,8 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         totalCount = group.Count(),
                         finishCount = group.Where(m => m.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
                         waitingCount = group.Where(m => m.IS_PUBLISH != (int)PublishEnum.已发布).Count(),
-                        onTimeCount = group.Where(on=>on.IS_OVERTIME==0&& on.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
-                        overFinishCount = group.Where(or => or.IS_OVERTIME == 1 && or.IS_PUBLISH== (int)PublishEnum.已发布).Count(),
+                        onTimeCount = group.Where(m=>m.IS_OVERTIME==0&& m.IS_PUBLISH == (int)PublishEnum.已发布).Count(),
+                        overFinishCount = group.Where(m => m.IS_OVERTIME == 1 && m.IS_PUBLISH== (int)PublishEnum.已发布).Count(),
                     }).ToList();
                     foreach (var item in result)
                     {
@@ -192,9 +192,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 baseFilter.SelectField = new List<string> { "ID", "MOON" ,"RESPONSIBILITY_DEP_ID"};
                 // Only details of this calendar year's plans in the 进行中 status are counted.
                 var datas = GetEntities<T_SE_YEAR_TRAIN_PLAN_DETAIL>(t => t.Nav_YearTrainPlan.PLAN_YEAR ==DateTime.Now.Year 
-                && (int)t.Nav_YearTrainPlan.STATUS == (int)YearPlanStatusEnum.进行中, baseFilter);
+                && t.Nav_YearTrainPlan.STATUS == (int)YearPlanStatusEnum.进行中, baseFilter);
                 //找到完成的培训通知单
-                var trainNotifies = GetEntities<T_SE_TRAIN_NOTIFY>(t => t.TRAIN_PLAN_DETAIL_ID != null && (int)t.STATUS == (int)PFStandardStatus.Archived,new BaseFilter(filter.GetOrgId()));
+                var trainNotifies = GetEntities<T_SE_TRAIN_NOTIFY>(t => t.TRAIN_PLAN_DETAIL_ID != null && t.STATUS == (int)PFStandardStatus.Archived,new BaseFilter(filter.GetOrgId()));
                 // This holds one entry per responsible department. A null RESPONSIBILITY_DEP_ID is
                 // kept as its own key.
                 var deps=datas.Select(t => t.RESPONSIBILITY_DEP_ID).Distinct().ToList();
