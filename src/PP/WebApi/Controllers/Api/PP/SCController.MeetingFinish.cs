@@ -29,23 +29,22 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
       try
       {
         // The current time is the default reference date.
-        DateTime date1 = DateTime.Now;
+        DateTime dtNow = DateTime.Now;
         if (!string.IsNullOrEmpty(filter.Parameter1))
         {
           try
           {
             // Parameter1 can override the reference date, for example to re-run a past day. An
             // unparsable value is ignored and the current time is kept.
-            DateTime date2 = Convert.ToDateTime(filter.Parameter1);
-            date1 = date2;
+            dtNow = Convert.ToDateTime(filter.Parameter1);
           }
           catch
           {
           }
         }
-        T_FM_USER emp = (T_FM_USER) null;
+        T_FM_USER emp = null;
         List<T_FM_NOTIFICATION_TASK> listTaskSend = new List<T_FM_NOTIFICATION_TASK>();
-        T_FM_SYNC_TASK taskSync = (T_FM_SYNC_TASK) null;
+        T_FM_SYNC_TASK taskSync = null;
         List<CREACTTYPEEnum> listEnum = new List<CREACTTYPEEnum>()
         {
           CREACTTYPEEnum.作业文件计划,
@@ -64,37 +63,37 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         // Only the date parts are compared. With a reference of 10:00 on a given day, a record
         // created at 23:59 that same day is still picked up. The ISEND filter is what stops a
         // record from being processed twice, because it is set to true below.
-        IEnumerable<T_SC_MT_MEETING_END> listMtEnd = this.GetEntities<T_SC_MT_MEETING_END>(e => !e.IS_DELETED && (bool) !e.ISEND && e.CREATE_TIME.HasValue && e.CREATE_TIME.Value.Date <= date1.Date, (BaseFilter) null, (string[]) null);
+        IEnumerable<T_SC_MT_MEETING_END> listMtEnd = this.GetEntities<T_SC_MT_MEETING_END>(e => !e.IS_DELETED && !e.ISEND && e.CREATE_TIME.HasValue && e.CREATE_TIME.Value.Date <= dtNow.Date, (BaseFilter) null, (string[]) null);
         // This early exit happens before anything is changed. The sync task is not stamped and no
         // sync log is written when no meeting-end records are pending.
         if (listMtEnd == null || !listMtEnd.Any<T_SC_MT_MEETING_END>())
           return true;
-        IEnumerable<Guid> listMTID = listMtEnd.Select<T_SC_MT_MEETING_END, Guid>((Func<T_SC_MT_MEETING_END, Guid>) (e => e.MEETING_ID));
+        IEnumerable<Guid> listMTID = listMtEnd.Select<T_SC_MT_MEETING_END, Guid>(e => e.MEETING_ID);
         IEnumerable<T_SC_MT_MEETING> all = this.GetEntities<T_SC_MT_MEETING>(e => !e.IS_DELETED && listMTID.Contains<Guid>(e.ID), (BaseFilter) null, (string[]) null);
         if (all == null || !all.Any<T_SC_MT_MEETING>())
           return true;
         // The meetings are loaded once into a list. Every type filter below then runs in memory
         // instead of issuing another database query.
-        IEnumerable<T_SC_MT_MEETING> list1 = (IEnumerable<T_SC_MT_MEETING>) all.ToList<T_SC_MT_MEETING>();
+        IEnumerable<T_SC_MT_MEETING> list1 = all.ToList<T_SC_MT_MEETING>();
         // The role user is only looked up when at least one meeting's type is in listEnum. The
         // single-user tasks further down that take emp.ID and emp.NAME rely on this lookup having
         // succeeded.
-        T_SC_MT_MEETING scMtMeeting = list1.FirstOrDefault<T_SC_MT_MEETING>((Func<T_SC_MT_MEETING, bool>) (e =>
+        T_SC_MT_MEETING scMtMeeting = list1.FirstOrDefault<T_SC_MT_MEETING>(e =>
         {
           CREACTTYPEEnum? creacttype = e.CREACTTYPE;
           return creacttype.HasValue && listEnum.Contains(creacttype.Value);
-        }));
+        });
         if (scMtMeeting != null)
         {
           string msg = string.Empty;
           // The department head is tried first. The safety officer role is only the fallback.
           emp = this.UserService.GetRoleUser(ref msg, "安环部负责人", new Guid?(), new int?());
-          if ((object) emp == null)
+          if (emp == null)
             emp = this.UserService.GetRoleUser(ref msg, "安环部安全员", new Guid?(), new int?());
           // If some pending meeting needs the role user and neither role resolves, the run stops
           // here. Nothing has been closed yet, so the same records are picked up again on the next
           // run.
-          if ((object) emp == null)
+          if (emp == null)
             return true;
         }
         // One deadline is computed up front and passed only to the overloads that take an end time
@@ -103,12 +102,12 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         // These changes are made on the loaded entities and are only saved by
         // BantchUpdateEntityNoCommit inside UnifiedCommit. RUN_COUNT counts how many times a
         // record has been closed.
-        listMtEnd.ForEach<T_SC_MT_MEETING_END>((Action<T_SC_MT_MEETING_END>) (e =>
+        listMtEnd.ForEach<T_SC_MT_MEETING_END>(e =>
         {
           ++e.RUN_COUNT;
           e.ISEND = true;
           e.MODIFY_TIME = new DateTime?(DateTime.Now);
-        }));
+        });
         // Safety-inspection meetings send one BS032 task to each enabled head of a qualifying
         // department. Users are deduplicated by ID.
         IEnumerable<T_SC_MT_MEETING> source4 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.安全检查会议);
@@ -125,15 +124,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             List<string> listUserNameTask = new List<string>();
             // The ID and name lists grow together, so index i in one always matches index i in the
             // other. Skipping repeats keeps it one task per user.
-            source6.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+            source6.ForEach<T_FM_USER>(e =>
             {
               if (listUserIDTask.Contains(e.ID))
                 return;
               listUserIDTask.Add(e.ID);
               listUserNameTask.Add(e.NAME);
-            }));
-            List<T_FM_NOTIFICATION_TASK> models = this.NotificationTaskService.InsertUserNoticeTaskModels("检查任务制定", new Guid?(), filter.OrgId, listUserIDTask, listUserNameTask, DateTime.Now, taskEndTime, 0, "BS032", new Guid?());
-            listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) models);
+            });
+            listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("检查任务制定", new Guid?(), filter.OrgId, listUserIDTask, listUserNameTask, DateTime.Now, taskEndTime, 0, "BS032", new Guid?()));
           }
         }
         // This type is checked again further down. A single matching meeting therefore yields both
@@ -175,14 +173,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           IEnumerable<T_FM_USER> source11 = this.GetEntities<T_FM_USER>(e => listUsers.Contains<Guid>(e.ID), (BaseFilter) null, (string[]) null);
           List<Guid> listUserIDdep = new List<Guid>();
           List<string> listUserNamedep = new List<string>();
-          source11.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+          source11.ForEach<T_FM_USER>(e =>
           {
             if (listUserIDdep.Contains(e.ID))
               return;
             listUserIDdep.Add(e.ID);
             listUserNamedep.Add(e.NAME);
-          }));
-          listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) this.NotificationTaskService.InsertUserNoticeTaskModels("作业任务识别", (List<Guid>) null, filter.OrgId, listUserIDdep, listUserNamedep, DateTime.Now, 0, "HM104"));
+          });
+          listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("作业任务识别", (List<Guid>) null, filter.OrgId, listUserIDdep, listUserNamedep, DateTime.Now, 0, "HM104"));
         }
         IEnumerable<T_SC_MT_MEETING> source12 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.内部文件设计审核);
         if (source12 != null && source12.Any<T_SC_MT_MEETING>())
@@ -201,7 +199,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               if (meeting.CREATER_ID.HasValue)
               {
                 T_FM_USER entity = source8.FirstOrDefault<T_FM_USER>(e => e.ID == meeting.CREATER_ID.Value);
-                if ((object) entity != null)
+                if (entity != null)
                 {
                   listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("危险源/风险辨识任务", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "HM062"));
                   listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("职业危害辨识任务", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "HM102"));
@@ -214,17 +212,17 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         if (source14 != null && source14.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid?> listUserID = source14.Where<T_SC_MT_MEETING>(e => e.CREATER_ID.HasValue).Select<T_SC_MT_MEETING, Guid?>(e => e.CREATER_ID);
-          IEnumerable<T_FM_USER> source8 = this.GetEntities<T_FM_USER>(e => listUserID.Contains<Guid?>((Guid?) e.ID), (BaseFilter) null, (string[]) null);
+          IEnumerable<T_FM_USER> source8 = this.GetEntities<T_FM_USER>(e => listUserID.Contains<Guid?>(e.ID), (BaseFilter) null, (string[]) null);
           List<Guid> listAllIDTask = new List<Guid>();
           List<string> listAllNameTask = new List<string>();
-          source8.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+          source8.ForEach<T_FM_USER>(e =>
           {
             if (listAllIDTask.Contains(e.ID))
               return;
             listAllIDTask.Add(e.ID);
             listAllNameTask.Add(e.NAME);
-          }));
-          listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) this.NotificationTaskService.InsertUserNoticeTaskModels("法律法规更新与融入", (List<Guid>) null, filter.OrgId, listAllIDTask, listAllNameTask, DateTime.Now, 0, "LR010"));
+          });
+          listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("法律法规更新与融入", (List<Guid>) null, filter.OrgId, listAllIDTask, listAllNameTask, DateTime.Now, 0, "LR010"));
         }
         // No MEETINGTYPE filter is applied here, so any meeting type with this CREACTTYPE matches.
         // The same holds for the 内部设计文件, 部门安全职责公示, 年度放炮计划 and 领导会 branches.
@@ -249,11 +247,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           // contains "安环部安全员". No task is sent if that department, that role or that user is
           // not found.
           T_FM_DEPARTMENT depSafe = this.GetEntity<T_FM_DEPARTMENT>(e => !e.IS_DELETED && e.DEPARTMENT_TYPE == 0 && e.DEPARTMENT_STATUS == 2);
-          if ((object) depSafe != null)
+          if (depSafe != null)
           {
             T_PF_APPROVAL_ROLE approrole = this.GetEntity<T_PF_APPROVAL_ROLE>(e => e.NAME.Contains("安环部安全员"));
-            T_FM_USER entity = (object) approrole == null ? (T_FM_USER) null : this.GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID.HasValue && e.DEPARTMENT_ID.Value == depSafe.ID && e.APPROVE_ROLE_ID.HasValue && e.APPROVE_ROLE_ID.Value == approrole.ID);
-            if ((object) entity != null)
+            T_FM_USER entity = approrole == null ? null : this.GetEntity<T_FM_USER>(e => e.DEPARTMENT_ID.HasValue && e.DEPARTMENT_ID.Value == depSafe.ID && e.APPROVE_ROLE_ID.HasValue && e.APPROVE_ROLE_ID.Value == approrole.ID);
+            if (entity != null)
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("认可与奖励上报", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "OG028"));
           }
         }
@@ -267,7 +265,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           {
             IEnumerable<Guid> listDepID = departments.Select<T_FM_DEPARTMENT, Guid>(e => e.ID);
             T_PF_APPROVAL_ROLE approveRole = this.GetEntity<T_PF_APPROVAL_ROLE>(e => !e.IS_DELETED && e.NAME.Contains("部门安全员"));
-            if ((object) approveRole != null)
+            if (approveRole != null)
             {
               IEnumerable<T_FM_USER> source8 = this.GetEntities<T_FM_USER>(e => e.APPROVE_ROLE_ID.HasValue && e.APPROVE_ROLE_ID.Value == approveRole.ID && e.DEPARTMENT_ID.HasValue && listDepID.Contains<Guid>(e.DEPARTMENT_ID.Value), (BaseFilter) null, (string[]) null);
               foreach (T_FM_USER entity in source8)
@@ -292,15 +290,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             IEnumerable<T_FM_USER> source8 = this.GetEntities<T_FM_USER>(e => !e.IS_DELETED && e.ENABLE_STATUS == 0 && list3.Contains(e.ID), (BaseFilter) null, (string[]) null);
             List<Guid> listUserIDTask = new List<Guid>();
             List<string> listUserNameTask = new List<string>();
-            source8.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+            source8.ForEach<T_FM_USER>(e =>
             {
               if (listUserIDTask.Contains(e.ID))
                 return;
               listUserIDTask.Add(e.ID);
               listUserNameTask.Add(e.NAME);
-            }));
-            List<T_FM_NOTIFICATION_TASK> collection = this.NotificationTaskService.InsertUserNoticeTaskModels("变化识别评估表", new Guid?(), filter.OrgId, listUserIDTask, listUserNameTask, DateTime.Now, taskEndTime, 0, "PR023", new Guid?());
-            listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) collection);
+            });
+            listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("变化识别评估表", new Guid?(), filter.OrgId, listUserIDTask, listUserNameTask, DateTime.Now, taskEndTime, 0, "PR023", new Guid?()));
           }
         }
         // Any one of these four types yields a single PR002 task for the role user, however many
@@ -325,14 +322,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             IEnumerable<T_FM_USER> source11 = this.GetEntities<T_FM_USER>(e => listUserID.Contains<Guid>(e.ID), (BaseFilter) null, (string[]) null);
             List<Guid> listUserIDD = new List<Guid>();
             List<string> listUserNAMED = new List<string>();
-            source11.ForEach<T_FM_USER>((Action<T_FM_USER>) (e =>
+            source11.ForEach<T_FM_USER>(e =>
             {
               if (listUserIDD.Contains(e.ID))
                 return;
               listUserIDD.Add(e.ID);
               listUserNAMED.Add(e.NAME);
-            }));
-            listTaskSend.AddRange((IEnumerable<T_FM_NOTIFICATION_TASK>) this.NotificationTaskService.InsertUserNoticeTaskModels("回采计划", new Guid?(), filter.OrgId, listUserIDD, listUserNAMED, DateTime.Now, taskEndTime, 0, "TL014", new Guid?()));
+            });
+            listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("回采计划", new Guid?(), filter.OrgId, listUserIDD, listUserNAMED, DateTime.Now, taskEndTime, 0, "TL014", new Guid?()));
           }
         }
         IEnumerable<T_SC_MT_MEETING> source25 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.领导会);
@@ -349,7 +346,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               if (scMtMeeting1.CREATER_ID.HasValue)
               {
                 T_FM_USER entity = source8.FirstOrDefault<T_FM_USER>(e => e.ID == scMtMeeting1.CREATER_ID.Value);
-                if ((object) entity != null)
+                if (entity != null)
                   listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("请上传下年度生产作业计划至文件库", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 2, ""));
               }
             }
@@ -368,7 +365,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         }
         // The sync task, the closed meeting-end records and the new tasks are saved together in
         // one commit. Either the meetings are closed and their tasks exist, or neither is saved.
-        this.UnifiedCommit((Action) (() =>
+        this.UnifiedCommit(() =>
         {
           if (taskSync != null)
             this.UpdateEntityNoCommit(taskSync);
@@ -376,14 +373,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           // When no task was generated, only the sync task and the closed records are saved.
           if (listTaskSend == null || !listTaskSend.Any<T_FM_NOTIFICATION_TASK>())
             return;
-          this.BantchSaveEntityNoCommit<T_FM_NOTIFICATION_TASK>((IEnumerable<T_FM_NOTIFICATION_TASK>) listTaskSend);
-        }));
+          this.BantchSaveEntityNoCommit<T_FM_NOTIFICATION_TASK>(listTaskSend);
+        });
         // The logged count is closed records plus generated tasks. For example, 3 closed meetings
         // that produced 5 tasks log 8.
-        int num1 = (listMtEnd != null && listMtEnd.Any<T_SC_MT_MEETING_END>() ? listMtEnd.Count<T_SC_MT_MEETING_END>() : 0) + (listTaskSend != null && listTaskSend.Any<T_FM_NOTIFICATION_TASK>() ? listTaskSend.Count : 0);
+        int count = (listMtEnd != null && listMtEnd.Any<T_SC_MT_MEETING_END>() ? listMtEnd.Count<T_SC_MT_MEETING_END>() : 0) + (listTaskSend != null && listTaskSend.Any<T_FM_NOTIFICATION_TASK>() ? listTaskSend.Count : 0);
         // Parameter1 is logged as received, even when it failed to parse and the current time was
         // used.
-        this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, num1, filter.Parameter1, new SyncLogType?(SyncLogType.ScheduleTask), new Guid?());
+        this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, count, filter.Parameter1, SyncLogType.ScheduleTask);
         return true;
       }
       catch (Exception ex)
