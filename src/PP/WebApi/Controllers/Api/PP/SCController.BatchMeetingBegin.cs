@@ -51,8 +51,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 {
                     try
                     {
-                        var dt = Convert.ToDateTime(filter.Parameter1);
-                        dtNow = dt;
+                        dtNow = Convert.ToDateTime(filter.Parameter1);
                     }
                     catch
                     { }
@@ -67,9 +66,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // empty runs leave no log entry.
                     return true;
                 }
-                // d counts the records written across the whole run. It goes into the sync log,
-                // and the sync task is only marked finished when d is above zero.
-                var d = 0;
+                // count is the records written across the whole run. It goes into the sync log,
+                // and the sync task is only marked finished when count is above zero.
+                var count = 0;
                 // These locals are reused on every pass of the loop. listMTContent is cleared at
                 // the start of each pass and only assigned when an agenda name is found.
                 T_SC_MT_MEETING entityMT = null;
@@ -132,7 +131,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // This branch always adds 4, however many agenda rows were saved. The
                         // other branches add 2 plus the agenda row count, so one agenda row also
                         // gives 3.
-                        d += 2 + 2;
+                        count += 2 + 2;
                         continue;
                     }
                     #endregion
@@ -187,7 +186,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             if (listMTContent != null && listMTContent.Any()) this.BantchSaveEntityNoCommit(listMTContent);
                             this.UpdateEntityNoCommit<T_FM_NOTIFICATION_TASK>(taskNotice);
                         });
-                        d += 2 + (listMTContent != null ? listMTContent.Count : 0);
+                        count += 2 + (listMTContent != null ? listMTContent.Count : 0);
                         continue;
                     }
                     #endregion
@@ -243,7 +242,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 this.UpdateEntityNoCommit<T_FM_NOTIFICATION_TASK>(taskNotice);
 
                             });
-                            d += 2 + (listMTContent != null ? listMTContent.Count : 0);
+                            count += 2 + (listMTContent != null ? listMTContent.Count : 0);
                         }
 
                         // Any other SOURCETYPE matches no branch and stays pending, and it is not
@@ -255,9 +254,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 //更新执行状态
                 #region 同步日志
                 //入日志
-                this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, d, filter.Parameter1, SyncLogType.计划会议处理);
+                this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, count, filter.Parameter1, SyncLogType.计划会议处理);
                 //更新任务执行状态
-                if (d > 0)
+                if (count > 0)
                 {
                     // filter.Keyword is taken to be the sync task ID. When it names none, only the
                     // sync log records the run.
