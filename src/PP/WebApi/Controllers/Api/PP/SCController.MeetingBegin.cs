@@ -341,9 +341,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         {
                             // Navigation objects are cleared so the batch update of meetings does
                             // not also try to save the loaded agenda graph.
-                            foreach (var date in item.Nav_ListMeetingContent)
+                            foreach (var content in item.Nav_ListMeetingContent)
                             {
-                                date.Nav_ContentName = null;
+                                content.Nav_ContentName = null;
                             }
                         }
 

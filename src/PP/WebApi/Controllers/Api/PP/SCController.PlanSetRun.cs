@@ -146,7 +146,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         && e.CREATE_TIME>=dtCheckMin  && e.CREATE_TIME <= dtFirst.AddDays(1) 
                         && e.PLANSET_ID.HasValue &&  listPlansetId.Contains(e.PLANSET_ID.Value)).ToList();
                         Guid PLANSET_ID = Guid.Empty;
-                        T_SC_MT_MEETING st = null;
+                        T_SC_MT_MEETING existingMeeting = null;
                         var listSafeCheckAdd = new List<T_SC_MT_MEETING>();
                         var listcont = new List<T_SC_MT_MEETING_CONTENT>();
                         List<T_FM_USER> listFMUserNotice = null;
@@ -161,9 +161,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         {
                             try
                             {
-                                var PFSysLogService = SysLogService;
-
-                                PFSysLogService.AddLog(listPlanSetRund[0].ORG_ID.Value, user.ID, PFSysLogTypeEnum.TaskRun, $"SC024", $"未找到审批角色【安环部】", null, null);
+                                SysLogService.AddLog(listPlanSetRund[0].ORG_ID.Value, user.ID, PFSysLogTypeEnum.TaskRun, $"SC024", $"未找到审批角色【安环部】", null, null);
                             }
                             catch { }
                         }
@@ -181,7 +179,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             task.UPDATE_SUCCES_TIME = DateTime.Now;
                             task.SYNC_PARAM = "";
                         } 
-                        string tile = "";
+                        string formCode = "";
                         List<T_FM_NOTIFICATION_TASK> listTask = null;
                         for (int i = 0; i < listPlanSetRund.Count; i++)
                         {
@@ -195,9 +193,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             PLANSET_ID = listPlanSetRund[i].ID;
                             //根据计划查找当天已生成的会议，防止重复生成
 
-                            st = listMeetings.FirstOrDefault(e => e.PLANSET_ID.Value == PLANSET_ID);
+                            existingMeeting = listMeetings.FirstOrDefault(e => e.PLANSET_ID.Value == PLANSET_ID);
 
-                            if (st == null)
+                            if (existingMeeting == null)
                             {
                                 listFMDepartment = new List<T_FM_DEPARTMENT> { };
                                 listFMUserNotice = new List<T_FM_USER> { };
@@ -285,7 +283,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                                 if (listFMUserNotice.Count < 1)
                                     continue;
-                                tile = (listPlanSetRund[i].MEETINGTYPE == SCMEETINGTYPE.SafeCheck || listPlanSetRund[i].MEETINGTYPE == SCMEETINGTYPE.FireCheck ? "SC028" : "SC032");
+                                formCode = (listPlanSetRund[i].MEETINGTYPE == SCMEETINGTYPE.SafeCheck || listPlanSetRund[i].MEETINGTYPE == SCMEETINGTYPE.FireCheck ? "SC028" : "SC032");
                                 //是否增加会议
                                 for (int k = 0; k < listFMUserNotice.Count; k++)
                                 {
@@ -341,7 +339,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 if (listTitle.Count > 0)
                                 {
                                     listTask = NotificationTaskService.InsertUserNoticeTaskModels(listTitle[0],
-                                        listId, filter.OrgId, listUserId, listUserName, DateTime.Now, 0, tile, FMTASKTYPE.SCSafeCheckMeetingTaskRun, (int)listPlanSetRund[i].PLANCHECKFREQUENCY);
+                                        listId, filter.OrgId, listUserId, listUserName, DateTime.Now, 0, formCode, FMTASKTYPE.SCSafeCheckMeetingTaskRun, (int)listPlanSetRund[i].PLANCHECKFREQUENCY);
                                     //保存
                                     UnifiedCommit(() =>
                                     {
