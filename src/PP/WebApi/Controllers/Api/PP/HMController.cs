@@ -50,51 +50,51 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var orgId = filter.GetOrgId();
                 // Only the first evaluation schedule of the organisation drives the plan. With no
                 // schedule nothing is created and the call still returns true.
-                var isRun = GetEntities<T_HM_EVALUATION_SCHEDULE>(null, new BaseFilter(filter.GetOrgId())).FirstOrDefault();
-                if (isRun != null)
+                var schedule = GetEntities<T_HM_EVALUATION_SCHEDULE>(null, new BaseFilter(filter.GetOrgId())).FirstOrDefault();
+                if (schedule != null)
                 {
 
                     var now = DateTime.Now.ToShortDateString();
 
                     // Short date string of the current start, compared with today below.
-                    var n = isRun.START_TIME.ToShortDateString();
-                    var time = isRun.START_TIME;
-                    if (isRun.Cycle == HMCycleEnum.每周)
+                    var startDate = schedule.START_TIME.ToShortDateString();
+                    var time = schedule.START_TIME;
+                    if (schedule.Cycle == HMCycleEnum.每周)
                     {
                         time = time.AddDays(7);
                     }
-                    else if (isRun.Cycle == HMCycleEnum.每月)
+                    else if (schedule.Cycle == HMCycleEnum.每月)
                     {
                         time = time.AddMonths(1);
                     }
-                    else if (isRun.Cycle == HMCycleEnum.每季)
+                    else if (schedule.Cycle == HMCycleEnum.每季)
                     {
                         time = time.AddMonths(3);
                     }
-                    else if (isRun.Cycle == HMCycleEnum.每年)
+                    else if (schedule.Cycle == HMCycleEnum.每年)
                     {
                         time = time.AddYears(1);
                     }
-                    else if (isRun.Cycle == HMCycleEnum.只执行一次)
+                    else if (schedule.Cycle == HMCycleEnum.只执行一次)
                     {
                         time = DateTime.MaxValue.Date;
                     }
 
                     // Short date string of the start moved on by one cycle. A schedule marked to
                     // run once moves to the last date there is, which marks it as run.
-                    var z = time.ToShortDateString();
+                    var nextDate = time.ToShortDateString();
                     // A plan is issued only on the stored start date, or on the date one cycle
                     // after it; a schedule marked to run once is issued on the first call. Both
                     // sides are short date strings in the same culture, so the time of day is
                     // ignored.
                     // Example: a start on the 10th with a monthly cycle matches on the 10th of
                     // this month and the 10th of next month.
-                    if (now.Equals(n) || now.Equals(z) || (isRun.Cycle == HMCycleEnum.只执行一次 && isRun.START_TIME != DateTime.MaxValue.Date))
+                    if (now.Equals(startDate) || now.Equals(nextDate) || (schedule.Cycle == HMCycleEnum.只执行一次 && schedule.START_TIME != DateTime.MaxValue.Date))
                     {
                         // The start is moved forward by one cycle so the next run compares against
                         // the new date. It is only written inside the notification callback
                         // together with the plan.
-                        isRun.START_TIME = time;
+                        schedule.START_TIME = time;
                         var plan = new T_HM_EVALUATION_PLAN()
                         {
                             ID = Guid.NewGuid(),
@@ -149,30 +149,30 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             // order Distinct yields them. Example: Department and District rows
                             // give "_1_2_". A value of "_" alone means the department has no risk
                             // rows, and then no risk detail, area or identifying rows are added.
-                            string l = "_";
+                            string levelText = "_";
                             foreach (var item in levels)
                             {
                                 if (item == FMDepartmentType.Care)
                                 {
-                                    l += "3_"; ;
+                                    levelText += "3_"; ;
                                 }
                                 else if (item == FMDepartmentType.Vice)
                                 {
-                                    l += "0_";
+                                    levelText += "0_";
                                 }
                                 else if (item == FMDepartmentType.Department)
                                 {
-                                    l += "1_";
+                                    levelText += "1_";
                                 }
                                 else if (item == FMDepartmentType.District)
                                 {
-                                    l += "2_";
+                                    levelText += "2_";
                                 }
 
                             }
-                            if (l != "_")
+                            if (levelText != "_")
                             {
-                                RiskEvaluationDetail1.LEVEL = l;
+                                RiskEvaluationDetail1.LEVEL = levelText;
                                 // Each distinct area of the department's risk rows is linked to
                                 // the risk detail.
                                 areas.ForEach(t =>
@@ -245,9 +245,9 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         // The approver is the user holding the schedule's approve role. If the
                         // schedule has no role or an empty role, the user whose approve role is
                         // named "安环部负责人" is used instead.
-                        if (isRun.APPROVE_ROLE_ID != null && isRun.APPROVE_ROLE_ID != System.Guid.Empty)
+                        if (schedule.APPROVE_ROLE_ID != null && schedule.APPROVE_ROLE_ID != System.Guid.Empty)
                         {
-                            entity = GetEntity<T_FM_USER>(t => t.APPROVE_ROLE_ID == isRun.APPROVE_ROLE_ID);
+                            entity = GetEntity<T_FM_USER>(t => t.APPROVE_ROLE_ID == schedule.APPROVE_ROLE_ID);
                         }
                         else
                         {
@@ -270,13 +270,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         }
                         // The title is the current year, the cycle description and "风险评价计划". The
                         // task is due at 23:59:59 on the same day one month from now.
-                        NotificationTaskService.SendNotificationTask(DateTime.Now.Year + isRun.Cycle.GetDescription() + "风险评价计划",
+                        NotificationTaskService.SendNotificationTask(DateTime.Now.Year + schedule.Cycle.GetDescription() + "风险评价计划",
                                     plan.ID, filter.GetOrgId(), userid, NAME, DateTime.Now, DateTime.Parse(DateTime.Now.AddMonths(1).ToShortDateString() + " 23:59:59"), 0, "HM043", () =>
                                     {
                                         // All writes for the plan are queued inside this callback,
                                         // so they happen only when the notification call runs it.
                                         AddEntityNoCommit<T_HM_EVALUATION_PLAN>(plan);
-                                        UpdateEntityNoCommit(isRun, new string[] { "START_TIME" });
+                                        UpdateEntityNoCommit(schedule, new string[] { "START_TIME" });
                                         // Empty lists are skipped, so a plan with no detail rows
                                         // is still saved.
                                         if (riskEvaluationDetails != null && riskEvaluationDetails.Any())
@@ -489,10 +489,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var educationMeasures = GetEntities<T_HM_EDUCATION_MEASURES>(t => t.IS_DELETED == false, new BaseFilter(filter.OrgId));
                 var emergencyMeasures = GetEntities<T_HM_EMERGENCY_MEASURES>(t => t.IS_DELETED == false, new BaseFilter(filter.OrgId));
                 // Every hazard with status 0 is processed on each call.
-                var x = GetEntities<T_HM_EVALUATE_HAZARD>(t => t.STATUS == 0, new BaseFilter(filter.OrgId)).ToList();
-                if (x != null && x.Any())
+                var hazards = GetEntities<T_HM_EVALUATE_HAZARD>(t => t.STATUS == 0, new BaseFilter(filter.OrgId)).ToList();
+                if (hazards != null && hazards.Any())
                 {
-                    foreach (var item in x)
+                    foreach (var item in hazards)
                     {
                         if (!string.IsNullOrEmpty(item.IndividualMeasuresStr))
                         {
@@ -671,7 +671,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // Only daily links with status 0 are used. Their permit type and the three
                     // measure lists are loaded with them, because they are copied onto each job or
                     // record.
-                    var links = GetEntities<T_HM_OPERATION_LINK>(t => t.CYCLE_TYPE == (CycleEnum)OccupationalCycleStatus.每日 && t.STATUS == 0, new BaseFilter(filter.OrgId), "Nav_WorkPermitType",
+                    var links = GetEntities<T_HM_OPERATION_LINK>(t => t.CYCLE_TYPE == CycleEnum.每日 && t.STATUS == 0, new BaseFilter(filter.OrgId), "Nav_WorkPermitType",
                                                                                                                                                                                                              "Nav_SafeConfirms",
                                                                                                                                                                                                              "Nav_SafeMeasures",
                                                                                                                                                                                                              "Nav_DealMeasures");
@@ -717,7 +717,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                             {
                                                 // Each job draws its own serial from code type 509,
                                                 // and the first comma-separated value is used.
-                                                var code = CodeRuleService.NewGenSerial(new SystemCodeFilter() { CodeType = 509, Count = 1, OrgId = link.ORG_ID });
+                                                var code = CodeRuleService.NewGenSerial(new SystemCodeFilter() { CodeType = (int)CodeMenuEnum.关键作业许可票, Count = 1, OrgId = link.ORG_ID });
                                                 var codes = code.Split(',');
 
                                                 T_FO_CRUCIAL_LICENSE_JOB job = new T_FO_CRUCIAL_LICENSE_JOB();
@@ -788,7 +788,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                                 && link.IS_IMPORTANT == 0)
                                             {
                                                 // Each record draws its serial from code type 602.
-                                                var code = CodeRuleService.NewGenSerial(new SystemCodeFilter() { CodeType = 602, Count = 1, OrgId = link.ORG_ID });
+                                                var code = CodeRuleService.NewGenSerial(new SystemCodeFilter() { CodeType = (int)CodeMenuEnum.每日作业活动记录表, Count = 1, OrgId = link.ORG_ID });
                                                 var codes = code.Split(',');
 
                                                 T_FO_JOB_EVENT_RECORD record = new T_FO_JOB_EVENT_RECORD();
