@@ -49,10 +49,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var noReadTasks = GetEntities<T_FM_NOTIFICATION_TASK>(t => t.NOTICE_STATUS == (int)EntityStatusEnum.未执行 && t.SOURCE_FORMCODE == "FO010" && t.CREATE_TIME > DateTime.Now.AddMonths(-1), opFilter);
                 var noFinishTeamActivityIDs = noReadTasks.Select(t => t.SOURCE_DATA_ID);
                 var finishedTeamActivityies = GetEntities<T_FO_TEAM_ACTIVITY>(t => noFinishTeamActivityIDs.Contains(t.ID) && t.TA_STATUS == (int)TeamActivityStatusEnum.已完成, opFilter);
-                var finishedTeamActivitys = finishedTeamActivityies.Select(t => t.ID);
+                var finishedTeamActivityIDs = finishedTeamActivityies.Select(t => t.ID);
                 // SOURCE_DATA_ID is read with .Value. Every FO010 notice is expected to carry its
                 // team activity ID.
-                var sendTasks = noReadTasks.Where(t => finishedTeamActivitys.Contains(t.SOURCE_DATA_ID.Value));
+                var sendTasks = noReadTasks.Where(t => finishedTeamActivityIDs.Contains(t.SOURCE_DATA_ID.Value));
                 foreach (var item in sendTasks)
                 {
                     item.NOTICE_STATUS = (int)EntityStatusEnum.已执行;
@@ -82,14 +82,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var listUsersID = new List<Guid>();
                 var taskNames = new List<string>();
                 var userNames = new List<string>();
-                var userIdsRecord = new List<Guid>();
+                var recordIds = new List<Guid>();
                 if (shiftClassList.Count > 0)
                 {
-                    foreach (var dt in shiftClassList)
+                    foreach (var shift in shiftClassList)
                     {
-                        dt.RUN_STATUS = true;
-                        var team = dt.Nav_Team;
-                        var classPer = dt.Nav_DepartmentSchedulingDetail;
+                        shift.RUN_STATUS = true;
+                        var team = shift.Nav_Team;
+                        var classPer = shift.Nav_DepartmentSchedulingDetail;
                         // Shifts with no scheduled people still get RUN_STATUS set below, but they
                         // get no meeting record and no notice.
                         if (classPer.Count() > 0)//先判断是否有班组人员
@@ -97,14 +97,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                             var record = new T_FO_PRE_SHIFT_MEETING_RECORD();
                             record.ID = Guid.NewGuid();
                             record.ORG_ID = filter.GetOrgId();
-                            record.CLASS_ID = dt.CLASS_ID;
-                            record.DEPARTMENT_ID = dt.DEPARTMENT_ID;
-                            record.TEAM_ID = dt.TEAM_ID;
+                            record.CLASS_ID = shift.CLASS_ID;
+                            record.DEPARTMENT_ID = shift.DEPARTMENT_ID;
+                            record.TEAM_ID = shift.TEAM_ID;
                             record.USER_ID = team.Nav_ChargePerson.Nav_User.ID;
-                            record.START_TIME = dt.START_TIME;
-                            record.END_TIME = dt.END_TIME;
+                            record.START_TIME = shift.START_TIME;
+                            record.END_TIME = shift.END_TIME;
                             record.NAME = now.Date.ToString("yyyyMMdd") + team.NAME + "-班前会议";
-                            record.DEPARTMENT_SCHEDULING_ID = dt.ID;
+                            record.DEPARTMENT_SCHEDULING_ID = shift.ID;
                             foreach (var rs in classPer)
                             {
                                 // Only people with a linked user whose ENABLE_STATUS is 0 are
@@ -120,16 +120,16 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                 }
                             }
                             listRecord.Add(record);
-                            // taskNames, userIdsRecord, listUsersID and userNames are filled
+                            // taskNames, recordIds, listUsersID and userNames are filled
                             // together, one entry per meeting. The notification service pairs them
                             // by position.
                             taskNames.Add(now.Date.ToString("yyyyMMdd") + team.NAME + "-班前会议");
-                            userIdsRecord.Add(record.ID);
+                            recordIds.Add(record.ID);
                             listUsersID.Add(team.Nav_ChargePerson.Nav_User.ID);
                             userNames.Add(team.Nav_ChargePerson.Nav_User.NAME);
                         }
                     }
-                    NotificationTaskService.SendNotificationTask(taskNames, userIdsRecord, filter.GetOrgId(), listUsersID, userNames,
+                    NotificationTaskService.SendNotificationTask(taskNames, recordIds, filter.GetOrgId(), listUsersID, userNames,
                         shiftClassList[0].START_TIME.AddHours(-1), shiftClassList[0].START_TIME.AddHours(1), 0, "FO003", () =>
                        {
                            //先保存个班前会议记录
@@ -177,7 +177,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 var listTeam = GetEntities<T_FM_TEAM>(t => t.ENABLE_STATUS == 0 && t.CHARGE_PERSON_ID != null, opFilter).ToList();
                 // The activities already in this calendar month are loaded once and then counted
                 // per team.
-                var newlis = GetEntities<T_FO_TEAM_ACTIVITY>(t => t.ACTIVITY_TIME.Year == DateTime.Now.Year && t.ACTIVITY_TIME.Month == DateTime.Now.Month, new BaseFilter(filter.GetOrgId()));
+                var monthActivities = GetEntities<T_FO_TEAM_ACTIVITY>(t => t.ACTIVITY_TIME.Year == DateTime.Now.Year && t.ACTIVITY_TIME.Month == DateTime.Now.Month, new BaseFilter(filter.GetOrgId()));
                 if (listTeam.Count > 0)
                 {
                     var codeFilter = new SystemCodeFilter();
@@ -198,10 +198,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     List<T_FO_TEAM_ACTIVITY_USER> listUser = new List<T_FO_TEAM_ACTIVITY_USER>();
                     foreach (var rs in listTeam)
                     {
-                        var linq = newlis.Where(t => t.TEAM_ID == rs.ID);
+                        var teamActivities = monthActivities.Where(t => t.TEAM_ID == rs.ID);
                         // A team is capped at four activities per calendar month. At most one is
                         // made per six-day run, so this caps the weekly cadence within a month.
-                        if (linq.Count() >= 4)
+                        if (teamActivities.Count() >= 4)
                         {
                             continue;
                         }
@@ -307,7 +307,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         //产生班组数据
                         foreach (var shiftClass in shiftClassList)
                         {
-                            Guid newRecordID = Guid.Empty;
+                            Guid nextClassId = Guid.Empty;
                             var classPer = shiftClass.Nav_DepartmentSchedulingDetail;
                             var teamPosts = classPer.Where(i => i.Nav_Person.POST_ID != null).Select(i => i.Nav_Person.Nav_Post.ID).Distinct().ToList();
                             //拿到当班人员所拥有的岗位集合
@@ -321,7 +321,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                t.START_TIME >= shiftClass.END_TIME && t.Nav_DepartmentCalendarConfig.IS_HANDOVER == true && t.Nav_DepartmentCalendarConfig.CALENDAR_ID == shiftClass.Nav_DepartmentCalendarConfig.CALENDAR_ID);
                                 if (nextClass != null)//获取下一个班次的班组
                                 {
-                                    newRecordID = nextClass.ID;
+                                    nextClassId = nextClass.ID;
                                 }
                             }
                             if (teamPosts != null && teamPosts.Count() > 0)//保证岗位中有值
@@ -343,7 +343,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                     var post = userPosts.FirstOrDefault(i => i.ID == teamPost);
                                     record.NAME = DateTime.Now.Date.ToString("yyyyMMdd") + shiftClass.Nav_Team.NAME + "-" + post.NAME + "当班工作记录";
                                     record.CHARGE_USER_ID = shiftClass.Nav_Team.Nav_ChargePerson.Nav_User.ID;
-                                    record.NEXT_CLASS_TEAM_ID = newRecordID;
+                                    record.NEXT_CLASS_TEAM_ID = nextClassId;
                                     record.CLASS_TEAM_ID = shiftClass.TEAM_ID.Value;
                                     record.SUPPLIES_STATUS = 0;
                                     record.SUPPLIES_USED = (int)EntityStatusEnum.已执行;
@@ -475,11 +475,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                                             jobFilter.CodeType = (int)CodeMenuEnum.关键作业许可票;
                                             jobFilter.Count = 1;
                                             jobFilter.OrgId = link.ORG_ID;
-                                            var jobRecord = CodeRuleService.NewGenSerial(jobFilter);
-                                            var jobRecords = jobRecord.Split(',');
+                                            var jobCode = CodeRuleService.NewGenSerial(jobFilter);
+                                            var jobCodes = jobCode.Split(',');
                                             //添加关键作业票，默认取第一个人员
                                             T_FO_CRUCIAL_LICENSE_JOB job = new T_FO_CRUCIAL_LICENSE_JOB();
-                                            job.CODE = jobRecords[0];
+                                            job.CODE = jobCodes[0];
                                             job.ORG_ID = link.ORG_ID;
                                             job.APPLY_USER_ID = postMenbers.FirstOrDefault(); //申请人员
                                             job.IS_AUTO = (int)EntityStatusEnum.已执行;//是否自动生成
@@ -534,11 +534,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
                                         if (link != null && (link.Nav_WorkPermitType == null || (link.Nav_WorkPermitType != null && link.Nav_WorkPermitType.NAME == "无")) && link.IS_IMPORTANT == 0)
                                         {
-                                            var newRecord = new SystemCodeFilter();
-                                            newRecord.CodeType = (int)CodeMenuEnum.每日作业活动记录表;
-                                            newRecord.Count = 1;//据数量确定生成个数
-                                            newRecord.OrgId = link.ORG_ID;
-                                            var recordCode = CodeRuleService.NewGenSerial(newRecord);//生成编码
+                                            var recordFilter = new SystemCodeFilter();
+                                            recordFilter.CodeType = (int)CodeMenuEnum.每日作业活动记录表;
+                                            recordFilter.Count = 1;//据数量确定生成个数
+                                            recordFilter.OrgId = link.ORG_ID;
+                                            var recordCode = CodeRuleService.NewGenSerial(recordFilter);//生成编码
                                             var recordCodes = recordCode.Split(',');
                                             T_FO_JOB_EVENT_RECORD record = new T_FO_JOB_EVENT_RECORD();
                                             record.CODE = recordCodes[0];
@@ -653,7 +653,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // because endDay is today plus 3 and the start is endDay minus 8. For example, on
                 // the 10th it runs from the 5th to the 13th. Both ends are cut to midnight, so
                 // records created on the end day after 00:00 fall outside it.
-                DateTime week = endDay.AddDays(-8).Date;
+                DateTime startDay = endDay.AddDays(-8).Date;
                 if (!string.IsNullOrEmpty(filter.Parameter1))
                 {
                     if (!filter.Parameter1.Contains("|"))
@@ -664,7 +664,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var datas = filter.Parameter1.Split("|");
                     if (datas[1].Length == 0)
                         throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
-                    week = DateTime.Parse(datas[0]);
+                    startDay = DateTime.Parse(datas[0]);
                     endDay = DateTime.Parse(datas[1]);
                 }
                 List<T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM> confirmList = new List<T_FO_CRUCIAL_LICENSE_SAFE_CONFIRM>();
@@ -679,7 +679,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // Only published permits created inside the window are checked. IgnoreDataRule
                 // lets this scheduled run see every permit of the organization, whatever the
                 // caller's data rules.
-                var jobs = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_PUBLISH != (int)PublishEnum.未发布 && t.CREATE_TIME >= week.Date && t.CREATE_TIME <= endDay.Date, opFilter);
+                var jobs = GetEntities<T_FO_CRUCIAL_LICENSE_JOB>(t => t.IS_PUBLISH != (int)PublishEnum.未发布 && t.CREATE_TIME >= startDay.Date && t.CREATE_TIME <= endDay.Date, opFilter);
                 if (jobs != null && jobs.Any())
                 {
                     var stepIds = jobs.Select(t => t.OPERATION_STEP_ID).Distinct().ToList();
@@ -782,7 +782,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // The default window runs from yesterday to tomorrow: endDay is today plus 1 and
                 // the start is endDay minus 2. For example, on the 10th it runs from the 9th at
                 // 00:00 to the 11th at 00:00.
-                DateTime week = endDay.AddDays(-2).Date;
+                DateTime startDay = endDay.AddDays(-2).Date;
                 if (!string.IsNullOrEmpty(filter.Parameter1))
                 {
                     if (!filter.Parameter1.Contains("|"))
@@ -792,7 +792,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     var datas = filter.Parameter1.Split("|");
                     if (datas[1].Length == 0)
                         throw new Exception("必须传入开始日期和结束日期，以|符号分隔");
-                    week = DateTime.Parse(datas[0]);
+                    startDay = DateTime.Parse(datas[0]);
                     endDay = DateTime.Parse(datas[1]);
                 }
                 List<T_FO_JOB_ACTIVITY_DETAIL> confirmList = new List<T_FO_JOB_ACTIVITY_DETAIL>();
@@ -806,7 +806,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 opFilter.SelectField = new List<string>() { "OPERATION_STEP_ID", "Nav_Details", "Nav_Flow", "Nav_Measure" };
                 // IgnoreDataRule lets this scheduled run see every job activity record in the
                 // window, whatever the caller's data rules.
-                var jobs = GetEntities<T_FO_JOB_ACTIVITY_RECORD>(t => t.CREATE_TIME >= week.Date && t.CREATE_TIME <= endDay.Date, opFilter);
+                var jobs = GetEntities<T_FO_JOB_ACTIVITY_RECORD>(t => t.CREATE_TIME >= startDay.Date && t.CREATE_TIME <= endDay.Date, opFilter);
                 if (jobs != null && jobs.Any())
                 {
                     var stepIds = jobs.Select(t => t.OPERATION_STEP_ID).Distinct().ToList();
