@@ -92,7 +92,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 }
                 // The raw Parameter1 text is kept so the sync log records the date the caller
                 // asked for.
-                string Response = filter.Parameter1;
+                string syncParam = filter.Parameter1;
 
 
                 // When the organisation has no config row, a new one is made in memory with
@@ -108,14 +108,14 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     };
                 }
                 #region 处理 潜在紧急事件
-                bool bolumer = false;
+                bool bolUrgentEvent = false;
                 if (!configDate.URGENT_EVENT_TRIGGER_TIME.HasValue)
                     configDate.URGENT_EVENT_TRIGGER_TIME = Convert.ToDateTime(dtNow.Year.ToString() + "-03-01");
                 // Only the month and day are compared, so the configured trigger fires once in
                 // every year whatever year it was stored with. With no configured value, 1 March
                 // is used.
                 if (configDate.URGENT_EVENT_TRIGGER_TIME.Value.ToString("MM-dd") == dtNow.ToString("MM-dd"))
-                    bolumer = true;
+                    bolUrgentEvent = true;
                 #endregion
 
                 #region 处理 应急装备需求调查
@@ -158,7 +158,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                 // Every job below runs only when at least one flag is set and LASTRUNDATE is a
                 // different calendar day from dtNow. A second call on the same day therefore
                 // creates nothing and writes no log.
-                if ((bolumer || bolDrillPlan || bolBeginDemandSurvey || bolEndDemandSurvey) && configDate.LASTRUNDATE.Date != dtNow.Date)//有一个处理 并且不为同一天
+                if ((bolUrgentEvent || bolDrillPlan || bolBeginDemandSurvey || bolEndDemandSurvey) && configDate.LASTRUNDATE.Date != dtNow.Date)//有一个处理 并且不为同一天
                 {
                     #region 获取安环部
 
@@ -166,7 +166,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     T_FM_USER user = null;
                     // The safety department head is looked up lazily. The same user is reused by
                     // the evaluation and drill-plan jobs so the lookup runs at most once per call.
-                    if (bolumer)
+                    if (bolUrgentEvent)
                     {
                         if (user == null)
                         {
@@ -461,7 +461,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     // details. The event, evaluation and plan rows and their tasks are not
                     // counted.
                     int count = (listDemandSurvey == null || !listDemandSurvey.Any() ? 0 : listDemandSurvey.Count) + (listTaskDemandSurvey == null || !listTaskDemandSurvey.Any() ? 0 : listTaskDemandSurvey.Count) + (listTask == null || !listTask.Any() ? 0 : listTask.Count) + (listSurveyDetail == null || !listSurveyDetail.Any() ? 0 : listSurveyDetail.Count);
-                    this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, count, Response, SyncLogType.AddTask);
+                    this.SyncLogDetailService.InsertSyncLogDetail(this.HttpContext.Items, this.HttpContext.TraceIdentifier, filter.OrgId, count, syncParam, SyncLogType.AddTask);
 
                     return true;
                 }
