@@ -74,11 +74,11 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           return true;
         // The meetings are loaded once into a list. Every type filter below then runs in memory
         // instead of issuing another database query.
-        IEnumerable<T_SC_MT_MEETING> list1 = all.ToList<T_SC_MT_MEETING>();
+        IEnumerable<T_SC_MT_MEETING> meetings = all.ToList<T_SC_MT_MEETING>();
         // The role user is only looked up when at least one meeting's type is in listEnum. The
         // single-user tasks further down that take emp.ID and emp.NAME rely on this lookup having
         // succeeded.
-        T_SC_MT_MEETING scMtMeeting = list1.FirstOrDefault<T_SC_MT_MEETING>(e =>
+        T_SC_MT_MEETING scMtMeeting = meetings.FirstOrDefault<T_SC_MT_MEETING>(e =>
         {
           CREACTTYPEEnum? creacttype = e.CREACTTYPE;
           return creacttype.HasValue && listEnum.Contains(creacttype.Value);
@@ -110,7 +110,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         });
         // Safety-inspection meetings send one BS032 task to each enabled head of a qualifying
         // department. Users are deduplicated by ID.
-        IEnumerable<T_SC_MT_MEETING> source4 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.安全检查会议);
+        IEnumerable<T_SC_MT_MEETING> source4 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.安全检查会议);
         if (source4 != null && source4.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<T_FM_DEPARTMENT> source5 = this.GetEntities<T_FM_DEPARTMENT>(e => !e.IS_DELETED && e.ENABLE_STATUS == 0 && e.DEPARTMENT_TYPE != 3, (BaseFilter) null, (string[]) null);
@@ -136,10 +136,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         }
         // This type is checked again further down. A single matching meeting therefore yields both
         // a CM002 task for the role user and CM026 tasks for its recorders.
-        IEnumerable<T_SC_MT_MEETING> source5a = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急管理评审);
+        IEnumerable<T_SC_MT_MEETING> source5a = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急管理评审);
         if (source5a != null && source5a.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("年度应急演练计划", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "CM002"));
-        IEnumerable<T_SC_MT_MEETING> source7 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.崩塌考察);
+        IEnumerable<T_SC_MT_MEETING> source7 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.崩塌考察);
         if (source7 != null && source7.Any<T_SC_MT_MEETING>())
         {
           // These IDs are not deduplicated. The user query still returns each matching user once,
@@ -153,7 +153,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("潜在紧急事件", new Guid?(Guid.Empty), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "CM018"));
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source9 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急管理评审);
+        IEnumerable<T_SC_MT_MEETING> source9 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急管理评审);
         if (source9 != null && source9.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid> userIDs = source9.Where<T_SC_MT_MEETING>(e => e.USER_ID_RECORDER.HasValue && !e.ISCANCEL && !e.IS_DELETED).Select<T_SC_MT_MEETING, Guid>(e => e.USER_ID_RECORDER.Value).Distinct<Guid>();
@@ -164,7 +164,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("应急能力评估", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "CM026"));
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source10 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.职业病危害申报);
+        IEnumerable<T_SC_MT_MEETING> source10 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.职业病危害申报);
         if (source10 != null && source10.Any<T_SC_MT_MEETING>())
         {
           // Only heads of type-0 departments with DEPARTMENT_STATUS 0 receive the HM104 task.
@@ -182,10 +182,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
           });
           listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("作业任务识别", (List<Guid>) null, filter.OrgId, listUserIDdep, listUserNamedep, DateTime.Now, 0, "HM104"));
         }
-        IEnumerable<T_SC_MT_MEETING> source12 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.内部文件设计审核);
+        IEnumerable<T_SC_MT_MEETING> source12 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.内部文件设计审核);
         if (source12 != null && source12.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("年度风险评价计划", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "HM134"));
-        IEnumerable<T_SC_MT_MEETING> source13 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.危废年度审定);
+        IEnumerable<T_SC_MT_MEETING> source13 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.危废年度审定);
         if (source13 != null && source13.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid> listUserID = source13.Where<T_SC_MT_MEETING>(e => e.CREATER_ID.HasValue).Select<T_SC_MT_MEETING, Guid>(e => e.CREATER_ID.Value).Distinct<Guid>();
@@ -208,7 +208,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source14 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
+        IEnumerable<T_SC_MT_MEETING> source14 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
         if (source14 != null && source14.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid?> listUserID = source14.Where<T_SC_MT_MEETING>(e => e.CREATER_ID.HasValue).Select<T_SC_MT_MEETING, Guid?>(e => e.CREATER_ID);
@@ -226,7 +226,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         }
         // No MEETINGTYPE filter is applied here, so any meeting type with this CREACTTYPE matches.
         // The same holds for the 内部设计文件, 部门安全职责公示, 年度放炮计划 and 领导会 branches.
-        IEnumerable<T_SC_MT_MEETING> source15 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.标准化系统评审);
+        IEnumerable<T_SC_MT_MEETING> source15 = meetings.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.标准化系统评审);
         if (source15 != null && source15.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid> userIDs = source15.Where<T_SC_MT_MEETING>(e => e.USER_ID_RECORDER.HasValue && !e.ISCANCEL && !e.IS_DELETED).Select<T_SC_MT_MEETING, Guid>(e => e.USER_ID_RECORDER.Value);
@@ -237,10 +237,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("标准化系统评审意见", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "OG034_EDIT"));
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source16 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.内部设计文件);
+        IEnumerable<T_SC_MT_MEETING> source16 = meetings.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.内部设计文件);
         if (source16 != null && source16.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("人员任命书", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "OG010"));
-        IEnumerable<T_SC_MT_MEETING> source17 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.认可与奖励);
+        IEnumerable<T_SC_MT_MEETING> source17 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.认可与奖励);
         if (source17 != null && source17.Any<T_SC_MT_MEETING>())
         {
           // The recipient is the user in the type-0, status-2 department whose approval role name
@@ -255,7 +255,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
               listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("认可与奖励上报", new Guid?(), filter.OrgId, entity.ID, entity.NAME, DateTime.Now, 0, "OG028"));
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source18 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.部门安全职责公示);
+        IEnumerable<T_SC_MT_MEETING> source18 = meetings.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.部门安全职责公示);
         if (source18 != null && source18.Any<T_SC_MT_MEETING>())
         {
           // Only enabled type-0 departments with status 1 are included. Every user there whose
@@ -275,13 +275,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         }
         // Meetings of this type also drive the LR010 and SC067 branches, so the role user receives
         // both PE027 and SC067 tasks.
-        IEnumerable<T_SC_MT_MEETING> source19 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
+        IEnumerable<T_SC_MT_MEETING> source19 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
         if (source19 != null && source19.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("安全标准化内部评价计划录入", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "PE027"));
-        IEnumerable<T_SC_MT_MEETING> source20 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.作业文件计划);
+        IEnumerable<T_SC_MT_MEETING> source20 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.作业文件计划);
         if (source20 != null && source20.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("安全生产方针调查", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "PT014"));
-        IEnumerable<T_SC_MT_MEETING> source21 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.变化识别与评估);
+        IEnumerable<T_SC_MT_MEETING> source21 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.变化识别与评估);
         if (source21 != null && source21.Any<T_SC_MT_MEETING>())
         {
           List<Guid> list3 = source21.Where<T_SC_MT_MEETING>(e => e.CREATER_ID.HasValue).Select<T_SC_MT_MEETING, Guid>(e => e.CREATER_ID.Value).Distinct<Guid>().ToList<Guid>();
@@ -302,13 +302,13 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         }
         // Any one of these four types yields a single PR002 task for the role user, however many
         // matching meetings there are.
-        IEnumerable<T_SC_MT_MEETING> source22 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && (e.CREACTTYPE == CREACTTYPEEnum.应急年度演练 || e.CREACTTYPE == CREACTTYPEEnum.年度风险评价计划 || e.CREACTTYPE == CREACTTYPEEnum.承包方安全评估计划 || e.CREACTTYPE == CREACTTYPEEnum.年度危废年度审定));
+        IEnumerable<T_SC_MT_MEETING> source22 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && (e.CREACTTYPE == CREACTTYPEEnum.应急年度演练 || e.CREACTTYPE == CREACTTYPEEnum.年度风险评价计划 || e.CREACTTYPE == CREACTTYPEEnum.承包方安全评估计划 || e.CREACTTYPE == CREACTTYPEEnum.年度危废年度审定));
         if (source22 != null && source22.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("内部设计文件审核表", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "PR002"));
-        IEnumerable<T_SC_MT_MEETING> source23 = list1.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
+        IEnumerable<T_SC_MT_MEETING> source23 = meetings.Where<T_SC_MT_MEETING>(e => e.MEETINGTYPE == SCMEETINGTYPE.综合会议 && e.CREACTTYPE == CREACTTYPEEnum.应急年度培训);
         if (source23 != null && source23.Any<T_SC_MT_MEETING>())
           listTaskSend.Add(this.NotificationTaskService.InsertUserNoticeTaskModel("应急预案修订记录", new Guid?(), filter.OrgId, emp.ID, emp.NAME, DateTime.Now, 0, "SC067"));
-        IEnumerable<T_SC_MT_MEETING> source24 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.年度放炮计划);
+        IEnumerable<T_SC_MT_MEETING> source24 = meetings.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.年度放炮计划);
         if (source24 != null && source24.Any<T_SC_MT_MEETING>())
         {
           // The production-unit link is matched through the enum row with code BSMineTypeEnum and
@@ -332,7 +332,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             listTaskSend.AddRange(this.NotificationTaskService.InsertUserNoticeTaskModels("回采计划", new Guid?(), filter.OrgId, listUserIDD, listUserNAMED, DateTime.Now, taskEndTime, 0, "TL014", new Guid?()));
           }
         }
-        IEnumerable<T_SC_MT_MEETING> source25 = list1.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.领导会);
+        IEnumerable<T_SC_MT_MEETING> source25 = meetings.Where<T_SC_MT_MEETING>(e => e.CREACTTYPE == CREACTTYPEEnum.领导会);
         if (source25 != null && source25.Any<T_SC_MT_MEETING>())
         {
           IEnumerable<Guid> listUserID = source25.Where<T_SC_MT_MEETING>(e => e.CREATER_ID.HasValue).Select<T_SC_MT_MEETING, Guid>(e => e.CREATER_ID.Value).Distinct<Guid>();
