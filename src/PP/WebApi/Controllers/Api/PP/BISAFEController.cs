@@ -32,7 +32,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
 
 
         /// <summary>
-        /// Autofac injects both services. The sync log service records how many rows each run
+        /// The container injects both services. The sync log service records how many rows each run
         /// wrote.
         /// </summary>
         public BISAFEController(IBIBSSafeCheckService safeCheckService, IFMSyncLogDetailService syncLogDetailService)
@@ -778,7 +778,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                         modlSummer.Parameter4 = "未完成数";
                         modlSummer.Parameter5 = "完成率";
                         modlSummer.Parameter6 = "及时完成率";
-                        modlSummer.Parameter9 = ((BSMineTypeEditEnum)modlSummer.MineType).GetDescription();
+                        modlSummer.Parameter9 = modlSummer.MineType.GetDescription();
                     }
                     modlSummer.Count1 = GetCount<T_BS_SAFE_CHECK>(e => !e.IS_DELETED && e.ENABLE_STATUS == (int)EnableStatus.Enabled
                                             && e.CHECKOBJECT.HasValue && e.CHECKOBJECT.Value == item
