@@ -86,10 +86,10 @@ namespace NORNEZA.PP.WebApi.Controllers
 
                 //循环到日历配置为部门
                 string[] weeks = new string[7] { "星期日", "星期一", "星期二", "星期三", "星期四", "星期五", "星期六" };
-                foreach (var nodelModel in departmentAll)
+                foreach (var department in departmentAll)
                 {
                     // Only configurations belonging to this department are processed.
-                    var Configdata = configData.Where(i => i.DEPARTMENT_ID == nodelModel.ID).ToList();
+                    var Configdata = configData.Where(i => i.DEPARTMENT_ID == department.ID).ToList();
 
                     //循环每一个日历配置
                     foreach (var sh in Configdata)
@@ -186,7 +186,7 @@ namespace NORNEZA.PP.WebApi.Controllers
                                 var calendarWeek = sh.Nav_Calendar.Nav_Holiday;
                                 // The weekday number 0 to 6 indexes the names array, which starts
                                 // at Sunday to match DayOfWeek.
-                                var nowWeek = weeks[Convert.ToInt32(date.DayOfWeek.ToString("d"))].ToString();
+                                var nowWeek = weeks[Convert.ToInt32(date.DayOfWeek.ToString("d"))];
                                 switch (nowWeek)
                                 {
                                     case "星期一":
