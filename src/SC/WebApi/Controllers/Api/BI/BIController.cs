@@ -50,7 +50,7 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                 baseFilter1.SelectField = new string[] { "SOURCE_DATA_ID" };
                 // Only SOURCE_DATA_ID is selected, which is all the matching below reads. The
                 // match is on the record ID alone, whatever its record type.
-                var notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t =>( t.NOTICE_STATUS == 2) && t.CREATE_TIME> DateTime.Parse(param.SYNC_PARAM),baseFilter1);
+                var notifications = GetEntities<T_FM_NOTIFICATION_TASK>(t =>( t.NOTICE_STATUS == (int)NoticeStatusEnum.超期办理完成) && t.CREATE_TIME> DateTime.Parse(param.SYNC_PARAM),baseFilter1);
                 List<T_FO_PRE_SHIFT_MEETING_RECORD> fo01s = new List<T_FO_PRE_SHIFT_MEETING_RECORD>();
                 List<T_FO_CURRENT_CLASS_RECORD> fo02s = new List<T_FO_CURRENT_CLASS_RECORD>();
                 List<T_FO_CHANGE_SHIFT_RECORD> fo03s = new List<T_FO_CHANGE_SHIFT_RECORD>();
