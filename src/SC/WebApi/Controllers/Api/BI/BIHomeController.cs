@@ -107,19 +107,19 @@ namespace NORNEZA.SC.WebApi.Controllers.Api.BI
                 //3.  隐患检查内容排行
                 List<T_BI_HRISK_TOP> listRiskTop = new List<T_BI_HRISK_TOP>();
                 //1.2.1 获取最近几个月的清单
-                 Expression<Func<T_BI_HRISKCHANGE_PEC, bool>> csw = (e) => !e.IS_DELETED;
+                 Expression<Func<T_BI_HRISKCHANGE_PEC, bool>> changePecWhere = (e) => !e.IS_DELETED;
                 // If the window, which ends at the current real month, stays inside one year,
                 // only months from dtMin onward are loaded. Otherwise every row from dtMin's year
                 // onward is loaded, and the monthly loop below picks the exact months.
                 if (dtMin.Year == DateTime.Now.Year)
                 {
-                    csw = csw.And(e => e.YEAR == dtMin.Year && e.MONTH >= dtMin.Month);
+                    changePecWhere = changePecWhere.And(e => e.YEAR == dtMin.Year && e.MONTH >= dtMin.Month);
                 }
                 else
                 {
-                    csw = csw.And(e => e.YEAR >= dtMin.Year);
+                    changePecWhere = changePecWhere.And(e => e.YEAR >= dtMin.Year);
                 }
-                var listRiskCountChange = GetEntities(csw).ToList();
+                var listRiskCountChange = GetEntities(changePecWhere).ToList();
                 //1.1.2  获取所有的部门信息
                 var dictDepListPec = new Dictionary<T_FM_DEPARTMENT, List<Guid>>();
                 // Departments are ordered by type, and only 矿山 departments become production units
