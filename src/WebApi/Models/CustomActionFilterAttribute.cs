@@ -45,13 +45,13 @@ namespace NORNEZA.WebApi.Models
                     // KeywordFilter or a BaseFilter.
                     if (argument.Key == "filter")
                     {
-                        BaseFilter val = (BaseFilter)argument.Value;
+                        BaseFilter filter = (BaseFilter)argument.Value;
                         // Without an OrgId, ORG_ID stays unset and the log is saved to the
                         // "default" database.
-                        if (val.OrgId != null)
+                        if (filter.OrgId != null)
                         {
-                            model.ORG_ID = val.OrgId;
-                            model.SYNC_PARAM = val.Parameter1;
+                            model.ORG_ID = filter.OrgId;
+                            model.SYNC_PARAM = filter.Parameter1;
                         }
 
                     }
