@@ -7,9 +7,9 @@ namespace NORNEZA.MS.Domain.Entities.PP
     /// </summary>
     public class R_FM_CLAZZ_TEAM_COMPLETION : R_FM_DEPARTMENT_COMPLETION
     {
-        public new u<v<Guid, string, Guid?>, int, int, int, int, int> GetResult(string name, Guid? departmentId)
+        public new CompletionRow<ClassTeamCompletionKey<Guid, string, Guid?>, int, int, int, int, int> GetResult(string name, Guid? departmentId)
         {
-            return Result(new v<Guid, string, Guid?> { ID = ID, NAME = name, PARENT_ID = departmentId });
+            return Result(new ClassTeamCompletionKey<Guid, string, Guid?> { ID = ID, NAME = name, PARENT_ID = departmentId });
         }
     }
 }

@@ -25,14 +25,14 @@ namespace NORNEZA.MS.Domain.Entities.PP
 
         public int OVERTIME_COUNT { get; set; }
 
-        public u<n<Guid?, string, Guid?>, int, int, int, int, int> GetResult(string name, Guid? parentId)
+        public CompletionRow<CompletionKey<Guid?, string, Guid?>, int, int, int, int, int> GetResult(string name, Guid? parentId)
         {
-            return Result(new n<Guid?, string, Guid?> { ID = ID, NAME = name, PARENT_ID = parentId });
+            return Result(new CompletionKey<Guid?, string, Guid?> { ID = ID, NAME = name, PARENT_ID = parentId });
         }
 
-        protected u<TKey, int, int, int, int, int> Result<TKey>(TKey key)
+        protected CompletionRow<TKey, int, int, int, int, int> Result<TKey>(TKey key)
         {
-            return new u<TKey, int, int, int, int, int>
+            return new CompletionRow<TKey, int, int, int, int, int>
             {
                 Key = key,
                 TOTAL_COUNT = TOTAL_COUNT,

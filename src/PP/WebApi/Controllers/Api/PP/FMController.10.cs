@@ -16,7 +16,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
         private FMCompletionService _bllService_department => _bllService;
 
         [HttpGet, Route("LoadDepartmentCompletionsAsync")]
-        public async Task<ActionResult<QueryResult<u<n<Guid?, string, Guid?>,int, int, int, int, int>>>> LoadDepartmentCompletionsAsync(PageCondition pc,
+        public async Task<ActionResult<QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>,int, int, int, int, int>>>> LoadDepartmentCompletionsAsync(PageCondition pc,
             [FromQuery] string deparName, [FromQuery] string keyword, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null, [FromQuery] string type = null)
         {
             var dbSet1 = _bllService;
@@ -46,10 +46,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
             }).Where(t => (!yearTarget.HasValue || yearTarget.Value == t.YEAR_TARGET)
                          && (!monthTarget.HasValue || monthTarget.Value == t.MONTH_TARGET)
                          && (string.IsNullOrEmpty(type) || type == t.TYPE));
-            return new QueryResult<u<n<Guid?, string, Guid?>, int, int, int, int, int>>(DepartTemps.pager, arr.ToArray());
+            return new QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>, int, int, int, int, int>>(DepartTemps.pager, arr.ToArray());
         }
         [HttpGet, Route("LoadClassTeamCompletionsAsync")]
-        public async Task<ActionResult<QueryResult<u<v<Guid, string, Guid?>, int, int, int, int, int>>>> LoadClassTeamCompletionsAsync(PageCondition pc,
+        public async Task<ActionResult<QueryResult<CompletionRow<ClassTeamCompletionKey<Guid, string, Guid?>, int, int, int, int, int>>>> LoadClassTeamCompletionsAsync(PageCondition pc,
            [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget = null, [FromQuery] decimal? monthTarget = null)
         {
             var dbSet1 = _bllService;
@@ -71,10 +71,10 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     .GetResult(mt.Key.TEAM_NAME, mt.Key.DEPARTMENT_ID);
             }).Where(t => (!yearTarget.HasValue || yearTarget.Value == t.YEAR_TARGET)
                          && (!monthTarget.HasValue || monthTarget.Value == t.MONTH_TARGET));
-            return new QueryResult<u<v<Guid, string, Guid?>, int, int, int, int, int>>(TeamTemps.pager, arr.ToArray());
+            return new QueryResult<CompletionRow<ClassTeamCompletionKey<Guid, string, Guid?>, int, int, int, int, int>>(TeamTemps.pager, arr.ToArray());
         }
         [HttpGet, Route("LoadTeamCompletionsAsync")]
-        public async Task<ActionResult<QueryResult<u<n<Guid?, string, Guid?>, int, int, int, int, int>>>> LoadTeamCompletionsAsync(PageCondition pc, 
+        public async Task<ActionResult<QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>, int, int, int, int, int>>>> LoadTeamCompletionsAsync(PageCondition pc, 
             [FromQuery] string TEAM_NAMESHORT, [FromQuery] string teamName, [FromQuery] decimal? yearTarget=null, [FromQuery] decimal? monthTarget=null)
         {
             var dbSet1 = _bllService;
@@ -95,7 +95,7 @@ namespace NORNEZA.PP.WebApi.Controllers.Api.PP
                     .GetResult(mt.Key.TEAM_NAME,mt.Key.DEPARTMENT_ID  );
             }).Where(t => (!yearTarget.HasValue || yearTarget.Value == t.YEAR_TARGET)
                          && (!monthTarget.HasValue || monthTarget.Value == t.MONTH_TARGET));
-            return new QueryResult<u<n<Guid?, string, Guid?>, int, int, int, int, int>>(TeamTemps.pager, arr.ToArray());
+            return new QueryResult<CompletionRow<CompletionKey<Guid?, string, Guid?>, int, int, int, int, int>>(TeamTemps.pager, arr.ToArray());
         }
         /// <summary>
         /// 保存部门目标

@@ -3,7 +3,7 @@ namespace NORNEZA.WebApi.Models
     /// <summary>
     /// A row of a completion page: its key, the counts of the forms and the targets.
     /// </summary>
-    public class u<TKey, T1, T2, T3, T4, T5>
+    public class CompletionRow<TKey, T1, T2, T3, T4, T5>
     {
         public TKey Key { get; set; }
 

@@ -3,7 +3,7 @@ namespace NORNEZA.WebApi.Models
     /// <summary>
     /// The key of a row of a completion page: the department or team, its name and its parent.
     /// </summary>
-    public class n<T1, T2, T3>
+    public class CompletionKey<T1, T2, T3>
     {
         public T1 ID { get; set; }
 
