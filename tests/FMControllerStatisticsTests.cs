@@ -11,14 +11,18 @@ using Xunit;
 
 namespace NORNEZA.WebApi.Tests;
 
-/// <summary>FMController pieces .9 to .16.</summary>
+/// <summary>
+/// FMController's statistics jobs: the form completions of departments and teams and the pages of
+/// their targets, the post setting of units, the training-plan rates and the hazard counts per
+/// department.
+/// </summary>
 [Collection("api")]
-public class FMControllerPart2Tests(ApiFixture api)
+public class FMControllerStatisticsTests(ApiFixture api)
 {
     private const string Path = "/api/PP/FMController/";
 
     /// <summary>A member of an answer, whatever case the JSON gives its name.</summary>
-    private static JsonElement P(JsonElement e, string name) => e.EnumerateObject().Single(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
+    private static JsonElement Member(JsonElement e, string name) => e.EnumerateObject().Single(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value;
 
     /// <summary>A company, its workshop and a team department below it, of one organisation.</summary>
     private static (T_FM_DEPARTMENT company, T_FM_DEPARTMENT workshop, T_FM_DEPARTMENT group) Departments(Guid org, int groupType = 2)
@@ -92,12 +96,12 @@ public class FMControllerPart2Tests(ApiFixture api)
 
         var saved = await api.Post(Path + "SaveDeparCompletionsAsync", new[] { new { DEPARTMENT_ID = department.ID, YEAR_TARGET = 0.9m, MONTH_TARGET = 0.8m, TYPE = "A" } });
 
-        Assert.Equal(201, P(saved[0], "TARGET_TYPE").GetInt32());
+        Assert.Equal(201, Member(saved[0], "TARGET_TYPE").GetInt32());
         var page = await api.Client.GetFromJsonAsync<JsonElement>(Path + "LoadDepartmentCompletionsAsync?keyword=aqhb&yearTarget=0.9&PageSize=50");
-        var row = P(page, "data").EnumerateArray().Single();
-        Assert.Equal(1, P(P(page, "pager"), "Total").GetInt32());
-        Assert.Equal(("安全环保部", 0.8m, "A"), (P(P(row, "Key"), "NAME").GetString(), P(row, "MONTH_TARGET").GetDecimal(), P(row, "TYPE").GetString()));
-        Assert.Equal((4, 3), (P(row, "TOTAL_COUNT").GetInt32(), P(row, "FINISH_COUNT").GetInt32()));
+        var row = Member(page, "data").EnumerateArray().Single();
+        Assert.Equal(1, Member(Member(page, "pager"), "Total").GetInt32());
+        Assert.Equal(("安全环保部", 0.8m, "A"), (Member(Member(row, "Key"), "NAME").GetString(), Member(row, "MONTH_TARGET").GetDecimal(), Member(row, "TYPE").GetString()));
+        Assert.Equal((4, 3), (Member(row, "TOTAL_COUNT").GetInt32(), Member(row, "FINISH_COUNT").GetInt32()));
     }
 
     [Fact]
@@ -113,11 +117,11 @@ public class FMControllerPart2Tests(ApiFixture api)
         await api.Post(Path + "SaveTeamCompletionsAsync", new[] { new { TEAM_ID = team.ID, MONTH_TARGET = 0.6m } });
 
         var classPage = await api.Client.GetFromJsonAsync<JsonElement>(Path + "LoadClassTeamCompletionsAsync?teamName=" + classTeam.NAME + "&TEAM_NAMESHORT=丙");
-        var classRow = P(classPage, "data").EnumerateArray().Single();
-        Assert.Equal((classTeam.ID, 0.7m), (P(P(classRow, "Key"), "ID").GetGuid(), P(classRow, "YEAR_TARGET").GetDecimal()));
+        var classRow = Member(classPage, "data").EnumerateArray().Single();
+        Assert.Equal((classTeam.ID, 0.7m), (Member(Member(classRow, "Key"), "ID").GetGuid(), Member(classRow, "YEAR_TARGET").GetDecimal()));
         Assert.Single(ApiFixture.Read<T_FM_CLAZZ_TEAM_COMPLETION>());
         var teamPage = await api.Client.GetFromJsonAsync<JsonElement>(Path + "LoadTeamCompletionsAsync?teamName=" + team.NAME);
-        Assert.Equal(0.6m, P(P(teamPage, "data")[0], "MONTH_TARGET").GetDecimal());
+        Assert.Equal(0.6m, Member(Member(teamPage, "data")[0], "MONTH_TARGET").GetDecimal());
     }
 
     [Fact]
