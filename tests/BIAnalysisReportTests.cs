@@ -10,7 +10,7 @@ using Xunit;
 namespace NORNEZA.WebApi.Tests;
 
 /// <summary>
-/// The BI report tables of BIAnalysisController.7: read-only, answered as JSON. Their rows lie in
+/// The BI report tables of BIAnalysisController: read-only, answered as JSON. Their rows lie in
 /// 2030, so that jobs counting past rows of every organisation do not see them.
 /// </summary>
 [Collection("api")]

@@ -8,7 +8,7 @@ using Xunit;
 namespace NORNEZA.WebApi.Tests;
 
 /// <summary>
-/// The notification task copies and clean-ups of BIAnalysisController (pieces .9 to .12).
+/// The notification task copies and clean-ups of BIAnalysisController.
 /// </summary>
 [Collection("api")]
 public class BIAnalysisTaskCopyTests(ApiFixture api)
