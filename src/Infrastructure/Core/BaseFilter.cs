@@ -39,7 +39,6 @@ namespace NORNEZA.Infrastructure.Core
             return OrgId;
         }
 
-        /// <summary>Reads past the caller's data rules; no data rules are part of this program.</summary>
         /// <summary>Rows are read ordered by these fields, ascending.</summary>
         public List<DataOrder> Orders { get; set; }
 

@@ -3,7 +3,6 @@ using NORNEZA.Infrastructure.Core;
 namespace NORNEZA.MS.Domain.Entities.BS
 {
     /// <summary>
-    /// 检查类型: a kind of safe check.
     /// 检查类型: a kind of safety check.
     /// </summary>
     public class T_BS_CHECK_TYPE : EntityBase

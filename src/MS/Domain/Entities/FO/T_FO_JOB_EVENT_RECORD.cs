@@ -1,13 +1,11 @@
 using NORNEZA.BaseData.Domain.Entities.FM;
 using NORNEZA.Infrastructure.Core;
 using System.ComponentModel.DataAnnotations.Schema;
-using NORNEZA.Infrastructure.Core;
 
 namespace NORNEZA.MS.Domain.Entities.FO
 {
     /// <summary>
-    /// 一般作业活动记录: a general job record; FORM_STATUS 2 is waiting.
-    /// 作业活动记录（一般作业）: a record of a general job.
+    /// 一般作业活动记录: a record of a general job; FORM_STATUS 2 is waiting.
     /// </summary>
     public class T_FO_JOB_EVENT_RECORD : EntityBase
     {

@@ -4,7 +4,6 @@ using NORNEZA.MS.Domain.Enums;
 namespace NORNEZA.MS.Domain.Entities.HM
 {
     /// <summary>
-    /// 作业步骤: an operation step.
     /// 作业步骤: a step of an operation; a special step has a step type.
     /// </summary>
     public class T_HM_OPERATION_STEP : EntityBase
