@@ -12,7 +12,7 @@ namespace NORNEZA.Migrations
 {
     /// <summary>
     /// The one database context. Every entity class of the program is a table; table and column
-    /// names are the class and property names in lower case, as the given SQL names them.
+    /// names are the class and property names in lower case, as the SQL of the jobs names them.
     /// </summary>
     public class MigrationContext : DbContext
     {
