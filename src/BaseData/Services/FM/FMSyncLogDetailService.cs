@@ -28,7 +28,7 @@ namespace NORNEZA.BaseData.Services.FM
         public void InsertSyncLogDetail(IDictionary<object, object> items, string traceIdentifier, Guid? orgId, int dataCount, string syncParam, SyncLogType? type, Guid? taskId = null)
         {
             items["Count"] = dataCount;
-            context.AddEntity(new T_FM_SYNC_LOG_DETAIL
+            context.Add(new T_FM_SYNC_LOG_DETAIL
             {
                 SYNC_LOG_ID = items.TryGetValue("syncID", out object syncId) ? (Guid?)syncId : null,
                 TRACEIDENTIFIER = traceIdentifier,

@@ -31,7 +31,7 @@ namespace NORNEZA.BaseData.Services.FM
         {
             log.CREATE_TIME = DateTime.Now;
             using var logContext = new MigrationContext(context.Database.GetConnectionString());
-            logContext.AddEntity(log);
+            logContext.Add(log);
             logContext.SaveChanges();
         }
     }
